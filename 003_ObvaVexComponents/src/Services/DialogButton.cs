@@ -1,0 +1,19 @@
+namespace ObvaVex.Components.Services
+{
+    /// <summary>Defines which button to be attached in MessageBox.</summary>
+    public enum DialogButton
+    {
+        /// <summary>No buttons will be attached.</summary>
+        None,
+        /// <summary>OK Buttons will be attached.</summary>
+        OK,
+        /// <summary>OK, Cancel buttons will be attached.</summary>
+        OKCancel,
+        /// <summary>Yes, No, Cancel buttons will be attached.</summary>
+        YesNoCancel,
+        /// <summary>Yes, No buttons will be attached.</summary>
+        YesNo,
+        /// <summary>Yes, Yes to All, No, No to All buttons will be attached.</summary>
+        YesNoAll
+    }
+}

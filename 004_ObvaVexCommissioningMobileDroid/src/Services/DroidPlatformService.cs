@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Cache;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Net;
+using ObvaVex.Commissioning.Mobile.Droid.Receivers;
+using ObvaVex.Components.Services;
+using ObvaVex.Utils;
+using Xamarin.Essentials;
+
+namespace ObvaVex.Commissioning.Mobile.Droid.Services
+{
+    public class DroidPlatformService : DefaultPlatformService, INetworkStateReceiverListener
+    {
+        ConnectivityManager connectivityManager = (ConnectivityManager)Android.App.Application.Context.GetSystemService(global::Android.Content.Context.ConnectivityService);
+
+        public DroidPlatformService()
+        {
+        }
+
+        #region --- Properties ---
+
+        public override string ApplicationDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        public override string DocumentsDirectory => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        public override string ApplicationReservedDirectory => Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+
+        public override string AssemblyVersion
+        {
+            get
+            {
+                try
+                {
+                    var context = Android.App.Application.Context;
+                    return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
+                }
+                catch
+                {
+                    return String.Empty;
+                }
+            }
+        }
+
+        public override PlatformOS CurrentPlatformOS => PlatformOS.Droid;
+        #endregion
+
+        #region --- Public methods ---
+
+        public override bool IsConnected(int timeout)
+        {
+            return TryConnect(timeout);
+        }
+        #endregion
+
+        #region --- Internal methods ---
+
+        public static bool TryConnect(int timeout)
+        {
+            string[] urlList = new string[] { "http://clients3.google.com/generate_204", "http://www.baidu.com", "http://www.microsoft.com" };
+
+            List<Task<bool>> tasks = new List<Task<bool>>();
+            foreach (string site in urlList)
+            {
+                // create a task for every site
+                Task<bool> task = TaskUtils.DoAction<bool>(delegate
+                {
+                    WebClient webClient = null;
+                    try
+                    {
+                        using (webClient = new WebClient())
+                        {
+                            webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.Revalidate);
+
+                            // attempt to download DNS entry
+                            using (webClient.OpenRead(site))
+                            {
+                                return true;
+                            }
+                        }
+                    }
+                    catch
+                    {
+                        return false;
+                    }
+                    finally
+                    {
+                        // free resources
+                        webClient?.Dispose();
+                    }
+                }, description: "TryConnect");
+
+                tasks.Add(task);
+            }
+
+            // wait for all tasks
+            Task[] taskArray = tasks.ToArray();
+            Task.WaitAny(taskArray, timeout);
+
+            // make sure all tasks are completed
+            bool hasResult = false;
+            foreach (Task<bool> task in tasks)
+            {
+                if (task.IsCompleted)
+                {
+                    hasResult |= task.Result;
+                    task.Dispose();
+                }
+            }
+
+            return hasResult;
+        }
+
+        public void NetworkAvailable()
+        {
+            OnConnectionStatusChanged(true);
+        }
+
+        public void NetworkUnavailable()
+        {
+            OnConnectionStatusChanged(false);
+        }
+        #endregion
+    }
+}

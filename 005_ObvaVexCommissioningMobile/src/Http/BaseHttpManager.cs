@@ -1,0 +1,217 @@
+using ObvaVex.Commissioning.DataModels.Http;
+using ObvaVex.Utils;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ObvaVex.Commissioning.Mobile.Http
+{
+    public abstract class BaseHttpManager : DisposableEntity
+    {
+        protected abstract int MaxWriteCount { get; }
+
+        protected abstract int MaxReadCount { get; }
+
+        protected abstract int MinPollingDelay { get; }
+
+        public abstract Task<(bool success, string message)> ReadSections(IEnumerable<HttpSection> sections);
+
+        public abstract Task<(bool success, string message)> ReadSection(HttpSection section);
+
+        public abstract Task<(bool success, string message)> WriteSection(HttpSection section);
+
+        public event EventHandler<string> ConnectionLost;
+
+        private Task monitoringTask;
+        private CancellationTokenSource monitoringToken;
+        private IList<HttpSection> memorySections;
+        private IList<HttpSection> writeSections;
+        private IList<HttpSection> MemorySections => memorySections ?? (memorySections = new List<HttpSection>());
+        private IList<HttpSection> WriteSections => writeSections ?? (writeSections = new List<HttpSection>());
+        public static bool MonitoringEnabled { get; set; }
+
+        public Action OnStartMonitoring { get; set; }
+
+        public Action OnStopMonitoring { get; set; }
+
+        public bool IsDoingFirstMonitoring { get; set; }
+
+        private event EventHandler firstMonitoringCompleted;
+
+        public event EventHandler FirstMonitoringCompleted
+        {
+            add
+            {
+                IsDoingFirstMonitoring = true;
+                firstMonitoringCompleted += value;
+            }
+            remove
+            {
+                firstMonitoringCompleted -= value;
+            }
+        }
+
+        public void AddSection(HttpSection section)
+        {
+            lock (MemorySections)
+            {
+                if (MemorySections.Contains(section))
+                {
+                    return;
+                }
+
+                MemorySections.Add(section);
+            }
+        }
+
+        public void RemoveSection(HttpSection section)
+        {
+            lock (MemorySections)
+            {
+                if (!MemorySections.Contains(section))
+                {
+                    return;
+                }
+
+                MemorySections.Remove(section);
+            }
+        }
+
+        public void AddWriteSection(HttpSection section)
+        {
+            lock (WriteSections)
+            {
+                if (WriteSections.Contains(section))
+                {
+                    return;
+                }
+
+                WriteSections.Add(section);
+            }
+        }
+
+        public void DoMonitoring()
+        {
+            var sectionIndex = 0;
+            int count;
+
+            var parametersRefreshCount = 0;
+
+            while (!IsDisposed && !monitoringToken.IsCancellationRequested)
+            {
+                var monitoringStartTime = DateTime.UtcNow;
+
+                lock (WriteSections)
+                {
+                    count = 0;
+                    for (int i = 0; i < WriteSections.Count;)
+                    {
+                        var completed = new ManualResetEvent(false);
+                        var waitCount = 0;
+
+                        count = 0;
+                        for (; (i + count) < WriteSections.Count && count < MaxWriteCount; count++)
+                        {
+                            waitCount++;
+                            WriteSection(WriteSections[i + count]).ContinueWith(t =>
+                            {
+                                waitCount--;
+                                if (waitCount == 0)
+                                {
+                                    completed.Set();
+                                }
+                            });
+                        }
+
+                        completed.WaitOne();
+                        i += count;
+                    }
+
+                    WriteSections.Clear();
+                }
+
+                if (sectionIndex >= MemorySections.Count)
+                {
+                    sectionIndex = 0;
+                }
+
+                count = 0;
+                while (sectionIndex < MemorySections.Count && MonitoringEnabled)
+                {
+                    if (WriteSections.Count > 0 || monitoringToken.IsCancellationRequested)
+                    {
+                        break;
+                    }
+
+                    var sections = new List<HttpSection>();
+
+                    count = 0;
+                    for (; (sectionIndex + count) < MemorySections.Count && count < MaxReadCount; count++)
+                    {
+                        sections.Add(MemorySections[sectionIndex + count]);
+                    }
+
+                    var result = ReadSections(sections.ToArray()).GetAwaiter().GetResult();
+                    var success = result.success;
+                    var message = result.message;
+                    if (success)
+                    {
+                        parametersRefreshCount = 0;
+                    }
+                    else
+                    {
+                        if (++parametersRefreshCount >= 3)
+                        {
+                            ConnectionLost?.Invoke(this, message);
+                        }
+                    }
+
+                    sectionIndex += count;
+                }
+
+                var monitoringDuration = (int)(DateTime.UtcNow - monitoringStartTime).TotalMilliseconds;
+                if (monitoringDuration <= MinPollingDelay)
+                {
+                    TaskUtils.Delay(MinPollingDelay - monitoringDuration);
+                }
+
+                OnFirstMonitoringCompleted();
+            }
+        }
+
+        public void StartMonitoring()
+        {
+            StopMonitoring();
+
+            OnStartMonitoring?.Invoke();
+
+            if (monitoringTask == null)
+            {
+                monitoringToken = new CancellationTokenSource();
+                monitoringTask = TaskUtils.DoAction(DoMonitoring, monitoringToken.Token, "StartMonitoring");
+            }
+        }
+
+        public void StopMonitoring()
+        {
+            if (monitoringTask != null)
+            {
+                monitoringToken?.Cancel();
+                monitoringTask = null;
+                OnStopMonitoring?.Invoke();
+            }
+        }
+
+        protected void OnFirstMonitoringCompleted()
+        {
+            if (!IsDoingFirstMonitoring)
+            {
+                return;
+            }
+
+            IsDoingFirstMonitoring = false;
+            firstMonitoringCompleted?.Invoke(this, new EventArgs());
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Commissioning.Mobile.Modbus
+{
+	public enum ModbusCommandType {
+		Read,
+		Write
+	}
+}

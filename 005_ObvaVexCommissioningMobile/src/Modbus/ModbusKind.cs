@@ -1,0 +1,10 @@
+namespace ObvaVex.Commissioning.Mobile.Modbus
+{
+    public enum ModbusKind
+    {
+        CoilStatus,
+        InputStatus,
+        HoldingRegister,
+        InputRegister
+    }
+}

@@ -1,0 +1,25 @@
+namespace ObvaVex.Commissioning.Mobile.Modbus
+{
+	/// <summary>
+	/// Describes the response from the read or write operation
+	/// </summary>
+	public enum OperationResponse
+	{
+		/// <summary>
+		/// The transaction was successful
+		/// </summary>
+		Ok,
+
+		/// <summary>
+		/// There was an expected error during the transaction
+		/// </summary>
+		Error,
+
+		/// <summary>
+		/// The transaction did not complete in the given time.
+		/// </summary>
+		Timeout,
+
+		Custom
+	}
+}

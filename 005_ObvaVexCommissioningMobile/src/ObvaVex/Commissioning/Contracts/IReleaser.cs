@@ -1,0 +1,7 @@
+namespace ObvaVex.Commissioning.Contracts
+{
+    public interface IReleaser
+    {
+        void Release();
+    }
+}

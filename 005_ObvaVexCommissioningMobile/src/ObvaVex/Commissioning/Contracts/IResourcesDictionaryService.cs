@@ -1,0 +1,9 @@
+namespace ObvaVex.Commissioning.Contracts
+{
+    public interface IResourcesDictionaryService
+    {
+        object Get(string key);
+
+        bool Set(string key, object value);
+    }
+}

@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning.BusinessModels;
+using ObvaVex.Commissioning.DeviceManagement.Database.BusinessModels;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.UI.Navigation;
+using ObvaVex.Commissioning.Mobile.UI.Navigation.Attributes;
+using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
+using ObvaVex.Commissioning.Resources;
+using ObvaVex.Commissioning.Services;
+using ObvaVex.Commissioning.Services.DeviceConfiguration;
+using ObvaVex.Commissioning.ViewModels;
+using ObvaVex.Communication;
+using ObvaVex.Components.Services;
+using ObvaVex.Mobile.Core;
+using ObvaVex.Targeting;
+using ObvaVex.Targeting.BusinessModels;
+using ObvaVex.Targeting.Commands;
+using ObvaVex.Utils;
+using Xamarin.Forms;
+using System.Linq.Dynamic.Core;
+using System.Globalization;
+
+namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
+{
+    public partial class LogManagementViewModel : BaseMobileNavigableViewModel
+	{
+		#region private methods
+
+		private void LoadCustomFilters()
+		{
+			string lang_filePath = null;
+			string dataIniFilePath = Path.Combine(Path.GetDirectoryName(GetType().GetTypeInfo().Assembly.Location), "Resources", "AvailableFilters.Custom.ini");
+			string langDescIniFilePath = Path.Combine(Path.GetDirectoryName(GetType().GetTypeInfo().Assembly.Location), "Resources") + "Resources.LocalFIlters/";
+
+			Directory.GetFiles(langDescIniFilePath, "*.ini").ForEach(
+			file =>
+			{
+				if (Path.GetFileName(file).Equals($"descr_{CultureInfo.DefaultThreadCurrentUICulture.TwoLetterISOLanguageName}.ini", StringComparison.InvariantCultureIgnoreCase))
+				{
+					lang_filePath = file;
+				}
+			});
+
+			INIFile dataIniFile = File.Exists(dataIniFilePath) ? new INIFile(dataIniFilePath) : null;
+			INIFile langDescIniFile = File.Exists(lang_filePath) ? new INIFile(lang_filePath) : null;
+			INIFile enDescIniFile = new INIFile(dataIniFilePath);
+
+			if (dataIniFile is null || enDescIniFile is null) return;
+
+			List<IniDataFilter> newFilters = new List<IniDataFilter>();
+
+			foreach (string section in dataIniFile.TryGetSections())
+			{
+				Enum.TryParse(dataIniFile[section].FirstOrDefault(k => k.Item1.ToLower() == "type")?.Item2, true, out VisualizationType type);
+				bool.TryParse(dataIniFile[section].FirstOrDefault(k => k.Item1.ToLower() == "iscustom")?.Item2, out bool isCustom);
+				bool.TryParse(dataIniFile[section].FirstOrDefault(k => k.Item1.ToLower() == "ishidden")?.Item2, out bool isHidden);
+
+				string filterName = section;
+				if (langDescIniFile != null && langDescIniFile.Source.SelectMany(s => s.Value).Any(f => f.Item1 == section))
+				{
+					var descString = langDescIniFile.Source.SelectMany(s => s.Value).First(f => f.Item1 == section).Item2; ;
+					if (!string.IsNullOrWhiteSpace(descString))
+					{
+						filterName = descString;
+					}
+				}
+				else if (enDescIniFile.Source.SelectMany(s => s.Value).Any(f => f.Item1 == section))
+				{
+					var descString = enDescIniFile.Source.SelectMany(s => s.Value).First(f => f.Item1 == section).Item2;
+					if (!string.IsNullOrWhiteSpace(descString))
+					{
+						filterName = descString;
+					}
+				}
+				if(type == VisualizationType.LIVE)
+				{
+					dataIniFile.Add(section, "log", CommissioningStrings.Parameters);
+				}
+
+				IniDataFilter newFilter = new IniDataFilter { VisualizationType = type, FilterKey = section, FilterName = filterName, IsCustom = isCustom, IsHidden = isHidden, DataAssociation = dataIniFile[section].Where(pair => pair.Item1.ToLower().EndsWith(".log") || pair.Item1.ToLower().Equals("log")).Select(a => new IniDataAssociation(a.Item1, a.Item2)).ToList() };
+
+				string? GetDescription(string k)
+				{
+					string? desc = null;
+					string? lang_desc = langDescIniFile?.Source.SelectMany(s => s.Value).FirstOrDefault(f => f.Item1 == k)?.Item2;
+					if (lang_desc != null && !string.IsNullOrWhiteSpace(lang_desc))
+					{
+						desc = lang_desc;
+					}
+					else
+					{
+						string? en_desc = enDescIniFile.Source.SelectMany(s => s.Value).FirstOrDefault(f => f.Item1 == k)?.Item2;
+						if (en_desc != null && !string.IsNullOrWhiteSpace(en_desc))
+						{
+							desc = en_desc;
+						}
+					}
+					return desc;
+				}
+
+				// Add custom filter to list
+				newFilters.Add(newFilter);
+			}
+		}
+
+
+		private IParametersRegistryService RegistryService => IoC.Instance.Resolve<IParametersRegistryService>();
+		private string _selectedDataFilter;
+		private static readonly Lazy<Dictionary<string, string>> IndexParameters = new Lazy<Dictionary<string, string>>(() =>
+			Enum.GetValues(typeof(FramingOffsets))
+				.OfType<FramingOffsets>()
+				.ToDictionary(k => ((int)k).ToString(), v => v.ToString().ToUpper()), true);
+
+		private void ClearPresentedDataFromUi()
+		{
+			if (IsPeriodicalSelected)
+			{
+				LogSeriesList.Clear();
+				LogAreaSeriesList.Clear();
+				OnPropertyChanged(nameof(LogSeriesList));
+			}
+
+			if (IsEventSelected)
+			{
+				TimeStamps.Clear();
+				FilteredLogList?.Clear();
+				TimeStampGroups?.Clear();
+				FilteredTimeStampGroups?.Clear();
+				OnPropertyChanged(nameof(TimeStamps));
+				OnPropertyChanged(nameof(FilteredLogList));
+				OnPropertyChanged(nameof(TimeStampGroups));
+				OnPropertyChanged(nameof(FilteredTimeStampGroups));
+			}
+
+			if (IsLiveTrendSelected)
+			{
+				LiveSeriesList.Clear();
+				LiveAreaSeriesList.Clear();
+				OnPropertyChanged(nameof(LiveSeriesList));
+			}
+
+		}
+
+		private string? IndexOfToString(int index)
+		{
+			string? result = null;
+			IndexParameters.Value?.TryGetValue(index.ToString(), out result);
+			return result;
+		}
+
+		
+
+		private string _selectedTimestamp;
+
+		private void RefreshTimestamps()
+		{
+			TimeStamps.Clear();
+			if (LogSource.Count() <= 0) return;
+			foreach (var logItem in LogSource)
+			{
+				var isAlreadyThere = TimeStamps.Any(item => item.Date == logItem.Date);
+				if (!isAlreadyThere)
+					TimeStamps.Add(logItem);
+			}
+
+			TimeStampGroups = TimeStamps.GroupBy(ts => ts.Date.Date).OrderBy(tsg => tsg.Key)
+				.Select(tsg => new EventGroupItem<BaseDataPresentationItem>(tsg)).ToList();
+
+			IsNoLogsLabelVisible = TimeStamps.Count <= 0;
+		}
+
+		private void FilterLogsListAndRefreshTimestamps(string filter, string value, bool execute = true)
+		{
+			if (!execute)
+			{
+				return;
+			}
+			if (FilteredLogList != null)
+				FilteredLogList.Filter = item =>
+				{
+					var par = item as LogItem;
+					return !(par is null) && par.ToString().Equals(IndexOfToString((int)FramingOffsets.Input2SwitchState), StringComparison.OrdinalIgnoreCase) ||
+						   !(par is null) && par.ToString().Equals(IndexOfToString((int)FramingOffsets.Input1SwitchState), StringComparison.OrdinalIgnoreCase);
+				};
+			RefreshTimestamps();
+			_selectedDataFilter = filter;
+		}
+
+		public void DateSelected()
+		{
+			if (SelectedTimestampLiveDate.Date > DateTime.Now)
+			{
+				IoC.Instance.Resolve<IDialogService>().ShowErrorMessage(ApplicaStrings.LogInvalidDateSelectionMessage1);
+				return;
+			}
+
+			if (SelectedTimestampLiveDate.Date == DateTime.Now.Date && SelectedTimestampLiveTime.TimeOfDay > DateTime.Now.TimeOfDay)
+			{
+				IoC.Instance.Resolve<IDialogService>().ShowErrorMessage(ApplicaStrings.LogInvalidDateSelectionMessage2);
+				return;
+			}
+			//Prepare the date and time variables.
+			DateTime selectedDate = SelectedTimestampLiveDate.Date;
+			DateTimeOffset selectedDateOffSet = new DateTimeOffset(selectedDate, TimeSpan.Zero);
+			ushort totalTime = (ushort)(Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Hour * 3600 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Minute * 60 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Second);
+			ulong totalSeconds = DateAndTime.UInt40ToUInt64(Convert.ToUInt64(selectedDateOffSet.ToUnixTimeSeconds())) + totalTime;
+			QueryLogsBySelectedDateAndTimeRequestSent?.Invoke(this, totalSeconds);
+		}
+
+		private void ClearToolStatus()
+		{
+			ToolsStateCollection.Clear();
+		}
+
+		#endregion
+
+		protected override void RegisterWorkspaceManager()
+		{
+			WorkspaceManager = MobileWorkspace = new MobileWorkspace();
+		}
+
+		public override async void OnActivate(ActivationParameters parameter = null)
+		{
+			if (parameter is null) return;
+
+			void CheckAndLoadLogs(LoadingOperation o)
+			{
+				bool downloadOnConnection;
+				RegistryService.TryGetValue("LogMgmtDownloadOnConnection", out downloadOnConnection, false);
+
+				if (forceDataRefresh || (!downloadOnConnection && !MobileWorkspace.LogsChecked))
+				{
+					// Check if new logs were produced since last retrieving
+					if (IsPeriodicalSelected || IsEventSelected)
+					{
+						o.Message = ApplicaStrings.LogFeatureCheckingForNewLogs;
+						if (MobileWorkspace.CheckForNewLogs(true))
+						{
+							if (forceDataRefresh || IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureNewLogsFound, DialogMessageType.Info, DialogButton.YesNo)) == DialogResult.Yes)
+							{
+								o.Message = ApplicaStrings.LogFeatureRetrievingLogsFromDevice;
+								MobileWorkspace.RetrieveLogsFromDevice(o, true);
+								// Refresh UI data source
+								initRequired = true;
+							}
+						}
+						forceDataRefresh = false;
+					}
+				}
+
+				if (initRequired)
+				{
+
+					if (IsPeriodicalSelected || IsEventSelected)
+					{
+						LogsForCurrentDevice = MobileWorkspace.RetrieveStoredLogsForDeviceAsync(MobileWorkspace.DeviceInfo?.SerialNumber).GetAwaiter().GetResult();
+						initRequired = false;
+					}
+				}
+
+				// Load records into UI
+				if (IsEventSelected)
+				{
+					RefreshTimestamps();
+				}
+
+				if (IsPeriodicalSelected)
+				{
+					try
+					{
+						LogSeriesList = GetSeries(LogSeriesList);
+						LogAreaSeriesList = GetAreaSeries(LogAreaSeriesList, LogSeriesList);
+						OnPropertyChanged(nameof(LogSeriesList));
+					}
+					catch (Exception) { }
+				}
+
+				if (IsLiveTrendSelected)
+				{
+					LiveSeriesList = GetSeries(LiveSeriesList);
+					LiveAreaSeriesList = GetAreaSeries(LiveAreaSeriesList, LiveSeriesList);
+					OnPropertyChanged(nameof(LogSeriesList));
+					IsPaused = false;
+				}
+			}
+
+			Task Operation1(LoadingOperation operation)
+			{
+				return Task.Run(() => CheckAndLoadLogs(operation));
+			}
+			await Dialog?.ShowLoadingAsync(ApplicaStrings.LogFeatureRetrievingLogsFromDevice, null, Operation1);
+		}
+	}
+}

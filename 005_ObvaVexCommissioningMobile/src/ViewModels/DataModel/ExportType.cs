@@ -1,0 +1,8 @@
+namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
+{
+    public enum ExportType
+    {
+        SendEmail,
+        ShareWith
+    }
+}

@@ -1,0 +1,38 @@
+namespace ObvaVex.Targeting
+{
+    /// <summary>
+    /// Commissioning layout type.
+    /// </summary>
+    public enum CommissioningLayoutType
+    {
+        /// <summary>
+        /// Parameters layout type.
+        /// </summary>
+        Parameters = 0,
+
+        /// <summary>
+        /// Nfc layout type.
+        /// </summary>
+        Nfc = 1,
+
+        /// <summary>
+        /// Modbus layout type.
+        /// </summary>
+        Modbus = 2,
+
+        /// <summary>
+        /// Pribero layout type.
+        /// </summary>
+        Pribero = 3,
+
+        /// <summary>
+        /// Log layout type.
+        /// </summary>
+        Log = 4,
+
+        /// <summary>
+        /// AlarmLog layout type.
+        /// </summary>
+        AlarmLog = 5
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObvaVex.Targeting.DataLogs.Headers
+{
+    public class EventLogHeader : BaseLogHeader
+    {
+        public uint LastSampleIndex { get; set; }
+    }
+}
