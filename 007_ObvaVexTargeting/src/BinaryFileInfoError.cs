@@ -1,5 +1,3 @@
-using ObvaVex.Configuration;
-
 namespace ObvaVex.Targeting
 {
     /// <summary>

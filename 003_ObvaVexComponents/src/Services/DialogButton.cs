@@ -14,6 +14,16 @@ namespace ObvaVex.Components.Services
         /// <summary>Yes, No buttons will be attached.</summary>
         YesNo,
         /// <summary>Yes, Yes to All, No, No to All buttons will be attached.</summary>
-        YesNoAll
+        YesNoAll,
+        /// <summary>Abort, Retry, Ignore buttons will be attached.</summary>
+        AbortRetryIgnore,
+        /// <summary>Retry, Cancel buttons will be attached.</summary>
+        RetryCancel,
+        /// <summary>OK, Cancel, Ignore buttons will be attached.</summary>
+        OkCancelIgnore,
+        /// <summary>OK button will be attached (same as <see cref="OK"/>).</summary>
+        Ok = OK,
+        /// <summary>OK, Cancel buttons will be attached (same as <see cref="OKCancel"/>).</summary>
+        OkCancel = OKCancel
     }
 }

@@ -14,6 +14,14 @@ namespace ObvaVex.Components.Services
         /// <summary>All input will be replaces by *.</summary>
         Password,
         /// <summary>Numerical keyboard is shown and input will be replaces by *.</summary>
-        NumericPassword
+        NumericPassword,
+        /// <summary>Numerical keyboard is shown; input is checked to be a positive number.</summary>
+        Positive,
+        /// <summary>Input is shown but can not be changed.</summary>
+        ReadOnly,
+        /// <summary>Input is checked to be an IP address.</summary>
+        IPAddress,
+        /// <summary>Default input (same as <see cref="Default"/>).</summary>
+        Normal = Default
     }
 }

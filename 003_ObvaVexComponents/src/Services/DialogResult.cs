@@ -16,6 +16,8 @@ namespace ObvaVex.Components.Services
         /// <summary>No button pressed.</summary>
         No,
         /// <summary>NonAll button pressed.</summary>
-        NoAll
+        NoAll,
+        /// <summary>OK button pressed (same as <see cref="OK"/>).</summary>
+        Ok = OK
     }
 }

@@ -9,6 +9,6 @@ namespace ObvaVex.Targeting.DataLogs
         Alarm = 2
     }
 
-    public delegate (string, byte[]) ReadLogData(uint offset, uint size, ObvaVex.Components.Services.LoadingOperation operation,
-            long operationOffset, long operationTot, CancellationToken token);
+    public delegate (string, byte[]) ReadLogData(uint address, uint size, ObvaVex.Components.Services.LoadingOperation operation,
+            long operationOffset = 0, long operationTot = 0, CancellationToken token = default);
 }

@@ -4,7 +4,7 @@ namespace ObvaVex.Targeting.DataLogs.Headers
 {
     public class LogHeaderInfo
     {
-        public const uint HEADER_INFO_LENGTH = 8 + 1 + 1 + 2;
+        public const uint SIZE = 8 + 1 + 1 + 2;
 
         //DEVICE UUID (64 bits - 8 bytes)
         public UInt64 DeviceUUID { get; set; }

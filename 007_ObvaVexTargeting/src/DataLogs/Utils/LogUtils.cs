@@ -23,7 +23,7 @@ namespace ObvaVex.Targeting.DataLogs.Utils
                 return string.Format(TargetingStrings.CRCErrorParsingLogHeader, headerInfo.LogKind);
 
             //Parse the specific part
-            byte[] logHeaderBytes = data.Slice((int)LogHeaderInfo.HEADER_INFO_LENGTH, headerInfo.Length - (int)LogHeaderInfo.HEADER_INFO_LENGTH);
+            byte[] logHeaderBytes = data.Slice((int)LogHeaderInfo.SIZE, headerInfo.Length - (int)LogHeaderInfo.SIZE);
             switch (headerInfo.LogKind)
             {
                 case LogKind.Periodic:

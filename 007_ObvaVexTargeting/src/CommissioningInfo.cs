@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ObvaVex.Targeting
+{
+    /// <summary>Commissioning information of a device application: the application, the device, its parameters and the memory layouts.</summary>
+    public class CommissioningInfo
+    {
+        /// <summary>Gets or sets the information of the application.</summary>
+        public ApplicationInfo Info { get; set; } = new ApplicationInfo();
+
+        /// <summary>Gets or sets the information of the device.</summary>
+        public DeviceInfo DeviceInfo { get; set; } = new DeviceInfo();
+
+        /// <summary>Gets or sets the parameters of the application.</summary>
+        public IEnumerable<ParameterInfo> Parameters { get; set; } = new ParameterInfo[0];
+
+        /// <summary>Gets or sets the memory layouts (parameters, logs...).</summary>
+        public CommissioningLayoutInfo[] Layouts { get; set; } = new CommissioningLayoutInfo[0];
+
+        /// <summary>Gets the parameter with the name indicated, or null.</summary>
+        public ParameterInfo GetParameter(string name) => Parameters?.FirstOrDefault(p => p.Name == name);
+    }
+
+    /// <summary>Information of a device application.</summary>
+    public class ApplicationInfo
+    {
+        /// <summary>Gets or sets the identifier of the application.</summary>
+        public System.Guid Guid { get; set; }
+
+        /// <summary>Gets or sets the version of the application.</summary>
+        public string Version { get; set; }
+
+        /// <summary>Gets or sets the CRC of the application model.</summary>
+        public uint Crc { get; set; }
+    }
+
+    /// <summary>Information of the device that runs the application.</summary>
+    public class DeviceInfo
+    {
+        /// <summary>Gets or sets if the device clock holds local time only (no time zone).</summary>
+        public bool LocalTimeOnly { get; set; }
+    }
+
+    /// <summary>Memory layout of a group of parameters (a log, a parameter table...).</summary>
+    public class CommissioningLayoutInfo
+    {
+        /// <summary>Gets or sets the identifier of the layout.</summary>
+        public ushort Id { get; set; }
+
+        /// <summary>Gets or sets the name of the layout.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Gets or sets the type of the layout.</summary>
+        public CommissioningLayoutType Type { get; set; }
+
+        /// <summary>Gets or sets the parameters of the layout.</summary>
+        public ParameterLayoutInfo[] Parameters { get; set; } = new ParameterLayoutInfo[0];
+    }
+
+    /// <summary>Position and scaling of a parameter in a memory layout.</summary>
+    public class ParameterLayoutInfo
+    {
+        /// <summary>Gets or sets the name of the parameter.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Gets or sets the byte offset of the parameter.</summary>
+        public uint Offset { get; set; }
+
+        /// <summary>Gets or sets the bit of the first byte where the parameter starts.</summary>
+        public uint Bit { get; set; }
+
+        /// <summary>Gets or sets the factor applied to the raw value.</summary>
+        public float Factor { get; set; } = 1;
+
+        /// <summary>Gets or sets the increment added to the scaled value.</summary>
+        public int Increment { get; set; }
+    }
+
+    /// <summary>Information of a parameter of the application.</summary>
+    public class ParameterInfo
+    {
+        /// <summary>Gets or sets the name of the parameter.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Gets or sets the data kind of the parameter.</summary>
+        public DataKind DataKind { get; set; }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace ObvaVex
+{
+    /// <summary>Container of the services and view models of the application (one instance of each).</summary>
+    public sealed class IoC
+    {
+        #region Fields
+        private readonly Dictionary<Type, Type> registrations = new Dictionary<Type, Type>();
+        private readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
+        private readonly List<Assembly> customAssemblies = new List<Assembly>();
+        private readonly object sync = new object();
+        #endregion
+
+        #region Properties
+        /// <summary>Gets the container of the application.</summary>
+        public static IoC Instance { get; } = new IoC();
+        #endregion
+
+        #region Methods
+        /// <summary>Adds an assembly where the implementations of the services not registered are looked for.</summary>
+        /// <param name="assembly">Assembly to add.</param>
+        public void AddCustomAssembly(Assembly assembly)
+        {
+            lock (sync)
+            {
+                if (!customAssemblies.Contains(assembly))
+                    customAssemblies.Add(assembly);
+            }
+        }
+
+        /// <summary>Registers a type that is resolved as itself.</summary>
+        /// <typeparam name="T">Type to register.</typeparam>
+        /// <param name="doForceRegistration">True to replace an existing registration.</param>
+        public void Register<T>(bool doForceRegistration = false) where T : class
+        {
+            Register<T, T>(doForceRegistration);
+        }
+
+        /// <summary>Registers the implementation of a service.</summary>
+        /// <typeparam name="TService">Type that is asked for.</typeparam>
+        /// <typeparam name="TImplementation">Type that is created.</typeparam>
+        /// <param name="doForceRegistration">True to replace an existing registration.</param>
+        public void Register<TService, TImplementation>(bool doForceRegistration = false) where TImplementation : class, TService
+        {
+            lock (sync)
+            {
+                if (!doForceRegistration && registrations.ContainsKey(typeof(TService)))
+                    return;
+
+                registrations[typeof(TService)] = typeof(TImplementation);
+                if (typeof(TService) != typeof(TImplementation))
+                    registrations[typeof(TImplementation)] = typeof(TImplementation);
+                instances.Remove(typeof(TService));
+            }
+        }
+
+        /// <summary>Gets the instance of a service, creating it the first time.</summary>
+        /// <typeparam name="T">Type that is asked for.</typeparam>
+        /// <returns>The instance, or null when no implementation is known.</returns>
+        public T Resolve<T>()
+        {
+            return (T)Resolve(typeof(T));
+        }
+
+        private object Resolve(Type type)
+        {
+            lock (sync)
+            {
+                if (instances.TryGetValue(type, out object instance))
+                    return instance;
+
+                Type implementation = FindImplementation(type);
+                if (implementation == null)
+                    return null;
+
+                if (!instances.TryGetValue(implementation, out instance))
+                {
+                    var constructor = implementation.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+                    instance = constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
+                    instances[implementation] = instance;
+                }
+
+                instances[type] = instance;
+                return instance;
+            }
+        }
+
+        private Type FindImplementation(Type type)
+        {
+            if (registrations.TryGetValue(type, out Type implementation))
+                return implementation;
+
+            if (!type.IsAbstract && !type.IsInterface)
+                return type;
+
+            return customAssemblies.SelectMany(a => a.GetTypes())
+                                   .FirstOrDefault(t => !t.IsAbstract && !t.IsInterface && type.IsAssignableFrom(t));
+        }
+        #endregion
+    }
+}
