@@ -20,6 +20,26 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
 		/// </summary>
 		Timeout,
 
-		Custom
+		Custom,
+
+		/// <summary>
+		/// The firmware update was completed.
+		/// </summary>
+		Success,
+
+		/// <summary>
+		/// The firmware update file is not valid.
+		/// </summary>
+		ValidationError,
+
+		/// <summary>
+		/// The upload of the firmware to the device failed.
+		/// </summary>
+		UploadError,
+
+		/// <summary>
+		/// The firmware update was aborted.
+		/// </summary>
+		AbortError
 	}
 }

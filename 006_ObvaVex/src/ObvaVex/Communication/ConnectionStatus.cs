@@ -1,0 +1,11 @@
+namespace ObvaVex.Communication
+{
+    /// <summary>
+    /// Status of a communication channel
+    /// </summary>
+    public enum ConnectionStatus
+    {
+        Off,
+        On
+    }
+}
