@@ -41,7 +41,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 		public CustomParameterDialogView()
 		{
 			InitializeComponent();
-			this.Dialog.WidthRequest = System.Math.Min(Rendareltion.Current.MainPage.Width, 300);
+			this.Dialog.WidthRequest = System.Math.Min(Application.Current.MainPage.Width, 300);
 			this.DescriptionScroll.SizeChanged += (sender, e) => this.DescriptionScroll.HeightRequest = System.Math.Min(((ScrollView)sender).Height, (this.Description.FontSize + defaultLineSpacing * 2) * 5);
 
 			if (Device.RuntimePlatform == Device.iOS)
@@ -229,12 +229,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 				return;
 			}
 
-			if (viewModel.IsDateTime && viewModel.OkButtonText != Resx.RendarelStrings.Ok)
+			if (viewModel.IsDateTime && viewModel.OkButtonText != Resx.ApplicaStrings.Ok)
 			{
 				viewModel.IsDate = false;
 				viewModel.IsTime = true;
-				viewModel.CancelButtonText = Resx.RendarelStrings.Back;
-				viewModel.OkButtonText = Resx.RendarelStrings.Ok;
+				viewModel.CancelButtonText = Resx.ApplicaStrings.Back;
+				viewModel.OkButtonText = Resx.ApplicaStrings.Ok;
 				return;
 			}
 
@@ -258,12 +258,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 		{
 			var viewModel = BindingContext as CustomParameterDialogViewModel;
 
-			if (viewModel.IsDateTime && viewModel.CancelButtonText != Resx.RendarelStrings.Cancel)
+			if (viewModel.IsDateTime && viewModel.CancelButtonText != Resx.ApplicaStrings.Cancel)
 			{
 				viewModel.IsDate = true;
 				viewModel.IsTime = false;
-				viewModel.CancelButtonText = Resx.RendarelStrings.Cancel;
-				viewModel.OkButtonText = Resx.RendarelStrings.Next;
+				viewModel.CancelButtonText = Resx.ApplicaStrings.Cancel;
+				viewModel.OkButtonText = Resx.ApplicaStrings.Next;
 				return;
 			}
 

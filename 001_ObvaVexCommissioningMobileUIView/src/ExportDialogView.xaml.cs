@@ -21,7 +21,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 		public ExportDialogView()
 		{
 			InitializeComponent();
-			this.Dialog.WidthRequest = System.Math.Min(Rendareltion.Current.MainPage.Width, 300);
+			this.Dialog.WidthRequest = System.Math.Min(Application.Current.MainPage.Width, 300);
 		}
 		#endregion
 

@@ -50,7 +50,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             refreshDataToolbarItem = new ToolbarItem
             {
                 Order = ToolbarItemOrder.Secondary,
-                Text = RendarelStrings.Refresh
+                Text = ApplicaStrings.Refresh
             };
             refreshDataToolbarItem.SetBinding(MenuItem.CommandProperty, "CmdRefreshData");
 
@@ -2348,7 +2348,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
                             var dt = ts.Last() - ts.First();
 
-                            if (ViewModel.SelectedTimeWindows == RendarelStrings.Hour)
+                            if (ViewModel.SelectedTimeWindows == ApplicaStrings.Hour)
                             {
                                 string script = $@"
 										var scale = {Math.Max(dt.TotalHours, 1d)};
@@ -2366,7 +2366,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                     ChartLog.EvaluateJavaScriptAsync(script);
                                 });
                             }
-                            else if (ViewModel.SelectedTimeWindows == RendarelStrings.Week)
+                            else if (ViewModel.SelectedTimeWindows == ApplicaStrings.Week)
                             {
                                 string script = $@"
 										var scale = {Math.Max((dt.TotalDays / 7d), 1d)};
@@ -2384,7 +2384,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                     ChartLog.EvaluateJavaScriptAsync(script);
                                 });
                             }
-                            else if (ViewModel.SelectedTimeWindows == RendarelStrings.Month)
+                            else if (ViewModel.SelectedTimeWindows == ApplicaStrings.Month)
                             {
                                 string script = $@"
 										var scale = {Math.Max((dt.TotalDays / 31d), 1d)};
@@ -2402,7 +2402,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                     ChartLog.EvaluateJavaScriptAsync(script);
                                 });
                             }
-                            else if (ViewModel.SelectedTimeWindows == RendarelStrings.Day)
+                            else if (ViewModel.SelectedTimeWindows == ApplicaStrings.Day)
                             {
                                 string script = $@"
 										var scale = {Math.Max((dt.TotalDays / 1d), 1d)};

@@ -286,7 +286,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
             }
             else
             {
-                return RendarelStrings.UnableToRetrieveFileFromDevice;
+                return ApplicaStrings.UnableToRetrieveFileFromDevice;
             }
 
             return null;
@@ -334,7 +334,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
             }
             else
             {
-                return RendarelStrings.UnableToRetrieveFileFromDevice;
+                return ApplicaStrings.UnableToRetrieveFileFromDevice;
             }
 
             return null;
@@ -354,7 +354,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
         {
             result = null;
 
-            FileCacheManager cacheManager = new FileCacheManager(PathUtils.Combine(PlatformService.RendareltionDataDirectory, "FileCache"), 30);
+            FileCacheManager cacheManager = new FileCacheManager(PathUtils.Combine(PlatformService.ApplicationDataDirectory, "FileCache"), 30);
             //command code: first registry - default is 0
             ushort commandCode = 0;
             for (int i = 0; i <= index; i++)
@@ -363,14 +363,14 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
                 ModbusReadFileResponse blockDataResponse = ModbusManager.ReadFileRecord(ModbusMaster, slaveAddress, fileID, commandCode, (ushort)ModbusManager.CALIBRATION_BLOCK_HEADER_SIZE);
                 if (blockDataResponse == null)
                 {
-                    return RendarelStrings.UnableToRetrieveFileFromDevice;
+                    return ApplicaStrings.UnableToRetrieveFileFromDevice;
                 }
                 //get the data block class
                 CompressionHeader dataBlock = CompressionHeader.Parse(blockDataResponse.FirstSubResponseData);
 
                 if (dataBlock == null)
                 {
-                    return RendarelStrings.UnableToRetrieveFileFromDevice;
+                    return ApplicaStrings.UnableToRetrieveFileFromDevice;
                 }
                 //Check if the next data block has the pretended index
                 if (i < index)
@@ -417,7 +417,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
                 }
                 break;
             }
-            return result == null ? RendarelStrings.UnableToRetrieveFileFromDevice : null;
+            return result == null ? ApplicaStrings.UnableToRetrieveFileFromDevice : null;
         }
         #endregion
         #region events handers

@@ -29,7 +29,7 @@ namespace ObvaVex.Commissioning.Mobile.DataModels.NFC
             //Checking CRC
             if (!BaseNFCHeader.HasValidTailCrc(readedBytes))
             {
-                error = $"{nameof(GeneralNFCHeader)}: {RendarelStrings.WrongDataCRC}";
+                error = $"{nameof(GeneralNFCHeader)}: {ApplicaStrings.WrongDataCRC}";
                 return false;
             }
 

@@ -55,7 +55,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 IEnumerable<string> attachments = null;
                 ExportType exportType = ExportType.SendEmail;
-                await LoadingService.ExecuteOperationAsync(new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading), async () =>
+                await LoadingService.ExecuteOperationAsync(new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading), async () =>
                 {
                     IEnumerable<LogItem> samples = SelectedPage == VisualizationType.LIVE ? GetParametersHistory() : LogsForCurrentFilter;
                     IPopupService exportService = ObvaVex.IoC.Instance.Resolve<IPopupService>();
@@ -93,7 +93,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         {
                             string machineCode = MobileWorkspace.TargetOemInfo.OV_MachineCode;
                             string targetVersion = ((WorkspaceManagerViewModel)MobileWorkspace).Workspace.Info?.Version;
-                            string mailSubject = RendarelStrings.DataExportMailSubject + " " + MobileWorkspace.BleDeviceName + " [" + machineCode + " v" + targetVersion + "]";
+                            string mailSubject = ApplicaStrings.DataExportMailSubject + " " + MobileWorkspace.BleDeviceName + " [" + machineCode + " v" + targetVersion + "]";
                             string mails = LogSettingsViewModel.GetDefaultMails();
 
                             MobileWorkspace.SendAttachmentsViaMail(mailSubject, attachments, mails?.Split(','), null, null);
@@ -124,13 +124,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 layoutListViewModel.LogsForCurrentDevice = LogsForCurrentDevice;
                 layoutListViewModel.OnSave = () =>
                 {
-                    LoadingOperation operation = new LoadingOperation(RendarelStrings.PleaseWait, RendarelStrings.Loading);
+                    LoadingOperation operation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Loading);
                     LoadingService.ExecuteOperationAsync(operation, () =>
                     {
                         SkipRefresh = false;
                         RefreshLiveScript = false;
                         InitializeData(operation);
-                        ObvaVex.IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(RendarelStrings.Saved, DialogMessageType.Info), 2000);
+                        ObvaVex.IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.Saved, DialogMessageType.Info), 2000);
                     });
                 };
                 SkipRefresh = true;
@@ -140,11 +140,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private void ExecuteRestoreFilters() => TaskUtils.DoAction(() =>
         {
-            if (ObvaVex.IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(RendarelStrings.LogFeatureRestoreFiltersDefaultsDescription, RendarelStrings.AreYouSure, DialogMessageType.Info, DialogButton.YesNo)) != DialogResult.Yes) return;
+            if (ObvaVex.IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureRestoreFiltersDefaultsDescription, ApplicaStrings.AreYouSure, DialogMessageType.Info, DialogButton.YesNo)) != DialogResult.Yes) return;
 
             List<string> filterKeysForCurrentPage = IniFilters.Where(f => f.IsCustom && f.VisualizationType == SelectedPage).Select(f => f.FilterKey).ToList();
             MobileWorkspace.ResetLogPresets(filterKeysForCurrentPage);
-            ObvaVex.IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(string.Format(RendarelStrings.LogFeatureNPresetRestored, filterKeysForCurrentPage.Count), DialogMessageType.Info), 2000);
+            ObvaVex.IoC.Instance.Resolve<IDialogService>().ShowMessageAsync(new DialogMessageSettings(string.Format(ApplicaStrings.LogFeatureNPresetRestored, filterKeysForCurrentPage.Count), DialogMessageType.Info), 2000);
 
             SkipRefresh = false;
             InitializeData(null);
@@ -169,14 +169,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private void ExecuteSelectTimeWindow() => TaskUtils.DoAction(() =>
         {
-            string[] response = ObvaVex.IoC.Instance.Resolve<IDialogService>().SelectInput(new DialogInputSettings(RendarelStrings.View, null, TimeWindows));
+            string[] response = ObvaVex.IoC.Instance.Resolve<IDialogService>().SelectInput(new DialogInputSettings(ApplicaStrings.View, null, TimeWindows));
             if (response != null)
                 SelectedTimeWindows = response[0];
         }, "ExecuteSelectTimeWindow");
 
         private void ExecuteSelectFilterName() => TaskUtils.DoAction(() =>
         {
-            string[] response = base.DialogService.SelectInput(new DialogInputSettings(null, RendarelStrings.PresetPickerTitle, VisualizationDataFilters));
+            string[] response = base.DialogService.SelectInput(new DialogInputSettings(null, ApplicaStrings.PresetPickerTitle, VisualizationDataFilters));
             if (response == null || response.FirstOrDefault() == null) return;
             SelectedFilterName = response.First();
             RefreshLiveScript = false;

@@ -10,7 +10,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
     {
         public DialogResult Logout()
         {
-            var r = base.DialogService.ShowMessage(new DialogMessageSettings(RendarelStrings.DisconnectRequest, RendarelStrings.Warning, DialogMessageType.Warning, DialogButton.YesNo));
+            var r = base.DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.DisconnectRequest, ApplicaStrings.Warning, DialogMessageType.Warning, DialogButton.YesNo));
 
             if (r == DialogResult.Yes)
             {
