@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
 
 namespace ObvaVex.Targeting
 {
@@ -20,6 +23,14 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets the parameter with the name indicated, or null.</summary>
         public ParameterInfo GetParameter(string name) => Parameters?.FirstOrDefault(p => p.Name == name);
+
+        /// <summary>Reads commissioning information (JSON, as in the "Commissioning.stc" entry of a package).</summary>
+        /// <param name="data">UTF-8 JSON text.</param>
+        public static CommissioningInfo Load(byte[] data) => JsonConvert.DeserializeObject<CommissioningInfo>(Encoding.UTF8.GetString(data));
+
+        /// <summary>Reads commissioning information from a file (JSON).</summary>
+        /// <param name="path">Path of the file.</param>
+        public static CommissioningInfo Load(string path) => Load(File.ReadAllBytes(path));
     }
 
     /// <summary>Information of a device application.</summary>
@@ -33,6 +44,15 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the CRC of the application model.</summary>
         public uint Crc { get; set; }
+
+        /// <summary>Gets or sets the name of the application.</summary>
+        public string Name { get; set; }
+
+        /// <summary>Gets or sets the firmware version the application needs ("major.minor.build"; null when any).</summary>
+        public string FirmwareVersion { get; set; }
+
+        /// <summary>Gets or sets the bootloader version the application needs ("major.minor.build"; null when any).</summary>
+        public string BootloaderVersion { get; set; }
     }
 
     /// <summary>Information of the device that runs the application.</summary>
@@ -85,5 +105,29 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the data kind of the parameter.</summary>
         public DataKind DataKind { get; set; }
+
+        /// <summary>Gets or sets the attributes of the parameter (<see cref="ParameterAttributes"/> flags).</summary>
+        public uint Attributes { get; set; }
+
+        /// <summary>Gets or sets the categories of the parameter, separated by ';'.</summary>
+        public string TagsString { get; set; }
+
+        /// <summary>Gets or sets the description of the parameter.</summary>
+        public string Description { get; set; }
+
+        /// <summary>Gets or sets the default value of the parameter (invariant text).</summary>
+        public string DefaultValue { get; set; }
+
+        /// <summary>Gets or sets the minimum value of the parameter (invariant text).</summary>
+        public string Min { get; set; }
+
+        /// <summary>Gets or sets the maximum value of the parameter (invariant text).</summary>
+        public string Max { get; set; }
+
+        /// <summary>Gets or sets if the parameter cannot be written.</summary>
+        public bool ReadOnly { get; set; }
+
+        /// <summary>Gets or sets the name of the BOOL parameter that shows this parameter when true (null: always shown).</summary>
+        public string Visibility { get; set; }
     }
 }

@@ -108,5 +108,25 @@ namespace ObvaVex.Targeting
         /// Resets the log representing alarms
         /// </summary>
         LogAlarmReset = 0b10000000000000000,
+    
+        /// <summary>
+        /// Parameter with the hour of the real time clock.
+        /// </summary>
+        RTC_HOUR = 1u << 17,
+        /// <summary>
+        /// Parameter that sets the security level of the device.
+        /// </summary>
+        SECURITY_LEVEL = 1u << 18,
+
+        // Names used by the workspace for the attributes above
+        CLONEABLE = Cloneable,
+        CONFIGURATION = Configurable,
+        LOG_ALARM = AlarmCode,
+        LOG_ALARM_STATUS = AlarmStatus,
+        LOG_ALARM_TIMESTAMP = AlarmTimestamp,
+        LOG_ERASE = LogAlarmReset,
+        RESET_ALARMS = AlarmMasterReset,
+        RTC_COMMAND = DateTrigger,
+        RTC_DATE = DateSet,
     }
 }

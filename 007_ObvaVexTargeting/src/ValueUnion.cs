@@ -1,74 +1,62 @@
 using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace ObvaVex.Targeting
 {
-    /// <summary>Value of a device variable, held like a C union: every numeric view reads the same 8 bytes (little endian).</summary>
-    public class ValueUnion
+    /// <summary>Value of a device variable, held like a C union: every numeric view shares the same 8 bytes (little endian).</summary>
+    [StructLayout(LayoutKind.Explicit)]
+    public struct ValueUnion
     {
         #region Fields
-        private long raw;
+        /// <summary>The value as BOOL.</summary>
+        [FieldOffset(0)] public bool BOOL;
+        /// <summary>The value as SINT.</summary>
+        [FieldOffset(0)] public sbyte SINT;
+        /// <summary>The value as INT.</summary>
+        [FieldOffset(0)] public short INT;
+        /// <summary>The value as DINT.</summary>
+        [FieldOffset(0)] public int DINT;
+        /// <summary>The value as LINT.</summary>
+        [FieldOffset(0)] public long LINT;
+        /// <summary>The value as USINT.</summary>
+        [FieldOffset(0)] public byte USINT;
+        /// <summary>The value as UINT.</summary>
+        [FieldOffset(0)] public ushort UINT;
+        /// <summary>The value as UDINT.</summary>
+        [FieldOffset(0)] public uint UDINT;
+        /// <summary>The value as ULINT.</summary>
+        [FieldOffset(0)] public ulong ULINT;
+        /// <summary>The value as REAL.</summary>
+        [FieldOffset(0)] public float REAL;
+        /// <summary>The value as LREAL.</summary>
+        [FieldOffset(0)] public double LREAL;
+        /// <summary>The value as STRING.</summary>
+        [FieldOffset(8)] public string STRING;
         #endregion
 
         #region Constructors
-        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> class with all bytes at zero.</summary>
+        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> struct with all bytes at zero.</summary>
         public ValueUnion()
         {
         }
 
-        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> class with a boolean.</summary>
-        public ValueUnion(bool value) => raw = value ? 1 : 0;
+        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> struct with a boolean.</summary>
+        public ValueUnion(bool value) => LINT = value ? 1 : 0;
 
-        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> class with a single precision real.</summary>
-        public ValueUnion(float value) => raw = (uint)BitConverter.SingleToInt32Bits(value);
+        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> struct with a single precision real.</summary>
+        public ValueUnion(float value) => REAL = value;
 
-        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> class with a double precision real.</summary>
-        public ValueUnion(double value) => raw = BitConverter.DoubleToInt64Bits(value);
+        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> struct with a double precision real.</summary>
+        public ValueUnion(double value) => LREAL = value;
 
-        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> class with the bytes indicated (little endian, up to 8).</summary>
+        /// <summary>Initializes a new instance of the <see cref="ValueUnion"/> struct with the bytes indicated (little endian, up to 8).</summary>
         public ValueUnion(byte[] bytes)
         {
             for (int i = Math.Min(bytes.Length, 8) - 1; i >= 0; i--)
-                raw = (raw << 8) | bytes[i];
+                ULINT = (ULINT << 8) | bytes[i];
         }
-        #endregion
-
-        #region Properties
-        /// <summary>Gets the value as BOOL.</summary>
-        public bool BOOL => raw != 0;
-
-        /// <summary>Gets the value as SINT.</summary>
-        public sbyte SINT => (sbyte)raw;
-
-        /// <summary>Gets the value as INT.</summary>
-        public short INT => (short)raw;
-
-        /// <summary>Gets the value as DINT.</summary>
-        public int DINT => (int)raw;
-
-        /// <summary>Gets the value as LINT.</summary>
-        public long LINT => raw;
-
-        /// <summary>Gets the value as USINT.</summary>
-        public byte USINT => (byte)raw;
-
-        /// <summary>Gets the value as UINT.</summary>
-        public ushort UINT => (ushort)raw;
-
-        /// <summary>Gets the value as UDINT.</summary>
-        public uint UDINT => (uint)raw;
-
-        /// <summary>Gets the value as ULINT.</summary>
-        public ulong ULINT => (ulong)raw;
-
-        /// <summary>Gets the value as REAL.</summary>
-        public float REAL => BitConverter.Int32BitsToSingle((int)raw);
-
-        /// <summary>Gets the value as LREAL.</summary>
-        public double LREAL => BitConverter.Int64BitsToDouble(raw);
-
-        /// <summary>Gets or sets the value as STRING.</summary>
-        public string STRING { get; set; }
         #endregion
 
         #region Methods
@@ -88,7 +76,44 @@ namespace ObvaVex.Targeting
             if (dataKind.MatchWith(DataKind.REAL)) return REAL;
             if (dataKind.MatchWith(DataKind.LREAL)) return LREAL;
             if (dataKind.MatchWith(DataKind.ANY_STRING)) return STRING;
-            return raw;
+            return LINT;
+        }
+
+        /// <summary>Gets the value as invariant text of the data kind indicated (BOOL as "1" or "0").</summary>
+        /// <param name="dataKind">Data kind of the value.</param>
+        public string ToText(DataKind dataKind)
+        {
+            if (dataKind.MatchWith(DataKind.BOOL)) return BOOL ? "1" : "0";
+            return Convert.ToString(ToObject(dataKind), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Parses invariant text of the data kind indicated.</summary>
+        /// <param name="text">Text to parse ("true"/"false" or a number for BOOL).</param>
+        /// <param name="dataKind">Data kind of the value.</param>
+        /// <param name="value">The value parsed.</param>
+        /// <returns>True if the text is a value of the data kind.</returns>
+        public static bool TryParse(string text, DataKind dataKind, out ValueUnion value)
+        {
+            value = new ValueUnion();
+            if (text == null) return false;
+            var inv = CultureInfo.InvariantCulture;
+            if (dataKind.MatchWith(DataKind.ANY_STRING)) { value.STRING = text; return true; }
+            if (dataKind.MatchWith(DataKind.BOOL))
+            {
+                if (bool.TryParse(text, out bool b)) { value = new ValueUnion(b); return true; }
+                if (long.TryParse(text, NumberStyles.Integer, inv, out long l) && (l == 0 || l == 1)) { value = new ValueUnion(l == 1); return true; }
+                return false;
+            }
+            if (dataKind.MatchWith(DataKind.REAL)) return float.TryParse(text, NumberStyles.Float, inv, out value.REAL);
+            if (dataKind.MatchWith(DataKind.LREAL)) return double.TryParse(text, NumberStyles.Float, inv, out value.LREAL);
+            if (dataKind.MatchWith(DataKind.SINT)) return sbyte.TryParse(text, NumberStyles.Integer, inv, out value.SINT);
+            if (dataKind.MatchWith(DataKind.INT)) return short.TryParse(text, NumberStyles.Integer, inv, out value.INT);
+            if (dataKind.MatchWith(DataKind.DINT)) return int.TryParse(text, NumberStyles.Integer, inv, out value.DINT);
+            if (dataKind.MatchWith(DataKind.USINT | DataKind.BYTE | DataKind.CHAR)) return byte.TryParse(text, NumberStyles.Integer, inv, out value.USINT);
+            if (dataKind.MatchWith(DataKind.UINT | DataKind.WORD | DataKind.WCHAR)) return ushort.TryParse(text, NumberStyles.Integer, inv, out value.UINT);
+            if (dataKind.MatchWith(DataKind.UDINT | DataKind.DWORD | DataKind.TIME | DataKind.ANY_DATE_SHORT)) return uint.TryParse(text, NumberStyles.Integer, inv, out value.UDINT);
+            if (dataKind.MatchWith(DataKind.ULINT | DataKind.LWORD)) return ulong.TryParse(text, NumberStyles.Integer, inv, out value.ULINT);
+            return long.TryParse(text, NumberStyles.Integer, inv, out value.LINT);
         }
         #endregion
     }

@@ -35,6 +35,13 @@ namespace ObvaVex.Communication
         public const ushort LOGS_FILE = 1000;
 
         /// <summary>
+        /// Files holding the commissioning info (JSON), the embedded profiles and languages (XML), each preceded by its size (2 bytes, big endian)
+        /// </summary>
+        public const ushort COMMISSIONING_FILE = 21;
+        public const ushort PROFILES_FILE = 22;
+        public const ushort LANGUAGES_FILE = 23;
+
+        /// <summary>
         /// First file receiving a downloaded binary (plus the <see cref="ObvaVex.Targeting.SmartPacketBinary"/> value)
         /// </summary>
         public const ushort DOWNLOAD_FILE_BASE = 0x100;
@@ -123,9 +130,7 @@ namespace ObvaVex.Communication
                 }
                 else
                 {
-                    byte[] length = Transact(master => master.ReadFileRecord(Node, OEM_DATA_FILE, 0, 1)).FirstSubResponseData;
-                    byte[] json = Transact(master => master.ReadFile(Node, OEM_DATA_FILE, 2, length[0] << 8 | length[1], null, default));
-                    value = JsonSerializer.Deserialize<OemInfo>(Encoding.UTF8.GetString(json));
+                    value = JsonSerializer.Deserialize<OemInfo>(Encoding.UTF8.GetString(ReadSizedFile(OEM_DATA_FILE)));
                 }
             }
             catch (Exception e) when (e is IOException || e is TimeoutException || e is SlaveException || e is JsonException)
@@ -133,6 +138,16 @@ namespace ObvaVex.Communication
                 return e.Message;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Reads a file that starts with its size (2 bytes, big endian)
+        /// </summary>
+        /// <returns>The contents after the size</returns>
+        public byte[] ReadSizedFile(ushort file)
+        {
+            byte[] length = Transact(master => master.ReadFileRecord(Node, file, 0, 1)).FirstSubResponseData;
+            return Transact(master => master.ReadFile(Node, file, 2, length[0] << 8 | length[1], null, default));
         }
 
         /// <summary>
@@ -203,7 +218,7 @@ namespace ObvaVex.Communication
             /// <summary>
             /// Initializes the identifier
             /// </summary>
-            public DeviceIdentifier(int id)
+            public DeviceIdentifier(ulong id)
             {
                 ID = id;
             }
@@ -211,7 +226,7 @@ namespace ObvaVex.Communication
             /// <summary>
             /// The identifier
             /// </summary>
-            public int ID { get; }
+            public ulong ID { get; }
         }
     }
 }

@@ -55,10 +55,20 @@ namespace ObvaVex.Communication
         }
 
         /// <summary>
-        /// Device binary versions, packed as major (8 bits), minor (8 bits) and build (16 bits)
+        /// Binary versions of a device; packed versions are major (8 bits), minor (8 bits) and build (16 bits)
         /// </summary>
-        public static class DevVer
+        public class DevVer
         {
+            /// <summary>
+            /// Firmware version of the device ("major.minor.build")
+            /// </summary>
+            public string FirmwareVersion { get; set; }
+
+            /// <summary>
+            /// Bootloader version of the device ("major.minor.build")
+            /// </summary>
+            public string BootloaderVersion { get; set; }
+
             /// <summary>
             /// Formats a packed version as "major.minor.build"
             /// </summary>

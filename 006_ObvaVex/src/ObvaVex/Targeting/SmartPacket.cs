@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Text.Json;
 using static ObvaVex.Communication.CommMasterTypes;
 
 namespace ObvaVex.Targeting
@@ -117,11 +116,11 @@ namespace ObvaVex.Targeting
         }
 
         /// <summary>
-        /// Gets the commissioning info of the application (JSON), or null
+        /// Gets the commissioning info of the application, or null
         /// </summary>
         public CommissioningInfo TryGetCommissioningInfo()
         {
-            return commissioning == null ? null : JsonSerializer.Deserialize<CommissioningInfo>(commissioning);
+            return commissioning == null ? null : CommissioningInfo.Load(commissioning);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace ObvaVex.Commissioning.ViewModels
     using Components.Services;
     using Resources;
     using BusinessModels;
-    using ObvaVex.Communication.CommMasterTypes;
+    using static ObvaVex.Communication.CommMasterTypes;
     using ObvaVex.Targeting;
 
     public class ApplyCloneConfigurationViewModel : BaseDialogViewModel

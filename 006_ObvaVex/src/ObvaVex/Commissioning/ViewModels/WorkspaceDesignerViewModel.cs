@@ -7,7 +7,7 @@ using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Communication;
-using ObvaVex.Communication.CommMasterTypes;
+using static ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Entities;

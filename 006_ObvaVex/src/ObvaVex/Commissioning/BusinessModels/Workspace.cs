@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.Linq;
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.InternalErrors;
+using ObvaVex.Targeting;
+
+namespace ObvaVex.Commissioning.BusinessModels
+{
+    /// <summary>
+    /// Open content of a device application: its parameters, profiles, languages and configurations
+    /// </summary>
+    public class Workspace
+    {
+        #region Properties
+
+        public bool IsOpen { get; private set; }
+
+        /// <summary>
+        /// Indicates whether the configurations changed since the workspace was opened
+        /// </summary>
+        public bool IsModified { get; set; }
+
+        public string Name { get; private set; }
+
+        public ApplicationInfo Info { get; private set; }
+
+        public List<Parameter> Parameters { get; } = new List<Parameter>();
+
+        public List<Profile> Profiles { get; } = new List<Profile>();
+
+        public List<Language> Languages { get; } = new List<Language>();
+
+        public List<Configuration> Configurations { get; } = new List<Configuration>();
+
+        /// <summary>
+        /// Name prefixes of the groups of alarm log parameters
+        /// </summary>
+        public List<string> Alarms { get; } = new List<string>();
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Opens the workspace: parameters first (with their visibility parameters), then profiles, languages and configurations
+        /// </summary>
+        public Errs Load(WorkspaceData data)
+        {
+            this.Close();
+            this.Name = data.Name;
+            this.Info = data.Info;
+            this.Parameters.AddRange(data.Parameters.Select(p => new Parameter(p)));
+            foreach (var parameter in this.Parameters.Where(p => p.Visibility != null))
+            {
+                parameter.VisibilityParameter = this.GetParameter(parameter.Visibility);
+                if (parameter.VisibilityParameter == null)
+                {
+                    return new Errs($"Visibility parameter {parameter.Visibility} of {parameter.Name} not found");
+                }
+            }
+
+            foreach (var profile in data.Profiles)
+            {
+                var parameters = profile.Parameters.Select(p => (Parameter: this.GetParameter(p.Name), Data: p)).Where(p => p.Parameter != null);
+                this.Profiles.Add(new Profile(profile.Name, parameters.Select(p => new ProfileParameter(p.Parameter, p.Data)), profile.Password == null ? null : this.GetParameter(profile.Password)));
+            }
+
+            this.Languages.AddRange(data.Languages.Select(l => new Language(l)));
+            this.Configurations.AddRange(data.Configurations.Select(c => new Configuration(c, this)));
+            this.Alarms.AddRange(data.Alarms);
+            this.IsOpen = true;
+            return Errs.OK;
+        }
+
+        public void Close()
+        {
+            this.IsOpen = false;
+            this.IsModified = false;
+            this.Parameters.Clear();
+            this.Profiles.Clear();
+            this.Languages.Clear();
+            this.Configurations.Clear();
+            this.Alarms.Clear();
+        }
+
+        /// <summary>
+        /// Gets the data of the workspace, with its current configurations
+        /// </summary>
+        public WorkspaceData Save()
+        {
+            return new WorkspaceData
+            {
+                Name = this.Name,
+                Info = this.Info,
+                Parameters = this.Parameters.Select(p => p.Data).ToArray(),
+                Alarms = this.Alarms.ToArray(),
+                Languages = this.Languages.Select(l => l.Data).ToArray(),
+                Configurations = this.Configurations.Select(c => c.Save()).ToArray()
+            };
+        }
+
+        public Parameter GetParameter(string name)
+        {
+            return this.Parameters.FirstOrDefault(p => p.Name == name);
+        }
+
+        /// <summary>
+        /// Gets the language with the two letter name indicated, or null
+        /// </summary>
+        public Language GetLanguage(string name)
+        {
+            return this.Languages.FirstOrDefault(l => string.Equals(l.Name, name, System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Shows the descriptions of the parameters in the language (the defined ones where it has no text)
+        /// </summary>
+        public void Localize(Language language)
+        {
+            foreach (var parameter in this.Parameters.Concat(this.Profiles.SelectMany(p => p.Parameters)))
+            {
+                parameter.Description = language?.GetValue(parameter.Name);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,27 @@
+using ObvaVex.Targeting;
+
+namespace ObvaVex.Commissioning.DataModels
+{
+    /// <summary>
+    /// Everything a workspace is opened from: the application parameters and the profiles, languages and configurations of its content
+    /// </summary>
+    public class WorkspaceData
+    {
+        public string Name { get; set; }
+
+        public ApplicationInfo Info { get; set; }
+
+        public ParameterData[] Parameters { get; set; } = new ParameterData[0];
+
+        /// <summary>
+        /// Name prefixes of the groups of alarm log parameters
+        /// </summary>
+        public string[] Alarms { get; set; } = new string[0];
+
+        public ProfileData[] Profiles { get; set; } = new ProfileData[0];
+
+        public LanguageData[] Languages { get; set; } = new LanguageData[0];
+
+        public ConfigurationData[] Configurations { get; set; } = new ConfigurationData[0];
+    }
+}

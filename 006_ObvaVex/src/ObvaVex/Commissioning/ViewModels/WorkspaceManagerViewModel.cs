@@ -1,0 +1,695 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using System.Xml.Serialization;
+using ObvaVex.Commissioning.BusinessModels;
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Resources;
+using ObvaVex.Commissioning.Services;
+using ObvaVex.Communication;
+using ObvaVex.Components.Commands;
+using ObvaVex.Components.Entities;
+using ObvaVex.Components.Services;
+using ObvaVex.InternalErrors;
+using ObvaVex.Modbus.Message;
+using ObvaVex.Targeting;
+using ObvaVex.Targeting.BusinessModels;
+using ObvaVex.Targeting.Services;
+using ObvaVex.Utils;
+
+namespace ObvaVex.Commissioning.ViewModels
+{
+    /// <summary>
+    /// Context of an operation on the parameters
+    /// </summary>
+    public enum WorkspaceContext
+    {
+        /// <summary>
+        /// The operation does not change the active configuration
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// The operation changes the active configuration
+        /// </summary>
+        Configuration
+    }
+
+    /// <summary>
+    /// Settings of the user kept for a product version ("settings.user")
+    /// </summary>
+    public class UserSettings
+    {
+        public string Language { get; set; }
+
+        public string Configuration { get; set; }
+    }
+
+    /// <summary>
+    /// Manages a <see cref="BusinessModels.Workspace"/> opened on a runtime target: the active profile, configuration and language,
+    /// the parameters shown, their writing to the target and its monitoring.
+    /// </summary>
+    public abstract class WorkspaceManagerViewModel : NotificableEntity, IDisposable
+    {
+        #region Constants
+
+        /// <summary>
+        /// Name of the empty profile, configuration and tag
+        /// </summary>
+        public const string NoneText = "(None)";
+
+        /// <summary>
+        /// Period of the monitoring of the parameters, in milliseconds
+        /// </summary>
+        private const int MONITORING_PERIOD = 1000;
+
+        #endregion
+
+        #region Fields
+
+        private readonly List<Tag> tags = new List<Tag>();
+        private Profile activeProfile = NoProfile;
+        private Configuration activeConfiguration = NoConfiguration;
+        private Language activeLanguage;
+        private Parameter selectedParameter;
+        private IEnumerable<Parameter> visibleParameters = new Parameter[0];
+        private string searchText;
+        private bool canClone;
+        private bool canCopyConfiguration;
+        private bool isSetTimeAvailable;
+        private bool isCfgComparingMode;
+        private ICommand cmdParameterChanged;
+        private CancellationTokenSource monitoring;
+
+        #endregion
+
+        protected WorkspaceManagerViewModel()
+        {
+            this.TargetsManager = IoC.Instance.Resolve<ITargetsManager>();
+            if (this.TargetsManager != null)
+            {
+                this.TargetsManager.TargetConnected += (sender, target) => this.OnTargetConnected(target, new LoadingOperation());
+                this.TargetsManager.TargetDisconnected += (sender, target) => this.OnTargetDisconnected(target, new LoadingOperation());
+            }
+        }
+
+        #region Properties
+
+        /// <summary>
+        /// Profile shown when no profile is active
+        /// </summary>
+        public static Profile NoProfile { get; } = new Profile(NoneText, new Parameter[0], null);
+
+        /// <summary>
+        /// Configuration active when none is chosen
+        /// </summary>
+        public static Configuration NoConfiguration { get; } = new Configuration(new ConfigurationData { Name = NoneText }, new Workspace());
+
+        public Workspace Workspace { get; } = new Workspace();
+
+        public ITargetsManager TargetsManager { get; }
+
+        public IDialogService DialogService => IoC.Instance.Resolve<IDialogService>();
+
+        public ILoadingService LoadingService => IoC.Instance.Resolve<ILoadingService>();
+
+        public IPlatformService PlatformService => IoC.Instance.Resolve<IPlatformService>();
+
+        protected LoggerService LoggerService { get; } = new LoggerService();
+
+        /// <summary>
+        /// Monitoring of the target the workspace is opened on, null while no target is connected
+        /// </summary>
+        protected Task Monitoring { get; private set; }
+
+        public Profile ActiveProfile
+        {
+            get => this.activeProfile;
+            set
+            {
+                if (this.SetProperty(ref this.activeProfile, value ?? NoProfile))
+                {
+                    this.OnActiveProfileChanged(this.activeProfile);
+                }
+            }
+        }
+
+        public Configuration ActiveConfiguration
+        {
+            get => this.activeConfiguration;
+            set
+            {
+                if (this.SetProperty(ref this.activeConfiguration, value ?? NoConfiguration))
+                {
+                    this.OnActiveConfigurationChanged(this.activeConfiguration);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Language of the descriptions of the parameters
+        /// </summary>
+        public Language ActiveLanguage
+        {
+            get => this.activeLanguage;
+            set
+            {
+                this.SetProperty(ref this.activeLanguage, value);
+                this.Workspace.Localize(value);
+            }
+        }
+
+        public Parameter SelectedParameter
+        {
+            get => this.selectedParameter;
+            set => this.SetProperty(ref this.selectedParameter, value);
+        }
+
+        /// <summary>
+        /// Parameters of the active profile that are shown
+        /// </summary>
+        public IEnumerable<Parameter> VisibleParameters
+        {
+            get => this.visibleParameters;
+            private set => this.SetProperty(ref this.visibleParameters, value);
+        }
+
+        /// <summary>
+        /// Text the names or descriptions of the shown parameters contain
+        /// </summary>
+        public string SearchText
+        {
+            get => this.searchText;
+            set
+            {
+                if (this.SetProperty(ref this.searchText, value))
+                {
+                    this.ProcessParametersOperation(null, WorkspaceContext.None);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Categories of the parameters of the workspace
+        /// </summary>
+        public IEnumerable<Tag> AvailableTags => this.tags;
+
+        public bool CanClone
+        {
+            get => this.canClone;
+            set => this.SetProperty(ref this.canClone, value);
+        }
+
+        public bool CanCopyConfiguration
+        {
+            get => this.canCopyConfiguration;
+            set => this.SetProperty(ref this.canCopyConfiguration, value);
+        }
+
+        public bool IsSetTimeAvailable
+        {
+            get => this.isSetTimeAvailable;
+            set => this.SetProperty(ref this.isSetTimeAvailable, value);
+        }
+
+        /// <summary>
+        /// Indicates whether only the parameters whose value differs from the active configuration are shown
+        /// </summary>
+        public bool IsCfgComparingMode
+        {
+            get => this.isCfgComparingMode;
+            private set => this.SetProperty(ref this.isCfgComparingMode, value);
+        }
+
+        /// <summary>
+        /// Indicates whether the user works for the manufacturer (sees every parameter)
+        /// </summary>
+        public virtual bool IsPriberoUser
+        {
+            get
+            {
+                bool enabled = false;
+                IoC.Instance.Resolve<IRegistryService>()?.TryGetValue(RegistryKeys.PriberoUserEnabled, out enabled);
+                return enabled;
+            }
+        }
+
+        /// <summary>
+        /// Indicates whether the user is signed in as a developer
+        /// </summary>
+        public virtual bool IsDeveloperUser
+        {
+            get
+            {
+                bool enabled = false;
+                IoC.Instance.Resolve<IRegistryService>()?.TryGetValue(RegistryKeys.LoggedAsDeveloper, out enabled);
+                return enabled;
+            }
+        }
+
+        /// <summary>
+        /// Writes the property (parameter) of <see cref="SelectedParameter"/> named by the command parameter
+        /// </summary>
+        public ICommand CmdParameterChanged => this.cmdParameterChanged ??= new DelegateCommand<string>(this.OnParameterChanged);
+
+        #endregion
+
+        #region Workspace
+
+        /// <summary>
+        /// Opens the workspace with the data, then its tags and the user settings
+        /// </summary>
+        protected virtual Errs LoadWorkspace(WorkspaceData workspaceData)
+        {
+            var result = this.Workspace.Load(workspaceData);
+            if (result.NotOk())
+            {
+                return result;
+            }
+
+            this.tags.Clear();
+            this.LoadTags();
+            this.ActiveProfile = NoProfile;
+            this.ActiveConfiguration = NoConfiguration;
+            this.LoadUserSettings();
+            return Errs.OK;
+        }
+
+        /// <summary>
+        /// Saves the user settings and closes the workspace (the monitoring of the target goes on until it disconnects)
+        /// </summary>
+        public virtual void CloseWorkspace()
+        {
+            this.SaveUserSettings();
+            this.Workspace.Close();
+            this.tags.Clear();
+            this.SelectedParameter = null;
+            this.ActiveProfile = NoProfile;
+            this.ActiveConfiguration = NoConfiguration;
+            this.ActiveLanguage = null;
+        }
+
+        /// <summary>
+        /// Asks whether to save the changed configurations, and saves them
+        /// </summary>
+        protected virtual void AskSaveWorkspace()
+        {
+            if (this.Workspace.IsOpen && this.Workspace.IsModified
+                && this.DialogService.ShowMessage(new DialogMessageSettings(CommissioningStrings.Configuration, CommissioningStrings.Configuration, DialogMessageType.Question, DialogButton.YesNo)) == DialogResult.Yes)
+            {
+                this.SaveWorkspace();
+            }
+        }
+
+        public abstract void SaveWorkspace();
+
+        protected abstract void LoadTags();
+
+        protected abstract void LoadUserSettings();
+
+        protected abstract void SaveUserSettings();
+
+        /// <summary>
+        /// Applies the user settings of the file (language, configuration), when it exists
+        /// </summary>
+        protected void LoadUserSettings(string path)
+        {
+            var settings = XmlUtils.FromXml<UserSettings>(path);
+            if (settings == null)
+            {
+                return;
+            }
+
+            this.ActiveLanguage = this.Workspace.GetLanguage(settings.Language) ?? this.ActiveLanguage;
+            this.ActiveConfiguration = this.Workspace.Configurations.FirstOrDefault(c => c.Name == settings.Configuration) ?? NoConfiguration;
+        }
+
+        /// <summary>
+        /// Stores the current user settings
+        /// </summary>
+        /// <param name="settings">Settings to fill, a new one when null</param>
+        protected UserSettings StoreUserSettings(UserSettings settings)
+        {
+            settings ??= new UserSettings();
+            settings.Language = this.ActiveLanguage?.Name;
+            settings.Configuration = this.ActiveConfiguration == NoConfiguration ? null : this.ActiveConfiguration.Name;
+            return settings;
+        }
+
+        /// <summary>
+        /// Gets the tag with the name, adding it to <see cref="AvailableTags"/> when new
+        /// </summary>
+        protected Tag GetOrAddTag(string name)
+        {
+            var tag = this.tags.FirstOrDefault(t => t.Name == name);
+            if (tag == null)
+            {
+                this.tags.Add(tag = new Tag(name));
+            }
+
+            return tag;
+        }
+
+        #endregion
+
+        #region Parameters
+
+        /// <summary>
+        /// Runs the action on the parameters, then refreshes the shown ones
+        /// </summary>
+        protected void ProcessParametersOperation(Action action, WorkspaceContext context)
+        {
+            action?.Invoke();
+            if (context == WorkspaceContext.Configuration)
+            {
+                this.Workspace.IsModified = true;
+            }
+
+            this.VisibleParameters = this.FilterVisibleParameters(this.ActiveProfile.Parameters).ToList();
+        }
+
+        /// <summary>
+        /// Keeps the parameters matching <see cref="SearchText"/> and, in comparing mode, those differing from the active configuration
+        /// </summary>
+        protected virtual IEnumerable<Parameter> FilterVisibleParameters(IEnumerable<Parameter> parameters)
+        {
+            return parameters.Where(p => string.IsNullOrEmpty(this.SearchText)
+                                         || p.Name.Contains(this.SearchText, StringComparison.OrdinalIgnoreCase)
+                                         || (p.Description?.Contains(this.SearchText, StringComparison.OrdinalIgnoreCase) ?? false))
+                             .Where(p => !this.IsCfgComparingMode || (p.ConfigurationValue != null && p.ConfigurationValue != p.Value));
+        }
+
+        protected virtual bool CanEditParameter(Parameter parameter, string propertyName)
+        {
+            return propertyName != nameof(Parameter.Value) || (!parameter.ReadOnly && parameter.Watch != null);
+        }
+
+        /// <summary>
+        /// Writes the value of the parameter to the target, or its configuration value to the active configuration
+        /// </summary>
+        private void OnParameterChanged(string propertyName)
+        {
+            var parameter = this.SelectedParameter;
+            if (parameter == null || !this.CanEditParameter(parameter, propertyName))
+            {
+                return;
+            }
+
+            if (propertyName == nameof(Parameter.ConfigurationValue))
+            {
+                this.ProcessParametersOperation(() => this.SetConfigurationValue(this.ActiveConfiguration, parameter), WorkspaceContext.Configuration);
+            }
+            else if (parameter.ParseAndConvertValue(parameter.Value, out var value) != null || !parameter.Watch.Write(value))
+            {
+                this.DialogService.ShowMessage(new DialogMessageSettings(string.Format(CommissioningStrings.UnableToSetParameter_0, parameter.Name), CommissioningStrings.Error, DialogMessageType.Error));
+            }
+        }
+
+        /// <summary>
+        /// Sets the configuration value of the parameter in the configuration
+        /// </summary>
+        protected void SetConfigurationValue(Configuration configuration, Parameter parameter)
+        {
+            configuration.SetValue(parameter.Name, parameter.ConfigurationValue);
+            this.Workspace.IsModified = true;
+        }
+
+        /// <summary>
+        /// Sets the current values of the parameters as their configuration values
+        /// </summary>
+        protected void CopyValuesToConfiguration(IEnumerable<Parameter> parameters)
+        {
+            if (this.IsConfigurationReadOnly(this.ActiveConfiguration))
+            {
+                return;
+            }
+
+            this.ProcessParametersOperation(() =>
+            {
+                foreach (var parameter in parameters.Where(p => p.Value != null))
+                {
+                    parameter.ConfigurationValue = parameter.Value;
+                    this.SetConfigurationValue(this.ActiveConfiguration, parameter);
+                }
+            }, WorkspaceContext.Configuration);
+        }
+
+        protected abstract void CopyValuesToConfiguration();
+
+        protected abstract void ToggleCfgComparingMode();
+
+        /// <summary>
+        /// Shows only (or again all) the parameters of the profile whose value differs from the active configuration
+        /// </summary>
+        protected void ToggleCfgComparingMode(Profile profile)
+        {
+            this.IsCfgComparingMode = !this.IsCfgComparingMode;
+            this.VisibleParameters = this.FilterVisibleParameters(profile.Parameters).ToList();
+        }
+
+        #endregion
+
+        #region Profiles and configurations
+
+        protected virtual void OnActiveProfileChanged(Profile profile)
+        {
+            this.SelectedParameter = null;
+            this.OnActiveConfigurationChanged(this.ActiveConfiguration);
+        }
+
+        /// <summary>
+        /// Shows the values of the configuration as configuration values of the parameters
+        /// </summary>
+        protected virtual void OnActiveConfigurationChanged(Configuration configuration)
+        {
+            this.ProcessParametersOperation(() =>
+            {
+                foreach (var parameter in this.ActiveProfile.Parameters)
+                {
+                    parameter.ConfigurationValue = configuration.Parameters.TryGetValue(parameter.Name, out string value) ? value : null;
+                }
+            }, WorkspaceContext.None);
+        }
+
+        protected virtual bool IsConfigurationReadOnly(Configuration cfg)
+        {
+            return cfg == NoConfiguration;
+        }
+
+        protected abstract ConfigurationType GetDefaultConfigurationType();
+
+        protected abstract void ApplyDefaultValuesToConfiguration(Configuration configuration);
+
+        protected abstract void CopyConfiguration(Configuration configurationToCopy);
+
+        /// <summary>
+        /// Writes the values of the configuration to the parameters of the active profile
+        /// </summary>
+        protected virtual bool ApplyConfiguration(Configuration configuration)
+        {
+            return ConfigurationManager.Apply(configuration, this.ActiveProfile.Parameters);
+        }
+
+        protected virtual void ExportConfiguration(ConfigurationData configurationData, string filePath)
+        {
+            configurationData.Save(filePath, true);
+        }
+
+        /// <summary>
+        /// Adds a configuration to the workspace and makes it active
+        /// </summary>
+        protected void AddConfiguration(string name, IEnumerable<ParameterData> parameters, ApplicationInfo info, ConfigurationType type)
+        {
+            var configuration = new Configuration(new ConfigurationData { Name = name, Type = type, Info = info, Parameters = parameters.ToArray() }, this.Workspace);
+            this.Workspace.Configurations.Add(configuration);
+            this.Workspace.IsModified = true;
+            this.ActiveConfiguration = configuration;
+        }
+
+        protected virtual void RemoveConfiguration(Configuration configuration)
+        {
+            this.Workspace.Configurations.Remove(configuration);
+            this.Workspace.IsModified = true;
+            if (this.ActiveConfiguration == configuration)
+            {
+                this.ActiveConfiguration = NoConfiguration;
+            }
+        }
+
+        /// <summary>
+        /// Asks the name of a new configuration
+        /// </summary>
+        /// <returns>The name, null when the user cancels or the name is taken</returns>
+        protected string RequestConfigurationName(string defaultName)
+        {
+            string name = this.DialogService.RequestInput(new DialogInputSettings(CommissioningStrings.Configuration, CommissioningStrings.Configuration) { DefaultValue = defaultName });
+            return string.IsNullOrWhiteSpace(name) || this.Workspace.Configurations.Any(c => c.Name == name) ? null : name;
+        }
+
+        #endregion
+
+        #region Time
+
+        protected abstract void InitializeSetTime();
+
+        public abstract bool SetCurrentTime();
+
+        /// <summary>
+        /// Sets the clock of the target through the RTC parameters of the profile: the local date (yyyyMMdd) and
+        /// hour (HHmmss), then the RTC command
+        /// </summary>
+        protected bool SetTime(DateTime utcTime, TimeZoneInfo timeZone, Profile profile)
+        {
+            var local = TimeZoneInfo.ConvertTimeFromUtc(utcTime, timeZone);
+            return this.WriteAttributeParameter(profile, ParameterAttributes.RTC_DATE, local.ToString("yyyyMMdd"))
+                && this.WriteAttributeParameter(profile, ParameterAttributes.RTC_HOUR, local.ToString("HHmmss"))
+                && this.WriteAttributeParameter(profile, ParameterAttributes.RTC_COMMAND, "1");
+        }
+
+        private bool WriteAttributeParameter(Profile profile, ParameterAttributes attribute, string text)
+        {
+            var parameter = profile.Parameters.FirstOrDefault(p => p.Watch != null && p.HasAttribute(attribute));
+            return parameter != null && parameter.ParseAndConvertValue(text, out var value) == null && parameter.Watch.Write(value);
+        }
+
+        #endregion
+
+        #region Target
+
+        /// <summary>
+        /// Prepares the monitoring of the connected target
+        /// </summary>
+        /// <returns>False when the target is not connected</returns>
+        protected virtual bool OnTargetConnected(RuntimeTarget target, LoadingOperation operation)
+        {
+            if (target?.Master == null)
+            {
+                return false;
+            }
+
+            this.StopMonitoring();
+            this.monitoring = new CancellationTokenSource();
+            var token = this.monitoring.Token;
+            this.Monitoring = new Task(() => this.Monitor(target, token));
+            return true;
+        }
+
+        protected virtual void OnTargetDisconnected(RuntimeTarget target, LoadingOperation operation)
+        {
+            this.StopMonitoring();
+        }
+
+        /// <summary>
+        /// Starts the monitoring prepared when the target connected, once
+        /// </summary>
+        public void StartMonitoring()
+        {
+            if (this.Monitoring?.Status == TaskStatus.Created)
+            {
+                this.Monitoring.Start();
+            }
+        }
+
+        /// <summary>
+        /// Stops the monitoring of the target
+        /// </summary>
+        public void StopMonitoring()
+        {
+            this.monitoring?.Cancel();
+            this.monitoring = null;
+            this.Monitoring = null;
+        }
+
+        /// <summary>
+        /// Reads the monitored parameters until canceled; the memory of the target signals the first complete reading
+        /// </summary>
+        private void Monitor(RuntimeTarget target, CancellationToken token)
+        {
+            bool first = true;
+            while (!token.IsCancellationRequested && target.Master != null)
+            {
+                foreach (var parameter in this.Workspace.Parameters.Where(p => p.Watch?.IsMonitored == true).ToList())
+                {
+                    parameter.Watch.Read(out _);
+                }
+
+                if (first)
+                {
+                    first = false;
+                    target.Memory.OnFirstMonitoringCompleted();
+                }
+
+                token.WaitHandle.WaitOne(MONITORING_PERIOD);
+            }
+        }
+
+        /// <summary>
+        /// Reads the commissioning info of the target, or null when it has none
+        /// </summary>
+        protected CommissioningInfo RetrieveCommissioningInfo(RuntimeTarget target, LoadingOperation operation)
+        {
+            var data = ReadTargetFile(target, CommMaster.COMMISSIONING_FILE);
+            return data == null ? null : CommissioningInfo.Load(data);
+        }
+
+        /// <summary>
+        /// Reads the profiles embedded in the target
+        /// </summary>
+        protected IEnumerable<ProfileData> RetrieveProfiles(RuntimeTarget target, LoadingOperation operation)
+        {
+            var data = ReadTargetFile(target, CommMaster.PROFILES_FILE);
+            return data == null ? new ProfileData[0] : (ProfileData[])new XmlSerializer(typeof(ProfileData[])).Deserialize(new MemoryStream(data));
+        }
+
+        /// <summary>
+        /// Reads the languages embedded in the target
+        /// </summary>
+        protected IEnumerable<LanguageData> RetrieveLanguages(RuntimeTarget target, LoadingOperation operation)
+        {
+            var data = ReadTargetFile(target, CommMaster.LANGUAGES_FILE);
+            return data == null ? new LanguageData[0] : ((InternationalizationData)new XmlSerializer(typeof(InternationalizationData)).Deserialize(new MemoryStream(data))).Languages;
+        }
+
+        /// <summary>
+        /// Links the parameters of the workspace to the target through the parameter layout of the commissioning info
+        /// </summary>
+        protected void LoadParametersLayout(RuntimeTarget target)
+        {
+            var commissioningInfo = this.RetrieveCommissioningInfo(target, null);
+            var layout = commissioningInfo?.Layouts.FirstOrDefault(l => l.Type == CommissioningLayoutType.Parameters);
+            foreach (var parameterLayout in layout?.Parameters ?? new ParameterLayoutInfo[0])
+            {
+                var parameter = this.Workspace.GetParameter(parameterLayout.Name);
+                if (parameter != null)
+                {
+                    parameter.Watch = new TargetWatch(target, parameterLayout, parameter.DataKind);
+                }
+            }
+        }
+
+        private static byte[] ReadTargetFile(RuntimeTarget target, ushort file)
+        {
+            try
+            {
+                return target.Master.ReadSizedFile(file);
+            }
+            catch (Exception e) when (e is IOException || e is TimeoutException || e is SlaveException)
+            {
+                return null;
+            }
+        }
+
+        #endregion
+
+        public void Dispose()
+        {
+            this.StopMonitoring();
+            this.Workspace.Close();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+namespace Pribero.Compiler.Helpers
+{
+    using System;
+    using System.Linq;
+    using ObvaVex.Commissioning.DataModels;
+    using ObvaVex.Targeting;
+
+    /// <summary>
+    /// Builds workspace data from the commissioning info of a device and the content of its package
+    /// </summary>
+    public static class WorkspaceConverter
+    {
+        /// <summary>
+        /// Converts the parameters of the commissioning info (attribute flags to a list, categories split on ';') and
+        /// groups the alarm log parameters by the name before their last '_'
+        /// </summary>
+        public static WorkspaceData ToWorkspaceData(CommissioningInfo commissioningInfo, string name, LanguageData[] languages, ProfileData[] profiles, ConfigurationData[] configurations)
+        {
+            var parameters = commissioningInfo.Parameters.Select(p => new ParameterData(p.Name)
+            {
+                DataKind = p.DataKind,
+                Description = p.Description,
+                Attributes = Enum.GetValues<ParameterAttributes>().Distinct().Where(a => a != ParameterAttributes.None && (p.Attributes & (uint)a) == (uint)a).ToArray(),
+                Tags = (p.TagsString ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries),
+                DefaultValue = p.DefaultValue,
+                Min = p.Min,
+                Max = p.Max,
+                ReadOnly = p.ReadOnly,
+                Visibility = p.Visibility
+            }).ToArray();
+
+            return new WorkspaceData
+            {
+                Name = name ?? commissioningInfo.Info.Name,
+                Info = commissioningInfo.Info,
+                Parameters = parameters,
+                Alarms = parameters.Where(p => p.Attributes.Contains(ParameterAttributes.LOG_ALARM) && p.Name.Contains('_'))
+                                   .Select(p => p.Name.Substring(0, p.Name.LastIndexOf('_'))).Distinct().ToArray(),
+                Languages = languages,
+                Profiles = profiles,
+                Configurations = configurations
+            };
+        }
+    }
+}
