@@ -76,6 +76,15 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the parameters of the layout.</summary>
         public ParameterLayoutInfo[] Parameters { get; set; } = new ParameterLayoutInfo[0];
+
+        /// <summary>Gets or sets the size of the layout on the device (bytes).</summary>
+        public uint Size { get; set; }
+
+        /// <summary>Gets or sets the CRC of the layout, which the device reports for the layout it runs.</summary>
+        public uint Crc { get; set; }
+
+        /// <summary>Gets the parameter of the layout with the name indicated, or null.</summary>
+        public ParameterLayoutInfo GetParameter(string name) => Parameters?.FirstOrDefault(p => p.Name == name);
     }
 
     /// <summary>Position and scaling of a parameter in a memory layout.</summary>
@@ -95,6 +104,12 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the increment added to the scaled value.</summary>
         public int Increment { get; set; }
+
+        /// <summary>Gets or sets the first (Modbus) register of the parameter.</summary>
+        public ushort GroupAddress { get; set; }
+
+        /// <summary>Gets or sets the count of registers of the parameter.</summary>
+        public uint Size { get; set; }
     }
 
     /// <summary>Information of a parameter of the application.</summary>
@@ -129,5 +144,17 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the name of the BOOL parameter that shows this parameter when true (null: always shown).</summary>
         public string Visibility { get; set; }
+
+        /// <summary>Gets the main category of the parameter (the first of <see cref="TagsString"/>).</summary>
+        public string Tag => TagsString?.Split(';')[0];
+
+        /// <summary>Gets or sets the symbol of the unit of measure of the parameter.</summary>
+        public string UomSymbol { get; set; }
+
+        /// <summary>Gets or sets the address of the parameter on the device (its table letter, 'A' analog or 'P' parameter, then its number).</summary>
+        public string Address { get; set; }
+
+        /// <summary>Gets or sets the position of the parameter in its table.</summary>
+        public int Index { get; set; }
     }
 }

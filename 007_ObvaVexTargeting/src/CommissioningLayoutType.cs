@@ -33,6 +33,26 @@ namespace ObvaVex.Targeting
         /// <summary>
         /// AlarmLog layout type.
         /// </summary>
-        AlarmLog = 5
+        AlarmLog = 5,
+
+        /// <summary>
+        /// Modbus parameters layout type.
+        /// </summary>
+        ParameterModbus = 6,
+
+        /// <summary>
+        /// Record (external data) layout type.
+        /// </summary>
+        Record = 7,
+
+        /// <summary>
+        /// Variables geometry layout type (register addresses and sizes of the variables).
+        /// </summary>
+        VariableGeometry = 8,
+
+        /// <summary>
+        /// Name used by the workspace for <see cref="Parameters"/>.
+        /// </summary>
+        Parameter = Parameters
     }
 }

@@ -261,7 +261,12 @@ namespace ObvaVex.Targeting
         ANY_INT_32 = DataKind.DINT | DataKind.UDINT | DataKind.DWORD,
         ANY_INT_64 = DataKind.LINT | DataKind.ULINT | DataKind.LWORD,
         ANY_32 = DataKind.REAL | DataKind.TIME | DataKind.DWORD | DataKind.DINT | DataKind.DATE | DataKind.DT | DataKind.TOD | DataKind.UDINT,
-        ANY_LONG = DataKind.ULINT | DataKind.LWORD | DataKind.LREAL | DataKind.LINT | DataKind.LDATE | DataKind.LTOD | DataKind.LTIME | DataKind.LDT
+        ANY_LONG = DataKind.ULINT | DataKind.LWORD | DataKind.LREAL | DataKind.LINT | DataKind.LDATE | DataKind.LTOD | DataKind.LTIME | DataKind.LDT,
+
+        /// <summary>
+        /// Name used by the commissioning code for the string group.
+        /// </summary>
+        STR = DataKind.ANY_STRING
         #endregion Group
     }
 }

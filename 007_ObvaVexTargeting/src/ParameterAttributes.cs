@@ -118,6 +118,26 @@ namespace ObvaVex.Targeting
         /// </summary>
         SECURITY_LEVEL = 1u << 18,
 
+        /// <summary>
+        /// Parameter that can be written while the device runs (online).
+        /// </summary>
+        WriteOnline = 1u << 19,
+
+        /// <summary>
+        /// Parameter kept in step with the business systems of the device (set on the online writable parameters of the manufacturer profile).
+        /// </summary>
+        BusinessSynchronized = 1u << 20,
+
+        /// <summary>
+        /// Parameter read only for the user level.
+        /// </summary>
+        UserLevelReadOnly = 1u << 21,
+
+        /// <summary>
+        /// Parameter read only for the user level that the profile lets edit.
+        /// </summary>
+        UserLevelEditableReadOnly = 1u << 22,
+
         // Names used by the workspace for the attributes above
         CLONEABLE = Cloneable,
         CONFIGURATION = Configurable,

@@ -34,6 +34,9 @@ namespace ObvaVex.Targeting
         [FieldOffset(0)] public double LREAL;
         /// <summary>The value as STRING.</summary>
         [FieldOffset(8)] public string STRING;
+
+        /// <summary>Gets the TIME value (milliseconds in <see cref="UDINT"/>).</summary>
+        public TimeSpan TIME => TimeSpan.FromMilliseconds(UDINT);
         #endregion
 
         #region Constructors
@@ -132,6 +135,30 @@ namespace ObvaVex.Targeting
             if (dataKind.MatchWith(DataKind.ANY_STRING))
                 return new ValueUnion { STRING = Encoding.UTF8.GetString(data).TrimEnd('\0') };
             return new ValueUnion(data);
+        }
+
+        /// <summary>Parses invariant text of the data kind indicated.</summary>
+        /// <returns>The error, null when the text is a value of the data kind.</returns>
+        public static string TryParseValue(string text, DataKind dataKind, out ValueUnion value)
+        {
+            return ValueUnion.TryParse(text, dataKind, out value) ? null : $"'{text}' is not a valid {dataKind} value";
+        }
+
+        /// <summary>Checks a value against limits: a number within min and max (invariant texts, null when none), a string no longer than the capacity.</summary>
+        /// <returns>The error, null when the value is valid.</returns>
+        public static string ValidateValue(ValueUnion value, DataKind dataKind, string min, string max, int capacity)
+        {
+            if (dataKind.MatchWith(DataKind.ANY_STRING))
+                return (value.STRING?.Length ?? 0) > capacity ? $"'{value.STRING}' is longer than {capacity} characters" : null;
+            if (!dataKind.MatchWith(DataKind.ANY_NUM))
+                return null;
+            double number = Convert.ToDouble(value.ToObject(dataKind), CultureInfo.InvariantCulture);
+            return IsBeyond(min, number, -1) || IsBeyond(max, number, 1) ? $"{value.ToText(dataKind)} is out of range [{min};{max}]" : null;
+        }
+
+        private static bool IsBeyond(string limit, double number, int side)
+        {
+            return double.TryParse(limit, NumberStyles.Float, CultureInfo.InvariantCulture, out double bound) && Math.Sign(number - bound) == side;
         }
     }
 

@@ -36,6 +36,7 @@ namespace ObvaVex.Tests.Communication
         {
             var channel = new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } };
             Assert.Equal(Err.OK, channel.Connect());
+            channel.SetReceiveTimeout(5000);
             return channel;
         }
 

@@ -163,7 +163,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         /// Strips every character that is invalid in file names or paths on the current platform.
         /// Null yields an empty string. For example, "a/b" becomes "ab".
         /// </summary>
-        public static string RemoveInvalidCharacters(string nameToCheck)
+        public static string RemoveInvalidCharacters(this string nameToCheck)
         {
             var invalidChars = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
             var regex = new Regex(string.Format("[{0}]", Regex.Escape(invalidChars)));

@@ -20,6 +20,7 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
+    using Utils = ObvaVex.Utils;
     /// <summary>
     /// This view model lists the stored configurations. It allows the user to browse, import,
     /// apply, compare, edit, share and delete them.

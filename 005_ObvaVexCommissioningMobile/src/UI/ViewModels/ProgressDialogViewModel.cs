@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ObvaVex.Commissioning.Mobile.Views.Dialogs;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
 

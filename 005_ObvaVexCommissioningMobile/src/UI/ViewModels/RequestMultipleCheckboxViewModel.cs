@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Mobile.Views.Dialogs;
 using ObvaVex.Components.Entities;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Mobile.Views.Dialogs;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Mobile.Views.Dialogs;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
 using Xamarin.Forms;

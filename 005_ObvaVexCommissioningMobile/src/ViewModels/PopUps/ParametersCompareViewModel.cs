@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ObvaVex.Commissioning;
-using ObvaVex.IoC;
+using static ObvaVex.IoC;
 using System;
 using ObvaVex.Commissioning.Mobile.Resources;
 using System.IO;

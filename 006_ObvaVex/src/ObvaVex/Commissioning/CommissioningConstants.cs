@@ -325,6 +325,19 @@ namespace ObvaVex.Commissioning
         }
 
         /// <summary>
+        /// Gets the cache directory (files made to be shared, such as exported logs).
+        /// </summary>
+        public static string CachePath
+        {
+            get
+            {
+                string path = PathUtils.Combine(ApplicationDataDir, "Cache");
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        /// <summary>
         /// Gets the snapshot directory.
         /// </summary>
         public static string SnapshotsDir

@@ -7,6 +7,18 @@ using ObvaVex.Targeting;
 namespace ObvaVex.Commissioning
 {
     /// <summary>
+    /// Named group of items that holds groups of the same kind (the parameters of a workspace and their categories)
+    /// </summary>
+    public class Configuration<T>
+    {
+        public string Name { get; set; }
+
+        public List<T> Parameters { get; } = new List<T>();
+
+        public List<Configuration<T>> Categories { get; } = new List<Configuration<T>>();
+    }
+
+    /// <summary>
     /// Values of parameters to apply to a device, for the parameters of the workspace it is opened in
     /// </summary>
     public class Configuration

@@ -26,6 +26,59 @@ namespace ObvaVex.Utils
         }
 
         /// <summary>
+        /// Copies a file, creating the destination folder, ignoring failures
+        /// </summary>
+        public static void CopySafe(string source, string destination, bool overwrite)
+        {
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(destination)));
+                File.Copy(source, destination, overwrite);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Deletes the files and folders in the folder, keeping the folder, ignoring failures
+        /// </summary>
+        public static void EraseFolder(string path)
+        {
+            if (!Directory.Exists(path))
+            {
+                return;
+            }
+
+            foreach (var file in Directory.GetFiles(path))
+            {
+                DeleteSafe(file);
+            }
+
+            foreach (var folder in Directory.GetDirectories(path))
+            {
+                DeleteFolder(folder);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the folder and its content if it exists, ignoring failures
+        /// </summary>
+        public static void DeleteFolder(string path)
+        {
+            try
+            {
+                if (Directory.Exists(path))
+                {
+                    Directory.Delete(path, true);
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+            }
+        }
+
+        /// <summary>
         /// Moves a file, creating the destination folder and replacing an existing file when <paramref name="overwrite"/> is set
         /// </summary>
         public static void MoveSafe(string source, string destination, bool overwrite)

@@ -1,27 +1,76 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.Utils;
 
 namespace ObvaVex.Utils
 {
     /// <summary>
-    /// Runs actions so that their failures are logged instead of thrown
+    /// Runs actions in the background so that their failures are logged instead of thrown
     /// </summary>
     public static class TaskUtils
     {
         /// <summary>
-        /// Runs the action, logging an exception under the caller name
+        /// Runs the action in the background, logging an exception under the caller name
         /// </summary>
-        public static void DoAction(Action action, string caller)
+        public static Task DoAction(Action action, string caller = null)
         {
-            try
+            return DoAction(action, CancellationToken.None, caller);
+        }
+
+        /// <summary>
+        /// Runs the action in the background unless the token is cancelled, logging an exception under the caller name
+        /// </summary>
+        public static Task DoAction(Action action, CancellationToken token, string caller = null)
+        {
+            return DoAction<object>(() => { action(); return null; }, caller, token);
+        }
+
+        /// <summary>
+        /// Runs the asynchronous action in the background, logging an exception under the caller name
+        /// </summary>
+        public static Task DoAction(Func<Task> action, string caller = null)
+        {
+            return Task.Run(async () =>
             {
-                action();
-            }
-            catch (Exception ex)
+                try
+                {
+                    await action();
+                }
+                catch (Exception ex)
+                {
+                    Log(ex, caller);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs the function in the background, logging an exception under the caller name
+        /// </summary>
+        /// <returns>The value of the function, or the default value if it failed</returns>
+        public static Task<T> DoAction<T>(Func<T> action, string caller = null, CancellationToken token = default)
+        {
+            return Task.Run(() =>
             {
-                DebugLogsUtils.WriteLine(string.Format("[{0}] Error in {1}: {2}", DateTime.UtcNow, caller, ex.Message));
-            }
+                try
+                {
+                    return action();
+                }
+                catch (Exception ex)
+                {
+                    Log(ex, caller);
+                    return default;
+                }
+            }, token);
+        }
+
+        /// <summary>
+        /// Runs the action in the background after the milliseconds indicated
+        /// </summary>
+        public static async Task DoActionDelayed(int milliseconds, Action action, string caller = null)
+        {
+            await Task.Delay(milliseconds);
+            await DoAction(action, caller);
         }
 
         /// <summary>
@@ -30,6 +79,12 @@ namespace ObvaVex.Utils
         public static void Delay(int milliseconds)
         {
             Task.Delay(milliseconds).Wait();
+        }
+
+        private static void Log(Exception ex, string caller)
+        {
+            if (ex != null)
+                DebugLogsUtils.WriteLine(string.Format("[{0}] Error in {1}: {2}", DateTime.UtcNow, caller, ex.Message));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ObvaVex.Commissioning.Mobile.DataModels;
 using ObvaVex.Targeting;
 using static ObvaVex.Communication.CommMasterTypes;
 
@@ -92,6 +93,14 @@ namespace ObvaVex.Commissioning.BusinessModels
         }
 
         /// <summary>
+        /// Indicates whether the connected device needs any binary of the configuration
+        /// </summary>
+        public static bool NeedBinaryDownload(ApplicationInfo configurationInfo, ApplicationInfo deviceAppInfo, DeviceInfoData deviceInfo)
+        {
+            return NeedBinaryDownload(configurationInfo, deviceAppInfo, new DevVer { FirmwareVersion = deviceInfo?.FirmwareVersion, BootloaderVersion = deviceInfo?.BootloaderVersion });
+        }
+
+        /// <summary>
         /// Writes the values of the configuration to the parameters that have them
         /// </summary>
         /// <returns>False when a value is not valid or was not written</returns>
@@ -100,22 +109,29 @@ namespace ObvaVex.Commissioning.BusinessModels
             bool applied = true;
             foreach (var parameter in parameters)
             {
-                if (!configuration.Parameters.TryGetValue(parameter.Name, out string text) || parameter.ReadOnly)
+                if (configuration.Parameters.TryGetValue(parameter.Name, out string text) && !parameter.ReadOnly)
                 {
-                    continue;
+                    applied &= ApplyValue(parameter, text) == null;
                 }
-
-                if (parameter.ParseAndConvertValue(text, out var value) != null)
-                {
-                    applied = false;
-                    continue;
-                }
-
-                ApplyingValue?.Invoke(null, new ApplyingValueEventArgs(parameter, value));
-                applied &= parameter.Watch?.Write(value) ?? true;
             }
 
             return applied;
+        }
+
+        /// <summary>
+        /// Writes a value of a configuration to the parameter (through its watch, when it has one)
+        /// </summary>
+        /// <returns>The error, null when the value was written</returns>
+        public static string ApplyValue(Parameter parameter, string text)
+        {
+            string error = parameter.ParseAndConvertValue(text, out var value);
+            if (error != null)
+            {
+                return error;
+            }
+
+            ApplyingValue?.Invoke(null, new ApplyingValueEventArgs(parameter, value));
+            return parameter.Watch?.Write(value) ?? true ? null : $"the device did not accept {text}";
         }
     }
 }

@@ -21,6 +21,14 @@ namespace ObvaVex.Commissioning.BusinessModels
         public LanguageData Data { get; }
 
         /// <summary>
+        /// Gets the language of the data
+        /// </summary>
+        public static Language Parse(LanguageData data)
+        {
+            return new Language(data);
+        }
+
+        /// <summary>
         /// Two letter name of the language ("EN")
         /// </summary>
         public string Name => this.Data.Name;

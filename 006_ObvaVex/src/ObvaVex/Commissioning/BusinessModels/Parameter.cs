@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Services;
 using ObvaVex.Components.Entities;
 using ObvaVex.Targeting;
 
@@ -33,6 +33,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         private string configurationValue;
         private string description;
         private Watch watch;
+        private bool isModified;
 
         #endregion
 
@@ -40,6 +41,9 @@ namespace ObvaVex.Commissioning.BusinessModels
         {
             this.Data = data;
             this.value = data.Value;
+            this.Tag = data.Tags.FirstOrDefault();
+            this.Min = Limit(data.Min, data.DataKind);
+            this.Max = Limit(data.Max, data.DataKind);
         }
 
         #region Properties
@@ -63,6 +67,21 @@ namespace ObvaVex.Commissioning.BusinessModels
         public string Visibility => this.Data.Visibility;
 
         /// <summary>
+        /// Lower limit of the value: the parameter the definition names, or a constant parameter of the value it gives; null when none
+        /// </summary>
+        public Parameter Min { get; set; }
+
+        /// <summary>
+        /// Upper limit of the value, as <see cref="Min"/>
+        /// </summary>
+        public Parameter Max { get; set; }
+
+        /// <summary>
+        /// Range of the value as "min..max", null when it has no limits
+        /// </summary>
+        public string Limits => this.Min == null && this.Max == null ? null : $"{this.Min?.Value}..{this.Max?.Value}";
+
+        /// <summary>
         /// The parameter named by <see cref="Visibility"/>
         /// </summary>
         public Parameter VisibilityParameter { get; set; }
@@ -70,6 +89,16 @@ namespace ObvaVex.Commissioning.BusinessModels
         public virtual IEnumerable<ParameterAttributes> Attributes => this.Data.Attributes;
 
         public virtual List<Tag> Tags { get; } = new List<Tag>();
+
+        /// <summary>
+        /// Main category of the parameter (its first tag)
+        /// </summary>
+        public string Tag { get; set; }
+
+        /// <summary>
+        /// Indicates whether the parameter is left out when the workspace is saved
+        /// </summary>
+        public bool Ignore { get; set; }
 
         /// <summary>
         /// Description in the active language
@@ -103,6 +132,30 @@ namespace ObvaVex.Commissioning.BusinessModels
                 }
             }
         }
+
+        /// <summary>
+        /// Current value as the text of its state, for a multistate parameter (the value itself otherwise)
+        /// </summary>
+        public string MultistateValue => IoC.Instance.Resolve<MultistateService>().GetEnumFromValue(this.Name, this.Value, this.DataKind);
+
+        /// <summary>
+        /// Symbol of the unit of measure of the value, null when it has none
+        /// </summary>
+        public string UoMSymbol => this.Data.Unit;
+
+        /// <summary>
+        /// Indicates whether the value was set while the device was not connected and is still to be written to it
+        /// </summary>
+        public bool IsModified
+        {
+            get => this.isModified;
+            set => this.SetProperty(ref this.isModified, value);
+        }
+
+        /// <summary>
+        /// Value of the device variable before the value <see cref="IsModified"/> was set, to restore when the change is given up
+        /// </summary>
+        public ValueUnion? SavedValue { get; private set; }
 
         /// <summary>
         /// Value in the active configuration
@@ -163,23 +216,39 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// <returns>The error, null when the text is valid</returns>
         public string ParseAndConvertValue(string text, out ValueUnion value)
         {
-            if (!Targeting.ValueUnion.TryParse(text, this.DataKind, out value))
-            {
-                return $"'{text}' is not a valid {this.DataKind} value";
-            }
-
-            if (this.DataKind.MatchWith(DataKind.ANY_NUM) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number)
-                && (this.IsBeyond(this.Data.Min, number, -1) || this.IsBeyond(this.Data.Max, number, 1)))
-            {
-                return $"{text} is out of range [{this.Data.Min};{this.Data.Max}]";
-            }
-
-            return null;
+            return this.ParseAndConvertValue(text, true, out value);
         }
 
-        private bool IsBeyond(string limit, double number, int side)
+        /// <summary>
+        /// Parses a text of the data kind of the parameter, checking it against its limits when asked
+        /// </summary>
+        /// <returns>The error, null when the text is valid</returns>
+        public string ParseAndConvertValue(string text, bool checkLimits, out ValueUnion value)
         {
-            return double.TryParse(limit, NumberStyles.Float, CultureInfo.InvariantCulture, out double bound) && Math.Sign(number - bound) == side;
+            string error = DataTypeConverter.TryParseValue(text, this.DataKind, out value);
+            return error != null || !checkLimits ? error : DataTypeConverter.ValidateValue(value, this.DataKind, this.Min?.Value, this.Max?.Value, int.MaxValue);
+        }
+
+        /// <summary>
+        /// Records the current value in the watch as the value of the device variable and marks it <see cref="IsModified"/> (after a value set while the device is not connected)
+        /// </summary>
+        public void UpdateWatchValue()
+        {
+            if (this.ValueUnion.HasValue && this.Watch != null)
+            {
+                if (!this.IsModified)
+                {
+                    this.SavedValue = this.Watch.Values.LastOrDefault()?.Value;
+                }
+
+                this.Watch.Update(this.ValueUnion.Value);
+                this.IsModified = true;
+            }
+        }
+
+        private static Parameter Limit(string value, DataKind dataKind)
+        {
+            return value == null ? null : new Parameter(new ParameterData { DataKind = dataKind, Value = value });
         }
 
         private void OnWatchValueChanged(object sender, WatchValue e)

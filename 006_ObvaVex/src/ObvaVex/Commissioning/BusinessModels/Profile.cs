@@ -8,7 +8,12 @@ namespace ObvaVex.Commissioning.BusinessModels
     /// </summary>
     public class Profile
     {
-        public Profile(string name, IEnumerable<Parameter> parameters, Parameter password)
+        /// <summary>
+        /// Name of the profile of the manufacturer, with every parameter
+        /// </summary>
+        public const string ReservedPriberoProfile = CommissioningConstants.PriberoProfile;
+
+        public Profile(string name, IEnumerable<ProfileParameter> parameters, Parameter password)
         {
             this.Name = name;
             this.Parameters = parameters.ToList();
@@ -17,7 +22,7 @@ namespace ObvaVex.Commissioning.BusinessModels
 
         public string Name { get; }
 
-        public List<Parameter> Parameters { get; }
+        public List<ProfileParameter> Parameters { get; }
 
         /// <summary>
         /// Parameter whose device value is the password of the profile, null when there is none

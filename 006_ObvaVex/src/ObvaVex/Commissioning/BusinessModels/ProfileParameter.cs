@@ -15,36 +15,38 @@ namespace ObvaVex.Commissioning.BusinessModels
         public ProfileParameter(Parameter parameter, ParameterData profileData = null)
             : base(parameter.Data)
         {
-            this.Source = parameter;
+            this.Parameter = parameter;
             this.profileAttributes = profileData?.Attributes ?? new ParameterAttributes[0];
             this.VisibilityParameter = parameter.VisibilityParameter;
+            this.Min = parameter.Min;
+            this.Max = parameter.Max;
         }
 
         /// <summary>
         /// The workspace parameter
         /// </summary>
-        public Parameter Source { get; }
+        public Parameter Parameter { get; }
 
-        public override IEnumerable<ParameterAttributes> Attributes => this.Source.Attributes.Union(this.profileAttributes);
+        public override IEnumerable<ParameterAttributes> Attributes => this.Parameter.Attributes.Union(this.profileAttributes);
 
-        public override List<Tag> Tags => this.Source.Tags;
+        public override List<Tag> Tags => this.Parameter.Tags;
 
         public override string Value
         {
-            get => this.Source.Value;
-            set => this.Source.Value = value;
+            get => this.Parameter.Value;
+            set => this.Parameter.Value = value;
         }
 
         public override ValueUnion? ValueUnion
         {
-            get => this.Source.ValueUnion;
-            set => this.Source.ValueUnion = value;
+            get => this.Parameter.ValueUnion;
+            set => this.Parameter.ValueUnion = value;
         }
 
         public override Watch Watch
         {
-            get => this.Source.Watch;
-            set => this.Source.Watch = value;
+            get => this.Parameter.Watch;
+            set => this.Parameter.Watch = value;
         }
     }
 }

@@ -69,6 +69,14 @@ namespace ObvaVex.Commissioning.BusinessModels
         public abstract bool Write(ValueUnion value);
 
         /// <summary>
+        /// Records the value as the value of the variable
+        /// </summary>
+        public void Update(ValueUnion value)
+        {
+            this.OnValueRead(value);
+        }
+
+        /// <summary>
         /// Records a value read and raises <see cref="ValueChanged"/> when it differs from the previous one
         /// </summary>
         protected void OnValueRead(ValueUnion value)

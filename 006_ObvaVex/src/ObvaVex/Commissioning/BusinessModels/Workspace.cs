@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ObvaVex.Commissioning.BusinessModels.Reports;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.InternalErrors;
 using ObvaVex.Targeting;
@@ -9,7 +10,7 @@ namespace ObvaVex.Commissioning.BusinessModels
     /// <summary>
     /// Open content of a device application: its parameters, profiles, languages and configurations
     /// </summary>
-    public class Workspace
+    public class Workspace : Configuration<Parameter>
     {
         #region Properties
 
@@ -20,11 +21,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// </summary>
         public bool IsModified { get; set; }
 
-        public string Name { get; private set; }
-
         public ApplicationInfo Info { get; private set; }
-
-        public List<Parameter> Parameters { get; } = new List<Parameter>();
 
         public List<Profile> Profiles { get; } = new List<Profile>();
 
@@ -36,6 +33,11 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// Name prefixes of the groups of alarm log parameters
         /// </summary>
         public List<string> Alarms { get; } = new List<string>();
+
+        /// <summary>
+        /// Memory layouts of the application on the device
+        /// </summary>
+        public List<CommissioningLayoutInfo> Layouts { get; } = new List<CommissioningLayoutInfo>();
 
         #endregion
 
@@ -49,7 +51,20 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Close();
             this.Name = data.Name;
             this.Info = data.Info;
-            this.Parameters.AddRange(data.Parameters.Select(p => new Parameter(p)));
+            this.Parameters.AddRange(data.Parameters.Select(p => ModelsConstants.IsCategoryTag(p.Tags.FirstOrDefault()) ? new CategoryParameter(p) : new Parameter(p)));
+            foreach (var category in this.Parameters.SelectMany(p => p.Data.Tags, (p, tag) => (Parameter: p, Tag: tag)).GroupBy(p => p.Tag))
+            {
+                var configuration = new Configuration<Parameter> { Name = category.Key };
+                configuration.Parameters.AddRange(category.Select(p => p.Parameter));
+                this.Categories.Add(configuration);
+            }
+
+            foreach (var parameter in this.Parameters)
+            {
+                parameter.Min = this.GetParameter(parameter.Data.Min) ?? parameter.Min;
+                parameter.Max = this.GetParameter(parameter.Data.Max) ?? parameter.Max;
+            }
+
             foreach (var parameter in this.Parameters.Where(p => p.Visibility != null))
             {
                 parameter.VisibilityParameter = this.GetParameter(parameter.Visibility);
@@ -68,6 +83,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Languages.AddRange(data.Languages.Select(l => new Language(l)));
             this.Configurations.AddRange(data.Configurations.Select(c => new Configuration(c, this)));
             this.Alarms.AddRange(data.Alarms);
+            this.Layouts.AddRange(data.Layouts);
             this.IsOpen = true;
             return Errs.OK;
         }
@@ -77,6 +93,8 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.IsOpen = false;
             this.IsModified = false;
             this.Parameters.Clear();
+            this.Categories.Clear();
+            this.Layouts.Clear();
             this.Profiles.Clear();
             this.Languages.Clear();
             this.Configurations.Clear();
@@ -92,11 +110,30 @@ namespace ObvaVex.Commissioning.BusinessModels
             {
                 Name = this.Name,
                 Info = this.Info,
-                Parameters = this.Parameters.Select(p => p.Data).ToArray(),
+                Parameters = this.Parameters.Where(p => !p.Ignore).Select(p => p.Data).ToArray(),
                 Alarms = this.Alarms.ToArray(),
+                Layouts = this.Layouts.ToArray(),
                 Languages = this.Languages.Select(l => l.Data).ToArray(),
                 Configurations = this.Configurations.Select(c => c.Save()).ToArray()
             };
+        }
+
+        /// <summary>
+        /// Gets the data of the configuration to export, with the application of the workspace when it names none
+        /// </summary>
+        public ConfigurationData ExportConfiguration(Configuration configuration)
+        {
+            var data = configuration.Save();
+            data.Info ??= this.Info;
+            return data;
+        }
+
+        /// <summary>
+        /// Gets a profile with every parameter of the workspace
+        /// </summary>
+        public ProfileData ToProfile()
+        {
+            return new ProfileData(this.Name) { Info = this.Info, Parameters = this.Parameters.Select(p => p.Data).ToArray() };
         }
 
         public Parameter GetParameter(string name)

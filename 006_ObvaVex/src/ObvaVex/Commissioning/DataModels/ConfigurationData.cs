@@ -23,6 +23,15 @@ namespace ObvaVex.Commissioning.DataModels
     /// </summary>
     public class ConfigurationData : SecuredData<ConfigurationData>
     {
+        public ConfigurationData()
+        {
+        }
+
+        public ConfigurationData(string name)
+        {
+            this.Name = name;
+        }
+
         public string Name { get; set; }
 
         public ConfigurationType Type { get; set; }

@@ -34,6 +34,11 @@ namespace ObvaVex.Commissioning.DataModels
 
         public string Value { get; set; }
 
+        /// <summary>
+        /// Symbol of the unit of measure of the value, null when it has none
+        /// </summary>
+        public string Unit { get; set; }
+
         public string DefaultValue { get; set; }
 
         public string Min { get; set; }

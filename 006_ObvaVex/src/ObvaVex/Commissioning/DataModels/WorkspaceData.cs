@@ -1,3 +1,4 @@
+using ObvaVex.Modbus.Message;
 using ObvaVex.Targeting;
 
 namespace ObvaVex.Commissioning.DataModels
@@ -17,6 +18,16 @@ namespace ObvaVex.Commissioning.DataModels
         /// Name prefixes of the groups of alarm log parameters
         /// </summary>
         public string[] Alarms { get; set; } = new string[0];
+
+        /// <summary>
+        /// Memory layouts of the application on the device
+        /// </summary>
+        public CommissioningLayoutInfo[] Layouts { get; set; } = new CommissioningLayoutInfo[0];
+
+        /// <summary>
+        /// Modbus function codes the device of the application answers to
+        /// </summary>
+        public ModbusCommandsInfo ModbusCommandsInfo { get; set; } = new ModbusCommandsInfo();
 
         public ProfileData[] Profiles { get; set; } = new ProfileData[0];
 

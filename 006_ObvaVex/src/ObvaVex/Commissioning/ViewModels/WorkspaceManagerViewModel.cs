@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -9,6 +11,7 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile.DataModels;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Communication;
@@ -41,6 +44,22 @@ namespace ObvaVex.Commissioning.ViewModels
     }
 
     /// <summary>
+    /// Moment of a download of binaries to a target that is announced to the listeners of the target
+    /// </summary>
+    public enum TargetOperation
+    {
+        /// <summary>
+        /// The binaries are about to be written
+        /// </summary>
+        BeforeFlash,
+
+        /// <summary>
+        /// The binaries were written
+        /// </summary>
+        AfterFlash
+    }
+
+    /// <summary>
     /// Settings of the user kept for a product version ("settings.user")
     /// </summary>
     public class UserSettings
@@ -68,6 +87,11 @@ namespace ObvaVex.Commissioning.ViewModels
         /// </summary>
         private const int MONITORING_PERIOD = 1000;
 
+        /// <summary>
+        /// Extension of the saved workspaces (a zip holding the workspace data as XML)
+        /// </summary>
+        private const string WORKSPACE_EXTENSION = ".iecwks";
+
         #endregion
 
         #region Fields
@@ -77,6 +101,7 @@ namespace ObvaVex.Commissioning.ViewModels
         private Configuration activeConfiguration = NoConfiguration;
         private Language activeLanguage;
         private Parameter selectedParameter;
+        private DeviceInfoData deviceInfo;
         private IEnumerable<Parameter> visibleParameters = new Parameter[0];
         private string searchText;
         private bool canClone;
@@ -103,7 +128,7 @@ namespace ObvaVex.Commissioning.ViewModels
         /// <summary>
         /// Profile shown when no profile is active
         /// </summary>
-        public static Profile NoProfile { get; } = new Profile(NoneText, new Parameter[0], null);
+        public static Profile NoProfile { get; } = new Profile(NoneText, new ProfileParameter[0], null);
 
         /// <summary>
         /// Configuration active when none is chosen
@@ -111,6 +136,11 @@ namespace ObvaVex.Commissioning.ViewModels
         public static Configuration NoConfiguration { get; } = new Configuration(new ConfigurationData { Name = NoneText }, new Workspace());
 
         public Workspace Workspace { get; } = new Workspace();
+
+        /// <summary>
+        /// Name of the saved workspace (<see cref="SerializeWorkspace"/>, <see cref="LoadWorkspaceFile"/>)
+        /// </summary>
+        public string WorkspaceName { get; protected set; }
 
         public ITargetsManager TargetsManager { get; }
 
@@ -162,6 +192,15 @@ namespace ObvaVex.Commissioning.ViewModels
                 this.SetProperty(ref this.activeLanguage, value);
                 this.Workspace.Localize(value);
             }
+        }
+
+        /// <summary>
+        /// Identity of the connected device, null while none is connected
+        /// </summary>
+        public DeviceInfoData DeviceInfo
+        {
+            get => this.deviceInfo;
+            set => this.SetProperty(ref this.deviceInfo, value);
         }
 
         public Parameter SelectedParameter
@@ -355,9 +394,70 @@ namespace ObvaVex.Commissioning.ViewModels
             return tag;
         }
 
+        /// <summary>
+        /// Path of the saved workspace with the name
+        /// </summary>
+        protected static string GetWorkspaceFilePath(string workspaceName)
+        {
+            return PathUtils.Combine(CommissioningConstants.PersonalDir, "workspaces", workspaceName + WORKSPACE_EXTENSION);
+        }
+
+        /// <summary>
+        /// Saves the workspace (its data as XML in a zip) under the name, which becomes <see cref="WorkspaceName"/>
+        /// </summary>
+        public void SerializeWorkspace(string workspaceName)
+        {
+            this.WorkspaceName = workspaceName;
+            string path = GetWorkspaceFilePath(workspaceName);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            this.DeleteWorkspaceOldFiles(path);
+            using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
+            using (var stream = archive.CreateEntry(workspaceName + ".xml").Open())
+            {
+                new XmlSerializer(typeof(WorkspaceData)).Serialize(stream, this.Workspace.Save());
+            }
+
+            this.Workspace.IsModified = false;
+        }
+
+        /// <summary>
+        /// Opens the workspace saved under <see cref="WorkspaceName"/>
+        /// </summary>
+        protected virtual void LoadWorkspaceFile()
+        {
+            using (var archive = ZipFile.OpenRead(GetWorkspaceFilePath(this.WorkspaceName)))
+            using (var stream = archive.GetEntry(this.WorkspaceName + ".xml").Open())
+            {
+                var result = this.LoadWorkspace((WorkspaceData)new XmlSerializer(typeof(WorkspaceData)).Deserialize(stream));
+                if (result.NotOk())
+                {
+                    throw new InvalidDataException(result.ToString());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deletes the saved workspace file and the file or folder of the older format named as it without extension
+        /// </summary>
+        protected void DeleteWorkspaceOldFiles(string workspaceFilePath)
+        {
+            string oldPath = Path.ChangeExtension(workspaceFilePath, null);
+            FileUtils.DeleteFolder(oldPath);
+            FileUtils.DeleteSafe(oldPath);
+            FileUtils.DeleteSafe(workspaceFilePath);
+        }
+
         #endregion
 
         #region Parameters
+
+        /// <summary>
+        /// Refreshes the shown parameters
+        /// </summary>
+        protected void ProcessParametersOperation()
+        {
+            this.ProcessParametersOperation(null, WorkspaceContext.None);
+        }
 
         /// <summary>
         /// Runs the action on the parameters, then refreshes the shown ones
@@ -424,7 +524,15 @@ namespace ObvaVex.Commissioning.ViewModels
         /// </summary>
         protected void CopyValuesToConfiguration(IEnumerable<Parameter> parameters)
         {
-            if (this.IsConfigurationReadOnly(this.ActiveConfiguration))
+            this.CopyValuesToConfiguration(this.ActiveConfiguration, parameters);
+        }
+
+        /// <summary>
+        /// Sets the current values of the parameters as their values in the configuration
+        /// </summary>
+        protected void CopyValuesToConfiguration(Configuration configuration, IEnumerable<Parameter> parameters)
+        {
+            if (this.IsConfigurationReadOnly(configuration))
             {
                 return;
             }
@@ -433,10 +541,42 @@ namespace ObvaVex.Commissioning.ViewModels
             {
                 foreach (var parameter in parameters.Where(p => p.Value != null))
                 {
-                    parameter.ConfigurationValue = parameter.Value;
-                    this.SetConfigurationValue(this.ActiveConfiguration, parameter);
+                    if (configuration == this.ActiveConfiguration)
+                    {
+                        parameter.ConfigurationValue = parameter.Value;
+                    }
+
+                    configuration.SetValue(parameter.Name, parameter.Value);
                 }
             }, WorkspaceContext.Configuration);
+        }
+
+        /// <summary>
+        /// Converts hexadecimal text ("0x" prefix allowed) to its bytes, in the order written
+        /// </summary>
+        protected static byte[] ConvertFromHex(string hex)
+        {
+            hex = hex.Trim();
+            if (hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+            {
+                hex = hex.Substring(2);
+            }
+
+            return Convert.FromHexString(hex.Length % 2 == 0 ? hex : "0" + hex);
+        }
+
+        /// <summary>
+        /// Gets the bytes of an IEEE 754 value written in hexadecimal (most significant byte first) in the order of <see cref="BitConverter"/>
+        /// </summary>
+        protected static byte[] GetIeeeBytes(string hex)
+        {
+            var bytes = ConvertFromHex(hex);
+            if (BitConverter.IsLittleEndian)
+            {
+                Array.Reverse(bytes);
+            }
+
+            return bytes;
         }
 
         protected abstract void CopyValuesToConfiguration();
@@ -495,6 +635,50 @@ namespace ObvaVex.Commissioning.ViewModels
             return ConfigurationManager.Apply(configuration, this.ActiveProfile.Parameters);
         }
 
+        /// <summary>
+        /// Writes the values of the configuration to the parameters of the active profile one by one, noting each value that could not be written
+        /// </summary>
+        /// <param name="configuration">Configuration to apply</param>
+        /// <param name="diagnostics">The values not written and why</param>
+        /// <param name="skipReadOnly">Passes over the read-only parameters instead of noting them</param>
+        /// <param name="attempts">Times a value is written before it is noted as not written</param>
+        /// <param name="stopOnError">Stops at the first value not written</param>
+        /// <param name="skipUnchanged">Does not write the values the parameters already have</param>
+        /// <param name="progress">Told the count of values done and the total</param>
+        /// <returns>False when a value was not written</returns>
+        protected bool GenerateAdvanced(Configuration configuration, out DiagnosticsContainer diagnostics, bool skipReadOnly, int attempts, bool stopOnError, bool skipUnchanged, Action<int, int> progress)
+        {
+            diagnostics = new DiagnosticsContainer();
+            var values = this.ActiveProfile.Parameters.Where(p => configuration.Parameters.ContainsKey(p.Name)).ToList();
+            for (int i = 0; i < values.Count; i++)
+            {
+                var parameter = values[i];
+                string text = configuration.Parameters[parameter.Name];
+                progress?.Invoke(i + 1, values.Count);
+                if ((parameter.ReadOnly && skipReadOnly) || (skipUnchanged && parameter.Value == text))
+                {
+                    continue;
+                }
+
+                string error = "read only";
+                for (int attempt = 0; !parameter.ReadOnly && error != null && attempt < Math.Max(1, attempts); attempt++)
+                {
+                    error = ConfigurationManager.ApplyValue(parameter, text);
+                }
+
+                if (error != null)
+                {
+                    diagnostics.Add($"{parameter.Name}: {error}");
+                    if (stopOnError)
+                    {
+                        return false;
+                    }
+                }
+            }
+
+            return !diagnostics.Issues.Any();
+        }
+
         protected virtual void ExportConfiguration(ConfigurationData configurationData, string filePath)
         {
             configurationData.Save(filePath, true);
@@ -551,9 +735,57 @@ namespace ObvaVex.Commissioning.ViewModels
                 && this.WriteAttributeParameter(profile, ParameterAttributes.RTC_COMMAND, "1");
         }
 
+        /// <summary>
+        /// Indicates whether the profile has the writable RTC parameters <see cref="SetTime"/> writes
+        /// </summary>
+        public bool CanSetTime(Profile profile)
+        {
+            return new[] { ParameterAttributes.RTC_DATE, ParameterAttributes.RTC_HOUR, ParameterAttributes.RTC_COMMAND }
+                .All(attribute => profile.Parameters.Any(p => p.Watch != null && !p.ReadOnly && p.HasAttribute(attribute)));
+        }
+
+        /// <summary>
+        /// Indicates whether the profile has the parameters the date (<see cref="ParameterAttributes.DateGet"/>) and hour of the target are read from
+        /// </summary>
+        public bool CanGetTime(Profile profile)
+        {
+            return GetClockParameter(profile, ParameterAttributes.DateGet) != null && GetClockParameter(profile, ParameterAttributes.RTC_HOUR) != null;
+        }
+
+        /// <summary>
+        /// Reads the local date (yyyyMMdd) and hour (HHmmss) of the target
+        /// </summary>
+        /// <returns>The date, null when it cannot be read</returns>
+        public DateTime? GetDate(Profile profile)
+        {
+            if (!this.CanGetTime(profile))
+            {
+                return null;
+            }
+
+            var date = GetClockParameter(profile, ParameterAttributes.DateGet);
+            var hour = GetClockParameter(profile, ParameterAttributes.RTC_HOUR);
+            return date.Watch.Read(out var dateValue) && hour.Watch.Read(out var hourValue)
+                && DateTime.TryParseExact(dateValue.ToText(date.DataKind).PadLeft(8, '0') + hourValue.ToText(hour.DataKind).PadLeft(6, '0'), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var value)
+                ? value : (DateTime?)null;
+        }
+
+        private static Parameter GetClockParameter(Profile profile, ParameterAttributes attribute)
+        {
+            return profile.Parameters.FirstOrDefault(p => p.Watch != null && p.HasAttribute(attribute));
+        }
+
+        /// <summary>
+        /// Indicates whether the profile has parameters with a unit of measure (whose values the unit system converts)
+        /// </summary>
+        public bool CanChangeUoM(Profile profile)
+        {
+            return profile.Parameters.Any(p => !string.IsNullOrEmpty(p.Data.Unit));
+        }
+
         private bool WriteAttributeParameter(Profile profile, ParameterAttributes attribute, string text)
         {
-            var parameter = profile.Parameters.FirstOrDefault(p => p.Watch != null && p.HasAttribute(attribute));
+            var parameter = GetClockParameter(profile, attribute);
             return parameter != null && parameter.ParseAndConvertValue(text, out var value) == null && parameter.Watch.Write(value);
         }
 

@@ -25,6 +25,7 @@ namespace Pribero.Compiler.Helpers
                 DefaultValue = p.DefaultValue,
                 Min = p.Min,
                 Max = p.Max,
+                Unit = p.UomSymbol,
                 ReadOnly = p.ReadOnly,
                 Visibility = p.Visibility
             }).ToArray();
@@ -36,6 +37,7 @@ namespace Pribero.Compiler.Helpers
                 Parameters = parameters,
                 Alarms = parameters.Where(p => p.Attributes.Contains(ParameterAttributes.LOG_ALARM) && p.Name.Contains('_'))
                                    .Select(p => p.Name.Substring(0, p.Name.LastIndexOf('_'))).Distinct().ToArray(),
+                Layouts = commissioningInfo.Layouts,
                 Languages = languages,
                 Profiles = profiles,
                 Configurations = configurations

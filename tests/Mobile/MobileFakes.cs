@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning.BusinessModels;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Components;
+using ObvaVex.Components.Services;
+using ObvaVex.Components.ViewModels;
+
+namespace ObvaVex.Tests.Mobile
+{
+    /// <summary>Runs the UI-thread work on the calling thread.</summary>
+    public class CallerThreadDispatcher : IDispatcherService
+    {
+        public bool CheckAccess() => true;
+        public void ExecuteOnUiThread(Action action) => action();
+        public void ExecuteOnUiThreadAsync(Action action) => action();
+        public Task ExecuteOnUiThreadAsync(Func<Task> action) => action();
+        public Task<T> ExecuteOnUiThreadAsync<T>(Func<Task<T>> action) => action();
+        public T ExecuteOnUiThread<T>(Func<T> action) => action();
+        public void ExecuteOnBackgroundThread(Action action) => Task.Run(action);
+    }
+
+    /// <summary>The main view and the progress popup: records what is shown.</summary>
+    public class Screen : IPlatformService, IPopupService
+    {
+        public readonly List<LoadingOperation> Shows = new List<LoadingOperation>();
+        public LoadingOperation Shown;
+        public bool Locked;
+        /// <summary>The progress shown while the last message was shown.</summary>
+        public LoadingOperation ShownUnderMessage;
+
+        public Task ShowProgress(LoadingOperation operation)
+        {
+            lock (Shows)
+            {
+                Shows.Add(operation);
+                Shown = operation;
+            }
+            return Task.CompletedTask;
+        }
+
+        public Task HideProgress()
+        {
+            Shown = null;
+            return Task.CompletedTask;
+        }
+
+        public void DisableMainView(bool overrideCursor = true) => Locked = true;
+        public void EnableMainView() => Locked = false;
+
+        public event EventHandler<ConnectionStatusEventArgs> ConnectionStatusChanged { add { } remove { } }
+        public string ApplicationDataDirectory => null;
+        public string ApplicationReservedDirectory => null;
+        public string DocumentsDirectory => null;
+        public string AssemblyName => null;
+        public string AssemblyVersion => null;
+        public PlatformOS CurrentPlatformOS => default;
+        public void ActivateMainWiew() => throw new NotSupportedException();
+        public void ChangeTheme(string themeName) => throw new NotSupportedException();
+        public bool IsConnected(int timeout = 5000) => false;
+        public void LoadViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
+        public bool OpenFilePath(string filePath) => throw new NotSupportedException();
+        public bool ResetViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
+        public void SaveViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
+        public void StartApplication(string fileName = null) => throw new NotSupportedException();
+
+        public Task EditParam(Parameter parameter) => throw new NotSupportedException();
+        public Task ShowAlarm(AlarmInfoModel alarmInfo) => throw new NotSupportedException();
+        public Task<bool?> ConfirmChanges(string title, string subtitle1, string subtitle2, IEnumerable<string> elements1, IEnumerable<string> elements2, DialogButton dialogButton) => throw new NotSupportedException();
+        public Task<(string path, ExportType exportType, (DateTime startTime, DateTime stopTime))?> ShowExport(ExportRequest request) => throw new NotSupportedException();
+        public Task<string> RequestInput(DialogInputSettings settings) => throw new NotSupportedException();
+        public Task<int?> RequestInteger(DialogInputIntegerSettings settings) => throw new NotSupportedException();
+        public Task<string[]> SelectInput(DialogInputSettings settings) => throw new NotSupportedException();
+        public Task<DialogResult> ShowMessage(DialogMessageSettings settings)
+        {
+            ShownUnderMessage = Shown;
+            return Task.FromResult(DialogResult.Yes);
+        }
+        public Task ShowMessageAsync(DialogMessageSettings settings, int timeoutMilliseconds = 2000) => throw new NotSupportedException();
+        public Task AcceptMessage(string title, List<Func<string>> elements) => throw new NotSupportedException();
+        public Task<Dictionary<string, bool>> RequestMultipleCheckbox(string message, string title, Dictionary<string, bool> checkboxDatas) => throw new NotSupportedException();
+        public Task<List<string>> RequestMultipleInput(string message, string title, List<EntryInputData> entryInputDatas) => throw new NotSupportedException();
+        public Task<List<string>> RequestMultipleInput(string message, string title, string label, string sourceIcon, List<EntryInputData> entryInputDatas) => throw new NotSupportedException();
+    }
+}
