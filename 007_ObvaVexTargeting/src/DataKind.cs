@@ -266,7 +266,60 @@ namespace ObvaVex.Targeting
         /// <summary>
         /// Name used by the commissioning code for the string group.
         /// </summary>
-        STR = DataKind.ANY_STRING
+        STR = DataKind.ANY_STRING,
+
+        #region Kinds without IEC name
+        /// <summary>Reference to another parameter.</summary>
+        Parameter = 1L << 30,
+        /// <summary>Enumeration defined by the application.</summary>
+        Enum = 1L << 31,
+        /// <summary>Enumeration with fixed values.</summary>
+        SaticEnum = 1L << 32,
+        /// <summary>Array of bytes.</summary>
+        RAWDATA = DataKind.ARRAY | DataKind.BYTE,
+        /// <summary>Array of unsigned bytes.</summary>
+        UBYTE_ARRAY = DataKind.ARRAY | DataKind.USINT,
+        #endregion
+
+        #region Names used by the commissioning code for the kinds above
+        UNKNOWN = DataKind.NONE,
+        Bool = DataKind.BOOL,
+        BOOLEAN = DataKind.BOOL,
+        Number = DataKind.ANY_NUM,
+        ALL_INT = DataKind.ANY_INT,
+        ALL_SINT = DataKind.ANY_SIGNED,
+        ALL_UINT = DataKind.ANY_UNSIGNED,
+        Float = DataKind.ANY_REAL,
+        SInt = DataKind.ANY_SIGNED,
+        UInt = DataKind.ANY_UNSIGNED,
+        Octet = DataKind.BYTE,
+        SInt08_TYPE = DataKind.SINT,
+        SInt16_TYPE = DataKind.INT,
+        INT16 = DataKind.INT,
+        INT32 = DataKind.DINT,
+        INT64 = DataKind.LINT,
+        UInt08_TYPE = DataKind.USINT,
+        Unsigned8 = DataKind.USINT,
+        UBYTE = DataKind.USINT,
+        UInt16_TYPE = DataKind.UINT,
+        UINT16 = DataKind.UINT,
+        UINT32 = DataKind.UDINT,
+        LU32 = DataKind.UDINT,
+        UINT64 = DataKind.ULINT,
+        SINGLE = DataKind.REAL,
+        FLOAT = DataKind.REAL,
+        DK_SINGLE = DataKind.REAL,
+        DOUBLE = DataKind.LREAL,
+        DK_DOUBLE = DataKind.LREAL,
+        String16 = DataKind.WSTRING,
+        Date = DataKind.DATE,
+        LocalTime = DataKind.TOD,
+        TimeOfDay = DataKind.TOD,
+        LocalTimeAndDate = DataKind.DT,
+        TimeAndDate = DataKind.DT,
+        DATETIME = DataKind.DT,
+        Duration = DataKind.ANY_DURATION
+        #endregion
         #endregion Group
     }
 }

@@ -24,5 +24,9 @@ namespace ObvaVex.Targeting
         /// The target CPU is little endian, but multi-byte data are swapped in pairs of bytes. Most significant to the right.
         /// </summary>
         LittleEndianSwapped = 3,
+        // Names used by the commissioning code for the values above
+        None = BigEndian,
+        BigEndianSwap = BigEndianSwapped,
+        ReverseBytes = LittleEndian,
     };
 }

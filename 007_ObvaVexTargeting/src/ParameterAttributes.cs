@@ -137,6 +137,15 @@ namespace ObvaVex.Targeting
         /// Parameter read only for the user level that the profile lets edit.
         /// </summary>
         UserLevelEditableReadOnly = 1u << 22,
+        ReadOnly = 1u << 23,
+        AlarmEvent = 1u << 24,
+        AlarmEventArchive = 1u << 25,
+        AlarmEventHistory = 1u << 26,
+        Command = 1u << 27,
+        Hmi = 1u << 28,
+        NcForcePassword = 1u << 29,
+        Report = 1u << 30,
+        Watch = 1u << 31,
 
         // Names used by the workspace for the attributes above
         CLONEABLE = Cloneable,
@@ -148,5 +157,10 @@ namespace ObvaVex.Targeting
         RESET_ALARMS = AlarmMasterReset,
         RTC_COMMAND = DateTrigger,
         RTC_DATE = DateSet,
+        Alarm = AlarmActive,
+        AlarmParam = AlarmActive,
+        AlarmName = AlarmCode,
+        ResetAlarms = AlarmMasterReset,
+        ResetLogs = LogAlarmReset,
     }
 }
