@@ -60,6 +60,18 @@ namespace ObvaVex.Targeting
     {
         /// <summary>Gets or sets if the device clock holds local time only (no time zone).</summary>
         public bool LocalTimeOnly { get; set; }
+
+        /// <summary>Gets or sets the high part of the product code (the name of the profile of the device).</summary>
+        public string productCodeHigh { get; set; }
+
+        /// <summary>Gets or sets the category of the device, that selects its units of measure.</summary>
+        public int Category { get; set; }
+
+        /// <summary>Gets or sets if the device is an IO-Link device.</summary>
+        public bool IOLink { get; set; }
+
+        /// <summary>Gets or sets the scale of the units of the device.</summary>
+        public int UnitScale { get; set; }
     }
 
     /// <summary>Memory layout of a group of parameters (a log, a parameter table...).</summary>
@@ -110,6 +122,15 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the count of registers of the parameter.</summary>
         public uint Size { get; set; }
+
+        /// <summary>Gets or sets the Modbus table of the parameter (a <see cref="DataItemKind"/> value).</summary>
+        public int Kind { get; set; }
+
+        /// <summary>Gets or sets the count of registers the parameter spans.</summary>
+        public int Dimension { get; set; } = 1;
+
+        /// <summary>Gets or sets the order of the bytes of the parameter in its registers.</summary>
+        public Endianness Endianness { get; set; }
     }
 
     /// <summary>Information of a parameter of the application.</summary>
@@ -156,5 +177,17 @@ namespace ObvaVex.Targeting
 
         /// <summary>Gets or sets the position of the parameter in its table.</summary>
         public int Index { get; set; }
+
+        /// <summary>Gets or sets the type of the value of the parameter on the device.</summary>
+        public DataLogs.AlarmDataLog.DataTypes DataType { get; set; }
+
+        /// <summary>Gets or sets how the value of the parameter is shown.</summary>
+        public DataLogs.AlarmDataLog.PresentationTypes PresentationType { get; set; }
+
+        /// <summary>Gets or sets the id of the unit of measure of the parameter (see <see cref="UnitOfMeasure.Parse"/>).</summary>
+        public string UoM { get; set; }
+
+        /// <summary>Gets or sets the unit of measure of the parameter as a Pribero ISAI_VarUoMT value.</summary>
+        public long ISAI_UoM { get; set; }
     }
 }

@@ -24,6 +24,7 @@ namespace ObvaVex.Tests.Workspace
         {
             var channel = new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = this.device.TcpPort } };
             Assert.Equal(Err.OK, channel.Connect());
+            channel.SetReceiveTimeout(5000);
             var manager = new ModbusManager(ModbusIpMaster.CreateIp(new ModbusChannelAdapter(channel)), 1, 1, 3, 5, 6, 15, 16, 256, false);
             var block = new ModbusWatch(manager, 100, 2) { IsMonitored = true };
             var flag = new ModbusWatch(manager, new ParameterInfo { Name = "Flag", DataKind = DataKind.BOOL }, new ParameterLayoutInfo { Offset = 101, Bit = 1 }, ModbusParameterPriority.Default) { IsMonitored = true };

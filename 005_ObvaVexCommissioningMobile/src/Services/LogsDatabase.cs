@@ -12,8 +12,6 @@ using SQLite;
 
 using Xamarin.Essentials;
 
-using ObvaVex.Commissioning.WebServices;
-
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 
 namespace ObvaVex.Commissioning.Mobile.Services

@@ -7,6 +7,16 @@ namespace ObvaVex.Targeting
     /// </summary>
     public class LanguageValue
     {
+        public LanguageValue()
+        {
+        }
+
+        public LanguageValue(string name, string text)
+        {
+            this.Name = name;
+            this.Text = text;
+        }
+
         [XmlAttribute]
         public string Name { get; set; }
 

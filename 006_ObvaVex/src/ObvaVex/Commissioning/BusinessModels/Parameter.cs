@@ -46,6 +46,18 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Max = Limit(data.Max, data.DataKind);
         }
 
+        /// <summary>
+        /// Creates the parameter of the device from its commissioning info, with its state saved in a mobile workspace file
+        /// </summary>
+        public Parameter(ParameterInfo info, bool ignore, bool visible, string lastAppliedValue, string lastSentValue)
+            : this(Pribero.Compiler.Helpers.WorkspaceConverter.ToParameterData(info))
+        {
+            this.Ignore = ignore;
+            this.Visible = visible;
+            this.LastAppliedValue = lastAppliedValue;
+            this.LastSentValue = lastSentValue;
+        }
+
         #region Properties
 
         /// <summary>
@@ -99,6 +111,62 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// Indicates whether the parameter is left out when the workspace is saved
         /// </summary>
         public bool Ignore { get; set; }
+
+        #region Saved state (kept in Data)
+
+        public bool Visible
+        {
+            get => this.Data.Visible;
+            set => this.Data.Visible = value;
+        }
+
+        public bool NoValue
+        {
+            get => this.Data.NoValue;
+            set => this.Data.NoValue = value;
+        }
+
+        public bool Capture
+        {
+            get => this.Data.Capture;
+            set => this.Data.Capture = value;
+        }
+
+        public bool Changed
+        {
+            get => this.Data.Changed;
+            set => this.Data.Changed = value;
+        }
+
+        /// <summary>
+        /// Last value applied with a configuration
+        /// </summary>
+        public string LastAppliedValue
+        {
+            get => this.Data.LastAppliedValue;
+            set => this.Data.LastAppliedValue = value;
+        }
+
+        /// <summary>
+        /// Last value written to the device
+        /// </summary>
+        public string LastSentValue
+        {
+            get => this.Data.LastSentValue;
+            set => this.Data.LastSentValue = value;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Name, description and help the user gave to the parameter, null when none
+        /// </summary>
+        public ObvaVex.Targeting.DataLogs.AlarmDataLog.CustomParameter Custom { get; set; }
+
+        /// <summary>
+        /// Unit of measure of the value as a Pribero ISAI_VarUoMT value, null when the parameter uses <see cref="UoMSymbol"/>
+        /// </summary>
+        public long? ISAI_UoM { get; set; }
 
         /// <summary>
         /// Description in the active language

@@ -27,6 +27,11 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// </summary>
         public Parameter Parameter { get; }
 
+        /// <summary>
+        /// Position of the parameter in the profile
+        /// </summary>
+        public int Order { get; set; }
+
         public override IEnumerable<ParameterAttributes> Attributes => this.Parameter.Attributes.Union(this.profileAttributes);
 
         public override List<Tag> Tags => this.Parameter.Tags;

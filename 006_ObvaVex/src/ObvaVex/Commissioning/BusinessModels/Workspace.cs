@@ -51,7 +51,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Close();
             this.Name = data.Name;
             this.Info = data.Info;
-            this.Parameters.AddRange(data.Parameters.Select(p => ModelsConstants.IsCategoryTag(p.Tags.FirstOrDefault()) ? new CategoryParameter(p) : new Parameter(p)));
+            this.Parameters.AddRange(data.Parameters.Select(CreateParameter));
             foreach (var category in this.Parameters.SelectMany(p => p.Data.Tags, (p, tag) => (Parameter: p, Tag: tag)).GroupBy(p => p.Tag))
             {
                 var configuration = new Configuration<Parameter> { Name = category.Key };
@@ -77,7 +77,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             foreach (var profile in data.Profiles)
             {
                 var parameters = profile.Parameters.Select(p => (Parameter: this.GetParameter(p.Name), Data: p)).Where(p => p.Parameter != null);
-                this.Profiles.Add(new Profile(profile.Name, parameters.Select(p => new ProfileParameter(p.Parameter, p.Data)), profile.Password == null ? null : this.GetParameter(profile.Password)));
+                this.Profiles.Add(new Profile(profile.Name, parameters.Select((p, i) => new ProfileParameter(p.Parameter, p.Data) { Order = i }), profile.Password == null ? null : this.GetParameter(profile.Password)));
             }
 
             this.Languages.AddRange(data.Languages.Select(l => new Language(l)));
@@ -86,6 +86,32 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Layouts.AddRange(data.Layouts);
             this.IsOpen = true;
             return Errs.OK;
+        }
+
+        /// <summary>
+        /// Creates the parameter of the kind its main category (first tag) indicates
+        /// </summary>
+        private static Parameter CreateParameter(ParameterData data)
+        {
+            switch (data.Tags.FirstOrDefault())
+            {
+                case ModelsConstants.DiagnosticsTag:
+                case ModelsConstants.DiagnosticBinTag:
+                case ModelsConstants.DiagnosticTimeTag:
+                    return new DiagnosticsParameter(data);
+                case ModelsConstants.DiagnosticTempTag:
+                    return new TemperatureDiagnosticsParameter(data);
+                case ModelsConstants.AnalyserTag:
+                    return new AnalyserParameter(data);
+                case ModelsConstants.CommandsTag:
+                    return new CommandParameter(data);
+                case ModelsConstants.BackupSessionTag:
+                    return new BackupSessionParameter(data);
+                case ModelsConstants.PC20SettingsTag:
+                    return new PC20SettingsParameter(data);
+                default:
+                    return new Parameter(data);
+            }
         }
 
         public void Close()

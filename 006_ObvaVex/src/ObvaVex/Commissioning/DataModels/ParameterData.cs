@@ -52,5 +52,70 @@ namespace ObvaVex.Commissioning.DataModels
         /// Name of the BOOL parameter that shows this parameter when true
         /// </summary>
         public string Visibility { get; set; }
+
+        #region Saved state (mobile workspace files)
+
+        /// <summary>
+        /// Main category of the parameter when it was saved
+        /// </summary>
+        public string Tag { get; set; }
+
+        /// <summary>
+        /// Main category in files of version 0.8.8.0 or prior (see <see cref="Tag"/>)
+        /// </summary>
+        public string Profile { get; set; }
+
+        /// <summary>
+        /// Profile of the device (its product code) the unit of <see cref="Unit"/> belongs to
+        /// </summary>
+        public string ProfileAtTimeOfSave { get; set; }
+
+        [XmlAttribute]
+        public bool Ignore { get; set; }
+
+        [XmlAttribute]
+        public bool Visible { get; set; }
+
+        [XmlAttribute]
+        public bool NoValue { get; set; }
+
+        [XmlAttribute]
+        public bool Capture { get; set; }
+
+        [XmlAttribute]
+        public bool Changed { get; set; }
+
+        /// <summary>
+        /// Last value applied with a configuration
+        /// </summary>
+        public string LastAppliedValue { get; set; }
+
+        /// <summary>
+        /// Last value written to the device
+        /// </summary>
+        public string LastSentValue { get; set; }
+
+        /// <summary>
+        /// Slot of the parameter in the advanced logger
+        /// </summary>
+        public int Slot { get; set; }
+
+        /// <summary>
+        /// Log category of the parameter in the advanced logger
+        /// </summary>
+        public int Category { get; set; }
+
+        public string CustomName { get; set; }
+
+        public string CustomDescription { get; set; }
+
+        public string CustomHelp { get; set; }
+
+        /// <summary>
+        /// Correction the user adds to the value
+        /// </summary>
+        public float ScalarCorrection { get; set; }
+
+        #endregion
     }
 }

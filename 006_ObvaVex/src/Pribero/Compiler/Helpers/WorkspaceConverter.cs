@@ -11,24 +11,11 @@ namespace Pribero.Compiler.Helpers
     public static class WorkspaceConverter
     {
         /// <summary>
-        /// Converts the parameters of the commissioning info (attribute flags to a list, categories split on ';') and
-        /// groups the alarm log parameters by the name before their last '_'
+        /// Converts the parameters of the commissioning info (see <see cref="ToParameterData"/>) and groups the alarm log parameters by the name before their last '_'
         /// </summary>
         public static WorkspaceData ToWorkspaceData(CommissioningInfo commissioningInfo, string name, LanguageData[] languages, ProfileData[] profiles, ConfigurationData[] configurations)
         {
-            var parameters = commissioningInfo.Parameters.Select(p => new ParameterData(p.Name)
-            {
-                DataKind = p.DataKind,
-                Description = p.Description,
-                Attributes = Enum.GetValues<ParameterAttributes>().Distinct().Where(a => a != ParameterAttributes.None && (p.Attributes & (uint)a) == (uint)a).ToArray(),
-                Tags = (p.TagsString ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries),
-                DefaultValue = p.DefaultValue,
-                Min = p.Min,
-                Max = p.Max,
-                Unit = p.UomSymbol,
-                ReadOnly = p.ReadOnly,
-                Visibility = p.Visibility
-            }).ToArray();
+            var parameters = commissioningInfo.Parameters.Select(ToParameterData).ToArray();
 
             return new WorkspaceData
             {
@@ -41,6 +28,26 @@ namespace Pribero.Compiler.Helpers
                 Languages = languages,
                 Profiles = profiles,
                 Configurations = configurations
+            };
+        }
+
+        /// <summary>
+        /// Converts a parameter of the commissioning info: attribute flags to a list, categories split on ';'
+        /// </summary>
+        public static ParameterData ToParameterData(ParameterInfo p)
+        {
+            return new ParameterData(p.Name)
+            {
+                DataKind = p.DataKind,
+                Description = p.Description,
+                Attributes = Enum.GetValues<ParameterAttributes>().Distinct().Where(a => a != ParameterAttributes.None && (p.Attributes & (uint)a) == (uint)a).ToArray(),
+                Tags = (p.TagsString ?? string.Empty).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries),
+                DefaultValue = p.DefaultValue,
+                Min = p.Min,
+                Max = p.Max,
+                Unit = p.UomSymbol,
+                ReadOnly = p.ReadOnly,
+                Visibility = p.Visibility
             };
         }
     }

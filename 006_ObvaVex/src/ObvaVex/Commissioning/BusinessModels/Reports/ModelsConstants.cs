@@ -1,7 +1,7 @@
 namespace ObvaVex.Commissioning.BusinessModels.Reports
 {
     /// <summary>
-    /// Tags of the categories of the parameters kept as <see cref="CategoryParameter"/>
+    /// Tags of the categories of the parameters that have their own kind of <see cref="Parameter"/> (see <see cref="Workspace"/>)
     /// </summary>
     public static class ModelsConstants
     {
@@ -16,11 +16,12 @@ namespace ObvaVex.Commissioning.BusinessModels.Reports
         public const string AnalyserTag = "Analyser";
 
         /// <summary>
-        /// Indicates whether the tag is one of the categories above
+        /// Tags of the parameters that are not saved with the workspace (commands and device sessions)
         /// </summary>
-        public static bool IsCategoryTag(string tag)
-        {
-            return tag == DiagnosticsTag || tag == DiagnosticTempTag || tag == DiagnosticBinTag || tag == DiagnosticTimeTag || tag == AnalyserTag;
-        }
+        public const string CommandsTag = "Commands";
+
+        public const string BackupSessionTag = "BackupSession";
+
+        public const string PC20SettingsTag = "PC20Settings";
     }
 }
