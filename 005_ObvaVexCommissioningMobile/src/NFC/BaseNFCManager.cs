@@ -13,7 +13,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using ObvaVex.Components.Services;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Communication.CommMasterTypes;
+using static ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Commissioning.Mobile.NFC.DataModels;
 using ObvaVex.Commissioning.Mobile.NFC.Events;
 using ObvaVex.Commissioning.ViewModels;

@@ -2,6 +2,7 @@ namespace ObvaVex.Commissioning.Mobile.NFC
 {
     public enum NFCOperation
     {
+        NoOperation,
         Auth,
         ReadHeader,
         ReadParametersData,

@@ -19,6 +19,16 @@ namespace ObvaVex.Commissioning.Mobile.DataModels.NFC
         public const int CRC_SIZE = sizeof(ushort);
 
         /// <summary>
+        /// The size of the part before the header data (the header version)
+        /// </summary>
+        public const int HEADER_HEADER_SIZE = HEADER_VERSION_SIZE;
+
+        /// <summary>
+        /// The size of the part after the header data (the Crc)
+        /// </summary>
+        public const int HEADER_TAIL_SIZE = CRC_SIZE;
+
+        /// <summary>
         /// The Header Size
         /// </summary>
         protected abstract int HeaderSize { get; }

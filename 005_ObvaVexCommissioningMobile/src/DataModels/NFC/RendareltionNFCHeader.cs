@@ -2,7 +2,7 @@ using System;
 
 namespace ObvaVex.Commissioning.Mobile.DataModels.NFC
 {
-    public class RendareltionNFCHeader : BaseNFCHeader
+    public class ApplicationNFCHeader : BaseNFCHeader
     {
         private const int OEM_WRITE_DISABLE_SIZE = 1;
         private const int WRITTEN_FROM_RF_SIZE = 1;

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace ObvaVex
+{
+    /// <summary>Extension methods of sequences.</summary>
+    public static class EnumerableExtensions
+    {
+        /// <summary>Gets the index of the first item that matches, -1 when none does.</summary>
+        public static int IndexOf<T>(this IEnumerable<T> items, Func<T, bool> match)
+        {
+            int index = 0;
+            foreach (T item in items)
+            {
+                if (match(item))
+                    return index;
+                index++;
+            }
+            return -1;
+        }
+    }
+}

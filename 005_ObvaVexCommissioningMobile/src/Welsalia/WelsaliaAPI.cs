@@ -1,0 +1,69 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning.Mobile.Utils;
+using Newtonsoft.Json;
+
+namespace ObvaVex.Commissioning.Mobile.Welsalia
+{
+    /// <summary>
+    /// Client of the Welsalia identity service, whose address is the application setting [WELSALIA] BaseURL
+    /// (<see cref="ApplicationSettings.WelsaliaBaseURL"/>): POST token (body: tenant, username, password) signs in
+    /// and answers a <see cref="TokenResponse"/>, GET users/{user} answers the <see cref="UserResponse"/> of the user.
+    /// The Tera portal of the remote plants, at the application setting [TERA] BaseURL (<see cref="ApplicationSettings.TeraBaseURL"/>),
+    /// signs in the same way. Tenant and token go in the "X-Tenant" and "Authorization: Bearer" headers.
+    /// </summary>
+    public static class WelsaliaAPI
+    {
+        private static readonly HttpClient client = new HttpClient();
+
+        #region Identity
+        /// <summary>
+        /// Signs in to the content manager
+        /// </summary>
+        public static Task<HttpResponseMessage> PostWelsaliaToken(string tenant, string user, string password)
+        {
+            return Send(ApplicationSettings.WelsaliaBaseURL, HttpMethod.Post, "token", new { tenant, username = user, password }, tenant, null);
+        }
+
+        /// <summary>
+        /// Signs in to the Tera portal of the remote plants
+        /// </summary>
+        public static Task<HttpResponseMessage> PostTeraToken(string tenant, string user, string password)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Post, "token", new { tenant, username = user, password }, tenant, null);
+        }
+
+        /// <summary>
+        /// Gets the profiles of the user
+        /// </summary>
+        public static Task<HttpResponseMessage> GetUser(string token, string tenant, string user)
+        {
+            return Send(ApplicationSettings.WelsaliaBaseURL, HttpMethod.Get, "users/" + Uri.EscapeDataString(user ?? string.Empty), null, tenant, token);
+        }
+        #endregion
+
+        private static Task<HttpResponseMessage> Send(string baseUrl, HttpMethod method, string path, object body, string tenant, string token)
+        {
+            var request = new HttpRequestMessage(method, new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), path));
+            if (body != null)
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            }
+
+            if (tenant != null)
+            {
+                request.Headers.Add("X-Tenant", tenant);
+            }
+
+            if (token != null)
+            {
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            }
+
+            return client.SendAsync(request);
+        }
+    }
+}

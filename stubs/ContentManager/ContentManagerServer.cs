@@ -1,0 +1,240 @@
+// Stands in for the content manager cloud and its sign-in (Welsalia identity) service, on 127.0.0.1.
+// Answers only the calls of ContentManagerApi (006) and WelsaliaAPI (005; the Tera portal sign-in too):
+//   POST token {tenant, username, password}   -> {"token": JWT} for a user of the data file, 401 for anyone else
+//   GET  users/{user}                         -> {"profiles": {...}} of the signed-in user
+//   GET  packets?oem&proj&version&machine&env -> the packets of the data file for that product (JSON array)
+//   POST packets/{id}/prepare | files         -> download id | files of the packet folder
+//   GET  downloads/{id}                       -> the packet folder as a zip (application/zip)
+//   POST extra?path=P (body)                  -> stores the body under the uploads folder, {"Success": P}
+//   GET  extra?path=P                         -> a stored file; feed/*.txt gives "minAppVersion" of the data file
+// Packets, users and tokens need a bearer token it issued; extra files need only the X-Tenant header.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+
+namespace ObvaVex.ContentManagerStandIn
+{
+    public class ContentManagerServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly JsonNode data;
+        private readonly string dataFolder;
+        private readonly ConcurrentDictionary<string, JsonNode> tokens = new ConcurrentDictionary<string, JsonNode>();
+        private readonly ConcurrentDictionary<string, JsonNode> downloads = new ConcurrentDictionary<string, JsonNode>();
+
+        /// <param name="dataFile">JSON with users, packets (folders relative to the file) and minAppVersion</param>
+        /// <param name="uploadsFolder">Folder receiving the extra uploads</param>
+        public ContentManagerServer(string dataFile, string uploadsFolder)
+        {
+            data = JsonNode.Parse(File.ReadAllText(dataFile));
+            dataFolder = Path.GetDirectoryName(Path.GetFullPath(dataFile));
+            UploadsFolder = uploadsFolder;
+        }
+
+        public string UploadsFolder { get; }
+
+        public int Port { get; private set; }
+
+        /// <summary>Base address of the server, e.g. http://127.0.0.1:5080/</summary>
+        public string BaseUrl => $"http://127.0.0.1:{Port}/";
+
+        /// <summary>Starts listening on 127.0.0.1; port 0 takes a free port.</summary>
+        public void Start(int port)
+        {
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+
+            Port = port;
+            listener.Prefixes.Add(BaseUrl);
+            listener.Start();
+            Task.Run(Loop);
+        }
+
+        public void Dispose() => listener.Close();
+
+        private async Task Loop()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+
+                _ = Task.Run(() => Answer(context));
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            var request = context.Request;
+            var response = context.Response;
+            try
+            {
+                string[] path = request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
+                string method = request.HttpMethod;
+                string auth = request.Headers["Authorization"];
+                tokens.TryGetValue(auth?.StartsWith("Bearer ") == true ? auth.Substring(7) : string.Empty, out JsonNode user);
+
+                if (method == "POST" && path[0] == "token")
+                {
+                    var body = JsonNode.Parse(Read(request));
+                    var found = data["users"].AsArray().FirstOrDefault(u =>
+                        (string)u["tenant"] == (string)body["tenant"] && (string)u["user"] == (string)body["username"] && (string)u["password"] == (string)body["password"]);
+                    if (found == null)
+                    {
+                        Status(response, 401);
+                        return;
+                    }
+
+                    string token = IssueToken(found);
+                    tokens[token] = found;
+                    Json(response, new JsonObject { ["token"] = token });
+                }
+                else if (path[0] == "extra")
+                {
+                    string extraPath = request.QueryString["path"] ?? string.Empty;
+                    string file = Path.GetFullPath(Path.Combine(UploadsFolder, extraPath));
+                    if (string.IsNullOrEmpty(request.Headers["X-Tenant"]) || !file.StartsWith(Path.GetFullPath(UploadsFolder), StringComparison.Ordinal) || extraPath.Contains(".."))
+                    {
+                        Status(response, 403);
+                    }
+                    else if (method == "POST")
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(file));
+                        using (var stream = File.Create(file))
+                        {
+                            request.InputStream.CopyTo(stream);
+                        }
+
+                        Json(response, new JsonObject { ["Success"] = extraPath });
+                    }
+                    else if (File.Exists(file))
+                    {
+                        Bytes(response, File.ReadAllBytes(file), "application/octet-stream");
+                    }
+                    else if (extraPath.StartsWith("feed/") && extraPath.EndsWith(".txt"))
+                    {
+                        Bytes(response, Encoding.UTF8.GetBytes((string)data["minAppVersion"]), "text/plain");
+                    }
+                    else
+                    {
+                        Status(response, 404);
+                    }
+                }
+                else if (user == null)
+                {
+                    Status(response, 401);
+                }
+                else if (method == "GET" && path[0] == "users" && path.Length == 2)
+                {
+                    Json(response, new JsonObject { ["profiles"] = user["profiles"]?.DeepClone() });
+                }
+                else if (method == "GET" && path[0] == "packets")
+                {
+                    var q = request.QueryString;
+                    var packets = data["packets"].AsArray().Where(p => (string)p["oem"] == q["oem"] && (string)p["proj"] == q["proj"]
+                        && (string.IsNullOrEmpty(q["version"]) || (string)p["version"] == q["version"]))
+                        .Select(p => (JsonNode)new JsonObject
+                        {
+                            ["packet_revision_id"] = (int)p["packet_revision_id"], ["community"] = "", ["creation_date"] = "",
+                            ["revision_code"] = (string)p["revision_code"], ["description"] = (string)p["description"], ["tenant"] = (string)user["tenant"],
+                            ["oem"] = (string)p["oem"], ["proj"] = (string)p["proj"], ["version"] = (string)p["version"], ["machine"] = (string)p["machine"],
+                        });
+                    Json(response, new JsonArray(packets.ToArray()));
+                }
+                else if (method == "POST" && path[0] == "packets" && path.Length == 3 && Packet(path[1]) is JsonNode packet)
+                {
+                    Read(request);
+                    if (path[2] == "prepare")
+                    {
+                        string id = $"{path[1]}-{Guid.NewGuid():N}";
+                        downloads[id] = packet;
+                        Json(response, new JsonObject { ["packet_download_id"] = id, ["delay_time"] = 0 });
+                    }
+                    else
+                    {
+                        string folder = Folder(packet);
+                        var files = Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(folder, f).Replace('\\', '/'))
+                            .Select(f => (JsonNode)new JsonObject { ["packet_path"] = f, ["tags"] = "lang_default", ["keywords"] = "", ["category"] = f.Split('/')[0] });
+                        Json(response, new JsonObject { ["file_list_info"] = new JsonArray(files.ToArray()) });
+                    }
+                }
+                else if (method == "GET" && path[0] == "downloads" && path.Length == 2 && downloads.TryGetValue(path[1], out JsonNode prepared))
+                {
+                    using (var zip = new MemoryStream())
+                    {
+                        ZipFile.CreateFromDirectory(Folder(prepared), zip, CompressionLevel.Fastest, true);
+                        Bytes(response, zip.ToArray(), "application/zip");
+                    }
+                }
+                else
+                {
+                    Status(response, 404);
+                }
+            }
+            catch (Exception)
+            {
+                Status(response, 500);
+            }
+        }
+
+        private JsonNode Packet(string id) => data["packets"].AsArray().FirstOrDefault(p => ((int)p["packet_revision_id"]).ToString() == id);
+
+        private string Folder(JsonNode packet) => Path.Combine(dataFolder, (string)packet["folder"]);
+
+        /// <summary>Unsigned JWT with the user and a one-hour expiry (the app reads only its expiry).</summary>
+        private static string IssueToken(JsonNode user)
+        {
+            static string Part(JsonObject o) => Convert.ToBase64String(Encoding.UTF8.GetBytes(o.ToJsonString())).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var payload = new JsonObject
+            {
+                ["sub"] = (string)user["user"], ["tenant"] = (string)user["tenant"], ["jti"] = Guid.NewGuid().ToString("N"),
+                ["exp"] = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds(),
+            };
+            return Part(new JsonObject { ["alg"] = "none", ["typ"] = "JWT" }) + "." + Part(payload) + ".";
+        }
+
+        private static string Read(HttpListenerRequest request)
+        {
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        private static void Json(HttpListenerResponse response, JsonNode node) => Bytes(response, Encoding.UTF8.GetBytes(node.ToJsonString()), "application/json");
+
+        private static void Bytes(HttpListenerResponse response, byte[] bytes, string contentType)
+        {
+            response.ContentType = contentType;
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+
+        private static void Status(HttpListenerResponse response, int code)
+        {
+            response.StatusCode = code;
+            response.Close();
+        }
+    }
+}
