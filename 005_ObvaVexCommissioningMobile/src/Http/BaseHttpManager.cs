@@ -1,4 +1,3 @@
-using ObvaVex.Commissioning.DataModels.Http;
 using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,7 @@ using ObvaVex.Modbus.Device;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Modbus.Message;
 using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.DataModels;
 using File = System.IO.File;
 
 namespace ObvaVex.Commissioning.Mobile.Legacy
@@ -131,7 +132,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
         /// </summary>
         /// <param name="e">The event args</param>
         /// <returns>Err</returns>
-        public Err Disconnect(IModbusMessage e)
+        public Err Disconnect(IModbusMessage e = null)
         {
             //stop monitoring
             ModbusManager?.StopMonitoring();

@@ -33,12 +33,12 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             this.ip = ip;
         }
 
-        public override async Task<(bool success, string error)> ReadSection(HttpSection section)
+        public override async Task<(bool success, string message)> ReadSection(HttpSection section)
         {
             return await ReadSections(new[] { section });
         }
 
-        public async override Task<(bool success, string error)> ReadSections(IEnumerable<HttpSection> sections)
+        public async override Task<(bool success, string message)> ReadSections(IEnumerable<HttpSection> sections)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             }
         }
 
-        public override async Task<(bool success, string error)> WriteSection(HttpSection section)
+        public override async Task<(bool success, string message)> WriteSection(HttpSection section)
         {
             try
             {

@@ -1,4 +1,3 @@
-using ObvaVex.Commissioning.Mobile.Extensions;
 using ObvaVex.Commissioning.Mobile.Http;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Resources;

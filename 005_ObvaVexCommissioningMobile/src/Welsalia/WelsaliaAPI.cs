@@ -45,6 +45,37 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
         }
         #endregion
 
+        #region Remote plant values
+        /// <summary>
+        /// Gets the values of the metrics of a device of a remote plant: answers { metrics: [ { code, value } ] }
+        /// </summary>
+        public static Task<HttpResponseMessage> GetValues(string token, string tenant, string plant, string device, string[] codes)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Get, MetricsPath(plant, device) + "?codes=" + Uri.EscapeDataString(string.Join(",", codes)), null, tenant, token);
+        }
+
+        /// <summary>
+        /// Gets the value of a metric of a device of a remote plant: answers { value }
+        /// </summary>
+        public static Task<HttpResponseMessage> GetMetric(string token, string tenant, string plant, string device, string code)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Get, MetricsPath(plant, device) + "/" + Uri.EscapeDataString(code), null, tenant, token);
+        }
+
+        /// <summary>
+        /// Sets the value of a metric of a device of a remote plant (body: { value })
+        /// </summary>
+        public static Task<HttpResponseMessage> PatchMetric(string token, string tenant, string plant, string device, string code, object value)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, new HttpMethod("PATCH"), MetricsPath(plant, device) + "/" + Uri.EscapeDataString(code), new { value }, tenant, token);
+        }
+
+        private static string MetricsPath(string plant, string device)
+        {
+            return "plants/" + Uri.EscapeDataString(plant ?? string.Empty) + "/devices/" + Uri.EscapeDataString(device ?? string.Empty) + "/metrics";
+        }
+        #endregion
+
         private static Task<HttpResponseMessage> Send(string baseUrl, HttpMethod method, string path, object body, string tenant, string token)
         {
             var request = new HttpRequestMessage(method, new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), path));

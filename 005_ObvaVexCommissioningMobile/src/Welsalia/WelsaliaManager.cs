@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using ObvaVex.Commissioning.ServicesAutogen;
 using Newtonsoft.Json;
 
 namespace ObvaVex.Commissioning.Mobile.Welsalia

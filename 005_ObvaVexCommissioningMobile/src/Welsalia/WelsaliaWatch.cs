@@ -1,5 +1,4 @@
 using System;
-using HttpServices = ObvaVex.Commissioning.ServicesAutogen;
 
 namespace ObvaVex.Commissioning.Mobile.Welsalia
 {
