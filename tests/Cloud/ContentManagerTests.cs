@@ -142,25 +142,9 @@ namespace ObvaVex.Tests.Cloud
     }
 
     /// <summary>Platform with network.</summary>
-    public class OnlinePlatform : IPlatformService
+    public class OnlinePlatform : ObvaVex.Tests.Workspace.OfflinePlatform
     {
-        public event EventHandler<ConnectionStatusEventArgs> ConnectionStatusChanged { add { } remove { } }
-        public string ApplicationDataDirectory => null;
-        public string ApplicationReservedDirectory => null;
-        public string DocumentsDirectory => null;
-        public string AssemblyName => null;
-        public string AssemblyVersion => null;
-        public PlatformOS CurrentPlatformOS => default;
-        public void ActivateMainWiew() => throw new NotSupportedException();
-        public void ChangeTheme(string themeName) => throw new NotSupportedException();
-        public void DisableMainView(bool overrideCursor = true) => throw new NotSupportedException();
-        public void EnableMainView() => throw new NotSupportedException();
-        public bool IsConnected(int timeout = 5000) => true;
-        public void LoadViewsLayout(ObvaVex.Components.ViewModels.INavigableViewModel viewModel) => throw new NotSupportedException();
-        public bool OpenFilePath(string filePath) => throw new NotSupportedException();
-        public bool ResetViewsLayout(ObvaVex.Components.ViewModels.INavigableViewModel viewModel) => throw new NotSupportedException();
-        public void SaveViewsLayout(ObvaVex.Components.ViewModels.INavigableViewModel viewModel) => throw new NotSupportedException();
-        public void StartApplication(string fileName = null) => throw new NotSupportedException();
+        public override bool IsConnected(int timeout = 5000) => true;
     }
 
     /// <summary>Registry kept in memory.</summary>

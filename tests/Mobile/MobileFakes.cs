@@ -5,9 +5,7 @@ using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Components;
 using ObvaVex.Components.Services;
-using ObvaVex.Components.ViewModels;
 
 namespace ObvaVex.Tests.Mobile
 {
@@ -24,7 +22,7 @@ namespace ObvaVex.Tests.Mobile
     }
 
     /// <summary>The main view and the progress popup: records what is shown.</summary>
-    public class Screen : IPlatformService, IPopupService
+    public class Screen : ObvaVex.Tests.Workspace.OfflinePlatform, IPopupService
     {
         public readonly List<LoadingOperation> Shows = new List<LoadingOperation>();
         public LoadingOperation Shown;
@@ -48,24 +46,8 @@ namespace ObvaVex.Tests.Mobile
             return Task.CompletedTask;
         }
 
-        public void DisableMainView(bool overrideCursor = true) => Locked = true;
-        public void EnableMainView() => Locked = false;
-
-        public event EventHandler<ConnectionStatusEventArgs> ConnectionStatusChanged { add { } remove { } }
-        public string ApplicationDataDirectory => null;
-        public string ApplicationReservedDirectory => null;
-        public string DocumentsDirectory => null;
-        public string AssemblyName => null;
-        public string AssemblyVersion => null;
-        public PlatformOS CurrentPlatformOS => default;
-        public void ActivateMainWiew() => throw new NotSupportedException();
-        public void ChangeTheme(string themeName) => throw new NotSupportedException();
-        public bool IsConnected(int timeout = 5000) => false;
-        public void LoadViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
-        public bool OpenFilePath(string filePath) => throw new NotSupportedException();
-        public bool ResetViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
-        public void SaveViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
-        public void StartApplication(string fileName = null) => throw new NotSupportedException();
+        public override void DisableMainView(bool overrideCursor = true) => Locked = true;
+        public override void EnableMainView() => Locked = false;
 
         public Task EditParam(Parameter parameter) => throw new NotSupportedException();
         public Task ShowAlarm(AlarmInfoModel alarmInfo) => throw new NotSupportedException();

@@ -10,7 +10,7 @@ using ObvaVex.Targeting;
 
 namespace ObvaVex.Tests.Workspace
 {
-    /// <summary>Platform without network: packages come only from the local cache.</summary>
+    /// <summary>Platform without network: packages come only from the local cache (and base of the other test platforms).</summary>
     public class OfflinePlatform : IPlatformService
     {
         public event EventHandler<ConnectionStatusEventArgs> ConnectionStatusChanged { add { } remove { } }
@@ -22,9 +22,9 @@ namespace ObvaVex.Tests.Workspace
         public PlatformOS CurrentPlatformOS => default;
         public void ActivateMainWiew() => throw new NotSupportedException();
         public void ChangeTheme(string themeName) => throw new NotSupportedException();
-        public void DisableMainView(bool overrideCursor = true) => throw new NotSupportedException();
-        public void EnableMainView() => throw new NotSupportedException();
-        public bool IsConnected(int timeout = 5000) => false;
+        public virtual void DisableMainView(bool overrideCursor = true) => throw new NotSupportedException();
+        public virtual void EnableMainView() => throw new NotSupportedException();
+        public virtual bool IsConnected(int timeout = 5000) => false;
         public void LoadViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
         public bool OpenFilePath(string filePath) => throw new NotSupportedException();
         public bool ResetViewsLayout(INavigableViewModel viewModel) => throw new NotSupportedException();
