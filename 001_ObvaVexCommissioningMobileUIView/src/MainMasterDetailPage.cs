@@ -13,7 +13,7 @@ using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.IoC;
+using static ObvaVex.IoC;
 using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;

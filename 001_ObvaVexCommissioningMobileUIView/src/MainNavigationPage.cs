@@ -17,7 +17,7 @@ using ObvaVex.Commissioning.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Commissioning.WebServices.Atvise.Services;
 using ObvaVex.Commissioning.WebServices.Services;
 using ObvaVex.Components.Services;
-using ObvaVex.IoC;
+using static ObvaVex.IoC;
 using ObvaVex.Mobile.Views.Contracts;
 using ObvaVex.Utils;
 using System;

@@ -6,7 +6,7 @@
  * disconnected layout, with the header collapsed, until a load completes.
  */
 using ObvaVex.Commissioning.ViewModels;
-using ObvaVex.IoC;
+using static ObvaVex.IoC;
 using ObvaVex.Utils;
 using System;
 using System.ComponentModel;

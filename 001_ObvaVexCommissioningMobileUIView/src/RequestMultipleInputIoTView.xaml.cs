@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {
-    [XamlCompilation(options: XamlCompilationOptions.Compile)]
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RequestMultipleInputIoTView : PopupPage
     {
         RequestMultipleInputIoTViewModel ViewModel => this.BindingContext as RequestMultipleInputIoTViewModel;

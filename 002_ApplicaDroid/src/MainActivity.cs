@@ -14,25 +14,19 @@ using Android.Widget;
 
 using ObvaVex;
 using ObvaVex.Commissioning;
-using ObvaVex.Commissioning.Device;
 using ObvaVex.Commissioning.Mobile;
 using ObvaVex.Commissioning.Mobile.Droid;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.Pages;
-using ObvaVex.Commissioning.Mobile.UI.Resources;
-using ObvaVex.Commissioning.Mobile.UI.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.Services.Contracts;
 using ObvaVex.Components.Services;
 using ObvaVex.Mobile.Services;
 using ObvaVex.Utils;
 
 using Applica.UI;
-using Applica.UI.Resources;
 
 namespace Applica.Droid
 {
@@ -139,12 +133,12 @@ namespace Applica.Droid
         {
             switch( type )
             {
-                case ExportType.ByMail:
+                case ExportType.SendEmail:
                     {
                         IoC.Instance.Resolve<MobileWorkspace>()?.SendAttachmentsViaMail( System.IO.Path.GetFileNameWithoutExtension( path ), new List<string>() { path }, null, null, null );
                         break;
                     };
-                case ExportType.ToFile:
+                case ExportType.ShareWith:
                     {
                         ( IoC.Instance.Resolve<IDialogService>() as MobileDialogService )?.SaveFile( new List<string>() { path }.ToArray() );
                         break;

@@ -78,7 +78,7 @@ namespace ObvaVex.Targeting
     public class CommissioningLayoutInfo
     {
         /// <summary>Gets or sets the identifier of the layout.</summary>
-        public ushort Id { get; set; }
+        public int Id { get; set; }
 
         /// <summary>Gets or sets the name of the layout.</summary>
         public string Name { get; set; }
@@ -90,7 +90,7 @@ namespace ObvaVex.Targeting
         public ParameterLayoutInfo[] Parameters { get; set; } = new ParameterLayoutInfo[0];
 
         /// <summary>Gets or sets the size of the layout on the device (bytes).</summary>
-        public uint Size { get; set; }
+        public int Size { get; set; }
 
         /// <summary>Gets or sets the CRC of the layout, which the device reports for the layout it runs.</summary>
         public uint Crc { get; set; }

@@ -1,4 +1,4 @@
-// Stands in for the content manager cloud and its sign-in (Welsalia identity) service, on 127.0.0.1.
+// Stands in for the content manager cloud, its sign-in (Welsalia identity) service and the Tera portal of the remote plants, on 127.0.0.1.
 // Answers only the calls of ContentManagerApi (006) and WelsaliaAPI (005; the Tera portal sign-in too):
 //   POST token {tenant, username, password}   -> {"token": JWT} for a user of the data file, 401 for anyone else
 //   GET  users/{user}                         -> {"profiles": {...}} of the signed-in user
@@ -7,9 +7,13 @@
 //   GET  downloads/{id}                       -> the packet folder as a zip (application/zip)
 //   POST extra?path=P (body)                  -> stores the body under the uploads folder, {"Success": P}
 //   GET  extra?path=P                         -> a stored file; feed/*.txt gives "minAppVersion" of the data file
-// Packets, users and tokens need a bearer token it issued; extra files need only the X-Tenant header.
+//   GET  plants[/{p}/devices[/{d}/models|metrics]] -> {"resources": [...]} of the "plants" of the data file in the user's tenant
+//   GET  plants/{p}/devices/{d}/metrics?codes=A,B   -> {"metrics": [{code, value}]};  GET .../metrics/{code} -> {value}
+//   PATCH plants/{p}/devices/{d}/metrics/{code} {value} | devices/{uuid hex} {name} -> keeps the value | name of the device
+// Packets, users, tokens and plants need a bearer token it issued; extra files need only the X-Tenant header, device names nothing.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -140,6 +144,22 @@ namespace ObvaVex.ContentManagerStandIn
                         Status(response, 404);
                     }
                 }
+                else if (method == "PATCH" && path[0] == "devices" && path.Length == 2)
+                {
+                    lock (data)
+                    {
+                        var device = data["plants"].AsArray().SelectMany(p => p["devices"].AsArray())
+                            .FirstOrDefault(d => Convert.ToUInt64((string)d["uuid"], 16) == Convert.ToUInt64(path[1], 16));
+                        if (device == null)
+                        {
+                            Status(response, 404);
+                            return;
+                        }
+
+                        device["name"] = (string)JsonNode.Parse(Read(request))["name"];
+                        Json(response, device.DeepClone());
+                    }
+                }
                 else if (user == null)
                 {
                     Status(response, 401);
@@ -178,6 +198,49 @@ namespace ObvaVex.ContentManagerStandIn
                         Json(response, new JsonObject { ["file_list_info"] = new JsonArray(files.ToArray()) });
                     }
                 }
+                else if (path[0] == "plants")
+                {
+                    lock (data)
+                    {
+                        var plants = data["plants"].AsArray().Where(p => (string)p["tenant"] == (string)user["tenant"]);
+                        var plant = path.Length > 1 ? plants.FirstOrDefault(p => (string)p["id"] == path[1]) : null;
+                        var device = path.Length > 3 ? plant?["devices"].AsArray().FirstOrDefault(d => (string)d["id"] == path[3]) : null;
+                        var metrics = device?["metrics"].AsArray();
+                        var metric = path.Length == 6 ? metrics?.FirstOrDefault(m => (string)m["id"] == path[5]) : null;
+                        string codes = request.QueryString["codes"];
+                        if (method == "GET" && path.Length == 1)
+                        {
+                            Resources(response, plants);
+                        }
+                        else if (method == "GET" && path.Length == 3 && plant != null)
+                        {
+                            Resources(response, plant["devices"].AsArray());
+                        }
+                        else if (method == "GET" && path.Length == 5 && device != null && (path[4] == "models" || codes == null))
+                        {
+                            Resources(response, device[path[4]].AsArray());
+                        }
+                        else if (method == "GET" && path.Length == 5 && device != null)
+                        {
+                            var values = codes.Split(',').Select(c => metrics.FirstOrDefault(m => (string)m["id"] == c)).Where(m => m != null)
+                                .Select(m => (JsonNode)new JsonObject { ["code"] = (string)m["id"], ["value"] = m["value"]?.DeepClone() });
+                            Json(response, new JsonObject { ["metrics"] = new JsonArray(values.ToArray()) });
+                        }
+                        else if (metric != null && (method == "GET" || method == "PATCH"))
+                        {
+                            if (method == "PATCH")
+                            {
+                                metric["value"] = JsonNode.Parse(Read(request))["value"]?.DeepClone();
+                            }
+
+                            Json(response, new JsonObject { ["value"] = metric["value"]?.DeepClone() });
+                        }
+                        else
+                        {
+                            Status(response, 404);
+                        }
+                    }
+                }
                 else if (method == "GET" && path[0] == "downloads" && path.Length == 2 && downloads.TryGetValue(path[1], out JsonNode prepared))
                 {
                     using (var zip = new MemoryStream())
@@ -196,6 +259,9 @@ namespace ObvaVex.ContentManagerStandIn
                 Status(response, 500);
             }
         }
+
+        private static void Resources(HttpListenerResponse response, IEnumerable<JsonNode> items) =>
+            Json(response, new JsonObject { ["resources"] = new JsonArray(items.Select(i => i.DeepClone()).ToArray()) });
 
         private JsonNode Packet(string id) => data["packets"].AsArray().FirstOrDefault(p => ((int)p["packet_revision_id"]).ToString() == id);
 

@@ -13,6 +13,7 @@ using ObvaVex.Components;
 using ObvaVex.Components.Services;
 using ObvaVex.ContentManagerStandIn;
 using ObvaVex.Utils;
+using ObvaVex.ViewModels;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -51,6 +52,10 @@ namespace ObvaVex.Tests.Cloud
                     ["packet_revision_id"] = 7, ["oem"] = Oem, ["proj"] = Product, ["version"] = "1.0", ["machine"] = "",
                     ["revision_code"] = revision, ["description"] = "Sample package", ["folder"] = Path.GetFullPath(Path.Combine("Data", "SamplePackage")),
                 }),
+                ["plants"] = JsonNode.Parse($$$"""
+                    [{"id":"Plant A","tenant":"{{{Tenant}}}","devices":[{"id":"Chiller 1","uuid":"00A1B2C3","oemId":"{{{Oem}}}","models":[{"id":"PRD1:1.0","isMain":true}],
+                      "metrics":[{"id":"@Setpoint","type":"REAL","max":25,"descriptions":{"EN":"Setpoint"}}]}]}]
+                    """),
                 ["minAppVersion"] = "2.5.0.0",
             }.ToJsonString());
             server = new ContentManagerServer(data, Path.Combine(dir, "uploads"));
@@ -88,6 +93,31 @@ namespace ObvaVex.Tests.Cloud
                 Assert.NotNull(JsonConvert.DeserializeObject<TokenResponse>(await response.Content.ReadAsStringAsync()).Token);
             using (var response = await WelsaliaAPI.PostTeraToken(Tenant, "intruder", "secret"))
                 Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+
+        private static async Task<T> Single<T>(Task<HttpResponseMessage> call)
+        {
+            using (var response = await call)
+                return JsonConvert.DeserializeObject<CustomResponse<T>>(await response.Content.ReadAsStringAsync()).Resources.Single();
+        }
+
+        [Fact]
+        public async Task RemotePlants_PlantDeviceModelAndMetricsAreListed_AndADeviceIsRenamed()
+        {
+            StartServer();
+            string token = await Login("secret");
+            Assert.Equal("Plant A", (await Single<Plant>(WelsaliaAPI.GetTeraPlants(token, Tenant))).ID);
+            Assert.Equal(Oem, (await Single<ObvaVex.ViewModels.Device>(WelsaliaAPI.GetDevices(token, Tenant, "Plant A"))).OemId);
+            Assert.True((await Single<Model>(WelsaliaAPI.GetModels(token, Tenant, "Plant A", "Chiller 1"))).IsMain);
+            var metric = await Single<Metric>(WelsaliaAPI.GetMetrics(token, Tenant, "Plant A", "Chiller 1"));
+            Assert.Equal((DType.REAL, 25.0, "Setpoint"), (metric.Type, metric.Max.Value, metric.Descriptions["EN"]));
+            using (var response = await WelsaliaAPI.GetTeraPlants("forged", Tenant))
+                Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+
+            using (var response = await WelsaliaAPI.PatchDevice(0xA1B2C3, "Chiller North"))
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            using (var response = await WelsaliaAPI.GetDevices(token, Tenant, "Plant A"))
+                Assert.Equal("Chiller North", (string)JsonNode.Parse(await response.Content.ReadAsStringAsync())["resources"][0]["name"]);
         }
 
         [Fact]

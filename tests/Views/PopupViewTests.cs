@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ObvaVex.Commissioning.Mobile.UI.Styles;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
@@ -61,6 +63,60 @@ namespace ObvaVex.Tests.Views
             await PopupNavigation.Instance.PopAllAsync();
 
             Assert.Empty(mainPage.Navigation.ModalStack);
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+        }
+
+        [Fact]
+        public async Task RequestIntegerDialogView_KeepsAnOutOfRangeNumber_AndClosesWithAValidOne()
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            var mainPage = new ContentPage();
+            Application.Current = new Application { MainPage = mainPage, Resources = new AppResources() };
+
+            var closeRequest = new ManualResetEvent(false);
+            var viewModel = new RequestIntegerDialogViewModel(new DialogInputIntegerSettings("Slave address", "Modbus", 1, 1, 247), closeRequest);
+            var view = new RequestIntegerDialogView { BindingContext = viewModel, CloseWhenBackgroundIsClicked = false };
+            await PopupNavigation.Instance.PushAsync(view, true);
+
+            var entry = view.Content.Descendants().OfType<Entry>().Single();
+            var ok = (IButtonController)view.Content.Descendants().OfType<Button>().Single(b => b.Text == viewModel.PositiveButtonText);
+            entry.Text = "300";
+            ok.SendClicked();
+
+            Assert.True(viewModel.IsErrorVisible);
+            Assert.Contains(view, PopupNavigation.Instance.PopupStack);
+
+            entry.Text = "12";
+            ok.SendClicked();
+
+            Assert.True(closeRequest.WaitOne(5000));
+            Assert.Equal(12, viewModel.Result);
+            Assert.Empty(mainPage.Navigation.ModalStack);
+        }
+
+        [Fact]
+        public async Task RequestMultipleInputView_HidesPasswordEntries_AndReturnsTheTypedValues()
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            var mainPage = new ContentPage();
+            Application.Current = new Application { MainPage = mainPage, Resources = new AppResources() };
+
+            var closeRequest = new ManualResetEvent(false);
+            var viewModel = new RequestMultipleInputViewModel("Sign in", "Portal", new List<EntryInputData>
+            {
+                new EntryInputData("User", null, "admin"),
+                new EntryInputData("Password", null, null, DialogInputType.Password),
+            }, closeRequest);
+            var view = new RequestMultipleInputView { BindingContext = viewModel, CloseWhenBackgroundIsClicked = false };
+            await PopupNavigation.Instance.PushAsync(view, true);
+
+            var entries = view.Content.Descendants().OfType<Entry>().ToList();
+            Assert.Equal(new[] { false, true }, entries.Select(e => e.IsPassword));
+            entries[1].Text = "1234";
+            ((IButtonController)view.Content.Descendants().OfType<Button>().Single(b => b.Text == viewModel.PositiveButtonText)).SendClicked();
+
+            Assert.True(closeRequest.WaitOne(5000));
+            Assert.Equal(new[] { "admin", "1234" }, viewModel.Result);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
         }
     }

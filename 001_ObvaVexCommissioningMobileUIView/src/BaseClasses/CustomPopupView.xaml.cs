@@ -4,7 +4,6 @@
  */
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using ObvaVex.Commissioning.Mobile.UI.Services.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Diagnostics.CodeAnalysis;

@@ -9,7 +9,7 @@ using ObvaVex.Commissioning.Mobile.Droid.Services;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Components.Services;
-using ObvaVex.IoC;
+using static ObvaVex.IoC;
 using ObvaVex.Mobile.NFC;
 using System;
 using static ObvaVex.Commissioning.Mobile.NFC.BaseNFCManager;

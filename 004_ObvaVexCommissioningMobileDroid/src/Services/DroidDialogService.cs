@@ -14,7 +14,6 @@ using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.Views;
 using ObvaVex.Components;
 using ObvaVex.Components.Services;
 using ObvaVex.Mobile.Contracts;

@@ -42,7 +42,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
             }
         }
 
-        public override PlatformOS CurrentPlatformOS => PlatformOS.Droid;
+        public override PlatformOS CurrentPlatformOS => PlatformOS.Android;
         #endregion
 
         #region --- Public methods ---
@@ -88,7 +88,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                         // free resources
                         webClient?.Dispose();
                     }
-                }, description: "TryConnect");
+                }, caller: "TryConnect");
 
                 tasks.Add(task);
             }

@@ -11,7 +11,7 @@ using Android.Print;
 using Android.Webkit;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Components.Services;
-using ObvaVex.IoC;
+using static ObvaVex.IoC;
 using System;
 using System.Text;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@
  * raises ServiceConnected. That handler takes a partial wake lock and calls the service's
  * ExecuteUpdateAsync, and the lock is released after onFinish has run.
  */
-using ObvaVex.Commissioning.Mobile.Extensions;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;

@@ -1,3 +1,5 @@
+using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Targeting;
 using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;
@@ -21,6 +23,26 @@ namespace ObvaVex.Commissioning.Mobile.Http
         public abstract Task<(bool success, string message)> WriteSection(HttpSection section);
 
         public event EventHandler<string> ConnectionLost;
+
+        /// <summary>
+        /// Gets the parameters the API describes; a manager whose parameters come from elsewhere gives none
+        /// </summary>
+        /// <returns>False when the API could not be read (parameters then empty)</returns>
+        public virtual bool GetAllParameters(out ParameterInfo[] parameters)
+        {
+            parameters = new ParameterInfo[0];
+            return true;
+        }
+
+        /// <summary>
+        /// Gets the texts of the parameters the API gives by language; a manager whose texts come from elsewhere gives none
+        /// </summary>
+        /// <returns>False when the API could not be read (languages then empty)</returns>
+        public virtual bool GetAllLanguages(out LanguageData[] languages)
+        {
+            languages = new LanguageData[0];
+            return true;
+        }
 
         private Task monitoringTask;
         private CancellationTokenSource monitoringToken;

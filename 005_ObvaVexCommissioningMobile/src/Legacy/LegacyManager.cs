@@ -1,4 +1,5 @@
 using System;
+using IxriLor.Tupi;
 using ObvaVex;
 using System.IO;
 using System.Threading;
@@ -13,6 +14,7 @@ using ObvaVex.Modbus.Message;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.DataModels;
 using File = System.IO.File;
+using ObvaVex.Targeting.DataLogs;
 
 namespace ObvaVex.Commissioning.Mobile.Legacy
 {
@@ -48,6 +50,8 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
         private IDialogService dialogService;
         private IPlatformService platformService;
         #endregion
+        private bool[] deviceAlarms;
+
         #region public properties
         /// <summary>
         /// The dialog service to use in case of error / exceptions
@@ -124,6 +128,11 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
         /// This event is raised when the legacy manager is disconnected from the device
         /// </summary>
         public event EventHandler<IModbusMessage> Disconnected;
+
+        /// <summary>
+        /// This event is raised when the connection status of the communication channel changes
+        /// </summary>
+        public event EventHandler<ConnectionStatus> ConnectionStatusChanged;
         #endregion
         #region public methods
 
@@ -154,6 +163,7 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
         public Err Connect(ICommChannel channel)
         {
             Channel = channel;
+            Channel.ConnectionStatusChanged += (sender, status) => ConnectionStatusChanged?.Invoke(this, status);
             Err error = Channel.Connect();
             if (error != Err.ErrOk)
             {
@@ -233,6 +243,24 @@ namespace ObvaVex.Commissioning.Mobile.Legacy
                                maxMessageSize,
                                useWriteDelay);
             ModbusManager.ConnectionLost += ModbusManagerLegacy_ConnectionLost;
+        }
+
+        /// <summary>
+        /// Gets the active state of the alarms by identifier, as the last alarm history read from the device left them
+        /// </summary>
+        public bool[] GetDeviceAlarms()
+        {
+            return deviceAlarms;
+        }
+
+        /// <summary>
+        /// Takes the alarm history read from the device: an alarm is active when its last event is an activation
+        /// </summary>
+        public void SetAlarmsHistory(AlarmDataLog alarmsHistory)
+        {
+            var lastEvents = alarmsHistory?.Datas.GroupBy(a => a.ID).Select(g => g.Last()).ToList();
+            deviceAlarms = lastEvents == null ? null : new bool[lastEvents.Max(a => a.ID + 1)];
+            lastEvents?.ForEach(a => deviceAlarms[a.ID] = a.Activated);
         }
 
         #region Log files

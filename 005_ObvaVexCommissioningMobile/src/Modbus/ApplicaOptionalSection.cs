@@ -131,6 +131,14 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
         }
 
         /// <summary>
+        /// Reads the section from its base64 text, as the ISAI file of the application holds it
+        /// </summary>
+        public static ApplicaOptionalSection GetOptionalId(string onto)
+        {
+            return new ApplicaOptionalSection(Convert.FromBase64String(onto));
+        }
+
+        /// <summary>
         /// Initializes the section data collection
         /// </summary>
         public ApplicaOptionalSection(byte[] data) : base(data)

@@ -5,6 +5,9 @@ namespace ObvaVex.Commissioning.Mobile.Modbus
         RealTime = 0,
         High = 2,
         Default = 30,
-        Low = 90
+        Low = 90,
+        Highest = RealTime,
+        ParameterInMonitoring = 10,
+        VariableInMonitoring = 20
     }
 }

@@ -18,5 +18,11 @@ namespace ObvaVex
             }
             return -1;
         }
+
+        /// <summary>Gets the index of the first item equal to the one given, -1 when none is.</summary>
+        public static int IndexOf<T>(this IEnumerable<T> items, T item)
+        {
+            return items.IndexOf(other => EqualityComparer<T>.Default.Equals(other, item));
+        }
     }
 }

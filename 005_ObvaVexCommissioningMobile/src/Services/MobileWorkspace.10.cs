@@ -1,55 +1,33 @@
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.BusinessModels.Reports;
-using ObvaVex.Commissioning.Mobile.Platform.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.Utils;
-using ObvaVex.Commissioning.Mobile.Utils.Serialization;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.Views.Dialogs;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Compression;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.DataLogs.AlarmDataLog;
 using ObvaVex.Utils;
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ObvaVex.Commissioning.Mobile.Views.Pages;
 using ObvaVex.Commissioning.Mobile.ViewModels;
-using ObvaVex.Targeting.Parameters;
 using File = System.IO.File;
-using ObvaVex.Mobile.Core.WindowsRuntimeInterop;
 using Exception = System.Exception;
-using ObvaVex.Targeting.Communication.ModbusRtu;
-using ObvaVex.Commissioning.RtuIOs;
-using ObvaVex.Targeting.Configuration;
 using ObvaVex.Modbus;
-using ObvaVex.Modbus.Mapping;
-using ObvaVex.Commissioning.Maintenance;
-using ObvaVex.Commissioning.Communication.CommunicationProtocols.Representation;
-using ObvaVex.Targeting.Communication.ModbusRtu.Packages;
-using ObvaVex.Commissioning.Services.DataItems;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Mobile;
 using DirectoryInfo = System.IO.DirectoryInfo;
 using ObvaVex.Targeting.Services;
-using ObvaVex.Commissioning.Converters.Parsers;
-using ObvaVex.Targeting.Enumerations;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.Enumerations;
 using ObvaVex.Components.Services;
-using ObvaVex.Commissioning.Services.Serialization;
-using ObvaVex.Commissioning.Mobile.Services.Serialization;
-using FileManager = ObvaVex.Commissioning.Mobile.Platform.FileManager;
-using GroupingGroup = ObvaVex.Commissioning.BusinessModels.Reports.GroupingGroup;
 using CategoryParameter = ObvaVex.Commissioning.BusinessModels.CategoryParameter;
 using Parameter = ObvaVex.Commissioning.BusinessModels.Parameter;
-using RtuUtils = ObvaVex.Commissioning.RtuIOs.RtuUtils;
+using static ObvaVex.Targeting.DataLogs.AlarmDataLog;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -108,9 +86,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
             string tempFolder = FileManager.GetTempPath();
             try
             {                                  
-                ObvaVex.Commissioning.Utils.Compression.ZipUtils.DecompressWorkspace<WorkspaceData>(zipFilePath, tempFolder, this.RegistryService);
-                string basicFilePath = PathUtils.Combine(FileManager.GetTempPath(), this.WorkspaceName+ObvaVex.Components.Resources.Constants.WorkspaceBinaryFilesExtension);
-                return WorkspaceManagerSerializationService.DeserializeFile(basicFilePath);
+                ObvaVex.Compression.ZipUtils.ExtractZipFile(File.OpenRead(zipFilePath), tempFolder);
+                string basicFilePath = PathUtils.Combine(FileManager.GetTempPath(), this.WorkspaceName+Constants.WorkspaceBinaryFilesExtension);
+                return XmlUtils.FromXml<WorkspaceData>(basicFilePath);
             }
             finally
             {                                
@@ -164,9 +142,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
             else
             {
                 // Inserted parameter
-                ProfileFile profileFile = ModelsManagerListFilter.TranslateList(CurrentProfile, ((DeviceInfo)this.DeviceInfo).IOLink);
+                ProfileData profileFile = ModelsManagerListFilter.TranslateList(ActiveProfile, ((DeviceInfo)this.DeviceInfo).IOLink);
 
-                int insertionIndex = CurrentProfile.Parameters.IndexOf(pp => pp.Name == p.Name);
+                int insertionIndex = ActiveProfile.Parameters.IndexOf(pp => pp.Name == p.Name);
                 int lowestIndex = 0;
 
                 // We were not able to add the new parameter. We will simply append it at the end of the list
@@ -177,7 +155,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     while (--insertionIndex >= lowestIndex)
                     {
-                        if (CurrentProfile.Parameters[insertionIndex] is ProfileParameter pp)
+                        if (ActiveProfile.Parameters[insertionIndex] is ProfileParameter pp)
                         {
                             Parameter prevPar = Workspace.GetParameter(pp.Name);
                             if (prevPar != null)
@@ -247,10 +225,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         // Here we need to load original factory workspace products (foe example, worspace sema CT-FS r1 |r2 upgrade to CT-FS r3)
                         if (p.DataType == DataTypes.Float)
                         {
-                            UnitType unitFrom = TargetingEnumsTranslations.GetUnitTranslation((UnitsOfMeasure)p.UoM, ((DeviceInfo)this.DeviceInfo).Category);
-                            UnitType unitTo = UnitScale.GetBaseUnitType(unitFrom, (((DeviceInfo)this.DeviceInfo).UnitScale));
+                            UnitOfMeasure unitFrom = TargetingEnumsTranslations.GetUnitTranslation(UnitOfMeasure.Parse(p.UoM), ((DeviceInfo)this.DeviceInfo).Category);
+                            UnitOfMeasure unitTo = UnitScale.GetBaseUnitType(unitFrom, (((DeviceInfo)this.DeviceInfo).UnitScale));
 
-                            UnitType? unitType = DefaultConversions.TryConvert(
+                            UnitOfMeasure? unitType = DefaultConversions.TryConvert(
                                 unitFrom, float.Parse(dataContext.Unit), unitTo, out float valInTargetUnit);
                             result.DataValue.GetValue().FLOAT = valInTargetUnit;
                         }
@@ -279,23 +257,6 @@ namespace ObvaVex.Commissioning.Mobile.Services
             result.Changed = dataContext.Changed;
 
             return result;
-        }
-
-        /// <summary>
-        /// Gets the export list of parameters
-        /// </summary>
-        public async Task<string> ExportParametersList()
-        {
-            var exportedProfile = Workspace.ToProfile();
-            var currentProfileInfo = this.Profiles.FirstOrDefault(prof => prof.Name.SequenceEqual(((DeviceInfo)this.DeviceInfo).productCodeHigh));
-            var fixedProfile = await WorkspaceFileUtils.GetWorkspaceProfileFileAsync(
-                TargetOemInfo.OV_ModuleType, TargetOemInfo.OV_ModuleSubType,
-                TargetOemInfo.OV_FWVersion, exportedProfile, currentProfileInfo, this);
-            string fileName = BleDeviceName + "_" + TargetOemInfo.OV_MachineCode + "_" + Workspace.Info.Version 
-                                + "_" + DateTime.Now.ToString(DateUtils.DateTimeFormat) + ".csv";
-            return WorkspaceFileUtils.SaveParametersCSV(
-                WorkspaceUtils.BuildWorkspaceTargetInformation(this), CurrentCommissioningInfo, 
-                CurrentProfile, fixedProfile, fileName);
         }
 
         /// <summary>
@@ -333,7 +294,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     try
                     {
-                        var excelWorkbookPath = System.IO.Path.Combine(Utils.ApplicationUtils.NotifyRoot(), NewWorkspace.BleDeviceName + "_" + NewWorkspace.TargetOemInfo.OV_MachineCode + "_" + NewWorkspace.Workspace.Info.Version + "_" + group.Key + "_" + ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)).Replace(":", ".") + ".xlsx");
+                        var excelWorkbookPath = System.IO.Path.Combine(Utils.ApplicationUtils.NotifyRoot(), this.BleDeviceName + "_" + this.TargetOemInfo.OV_MachineCode + "_" + this.Workspace.Info.Version + "_" + group.Key + "_" + ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)).Replace(":", ".") + ".xlsx");
                         var collectionByDate = group.GroupBy(log => log.Date).OrderBy(timeStampGroup => timeStampGroup.Key).Select(timestampGroup => new LogsForTimestamp()
                         {
                             TimestampString = timestampGroup.FirstOrDefault()?.TimeStampString,
@@ -369,19 +330,6 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             var path = await ExportDeviceInfo(new InfoViewModel().DeviceInfos);
             return path;
-        }
-
-        /// <summary>
-        /// Sends the selected files via mail
-        /// </summary>
-        /// <param name="subject">The mail subject</param>
-        /// <param name="attachments">The files to attach</param>
-        /// <param name="toAddresses">The recipients</param>
-        /// <param name="ccAddressees">The carbon copy recipients</param>
-        /// <param name="bccAddresses">The blind carbon copy recipients</param>
-        public void SendAttachmentsViaMail(string subject, string[] attachments, string[] toAddresses, string[] ccAddressees, string[] bccAddresses)
-        {
-            var res = MailService.TrySendMail(subject, attachments, toAddresses, ccAddressees, bccAddresses);
         }
 
         /// <summary>
@@ -430,6 +378,18 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             // Serializes the workspace
             base.SerializeWorkspace(bleDeviceName);
+        }
+
+        /// <summary>
+        /// Ignore the parameters that are not on the active profile, when a profile is active
+        /// </summary>
+        /// <param name="root">Root configuration to save on workspace</param>
+        private void IgnoreChildParameters(Configuration<Parameter> root)
+        {
+            if (root == null || this.ActiveProfile == NoProfile)
+                return;
+
+            root.Parameters.Where(parameter => this.ActiveProfile.GetParameter(parameter.Name) == null).ForEach(parameter => parameter.Ignore = true);
         }
 
         /// <summary>

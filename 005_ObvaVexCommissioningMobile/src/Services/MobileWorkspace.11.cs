@@ -10,28 +10,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ObvaVex.Commissioning.Forms;
-using ObvaVex.Commissioning.Models;
-using ObvaVex.Commissioning.Mobile.Cpco;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Utils;
-using ObvaVex.Commissioning.Providers;
-using ObvaVex.Commissioning.Serialization;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
-using ObvaVex.Commissioning.Web.API.Resources;
-using ObvaVex.Commissioning.Web.Services;
-using ObvaVex.Communication.CPCO;
-using ObvaVex.Communication.Interfaces;
-using ObvaVex.Core.DataModel;
-using ObvaVex.Core.Utils;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.Expressions;
-using ObvaVex.Targeting.Logics;
-using ObvaVex.Targeting.Serialization;
-using ObvaVex.TargetSysConfig;
 using Pribero.Compiler.DataModel;
+using ObvaVex.Commissioning.Mobile.Cpco;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -73,7 +59,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				// symbol is appended in brackets, for example "Supply temp" with "°C" gives
 				// "Supply temp [°C]". ToDictionary throws if that row holds the same variable name
 				// twice.
-				var Header = timestampValues.FirstOrDefault()?.AssociatedLogs?.Select(l => new { Name = l.VarName, Description = string.IsNullOrWhiteSpace(l.UomSymbol) ? l.Description : $"{l.Description} [{l.UomSymbol}]" }).ToDictionary(l => l.Name, l => l.Description);
+				var Header = timestampValues.FirstOrDefault()?.AssociatedLogs?.Select(l => new { Name = l.VarName, Description = string.IsNullOrWhiteSpace(l.UomSymbol) ? l.Label : $"{l.Label} [{l.UomSymbol}]" }).ToDictionary(l => l.Name, l => l.Description);
 
 				ExcelUtils.WriteTwoWayTable(filePath, timestampValues, Header);
 
@@ -108,7 +94,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 					ParameterInfo parameter = new ParameterInfo()
 					{
-						DataKind = CpcoUtils.GetVarType(mainItem?.type ?? ISAI_VarTypeT.ISAI_VarType_Bool),
+						DataKind = (mainItem?.type ?? ISAI_VarTypeT.ISAI_VarType_Bool).GetVarType(),
 						ReadOnly = point.w == ISAI_PointWriteT.ISAI_PointWrite_RO,
 						Attributes = 512u,
 						Name = tmpResult.isai_ext?.e?.FirstOrDefault(e => e.varId == point.varId)?.n,
@@ -222,7 +208,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				// without access, attributes, limits or categories.
 				ParameterInfo convertDLog(ISAI_LogVarT var) => new ParameterInfo()
 				{
-					DataKind = CpcoUtils.GetVarType(tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.type ?? ISAI_VarTypeT.ISAI_VarType_Bool),
+					DataKind = (tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.type ?? ISAI_VarTypeT.ISAI_VarType_Bool).GetVarType(),
 					Name = tmpResult.isai_ext?.e?.FirstOrDefault(e => e.varId == var.varId)?.n,
 					ISAI_UoM = ISAIConversionService.Zones.TryGetValue((ISAI_UoMZoneIndexT)(applicaOptionalSection == null ? 0 : applicaOptionalSection.UnityOfMeasurement), out var tmpConv) ? (tmpConv.TryGetValue(tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim, out var ItemItemFinal) ? (long)ItemItemFinal.To : (long)tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom) : (long)tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom,
 				};

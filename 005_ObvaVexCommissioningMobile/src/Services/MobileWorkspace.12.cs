@@ -18,6 +18,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 	public partial class MobileWorkspace : WorkspaceDesignerViewModel
 	{
 		/// <summary>
+		/// ISAI file of the device: the XML file of the memory layout folder.
+		/// </summary>
+		private string _isaiFileName => System.IO.Directory.GetFiles(Paths.MemoryLayoutFolder, "*", System.IO.SearchOption.TopDirectoryOnly).FirstOrDefault(f => f.ToLower().EndsWith(".xml"));
+
+		/// <summary>
 		/// Loads workspace model from ISAI file.
 		/// </summary>
 		private async Task LoadWorkspaceModelFromIsaiAsync()
@@ -78,6 +83,64 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 				parameter.TagsString = string.Join($"{','}", categories);
 				return parameter;
+			}
+
+			string GetName(string varId) => tmpResult.isai_ext?.e?.FirstOrDefault(e => e.varId == varId)?.n;
+
+			// A Modbus point or a log variable is the variable of the main file it refers to
+			ParameterInfo GetParameterItem(ISAI_ModbusSlavePointT point)
+			{
+				var parameter = GetParameterInfo(mainFileItems.First(item => item.id == point.varId));
+				parameter.ReadOnly = point.w == ISAI_PointWriteT.ISAI_PointWrite_RO;
+				return parameter;
+			}
+
+			ParameterInfo GetLogVarItem(ISAI_LogVarT variable) => GetParameterInfo(mainFileItems.First(item => item.id == variable.varId));
+
+			ParameterLayoutInfo GetLogVarLayoutItem(ISAI_LogVarT variable) => new ParameterLayoutInfo
+			{
+				Offset = uint.TryParse(variable.o, out uint offset) ? offset : 0,
+				Bit = uint.TryParse(variable.b, out uint bit) ? bit : 0,
+				Name = GetName(variable.varId),
+			};
+
+			ParameterLayoutInfo GetParameterLayoutItem(ISAI_ModbusSlavePointT point, int devEndianness)
+			{
+				var varType = mainFileItems.FirstOrDefault(item => item.id == point.varId)?.type;
+				bool tenths = varType == ISAI_VarTypeT.ISAI_VarType_Word || varType == ISAI_VarTypeT.ISAI_VarType_Volt;
+				var layout = new ParameterLayoutInfo { Offset = uint.Parse(point.addr), Name = GetName(point.varId) };
+				switch (point.type)
+				{
+					case ISAI_PointModbusTypeT.ISAI_Point_Coil:
+						layout.Kind = DataItemKind.Coil;
+						break;
+					case ISAI_PointModbusTypeT.ISAI_Point_DigitalInput:
+						layout.Kind = DataItemKind.DiscreteInput;
+						break;
+					case ISAI_PointModbusTypeT.ISAI_Point_HoldingRegister:
+						layout.Kind = DataItemKind.HoldingRegister;
+						layout.Factor = tenths ? 0.1f : layout.Factor;
+						break;
+					case ISAI_PointModbusTypeT.ISAI_Point_InputRegister:
+						layout.Kind = DataItemKind.InputRegister;
+						layout.Factor = tenths ? 0.1f : layout.Factor;
+						break;
+					case ISAI_PointModbusTypeT.ISAI_Point_HoldingDoublewordB:
+					case ISAI_PointModbusTypeT.ISAI_Point_HoldingFloat:
+						layout.Kind = DataItemKind.HoldingRegister;
+						layout.Dimension = 2;
+						break;
+					case ISAI_PointModbusTypeT.ISAI_Point_InputDoublewordB:
+					case ISAI_PointModbusTypeT.ISAI_Point_InputFloat:
+						layout.Kind = DataItemKind.InputRegister;
+						layout.Dimension = 2;
+						break;
+				}
+
+				// Single bits and registers have no byte order of their own
+				bool single = layout.Dimension == 1 && layout.Kind != 0;
+				layout.Endianness = (Endianness)(point.endSpecified ? (int)point.end : single ? 0 : devEndianness);
+				return layout;
 			}
 
 			var line = tmpResult.isai_mbs?.lines?.H.FirstOrDefault(item => item.id == applicaOptionalSection.LayoutID.ToString()) as ISAI_ModbusSlaveLineFileItemT;

@@ -1,6 +1,5 @@
 using ObvaVex;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.DataModels.Data;
 using ObvaVex.Commissioning.Mobile.Welsalia;
 using ObvaVex.Commissioning.Mobile.DataModels.NFC;
 using ObvaVex.Commissioning.Mobile.Http;
@@ -31,6 +30,8 @@ using System.Threading.Tasks;
 using Constants = ObvaVex.Commissioning.Mobile.Resources.Constants;
 using LoggerTrace = ObvaVex.Commissioning.Mobile.Utils.LoggerTrace;
 using PriberoLoggerTrace = ObvaVex.Commissioning.Utils.DebugLogsUtils;
+using ObvaVex.Commissioning.Extensions;
+using ObvaVex.Targeting.Workspace;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -491,7 +492,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             var cts = new CancellationTokenSource();
             if (Channel != null)
             {
-                Channel.ConnectionStatusChanged += OnConnectionStatusChanged;
+                Channel.ConnectionStatusChanged += Channel_ConnectionStatusChanged;
             }
 
             var operation = new LoadingOperation(
@@ -500,22 +501,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             LoadingService.ExecuteOperationAsync(operation, async () =>
             {
-                await CreateDirectories();
-
-                await CreateDeviceInfo(useDefaultProfile, useDelay, useCustomModbus);
-
-                await ProcessDeviceInfo(useDelay, useDefaultProfile, operation);
-                await ProcessTargetData(useDelay);
-
-                await CreateParameters();
-                GenerateCachedStateVar();
-                await TargetsManager?.BindTargetIO();
-                InitPolling();
-                await Task.Delay(500);
+                await Load(cts, operation, useCustomModbus, useDefaultProfile, slaveIDResponse, useDelay);
             }).ConfigureAwait(false);
         }
 
-        public AlarmDataLog RetrieveLegacyAlarmsHistory(LoadingOperation operation)
+        public AlarmDataLog RetrieveLegacyAlarmsHistory(LoadingOperation operation = null)
         {
             DeviceLogs deviceLogs = null;
             try
@@ -539,7 +529,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 var compressionHeader = CompressionHeader.Parse(result.Item2);
 
-                if (compressionHeader == null || compressionHeader.CompressionType != CompressionType.Copy)
+                if (compressionHeader == null || compressionHeader.CompressionType != CompressionAlgorithmEnum.None)
                 {
                     return null;
                 }
@@ -557,7 +547,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 StartMonitoring();
             }
 
-            return deviceLogs?.Logs?.FirstOrDefault(x => x is AlarmDataLog) as AlarmDataLog;
+            var alarmDataLog = deviceLogs?.Logs?.FirstOrDefault(x => x is AlarmDataLog) as AlarmDataLog;
+            LegacyManager.SetAlarmsHistory(alarmDataLog);
+            return alarmDataLog;
         }
         #endregion
 

@@ -6,15 +6,12 @@ using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.ViewModels;
-using ObvaVex.Commissioning.ViewModels.Wizards;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Components.Services;
-using ObvaVex.IO;
 using ObvaVex.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
 using ObvaVex.Targeting.DataLogs;
-using ObvaVex.Targeting.DataServices.CommandEvents;
 using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;
@@ -24,25 +21,18 @@ using System.Linq.Dynamic.Core;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using ObvaVex.Communication.CommMasterTypes;
-using ObvaVex.Commissioning.UI.ViewModels;
 using ObvaVex.Commissioning.Utils;
-using ObvaVex.Bindings;
 using ObvaVex.Components;
 using ObvaVex.Commissioning.Extensions;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Targeting.DataServices;
-using ObvaVex.Targeting.Schema;
 using ObvaVex.Targeting.Workspace;
 using Xamarin.Essentials;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.CpcoWeb;
-using ObvaVex.Core.Services;
 using Plugin.BluetoothLE;
-using ObvaVex.Commissioning.Mobile.UI.Services;
-using ObvaVex.CloudServices.Services;
-using ObvaVex.Commissioning.WebServices.Models.DeviceServices.DeviceUser;
+using static ObvaVex.Communication.CommMasterTypes;
+using ObvaVex.Commissioning.Mobile.DataModels;
+using ObvaVex.Commissioning.Mobile.CpcoWeb;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -106,8 +96,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 // Load workspace
                 if (success)
                 {
-                    await LoadWorkspaceHttpAsync(parametersInfoArray, languagesArray, version, oemID, projectGUID,
-                        machineCode, filterNames, createWatch);
+                    await LoadLocal(operation, parametersInfoArray, languagesArray, version, oemID, projectGUID,
+                        machineCode, createWatch, filterNames);
                 }
                 else
                 {
@@ -293,7 +283,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 string fileFullPath = Path.Combine(CommissioningConstants.CachePath, $"{partialFilePath}.csv");
                 using (TextWriter sw = new StreamWriter(fileFullPath, false))
                 {
-                    CsvHelper.CsvWriter csv = new CsvHelper.CsvWriter(sw, System.Globalization.CultureInfo.CurrentCulture);
+                    CsvHelper.CsvWriter csv = new CsvHelper.CsvWriter(sw);
                     csv.WriteRecords(groupByLog);
                 }
                 if (!File.Exists(fileFullPath))
@@ -393,6 +383,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 return null;
             return await IoC.Instance.Resolve<ILogsDbService>().GetItemsForDeviceForPeriodAsync(deviceUUID, startTimeUtc, endTimeUtc);
         }
+
+        /// <summary>
+        /// Gets the logs stored for the connected device
+        /// </summary>
+        public List<LogItem> LogItems => RetrieveStoredLogsForDeviceAsync(DeviceInfo?.SerialNumber).Result ?? new List<LogItem>();
 
         public async Task<List<LogItem>> RetrieveStoredLogsForDeviceAsync(string deviceUUID)
         {

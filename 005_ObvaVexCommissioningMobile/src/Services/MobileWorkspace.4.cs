@@ -1,18 +1,10 @@
 using Pribero.Compiler.DataModel;
 using Pribero.Compiler.Helpers;
-using File2CFHelper.HighLevel;
-using File2CFHelper.HighLevel.CF;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Conversions;
-using ObvaVex.Commissioning.Conversions.Models;
-using ObvaVex.Commissioning.Data.Models;
 using ObvaVex.Commissioning.Extensions;
-using ObvaVex.Commissioning.Mobile.Enums;
-using ObvaVex.Commissioning.Mobile.Helpers;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.Services.Data;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
@@ -21,7 +13,6 @@ using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting;
-using ObvaVex.Targeting.Models.Files;
 using ObvaVex.Targeting.Models.Outputs;
 using System;
 using System.Collections.Generic;
@@ -29,7 +20,8 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reactive.Linq;
-using System.Reflection;
+using File2CFHelper.HighLevel;
+using File2CFHelper.HighLevel.CF;
 using File = File2CFHelper.HighLevel.File2CF;
 
 namespace ObvaVex.Commissioning.Mobile.Services
@@ -172,10 +164,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
 					{
 						Type = CommissioningLayoutType.ParameterModbus,
 						Name = "Parameters",
-						Parameters = port.Variables.Select(p => ToParameterLayoutInfo(p.Value, pcoOptionalSection.ProtocolKind, pcoOptionalSection.SupervisorExtension)).ToArray() ?? new ParameterLayoutInfo[0],
+						Parameters = port.Variables.Select(p => GetLegacyInfo(p.Value, pcoOptionalSection.ProtocolKind, pcoOptionalSection.SupervisorExtension)).ToArray() ?? new ParameterLayoutInfo[0],
 					}
 				},
-				Parameters = port.Variables.Select(p => ToParameterInfo(p.Value)).ToArray()
+				Parameters = port.Variables.Select(p => GetInfo(p.Value)).ToArray()
 			};
 			return commissioningInfo;
 		}

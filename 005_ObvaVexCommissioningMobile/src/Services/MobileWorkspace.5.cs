@@ -1,24 +1,13 @@
-using File2CFHelper;
-using File2CFHelper.BusinessModels.Firmware;
-using File2CFHelper.BusinessModels.Firmware.MachineConfiguration.Interfaces;
-using File2CFHelper.BusinessModels.Firmware.MachineConfiguration.Items;
-using File2CFHelper.HighLevel.BusinessModels;
-using File2CFHelper.HighLevel.CF;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Legacy;
-using ObvaVex.Commissioning.Mobile.Models;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.NfcBridge;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
-using ObvaVex.Commissioning.WebServices.AssetCore.Utils;
-using ObvaVex.Commissioning.WebServices.Atvise.Services;
-using ObvaVex.Communication.IO;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.Modbus;
@@ -36,6 +25,9 @@ using System.Threading.Tasks;
 using static ObvaVex.Commissioning.Mobile.Services.MobileWorkspace;
 using ApplicationInfo = ObvaVex.Targeting.ApplicationInfo;
 using DeviceInfo = ObvaVex.Targeting.DeviceInfo;
+using File2CFHelper;
+using File2CFHelper.HighLevel.CF;
+using ObvaVex.Commissioning.WebServices.Atvise.Services;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -312,6 +304,24 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }
 
             DialogService.ShowMessageAsync(new DialogMessageSettings(string.IsNullOrWhiteSpace(savePath) ? ApplicaStrings.SavingFailed : ApplicaStrings.Saved, null, DialogMessageType.Warning, DialogButton.OK), 2000);
+        }
+
+        /// <summary>
+        /// Gets the cloneable parameters of the active profile with the values read from the device.
+        /// </summary>
+        private ParameterData[] SaveCloneableParameters()
+        {
+            return ActiveProfile.Parameters.Where(p => p.HasAttribute(ParameterAttributes.CLONEABLE))
+                .Select(p => new ParameterData(p.Name) { DataKind = p.DataKind, Value = p.Value }).ToArray();
+        }
+
+        /// <summary>
+        /// Records in the cloned configuration the bootloader and firmware versions of the device it was read from.
+        /// </summary>
+        private void UpdateClonedConfigurationBootAndFirmware(Configuration configuration)
+        {
+            configuration.Info.BootloaderVersion = DeviceInfo?.BootloaderVersion;
+            configuration.Info.FirmwareVersion = DeviceInfo?.FirmwareVersion;
         }
 
         /// <summary>

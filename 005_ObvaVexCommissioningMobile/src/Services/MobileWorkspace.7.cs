@@ -13,7 +13,6 @@ using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
-using ObvaVex.Communication.CommMasterTypes;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.InternalErrors;
@@ -21,6 +20,12 @@ using ObvaVex.Modbus;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
 using System.Diagnostics;
+using static ObvaVex.Communication.CommMasterTypes;
+using ObvaVex.Commissioning.Mobile.DataModels.NFC;
+using ObvaVex.Commissioning.Extensions;
+using ObvaVex.Commissioning.Resources;
+using ObvaVex.Commissioning.Mobile.DataModels;
+using ObvaVex.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -459,6 +464,39 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 Close(true).ConfigureAwait(false);
                 return false;
             }
+        }
+
+        //-----------------------------------------------------------------------------------------------------
+        private string GetModbusProjectVersion(string caller)
+        {
+            var applicaSection = CurrentSlaveIdResponse?.Data?.OptionalSections.OfType<ApplicaOptionalSection>().FirstOrDefault();
+            var version = applicaSection?.ProjectRelease ?? (CurrentSlaveIdResponse == null ? null : $"{CurrentSlaveIdResponse.Data.HWCode}.{CurrentSlaveIdResponse.Data.MachineType}.{CurrentSlaveIdResponse.Data.FWRelease}");
+            DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {caller}: project version {version}");
+            return version;
+        }
+
+        //-----------------------------------------------------------------------------------------------------
+        private bool GenerateCFFromTarget(CancellationTokenSource cts, LoadingOperation operation, bool useCustomModbus, bool useDefaultProfile, ModbusReportSlaveResponse slaveIDResponse)
+        {
+            // The commissioning file of the package, else the one the device holds, saved beside the memory layout
+            string stcFile = Directory.Exists(Paths.MemoryLayoutFolder) ? Directory.GetFiles(Paths.MemoryLayoutFolder, "*.stc").FirstOrDefault() : null;
+            if (stcFile == null && !useCustomModbus)
+            {
+                LegacyManager.GetCommissioningInfo(out var commissioningInfo, slaveIDResponse.SlaveAddress, operation);
+                if (commissioningInfo != null)
+                {
+                    Directory.CreateDirectory(Paths.MemoryLayoutFolder);
+                    stcFile = Path.Combine(Paths.MemoryLayoutFolder, "Commissioning.stc");
+                    File.WriteAllText(stcFile, Newtonsoft.Json.JsonConvert.SerializeObject(commissioningInfo));
+                }
+            }
+            return stcFile != null && !cts.IsCancellationRequested;
+        }
+
+        //-----------------------------------------------------------------------------------------------------
+        private void Cancel()
+        {
+            Close(true).ConfigureAwait(false);
         }
     }
 }

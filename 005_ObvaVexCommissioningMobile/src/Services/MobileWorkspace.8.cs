@@ -1,9 +1,7 @@
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Mobile.Communication;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.PackageHelper;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
@@ -17,12 +15,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using ObvaVex.Commissioning.Extensions;
+using System.Threading;
+using ObvaVex.Commissioning.Mobile.DataModels;
+using ObvaVex.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
     public partial class MobileWorkspace : WorkspaceDesignerViewModel
     {
-		public async Task Load()
+		public async Task Load(CancellationTokenSource cts, LoadingOperation operation, bool useCustomModbus, bool useDefaultProfile, ModbusReportSlaveResponse slaveIDResponse, bool useDelay)
 		{
             try
             {
@@ -127,14 +129,14 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 operation.Title = string.Format(CommissioningStrings.LoadWorkspaceTitle, 2, 4);
                 operation.Message = CommissioningStrings.CheckingCloudContent;
 
-                string errorMessage = WorkspacePackageProvider.EnsureWorkspacePackage(Paths, operation, useDesignerReservedPriberoProfile: false,
-                    DeviceIdiom: GetDeviceIdiom(),
-                    categoriesTargetToDownload: GetCategoryTargetToDownload(),
-                    categoriesToDownload: GetCategoriesToDownload(),
-                    languagesToDownload: GetLanguagesToDownload(),
-                    environment: GetEnvironment(),
-                    tenant: GetTenant(),
-                    token: await GetToken());
+                string errorMessage = WorkspacePackageProvider.EnsureWorkspacePackage(Paths, operation, false,
+                    GetDeviceIdiom(),
+                    GetCategoryTargetToDownload(),
+                    GetCategoriesToDownload(),
+                    GetLanguagesToDownload(),
+                    GetEnvironment(),
+                    GetTenant(),
+                    await GetToken());
                 if (!string.IsNullOrEmpty(errorMessage))
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ObvaVex.Components.Resources.ComponentsStrings.Error}:{errorMessage}");
@@ -331,7 +333,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     {
                         operation.Title = string.Format(CommissioningStrings.LoadWorkspaceTitle, 3, 4);
                         operation.Message = CommissioningStrings.RetrievingDeviceLogs;
-                        RetrieveLogsFromDevice(operation, showData: false);
+                        RetrieveLogsFromDevice(operation, false);
                     }
                 }
 
@@ -426,5 +428,16 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 }
             }
 		}
+
+        private void Channel_ConnectionStatusChanged(object sender, ObvaVex.Communication.ConnectionStatus e)
+        {
+            IsConnectionAlive = e != ObvaVex.Communication.ConnectionStatus.Off;
+        }
+
+        private void ModbusManager_FirstMonitoringCompleted(object sender, EventArgs e)
+        {
+            FirstMonitoringCompleted = true;
+            LegacyManager.ModbusManager.FirstMonitoringCompleted -= ModbusManager_FirstMonitoringCompleted;
+        }
     }
 }

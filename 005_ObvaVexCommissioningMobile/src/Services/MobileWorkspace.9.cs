@@ -5,31 +5,25 @@ using System.Linq;
 using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using Pribero.Compiler.Helpers;
-using Pribero.Packaging;
 using CsvHelper;
 using CsvHelper.Configuration.Attributes;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Http;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Models;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components;
-using ObvaVex.Components.BusinessModels;
-using ObvaVex.Components.Models;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Core;
-using ObvaVex.Core.Utils;
 using ObvaVex.InternalErrors;
-using ObvaVex.Mobile.Dependency;
 using ObvaVex.Mobile.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
 using ObvaVex.Utils;
+using ObvaVex.Commissioning.Resources;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {

@@ -32,6 +32,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using ObvaVex.Commissioning.Extensions;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {

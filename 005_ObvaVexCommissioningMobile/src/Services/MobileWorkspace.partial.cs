@@ -1,51 +1,21 @@
 using CsvHelper;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Contracts;
-using ObvaVex.Commissioning.DataTransferModels;
-using ObvaVex.Commissioning.DataTransferModels.Configurations;
-using ObvaVex.Commissioning.DataTransferModels.Workspaces;
-using ObvaVex.Commissioning.Enums;
 using ObvaVex.Commissioning.Extensions;
-using ObvaVex.Commissioning.Mobile.Extensions;
 using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.DeviceViewModel;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.InfoViewModel;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.WorkViewModel;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Presenters;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Services;
-using ObvaVex.Core;
 using ObvaVex.Modbus;
 using ObvaVex.Services;
-using ObvaVex.TargetingSystem.Base.Devices.Brokers;
-using ObvaVex.TargetingSystem.Base.Devices.Brokers.Attributes;
-using ObvaVex.TargetingSystem.Base.Devices.Brokers.Items;
-using ObvaVex.TargetingSystem.Base.Devices.Dynamics;
-using ObvaVex.TargetingSystem.Base.Devices.Dynamics.Adapters;
-using ObvaVex.TargetingSystem.Base.Devices.IO;
-using ObvaVex.TargetingSystem.Base.Devices.IO.Systems;
-using ObvaVex.TargetingSystem.Base.Devices.IO.Systems.ProfibusSystem.Methods.Dp;
-using ObvaVex.TargetingSystem.Base.Devices.IO.Systems.Usb.Methods;
-using ObvaVex.TargetingSystem.Base.Devices.Instrumentation;
-using ObvaVex.TargetingSystem.Base.Devices.Instrumentation.Components;
-using ObvaVex.TargetingSystem.Base.Devices.Parameters;
-using ObvaVex.TargetingSystem.Base.Devices.Parameters.Brokers;
-using ObvaVex.TargetingSystem.Base.Devices.Parameters.Brokers.Attributes;
-using ObvaVex.TargetingSystem.Base.Devices.Parameters.Brokers.Items;
-using ObvaVex.TargetingSystem.Base.Utils;
 using ObvaVex.Utils;
-using ObvaVex.WebServices.Contracts;
-using ObvaVex.WebServices.DataTransferModels;
-using ObvaVex.WebServices.DataTransferModels.Requests.Specifics;
-using ObvaVex.WebServices.DataTransferModels.Requests.Standard;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -57,9 +27,9 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Web;
 using System.Xml.Serialization;
-using TargetingSystem.Base.Devices.Parameters.Brokers;
-using TargetingSystem.Base.Devices.Parameters.Items;
 using Xamarin.Essentials;
+using static ObvaVex.Commissioning.Mobile.UI.ViewModels.InfoViewModel;
+using ObvaVex.Commissioning.Mobile.ViewModels.PopUps;
 
 namespace ObvaVex.Commissioning.Mobile.Services
 {
@@ -328,7 +298,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             var operation = new LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.Export, 0, -1);
             await LoadingService.ExecuteOperationAsync(operation, async () =>
             {
-                zipFilePath = await ApplicationUtils.ExportAll(Targets, this, trends: false, parameters: exportParametersList, alarms: exportActiveAlarms, alarmsHistory: exportHistoryAlarms, logs: exportLogs, device: exportInfo);
+                zipFilePath = await ApplicationUtils.ExportAll(TargetsManager, this, trends: false, parameters: exportParametersList, alarms: exportActiveAlarms, alarmsHistory: exportHistoryAlarms, logs: exportLogs, device: exportInfo);
             });
 
             if (zipFilePath == null)
@@ -348,7 +318,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }, nameof(ExportAll));
         }
 
-        private (string Error, byte[] Contents) HandleReadLegacyLogData(uint offset, uint size, LoadingOperation operation, long operationOffset, long operationTot, CancellationToken token)
+        private (string Error, byte[] Contents) HandleReadLegacyLogData(uint offset, uint size, LoadingOperation operation = null, long operationOffset = 0, long operationTot = 0, CancellationToken token = default)
         {
             try
             {

@@ -51,6 +51,8 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         public static string WelsaliaBaseURL => Ini.GetField(WELSALIA_SECTION, "BaseURL", (string)null);
         public static string WelsaliaPublicTenant => Ini.GetField(WELSALIA_SECTION, "PublicTenant", (string) null);
 
+        public static int ExcelExportMaxItemsCount => Ini.GetField(ENABLE_SECTION, "ExcelExportMaxItemsCount", 10000);
+
         public static string TeraBaseURL => Ini.GetField(TERA_SECTION, "BaseURL", (string)null);
     }
 }

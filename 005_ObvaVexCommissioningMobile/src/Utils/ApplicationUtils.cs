@@ -17,6 +17,7 @@ using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Utils;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
+using ObvaVex.Commissioning.Utils;
 
 namespace ObvaVex.Commissioning.Mobile.Utils
 {
@@ -160,6 +161,14 @@ namespace ObvaVex.Commissioning.Mobile.Utils
         }
 
         /// <summary>
+        /// Returns the folder of the files made to be shared, such as exported logs.
+        /// </summary>
+        public static string NotifyRoot()
+        {
+            return CommissioningConstants.CachePath;
+        }
+
+        /// <summary>
         /// Strips every character that is invalid in file names or paths on the current platform.
         /// Null yields an empty string. For example, "a/b" becomes "ab".
         /// </summary>
@@ -192,6 +201,33 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                 size += DirectorySize(di);
             }
             return size;
+        }
+
+        /// <summary>
+        /// Exports the reports of the connected device that the flags select (parameter list, active alarms, alarm
+        /// history, stored logs, device info) and packs them in a zip in the reports folder.
+        /// </summary>
+        /// <returns>The path of the zip, null when nothing was exported</returns>
+        public static async Task<string> ExportAll(ObvaVex.Targeting.Services.ITargetsManager targets, MobileWorkspace workspace, bool trends, bool parameters, bool alarms, bool alarmsHistory, bool logs, bool device)
+        {
+            var files = new System.Collections.Generic.List<string>();
+            if (parameters) files.Add(await workspace.ExportParametersList());
+            if (alarms) files.Add(workspace.ExportActiveAlarms());
+            if (alarmsHistory) files.Add(workspace.ExportAlarmHistory());
+            if (logs) files.AddRange(workspace.GenerateLogsFiles(null, await workspace.RetrieveStoredLogsForDeviceAsync(workspace.DeviceInfo?.SerialNumber), false) ?? new string[0]);
+            if (device) files.Add(await workspace.ExportDeviceInfo());
+
+            files = files.Where(File.Exists).ToList();
+            if (files.Count == 0)
+                return null;
+
+            string zipFilePath = PathUtils.Combine(workspace.PersonalPaths.ReportsFolder, $"{workspace.BleDeviceName}_{RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)).Replace(":", ".")}.zip");
+            File.Delete(zipFilePath);
+            using (var zip = System.IO.Compression.ZipFile.Open(zipFilePath, System.IO.Compression.ZipArchiveMode.Create))
+            {
+                files.ForEach(file => System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, file, Path.GetFileName(file)));
+            }
+            return zipFilePath;
         }
 
         /// <summary>

@@ -13,7 +13,8 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
     /// (<see cref="ApplicationSettings.WelsaliaBaseURL"/>): POST token (body: tenant, username, password) signs in
     /// and answers a <see cref="TokenResponse"/>, GET users/{user} answers the <see cref="UserResponse"/> of the user.
     /// The Tera portal of the remote plants, at the application setting [TERA] BaseURL (<see cref="ApplicationSettings.TeraBaseURL"/>),
-    /// signs in the same way. Tenant and token go in the "X-Tenant" and "Authorization: Bearer" headers.
+    /// signs in the same way, lists plants, devices, models and metrics (answers { resources: [...] }) and names devices.
+    /// Tenant and token go in the "X-Tenant" and "Authorization: Bearer" headers.
     /// </summary>
     public static class WelsaliaAPI
     {
@@ -45,6 +46,48 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
         }
         #endregion
 
+        #region Remote plants
+        /// <summary>
+        /// Gets the plants of the tenant: answers a <see cref="ObvaVex.ViewModels.CustomResponse{T}"/> of <see cref="ObvaVex.ViewModels.Plant"/>
+        /// </summary>
+        public static Task<HttpResponseMessage> GetTeraPlants(string token, string tenant)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Get, "plants", null, tenant, token);
+        }
+
+        /// <summary>
+        /// Gets the devices of a plant: answers a <see cref="ObvaVex.ViewModels.CustomResponse{T}"/> of <see cref="ObvaVex.ViewModels.Device"/>
+        /// </summary>
+        public static Task<HttpResponseMessage> GetDevices(string token, string tenant, string plant)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Get, "plants/" + Uri.EscapeDataString(plant ?? string.Empty) + "/devices", null, tenant, token);
+        }
+
+        /// <summary>
+        /// Gets the models of a device of a plant: answers a <see cref="ObvaVex.ViewModels.CustomResponse{T}"/> of <see cref="ObvaVex.ViewModels.Model"/>
+        /// </summary>
+        public static Task<HttpResponseMessage> GetModels(string token, string tenant, string plant, string device)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Get, DevicePath(plant, device) + "/models", null, tenant, token);
+        }
+
+        /// <summary>
+        /// Gets the metrics of a device of a plant: answers a <see cref="ObvaVex.ViewModels.CustomResponse{T}"/> of <see cref="ObvaVex.ViewModels.Metric"/>
+        /// </summary>
+        public static Task<HttpResponseMessage> GetMetrics(string token, string tenant, string plant, string device)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, HttpMethod.Get, MetricsPath(plant, device), null, tenant, token);
+        }
+
+        /// <summary>
+        /// Sets the name of a device known by its UUID (body: { name }), in the public tenant
+        /// </summary>
+        public static Task<HttpResponseMessage> PatchDevice(ulong deviceUuid, string name)
+        {
+            return Send(ApplicationSettings.TeraBaseURL, new HttpMethod("PATCH"), "devices/" + deviceUuid.ToString("X"), new { name }, ApplicationSettings.WelsaliaPublicTenant, null);
+        }
+        #endregion
+
         #region Remote plant values
         /// <summary>
         /// Gets the values of the metrics of a device of a remote plant: answers { metrics: [ { code, value } ] }
@@ -72,7 +115,12 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
 
         private static string MetricsPath(string plant, string device)
         {
-            return "plants/" + Uri.EscapeDataString(plant ?? string.Empty) + "/devices/" + Uri.EscapeDataString(device ?? string.Empty) + "/metrics";
+            return DevicePath(plant, device) + "/metrics";
+        }
+
+        private static string DevicePath(string plant, string device)
+        {
+            return "plants/" + Uri.EscapeDataString(plant ?? string.Empty) + "/devices/" + Uri.EscapeDataString(device ?? string.Empty);
         }
         #endregion
 

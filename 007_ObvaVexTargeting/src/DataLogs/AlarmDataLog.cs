@@ -1,7 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting.DataLogs.Headers;
 using ObvaVex.Targeting.DataLogs.Utils;
+using ObvaVex.Communication;
 
 namespace ObvaVex.Targeting.DataLogs
 {
@@ -16,10 +20,31 @@ namespace ObvaVex.Targeting.DataLogs
 
         protected override string ReadData(ReadLogData readDataFunc, long timeAdjustment, bool cacheTimeStamp, uint timeStamp, DataLogRecordsCollection logRecords, LoadingOperation operation, long operationOffset, long operationTot, CancellationToken token)
         {
-            return ReadLogRecords(readDataFunc, logRecords, Header.SamplesCount * 4, cacheTimeStamp, timeStamp, operation, operationOffset, operationTot, token);
+            var error = ReadLogRecords(readDataFunc, logRecords, Header.SamplesCount * 4, cacheTimeStamp, timeStamp, operation, operationOffset, operationTot, token);
+            foreach (var record in logRecords.Where(r => r.Payload?.Length >= 3))
+            {
+                DateTime time = record.Timestamp.FromDeviceTime();
+                Datas.Add(new AlarmData { ID = BitConverter.ToUInt16(record.Payload, 0), Activated = (record.Payload[2] & 1) != 0, DateTimeLocal = time, DateTimeCompensated = time });
+            }
+            return error;
         }
 
+        /// <summary>Alarms read from the log: each sample holds the alarm identifier (2 bytes, little endian) and whether it was activated (bit 0 of the third byte).</summary>
+        public List<AlarmData> Datas { get; } = new List<AlarmData>();
+
         #region Nested types
+
+        /// <summary>An activation or deactivation of an alarm.</summary>
+        public class AlarmData
+        {
+            public int ID { get; set; }
+
+            public bool Activated { get; set; }
+
+            public DateTime? DateTimeLocal { get; set; }
+
+            public DateTime? DateTimeCompensated { get; set; }
+        }
 
         /// <summary>Type of the value of a logged variable on the device.</summary>
         public enum DataTypes

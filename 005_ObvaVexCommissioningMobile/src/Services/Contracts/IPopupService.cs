@@ -15,7 +15,7 @@ namespace ObvaVex.Commissioning.Mobile.Services.Contracts
 
         Task<bool?> ConfirmChanges(string title, string subtitle1, string subtitle2, IEnumerable<string> elements1,
             IEnumerable<string> elements2,
-            DialogButton dialogButton);
+            DialogButton dialogButton = DialogButton.OK);
 
         Task<(string path, ExportType exportType, (DateTime startTime, DateTime stopTime))?> ShowExport(ExportRequest request);
 

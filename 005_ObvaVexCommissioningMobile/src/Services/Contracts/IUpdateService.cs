@@ -1,7 +1,6 @@
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.BusinessModels;
 using System;
-using ObvaVex.Commissioning.ViewModels.DataModel;
 using ObvaVex.Components.Services;
 
 namespace ObvaVex.Commissioning.Mobile.Services.Contracts

@@ -2,11 +2,11 @@ using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.ViewModels.Settings;
-using ObvaVex.Commissioning.Services.DataModel;
 using ObvaVex.Commissioning.Utils;
+using ObvaVex.Commissioning.Resources;
+using ObvaVex.Commissioning.ViewModels;
+using ObvaVex.Utils;
 using ObvaVex.Components.Entities;
-using ObvaVex.Components.Extensions;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
 using ObvaVex.Targeting;
@@ -17,8 +17,69 @@ using Xamarin.Forms;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
-    public class IniDataFilter
+    public partial class IniDataFilter
     {
+        private readonly INIFile dataIniFile;
+        private readonly INIFile enDescIniFile;
+        private readonly INIFile langDescIniFile;
+        private string section;
+
+        public IniDataFilter()
+        {
+        }
+
+        /// <summary>
+        /// Creates a filter read from the data presentation files: the data file and the english and local description files.
+        /// </summary>
+        public IniDataFilter(INIFile dataIniFile, INIFile enDescIniFile, INIFile langDescIniFile, string containingFolder)
+        {
+            this.dataIniFile = dataIniFile;
+            this.enDescIniFile = enDescIniFile;
+            this.langDescIniFile = langDescIniFile;
+        }
+
+        /// <summary>
+        /// Gets or sets the section of the data file the filter is read from; setting it reads the filter and its logs.
+        /// </summary>
+        public string Section
+        {
+            get => section;
+            set
+            {
+                section = FilterKey = value;
+                Enum.TryParse(dataIniFile[value].FirstOrDefault(k => k.Item1.ToLower() == "type")?.Item2, true, out VisualizationType type);
+                bool.TryParse(dataIniFile[value].FirstOrDefault(k => k.Item1.ToLower() == "iscustom")?.Item2, out bool isCustom);
+                bool.TryParse(dataIniFile[value].FirstOrDefault(k => k.Item1.ToLower() == "ishidden")?.Item2, out bool isHidden);
+                if (type == VisualizationType.LIVE)
+                    dataIniFile.Add(value, "log", CommissioningStrings.Parameters);
+
+                VisualizationType = type;
+                IsCustom = isCustom;
+                IsHidden = isHidden;
+                FilterName = GetIniValue(value) ?? value;
+                DataAssociation = dataIniFile[value].Where(pair => pair.Item1.ToLower().EndsWith(".log") || pair.Item1.ToLower().Equals("log"))
+                                                    .Select(pair => ValidateLogCFG(pair, value, type)).ToList();
+            }
+        }
+
+        private MobileWorkspace MobileWorkspace => IoC.Instance.Resolve<WorkspaceDesignerViewModel>() as MobileWorkspace;
+
+        /// <summary>Gets the description of the key, from the local description file or else from the english one.</summary>
+        private string GetIniValue(string key)
+        {
+            string value = langDescIniFile?.Source.SelectMany(s => s.Value).FirstOrDefault(f => f.Item1 == key)?.Item2;
+            if (string.IsNullOrWhiteSpace(value))
+                value = enDescIniFile?.Source.SelectMany(s => s.Value).FirstOrDefault(f => f.Item1 == key)?.Item2;
+            return string.IsNullOrWhiteSpace(value) ? null : value;
+        }
+
+        private static Dictionary<string, string> AssociateValues(Dictionary<string, string> vars, List<string> values) => LogManagementViewModel.MapWithSourceKeys(vars, values);
+
+        /// <summary>A live variable is a parameter of the workspace, whose values are watched.</summary>
+        private bool IsLiveVar(KeyValuePair<string, string> item) => MobileWorkspace?.ActiveProfile?.Parameters?.Any(p => p?.Name == item.Value) == true;
+
+        private bool IsLiveAreaRef(KeyValuePair<string, string> areaRef) => IsLiveVar(areaRef);
+
         public bool IsCustom { get; set; }
         public bool IsHidden { get; set; }
         public string FilterKey { get; set; }
@@ -29,6 +90,15 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
     public class IniDataAssociation
     {
+        public IniDataAssociation()
+        {
+        }
+
+        public IniDataAssociation(string key, string logName)
+        {
+            LogName = logName;
+        }
+
         public string LogName { get; set; }
         public string Description { get; set; }
         public Dictionary<string, string> Vars { get; set; } = new Dictionary<string, string>();

@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight.Helpers;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.ViewModels.General;
-using ObvaVex.Commissioning.Mobile.ViewModels.Settings;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Commands;
@@ -16,6 +14,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using ObvaVex.Commissioning.Extensions;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -30,7 +29,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             public bool ShowMenu => MenuActions.Count > 0;
 
-            public InfoAdapter(string name, string value, Action onClick, List<(Func<string> name, Action<object> action)?> menuActions)
+            public InfoAdapter(string name, string value, Action onClick = null, List<(Func<string> name, Action<object> action)?> menuActions = null)
             {
                 Name = name;
                 Value = value;

@@ -9,12 +9,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
     public partial class LogManagementViewModel : BaseMobileNavigableViewModel
     {
-        public IniDataFilter SelectedDataFilter { get; set; }
-
-        public IEnumerable<LogItem> LogsForCurrentFilter { get; }
-
-        public List<TimestampGroupViewModel> Timestamps { get; set; }
-
         private void RefreshTimestamps()
         {
             if (SelectedDataFilter == null)

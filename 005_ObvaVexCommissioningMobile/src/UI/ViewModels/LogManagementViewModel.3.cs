@@ -3,6 +3,7 @@ using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Targeting;
+using Pribero.Compiler.DataModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,14 +124,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     double? value1;
                     if ((maxs?.Count ?? 0) > i && string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(maxs.TryGetValue(vars?.ElementAt(i).Key, out string svalue1) ? svalue1 : null, param?.DataKind ?? DataKind.Number, out ValueUnion uvalue1)))
                     {
-                        value1 = BaseDataPresentationItem.GetConvertedDoubleValue(uvalue1, param?.DataKind ?? DataKind.Number, param?.UoM, param?.ISAI_UoM);
+                        value1 = BaseDataPresentationItem.GetConvertedDoubleValue(uvalue1, param?.DataKind ?? DataKind.Number, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM);
                     }
                     else
                         value1 = (result[i].Source?.Max(item => item.ConvertedDoubleValue)) + 1;
                     double? value2;
                     if ((mins?.Count ?? 0) > i && string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(mins.TryGetValue(vars?.ElementAt(i).Key, out string svalue2) ? svalue2 : null, param?.DataKind ?? DataKind.Number, out ValueUnion uvalue2)))
                     {
-                        value2 = BaseDataPresentationItem.GetConvertedDoubleValue(uvalue2, param?.DataKind ?? DataKind.Number, param?.UoM, param?.ISAI_UoM);
+                        value2 = BaseDataPresentationItem.GetConvertedDoubleValue(uvalue2, param?.DataKind ?? DataKind.Number, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM);
                     }
                     else
                         value2 = (result[i].Source?.Min(item => item.ConvertedDoubleValue)) - 1;

@@ -5,11 +5,8 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Plugins.FileSystem;
 using Newtonsoft.Json;
-using ObvaVex.Commissioning.Mobile.Utilities;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using static ObvaVex.Commissioning.Mobile.Services.ObjectsManager;
 using System.Linq.Dynamic.Core;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels

@@ -10,6 +10,7 @@ using ObvaVex.Commissioning.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
+using Pribero.Compiler.DataModel;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -25,13 +26,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     
                     var list = param?.Watch?.Values?
                         .Where(item => item.Time > DateTime.Now.AddHours(-1))
-                        .Select(item => new WatchValuePresentationItem(item.Time, item.Value, param?.DataKind ?? default, param?.UoM, param?.ISAI_UoM) as BaseDataPresentationItem)?.ToList()
+                        .Select(item => new WatchValuePresentationItem(item.Time, item.Value, param?.DataKind ?? default, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM) as BaseDataPresentationItem)?.ToList()
                         ?? new List<BaseDataPresentationItem>();
                     
-                    list?.Insert(0, new WatchValuePresentationItem(DateTime.Now.AddHours(-1), param?.Watch?.Values?.Where(item => item.Time <= DateTime.Now.AddHours(-1)).LastOrDefault()?.Value, param?.DataKind ?? default, param?.UoM, param?.ISAI_UoM));
+                    list?.Insert(0, new WatchValuePresentationItem(DateTime.Now.AddHours(-1), param?.Watch?.Values?.Where(item => item.Time <= DateTime.Now.AddHours(-1)).LastOrDefault()?.Value, param?.DataKind ?? default, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM));
                     
-                    list?.Add(new WatchValuePresentationItem(DateTime.Now, param?.ValueUnion, param?.DataKind ?? default, param?.UoM, param?.ISAI_UoM));
-                    list?.Add(new WatchValuePresentationItem(DateTime.Now.AddSeconds(30), null, param?.DataKind ?? default, param?.UoM, param?.ISAI_UoM));
+                    list?.Add(new WatchValuePresentationItem(DateTime.Now, param?.ValueUnion, param?.DataKind ?? default, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM));
+                    list?.Add(new WatchValuePresentationItem(DateTime.Now.AddSeconds(30), null, param?.DataKind ?? default, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM));
                     return list;
                 }
 
@@ -84,12 +85,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private List<LogItem> GetParametersHistory()
         {
-            var samples = this.MobileWorkspace.ActiveProfile?.Parameters?.Where(p => this.SelectedDataFilter.DataAssociation.SelectMany(a => a.Vars).Any(item => item.Value == p.Name) && p.Watch != null && p.Watch.Values != null && p.Watch.Values.Count > 0).Take(7)
+            var samples = this.MobileWorkspace.ActiveProfile?.Parameters?.Where(p => this.SelectedDataFilter.DataAssociation.SelectMany(a => a.Vars).Any(item => item.Value == p.Name) && p.Watch != null && p.Watch.Values != null && p.Watch.Values.Count() > 0).Take(7)
                 .SelectMany(p => p.Watch.Values
-                    .GroupBy(val => val.Time.ToSeconds())
+                    .GroupBy(val => DateAndTime.ToSeconds(val.Time))
                     .Select(item => item.Last())
-                    .Select(v => new LogItem(v.Time, v.Value, p.DataKind, p.UoM,
-                        p.ISAI_UoM) {LogName = CommissioningStrings.Parameters, VarName = p.Name})).OrderBy(l => l.Date).ToList();
+                    .Select(v => new LogItem(v.Time, v.Value, p.DataKind, UnitOfMeasure.Parse(p.UoMSymbol),
+                        (ISAI_VarUoMT?)p.ISAI_UoM) {LogName = CommissioningStrings.Parameters, VarName = p.Name})).OrderBy(l => l.Date).ToList();
 
             var newList = samples.ToList();
             var vars = samples.Select(log => log.VarName).Distinct();

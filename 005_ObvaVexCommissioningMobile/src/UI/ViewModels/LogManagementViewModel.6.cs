@@ -1,5 +1,4 @@
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Communication;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;

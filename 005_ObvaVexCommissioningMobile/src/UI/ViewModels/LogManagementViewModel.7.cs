@@ -5,23 +5,17 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.DeviceManagement.Database.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.Navigation;
-using ObvaVex.Commissioning.Mobile.UI.Navigation.Attributes;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.Services.DeviceConfiguration;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
-using ObvaVex.Mobile.Core;
 using ObvaVex.Targeting;
 using ObvaVex.Targeting.BusinessModels;
-using ObvaVex.Targeting.Commands;
 using ObvaVex.Utils;
 using Xamarin.Forms;
 using System.Linq.Dynamic.Core;
@@ -111,99 +105,31 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 		}
 
 
-		private IParametersRegistryService RegistryService => IoC.Instance.Resolve<IParametersRegistryService>();
 		private string _selectedDataFilter;
-		private static readonly Lazy<Dictionary<string, string>> IndexParameters = new Lazy<Dictionary<string, string>>(() =>
-			Enum.GetValues(typeof(FramingOffsets))
-				.OfType<FramingOffsets>()
-				.ToDictionary(k => ((int)k).ToString(), v => v.ToString().ToUpper()), true);
-
-		private void ClearPresentedDataFromUi()
-		{
-			if (IsPeriodicalSelected)
-			{
-				LogSeriesList.Clear();
-				LogAreaSeriesList.Clear();
-				OnPropertyChanged(nameof(LogSeriesList));
-			}
-
-			if (IsEventSelected)
-			{
-				TimeStamps.Clear();
-				FilteredLogList?.Clear();
-				TimeStampGroups?.Clear();
-				FilteredTimeStampGroups?.Clear();
-				OnPropertyChanged(nameof(TimeStamps));
-				OnPropertyChanged(nameof(FilteredLogList));
-				OnPropertyChanged(nameof(TimeStampGroups));
-				OnPropertyChanged(nameof(FilteredTimeStampGroups));
-			}
-
-			if (IsLiveTrendSelected)
-			{
-				LiveSeriesList.Clear();
-				LiveAreaSeriesList.Clear();
-				OnPropertyChanged(nameof(LiveSeriesList));
-			}
-
-		}
-
-		private string? IndexOfToString(int index)
-		{
-			string? result = null;
-			IndexParameters.Value?.TryGetValue(index.ToString(), out result);
-			return result;
-		}
-
 		
 
 		private string _selectedTimestamp;
 
-		private void RefreshTimestamps()
-		{
-			TimeStamps.Clear();
-			if (LogSource.Count() <= 0) return;
-			foreach (var logItem in LogSource)
-			{
-				var isAlreadyThere = TimeStamps.Any(item => item.Date == logItem.Date);
-				if (!isAlreadyThere)
-					TimeStamps.Add(logItem);
-			}
+		/// <summary>Gets or sets the date picked to query the logs.</summary>
+		public DateTime SelectedTimestampLiveDate { get; set; } = DateTime.Now;
 
-			TimeStampGroups = TimeStamps.GroupBy(ts => ts.Date.Date).OrderBy(tsg => tsg.Key)
-				.Select(tsg => new EventGroupItem<BaseDataPresentationItem>(tsg)).ToList();
+		/// <summary>Gets or sets the time of day picked to query the logs.</summary>
+		public DateTime SelectedTimestampLiveTime { get; set; } = DateTime.Now;
 
-			IsNoLogsLabelVisible = TimeStamps.Count <= 0;
-		}
-
-		private void FilterLogsListAndRefreshTimestamps(string filter, string value, bool execute = true)
-		{
-			if (!execute)
-			{
-				return;
-			}
-			if (FilteredLogList != null)
-				FilteredLogList.Filter = item =>
-				{
-					var par = item as LogItem;
-					return !(par is null) && par.ToString().Equals(IndexOfToString((int)FramingOffsets.Input2SwitchState), StringComparison.OrdinalIgnoreCase) ||
-						   !(par is null) && par.ToString().Equals(IndexOfToString((int)FramingOffsets.Input1SwitchState), StringComparison.OrdinalIgnoreCase);
-				};
-			RefreshTimestamps();
-			_selectedDataFilter = filter;
-		}
+		/// <summary>Raised with the picked date and time, in device seconds, to query the logs.</summary>
+		public event EventHandler<ulong> QueryLogsBySelectedDateAndTimeRequestSent;
 
 		public void DateSelected()
 		{
 			if (SelectedTimestampLiveDate.Date > DateTime.Now)
 			{
-				IoC.Instance.Resolve<IDialogService>().ShowErrorMessage(ApplicaStrings.LogInvalidDateSelectionMessage1);
+				IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogInvalidDateSelectionMessage1, DialogMessageType.Error));
 				return;
 			}
 
 			if (SelectedTimestampLiveDate.Date == DateTime.Now.Date && SelectedTimestampLiveTime.TimeOfDay > DateTime.Now.TimeOfDay)
 			{
-				IoC.Instance.Resolve<IDialogService>().ShowErrorMessage(ApplicaStrings.LogInvalidDateSelectionMessage2);
+				IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogInvalidDateSelectionMessage2, DialogMessageType.Error));
 				return;
 			}
 			//Prepare the date and time variables.
@@ -214,88 +140,70 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 			QueryLogsBySelectedDateAndTimeRequestSent?.Invoke(this, totalSeconds);
 		}
 
-		private void ClearToolStatus()
-		{
-			ToolsStateCollection.Clear();
-		}
-
 		#endregion
 
-		protected override void RegisterWorkspaceManager()
+		private void RefreshAllData(LoadingOperation o)
 		{
-			WorkspaceManager = MobileWorkspace = new MobileWorkspace();
+			bool downloadOnConnection;
+			RegistryService.TryGetValue("LogMgmtDownloadOnConnection", out downloadOnConnection, false);
+
+			if (forceDataRefresh || (!downloadOnConnection && !MobileWorkspace.LogsChecked))
+			{
+				// Check if new logs were produced since last retrieving
+				if (IsPeriodicalSelected || IsEventSelected)
+				{
+					o.Message = ApplicaStrings.LogFeatureCheckingForNewLogs;
+					if (MobileWorkspace.CheckForNewLogs(true))
+					{
+						if (forceDataRefresh || IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureNewLogsFound, DialogMessageType.Info, DialogButton.YesNo)) == DialogResult.Yes)
+						{
+							o.Message = ApplicaStrings.LogFeatureRetrievingLogsFromDevice;
+							MobileWorkspace.RetrieveLogsFromDevice(o, true);
+							// Refresh UI data source
+							initRequired = true;
+						}
+					}
+					forceDataRefresh = false;
+				}
+			}
+
+			if (initRequired)
+			{
+
+				if (IsPeriodicalSelected || IsEventSelected)
+				{
+					LogsForCurrentDevice = MobileWorkspace.RetrieveStoredLogsForDeviceAsync(MobileWorkspace.DeviceInfo?.SerialNumber).GetAwaiter().GetResult();
+					initRequired = false;
+				}
+			}
+
+			// Load records into UI
+			if (IsEventSelected)
+			{
+				RefreshTimestamps();
+			}
 		}
 
-		public override async void OnActivate(ActivationParameters parameter = null)
+		private void RefreshAllDataGraphic(LoadingOperation o)
 		{
-			if (parameter is null) return;
-
-			void CheckAndLoadLogs(LoadingOperation o)
+			if (IsPeriodicalSelected)
 			{
-				bool downloadOnConnection;
-				RegistryService.TryGetValue("LogMgmtDownloadOnConnection", out downloadOnConnection, false);
-
-				if (forceDataRefresh || (!downloadOnConnection && !MobileWorkspace.LogsChecked))
+				try
 				{
-					// Check if new logs were produced since last retrieving
-					if (IsPeriodicalSelected || IsEventSelected)
-					{
-						o.Message = ApplicaStrings.LogFeatureCheckingForNewLogs;
-						if (MobileWorkspace.CheckForNewLogs(true))
-						{
-							if (forceDataRefresh || IoC.Instance.Resolve<IDialogService>().ShowMessage(new DialogMessageSettings(ApplicaStrings.LogFeatureNewLogsFound, DialogMessageType.Info, DialogButton.YesNo)) == DialogResult.Yes)
-							{
-								o.Message = ApplicaStrings.LogFeatureRetrievingLogsFromDevice;
-								MobileWorkspace.RetrieveLogsFromDevice(o, true);
-								// Refresh UI data source
-								initRequired = true;
-							}
-						}
-						forceDataRefresh = false;
-					}
-				}
-
-				if (initRequired)
-				{
-
-					if (IsPeriodicalSelected || IsEventSelected)
-					{
-						LogsForCurrentDevice = MobileWorkspace.RetrieveStoredLogsForDeviceAsync(MobileWorkspace.DeviceInfo?.SerialNumber).GetAwaiter().GetResult();
-						initRequired = false;
-					}
-				}
-
-				// Load records into UI
-				if (IsEventSelected)
-				{
-					RefreshTimestamps();
-				}
-
-				if (IsPeriodicalSelected)
-				{
-					try
-					{
-						LogSeriesList = GetSeries(LogSeriesList);
-						LogAreaSeriesList = GetAreaSeries(LogAreaSeriesList, LogSeriesList);
-						OnPropertyChanged(nameof(LogSeriesList));
-					}
-					catch (Exception) { }
-				}
-
-				if (IsLiveTrendSelected)
-				{
-					LiveSeriesList = GetSeries(LiveSeriesList);
-					LiveAreaSeriesList = GetAreaSeries(LiveAreaSeriesList, LiveSeriesList);
+					LogSeriesList = GetSeries(LogSeriesList);
+					LogAreaSeriesList = GetAreaSeries(LogAreaSeriesList, LogSeriesList);
 					OnPropertyChanged(nameof(LogSeriesList));
-					IsPaused = false;
 				}
+				catch (Exception) { }
 			}
 
-			Task Operation1(LoadingOperation operation)
+			if (IsLiveTrendSelected)
 			{
-				return Task.Run(() => CheckAndLoadLogs(operation));
+				LiveSeriesList = GetSeries(LiveSeriesList);
+				LiveAreaSeriesList = GetAreaSeries(LiveAreaSeriesList, LiveSeriesList);
+				OnPropertyChanged(nameof(LogSeriesList));
+				IsPaused = false;
 			}
-			await Dialog?.ShowLoadingAsync(ApplicaStrings.LogFeatureRetrievingLogsFromDevice, null, Operation1);
 		}
 	}
 }

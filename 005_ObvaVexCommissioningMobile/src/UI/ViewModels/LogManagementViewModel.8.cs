@@ -7,21 +7,12 @@ using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Services;
-using ObvaVex.Commissioning.Services.FormatProviders;
-using ObvaVex.Commissioning.Bound;
 using ObvaVex.Targeting;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.Components;
-using ObvaVex.Components.IO;
-using ObvaVex.Core.Reflection;
-using File2CFHelper;
-using ObvaVex.Commissioning.Services.IDGenerator;
 using GalaSoft.MvvmLight.Command;
-using ObvaVex.Commissioning.Services.FileSystem;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.UI.Views;
-using ObvaVex.Targeting.CommissioningModels;
 using Xamarin.Forms;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Targeting.BusinessModels;
@@ -29,12 +20,12 @@ using ObvaVex.Targeting.BusinessModels;
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
     #region "Classes"
-    public partial class LogManagementViewModel : BaseMobileNavigableViewModel
+    public partial class IniDataFilter
     {
 
         #region Validate Methods
 
-        private IniDataAssociation ValidateLogCFG(ObvaVex.Commissioning.Mobile.Services.LogInfo logInfo, Tuple<string, string> logElem, string section, VisualizationType type)
+        private IniDataAssociation ValidateLogCFG(Tuple<string, string> logElem, string section, VisualizationType type)
         {
             var key = logElem.Item1.ToLower().Split(new[] { ".log" }, StringSplitOptions.None)?.FirstOrDefault();
             var logName = logElem.Item2;

@@ -9,7 +9,6 @@ using System.Xml.Serialization;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Utils;
-using ObvaVex.Commissioning.Mobile.View.Controls;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Communication;
 using ObvaVex.Components;
@@ -348,7 +347,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 personals = personals.Where(p => (PresetFilter == null && !p.IsHidden) || 
                                                  (PresetFilter != null && PresetFilter.Contains(p.FilterKey))).ToList();
                 // Set the initialized data presentation files sorted by default order.
-                IniFilters = personals.OrderBy(p => defaults.Select(d => d.FilterKey).IndexOf(p.FilterKey))
+                IniFilters = personals.OrderBy(p => defaults.Select(d => d.FilterKey).IndexOf(k => k == p.FilterKey))
                                       .ToList();
                 if (IniFilters.Count <= 0)
                 {
@@ -443,7 +442,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         {
                             Cts?.Cancel(); // Renew token source
                             Cts = new System.Threading.CancellationTokenSource();
-                            LiveTask = TaskUtils.DoAction(() => RefreshLive(Cts.Token), Cts.Token, nameof(RefreshPage));
+                            LiveTask = TaskUtils.DoAction(() => RefreshLive(Cts.Token), nameof(RefreshPage), Cts.Token);
                         }
                         break;
                 }

@@ -22,7 +22,7 @@ using System.Windows.Input;
 using System.Net;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.Mobile.Welsalia;
-using ObvaVex.Commissioning.ViewModels.DataModel;
+using ObvaVex.Commissioning.DataModels;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {

@@ -7,14 +7,12 @@ using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Components.Services;
 using ObvaVex.Communication;
-using ObvaVex.Contracts;
 using ObvaVex.Targeting;
-using GDS.BaseCode;
-using ObvaVex.Commissioning.Enums;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Mobile.Contracts;
 using ObvaVex.Serialization;
+using ObvaVex.Utils;
 using ObvaVex.Targeting.Resources;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Components.Services;
@@ -44,6 +45,11 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
 
         /// <summary>Gets the service of the platform.</summary>
         public IPlatformService PlatformService => IoC.Instance.Resolve<IPlatformService>();
+
+        /// <summary>
+        /// Gets the NFC manager of the platform
+        /// </summary>
+        public BaseNFCManager NFCManager => IoC.Instance.Resolve<BaseNFCManager>();
 
         /// <summary>Gets or sets if the page is pushed on the current navigation stack (true) or starts a new one (false).</summary>
         public bool ShowInChildPage { get; set; } = true;

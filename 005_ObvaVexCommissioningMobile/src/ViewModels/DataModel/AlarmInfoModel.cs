@@ -14,7 +14,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
         public string AlarmName { get; set; }
 
         /// <summary>Gets or sets the occurrences of the alarm in the device history.</summary>
-        public List<Alarm> AlarmsList { get; set; }
+        public System.Collections.IList AlarmsList { get; set; }
 
         /// <summary>Gets or sets the time the alarm ended (null while it is active).</summary>
         public DateTime? DateTimeEnd { get; set; }

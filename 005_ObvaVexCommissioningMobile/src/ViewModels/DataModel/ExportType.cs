@@ -3,6 +3,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
     public enum ExportType
     {
         SendEmail,
-        ShareWith
+        ShareWith,
+        ExportDisk
     }
 }

@@ -9,16 +9,12 @@ using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Presenters;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.ViewModels.Navigation;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Resources;
 using ObvaVex.Components.Services;
 using ObvaVex.Utils;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Commissioning.Mobile.Settings;
 using ObvaVex.Components;
-using ObvaVex.Commissioning.Mobile.Presenters.Arguments;
-using ObvaVex.Commissioning.Mobile.Presenters.Contracts;
 
 namespace ObvaVex.Commissioning.Mobile.ViewModels.PopUps
 {
@@ -102,7 +98,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.PopUps
                         int value = 0;
                         var update = WorkspacePackageProvider.UpdateAvailable(
                             elem.PathProvider,
-                            ref value,
+                            out value,
                             MobileWorkspace.GetEnvironment(),
                             MobileWorkspace.GetTenant(),
                             await MobileWorkspace.GetToken());

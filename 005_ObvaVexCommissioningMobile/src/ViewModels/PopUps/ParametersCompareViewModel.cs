@@ -74,6 +74,33 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.PopUps
        
         #endregion
 
+        /// <summary>
+        /// Fills <see cref="Changes"/> with the parameters of <see cref="CurrentConfiguration"/>, their values in the unit of the
+        /// conversion zone: all of them, or only the ones whose value on the device differs from the configuration.
+        /// </summary>
+        /// <param name="all">True to list also the parameters whose value equals the configuration.</param>
+        public void UpdateChanges(bool all)
+        {
+            Changes.Clear();
+            foreach (var configurationValue in CurrentConfiguration?.Parameters ?? new Dictionary<string, string>())
+            {
+                var parameter = MobileWorkspace?.ActiveProfile?.Parameters?.FirstOrDefault(p => p.Name == configurationValue.Key);
+                if (parameter == null)
+                    continue;
+
+                UnitOfMeasure uom = UnitOfMeasure.Parse(parameter.UoMSymbol);
+                string parameterValue = ToDisplayText(parameter.Value, parameter.DataKind, uom);
+                string value = ToDisplayText(configurationValue.Value, parameter.DataKind, uom);
+                if (all || parameterValue != value)
+                    Changes.Add(new ChangeAdapter(parameter.Name, parameterValue, value, parameter.Description, ConversionService.GetSymbol(uom)));
+            }
+        }
+
+        private string ToDisplayText(string text, DataKind dataKind, UnitOfMeasure uom) =>
+            string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(text, dataKind, out ValueUnion value))
+                ? ConversionService.ConvertValueFrom(value, dataKind, uom).ToText(dataKind)
+                : text;
+
         private void ExecuteExport()
         {
             Task.Run(async () =>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -7,9 +8,23 @@ namespace IxriLor.Tupi
     /// <summary>
     /// Reader of tar archives (ustar): regular file entries only
     /// </summary>
-    public static class TarArchive
+    public class TarArchive
     {
         private const int BLOCK = 512;
+
+        /// <summary>
+        /// Reads the files of an archive held in memory
+        /// </summary>
+        /// <param name="tar">The archive</param>
+        public TarArchive(byte[] tar)
+        {
+            Export(new MemoryStream(tar), (name, content) => Files.Add(new TarFile { Name = name, Content = ((MemoryStream)content).ToArray() }), true);
+        }
+
+        /// <summary>
+        /// The files of the archive, in archive order
+        /// </summary>
+        public List<TarFile> Files { get; } = new List<TarFile>();
 
         /// <summary>
         /// Passes each file of the archive to <paramref name="export"/> with its name and contents
@@ -55,5 +70,21 @@ namespace IxriLor.Tupi
         {
             return Encoding.UTF8.GetString(header, offset, length).Split('\0')[0];
         }
+    }
+
+    /// <summary>
+    /// File of a tar archive
+    /// </summary>
+    public class TarFile
+    {
+        /// <summary>
+        /// The relative name ('/' separated)
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// The contents
+        /// </summary>
+        public byte[] Content { get; set; }
     }
 }

@@ -79,6 +79,8 @@ namespace ObvaVex.Utils
 
         public string DocumentsFolder => PathUtils.Combine(this.VersionFolder, "docs");
 
+        public string FirmwareFolder => PathUtils.Combine(this.VersionFolder, "firmware");
+
         public string LocalizationsFolder => PathUtils.Combine(this.VersionFolder, "i18n");
 
         public string MultistateFolder => PathUtils.Combine(this.VersionFolder, "multistate");

@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using ObvaVex.Commissioning.Mobile.Modbus;
 using ObvaVex.Modbus.Device;
 using ObvaVex.Utils;
+using ObvaVex.Targeting;
+using static ObvaVex.Communication.CommMasterTypes;
 
 namespace ObvaVex.Modbus.Message
 {
@@ -38,7 +40,11 @@ namespace ObvaVex.Modbus.Message
         private readonly byte writeSingleRegister;
         private readonly byte writeMultipleRegisters;
         private readonly ushort maxRegisters;
-        private readonly bool useWriteDelay;
+        private bool useWriteDelay;
+        private int dataSize;
+        private ApplicationInfo targetApplicationInfo;
+        private OemInfo targetOemInfo;
+        private ulong serialNumber;
         private readonly List<(ushort Address, ushort Count, Action<ushort[]> Update)> monitored = new List<(ushort, ushort, Action<ushort[]>)>();
         private CancellationTokenSource monitoring;
         private bool firstMonitoringDone;
@@ -161,6 +167,27 @@ namespace ObvaVex.Modbus.Message
 
         #region requests
         /// <summary>
+        /// Sets the data model of the device it identified as: the size of its variables area, its application and OEM
+        /// info, its serial number, and whether writes wait the write delay
+        /// </summary>
+        public void SetModbusDataModel(int size, ApplicationInfo targetApplicationInfo, OemInfo? targetOemInfo, ulong serialNumber, bool useDelay)
+        {
+            if (targetApplicationInfo == null)
+            {
+                throw new ArgumentNullException(nameof(targetApplicationInfo));
+            }
+            if (targetOemInfo == null)
+            {
+                throw new ArgumentNullException(nameof(targetOemInfo));
+            }
+            this.dataSize = size;
+            this.targetApplicationInfo = targetApplicationInfo;
+            this.targetOemInfo = (OemInfo)targetOemInfo;
+            this.serialNumber = serialNumber;
+            this.useWriteDelay = useDelay;
+        }
+
+        /// <summary>
         /// Reads the identification of the device
         /// </summary>
         /// <returns>The response, or null if the device did not answer</returns>
@@ -197,7 +224,7 @@ namespace ObvaVex.Modbus.Message
         /// <param name="size">Count of bytes</param>
         /// <param name="progress">Receives the count of bytes read and the total</param>
         /// <param name="token">Stops the read</param>
-        public static IEnumerable<byte> ReadFile(ModbusMaster master, byte slaveAddress, int fileNumber, int offset, int size, Action<long, long> progress, CancellationToken token = default)
+        public static byte[] ReadFile(ModbusMaster master, byte slaveAddress, int fileNumber, int offset, int size, Action<long, long> progress, CancellationToken token = default)
         {
             return master.ReadFile(slaveAddress, (ushort)fileNumber, offset, size, progress, token);
         }

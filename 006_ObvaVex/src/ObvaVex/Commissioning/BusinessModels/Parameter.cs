@@ -40,6 +40,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         public Parameter(ParameterData data)
         {
             this.Data = data;
+            this.DataValue = new DataValue(this);
             this.value = data.Value;
             this.Tag = data.Tags.FirstOrDefault();
             this.Min = Limit(data.Min, data.DataKind);
@@ -66,6 +67,11 @@ namespace ObvaVex.Commissioning.BusinessModels
         public ParameterData Data { get; }
 
         public string Name => this.Data.Name;
+
+        /// <summary>
+        /// Value as the workspace files keep it, with the place of the parameter in the advanced logger
+        /// </summary>
+        public DataValue DataValue { get; }
 
         public DataKind DataKind => this.Data.DataKind;
 

@@ -35,9 +35,19 @@ namespace ObvaVex.Commissioning.BusinessModels
         public List<string> Alarms { get; } = new List<string>();
 
         /// <summary>
+        /// Active alarms: the parameter that shows each alarm and the one that holds its code
+        /// </summary>
+        public List<AlarmActiveData> AlarmsActive { get; } = new List<AlarmActiveData>();
+
+        /// <summary>
         /// Memory layouts of the application on the device
         /// </summary>
         public List<CommissioningLayoutInfo> Layouts { get; } = new List<CommissioningLayoutInfo>();
+
+        /// <summary>
+        /// Features of the application: it supports the advanced logger when it has a log layout
+        /// </summary>
+        public WorkspaceTargetInformation WorkspaceTargetInformation => new WorkspaceTargetInformation { AdvLoggerSupport = this.Layouts.Any(l => l.Type == CommissioningLayoutType.Log) };
 
         #endregion
 
@@ -83,6 +93,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Languages.AddRange(data.Languages.Select(l => new Language(l)));
             this.Configurations.AddRange(data.Configurations.Select(c => new Configuration(c, this)));
             this.Alarms.AddRange(data.Alarms);
+            this.AlarmsActive.AddRange(data.AlarmsActive);
             this.Layouts.AddRange(data.Layouts);
             this.IsOpen = true;
             return Errs.OK;
@@ -125,6 +136,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.Languages.Clear();
             this.Configurations.Clear();
             this.Alarms.Clear();
+            this.AlarmsActive.Clear();
         }
 
         /// <summary>
@@ -138,6 +150,7 @@ namespace ObvaVex.Commissioning.BusinessModels
                 Info = this.Info,
                 Parameters = this.Parameters.Where(p => !p.Ignore).Select(p => p.Data).ToArray(),
                 Alarms = this.Alarms.ToArray(),
+                AlarmsActive = this.AlarmsActive.ToArray(),
                 Layouts = this.Layouts.ToArray(),
                 Languages = this.Languages.Select(l => l.Data).ToArray(),
                 Configurations = this.Configurations.Select(c => c.Save()).ToArray()

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Serialization;
 using ObvaVex.Targeting;
 
@@ -117,5 +118,26 @@ namespace ObvaVex.Commissioning.DataModels
         public float ScalarCorrection { get; set; }
 
         #endregion
+
+        /// <summary>
+        /// Converts back to the parameter of the commissioning info: attributes to flags, categories joined with ';'
+        /// </summary>
+        public ParameterInfo ConvertParameter()
+        {
+            return new ParameterInfo
+            {
+                Name = this.Name,
+                DataKind = this.DataKind,
+                Description = this.Description,
+                Attributes = this.Attributes.Aggregate(0u, (flags, a) => flags | (uint)a),
+                TagsString = string.Join(";", this.Tags),
+                DefaultValue = this.DefaultValue,
+                Min = this.Min,
+                Max = this.Max,
+                UomSymbol = this.Unit,
+                ReadOnly = this.ReadOnly,
+                Visibility = this.Visibility
+            };
+        }
     }
 }

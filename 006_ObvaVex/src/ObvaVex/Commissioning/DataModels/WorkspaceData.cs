@@ -20,6 +20,11 @@ namespace ObvaVex.Commissioning.DataModels
         public string[] Alarms { get; set; } = new string[0];
 
         /// <summary>
+        /// Active alarms: the parameter that shows each alarm and the one that holds its code
+        /// </summary>
+        public AlarmActiveData[] AlarmsActive { get; set; } = new AlarmActiveData[0];
+
+        /// <summary>
         /// Memory layouts of the application on the device
         /// </summary>
         public CommissioningLayoutInfo[] Layouts { get; set; } = new CommissioningLayoutInfo[0];
@@ -34,5 +39,17 @@ namespace ObvaVex.Commissioning.DataModels
         public LanguageData[] Languages { get; set; } = new LanguageData[0];
 
         public ConfigurationData[] Configurations { get; set; } = new ConfigurationData[0];
+    }
+
+    /// <summary>
+    /// An active alarm: the name of the parameter that shows it and the name of the parameter that holds its code
+    /// </summary>
+    public class AlarmActiveData
+    {
+        [System.Xml.Serialization.XmlAttribute]
+        public string Name { get; set; }
+
+        [System.Xml.Serialization.XmlAttribute]
+        public string Code { get; set; }
     }
 }

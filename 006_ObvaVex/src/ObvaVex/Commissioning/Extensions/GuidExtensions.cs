@@ -14,5 +14,13 @@ namespace ObvaVex.Commissioning.Extensions
         {
             return guid != Guid.Empty;
         }
+
+        /// <summary>
+        /// Indicates whether the code is set (not empty)
+        /// </summary>
+        public static bool IsValid(this string code)
+        {
+            return !string.IsNullOrWhiteSpace(code);
+        }
     }
 }

@@ -3,6 +3,7 @@ using Pribero.Compiler.Helpers;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Extensions;
+using ObvaVex.Commissioning.Mobile.Cpco;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.Utils;
@@ -107,6 +108,16 @@ namespace ObvaVex.Commissioning.ViewModels
         public List<Manual> Manuals { get; } = new List<Manual>();
 
         public Dictionary<string, object> AtviseVars { get; } = new Dictionary<string, object>();
+
+        /// <summary>
+        /// Number of parallel requests that read the initial values of the parameters
+        /// </summary>
+        public int InitParametersValuesThreadPoolCount { get; set; } = 1;
+
+        /// <summary>
+        /// Indicates whether the last load of the workspace ended with the workspace loaded
+        /// </summary>
+        public bool LoadingComplete { get; set; }
 
         /// <summary>
         /// Indicates whether the first monitoring of target has retrieved all data
@@ -527,7 +538,7 @@ namespace ObvaVex.Commissioning.ViewModels
 
         public virtual void OnLoadCompleted()
         {
-
+            this.LoadingComplete = true;
         }
 
         #region Properties changed
@@ -945,6 +956,31 @@ namespace ObvaVex.Commissioning.ViewModels
             }
 
             return WorkspaceConverter.ToWorkspaceData(commissioningInfo, this.ProductManifest?.PackageMeaningufulName, this.LoadLanguages(), this.LoadProfiles(commissioningInfo), this.LoadConfigurations());
+        }
+
+        /// <summary>
+        /// Opens the workspace of a device read from its ISAI file: the parameters of its devices, its memory layouts and its alarms
+        /// </summary>
+        protected Task LoadDesignerAsync(CommissioningLayout layout, DiagnosticUnitsConverter converter)
+        {
+            return Task.Run(() =>
+            {
+                var current = this.CurrentCommissioningInfo ?? new CommissioningInfo();
+                this.CurrentCommissioningInfo = new CommissioningInfo
+                {
+                    Info = current.Info,
+                    DeviceInfo = current.DeviceInfo,
+                    Parameters = layout.Devices.SelectMany(device => device.Parameters).ToArray(),
+                    Layouts = layout.Layout.ToArray()
+                };
+                this.CurrentWorkspaceData = this.TryGetWorkspaceData(this.CurrentCommissioningInfo);
+                this.CurrentWorkspaceData.Alarms = converter.AlarmNames.Select(alarm => alarm.Name).ToArray();
+                var result = this.LoadWorkspace(this.CurrentWorkspaceData);
+                if (result.NotOk())
+                {
+                    throw new InvalidDataException(result.ToString());
+                }
+            });
         }
 
         /// <summary>

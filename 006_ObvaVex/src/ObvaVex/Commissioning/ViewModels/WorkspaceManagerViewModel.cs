@@ -411,6 +411,7 @@ namespace ObvaVex.Commissioning.ViewModels
             string path = GetWorkspaceFilePath(workspaceName);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             this.DeleteWorkspaceOldFiles(path);
+            FileUtils.DeleteSafe(path);
             using (var archive = ZipFile.Open(path, ZipArchiveMode.Create))
             using (var stream = archive.CreateEntry(workspaceName + ".xml").Open())
             {
@@ -437,14 +438,13 @@ namespace ObvaVex.Commissioning.ViewModels
         }
 
         /// <summary>
-        /// Deletes the saved workspace file and the file or folder of the older format named as it without extension
+        /// Deletes the file or folder of the older format named as the saved workspace file without extension
         /// </summary>
         protected void DeleteWorkspaceOldFiles(string workspaceFilePath)
         {
             string oldPath = Path.ChangeExtension(workspaceFilePath, null);
             FileUtils.DeleteFolder(oldPath);
             FileUtils.DeleteSafe(oldPath);
-            FileUtils.DeleteSafe(workspaceFilePath);
         }
 
         #endregion

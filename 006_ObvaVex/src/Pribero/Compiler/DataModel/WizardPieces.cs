@@ -73,12 +73,18 @@ namespace Pribero.Compiler.DataModel {
     }
 
     /// <summary>
-    /// File item of the extension table of an ISAI project.
+    /// File item of the extension table of an ISAI project: name and description of a variable.
     /// </summary>
     [System.SerializableAttribute()]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.pribero.com/pco_os/isai/ixml")]
     public class ISAI_ExtFileItemT {
         [System.Xml.Serialization.XmlAttributeAttribute()]
-        public string name { get; set; }
+        public string varId { get; set; }
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string n { get; set; }
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string d { get; set; }
     }
 }

@@ -28,7 +28,7 @@ namespace Pribero.Compiler.Helpers
         /// pages actions open exist
         /// </summary>
         /// <returns>The error (null when valid) and the wizard (null when the file is missing or not valid)</returns>
-        public static (string ErrorWizard, Wizard Wizard) LoadAndValidate(string path)
+        public static (string Error, Wizard Wizard) LoadAndValidate(string path)
         {
             if (!File.Exists(path))
             {

@@ -16,5 +16,6 @@ namespace ObvaVex.Commissioning.Mobile.Resources
 
         public static string DATA_INI_FILE_NAME => ResourceManager.GetString(nameof(DATA_INI_FILE_NAME), Culture);
         public static string DESCR_INI_FILE_NAME => ResourceManager.GetString(nameof(DESCR_INI_FILE_NAME), Culture);
+        public static string WorkspaceBinaryFilesExtension => ResourceManager.GetString(nameof(WorkspaceBinaryFilesExtension), Culture);
     }
 }

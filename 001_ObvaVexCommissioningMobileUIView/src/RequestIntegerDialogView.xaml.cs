@@ -1,0 +1,46 @@
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using System;
+using Xamarin.Forms;
+
+namespace ObvaVex.Commissioning.Mobile.UI.Views
+{
+    /// <summary>
+    /// Popup asking for a whole number. The positive button keeps the popup open while the text is not a whole number from
+    /// the minimum to the maximum, or the view model's validation gives an error; otherwise it puts the number in Result. The negative button leaves Result null. Both close the popup and then set
+    /// the view model's ManualResetEvent, so a waiting caller can read Result.
+    /// </summary>
+    public partial class RequestIntegerDialogView : PopupPage
+    {
+        private RequestIntegerDialogViewModel ViewModel => BindingContext as RequestIntegerDialogViewModel;
+
+        public RequestIntegerDialogView()
+        {
+            InitializeComponent();
+            this.Dialog.WidthRequest = Math.Min(Application.Current.MainPage.Width, 300);
+        }
+
+        private async void PositiveButton_Clicked(object sender, EventArgs e)
+        {
+            ViewModel.ErrorText = !int.TryParse(ViewModel.Value, out int value) ? ApplicaStrings.InsertedValueIsNotValid
+                : value < ViewModel.MinValue || value > ViewModel.MaxValue ? string.Format(ApplicaStrings.ValueMustBeBetween, ViewModel.MinValue, ViewModel.MaxValue)
+                : ViewModel.Validate?.Invoke(ViewModel.Value);
+            if (ViewModel.IsErrorVisible)
+                return;
+
+            ViewModel.Result = value;
+            if (PopupNavigation.Instance.PopupStack.Contains(this))
+                await PopupNavigation.Instance.RemovePageAsync(this, true);
+            ViewModel?.ManualResetEvent?.Set();
+        }
+
+        private async void NegativeButton_Clicked(object sender, EventArgs e)
+        {
+            if (PopupNavigation.Instance.PopupStack.Contains(this))
+                await PopupNavigation.Instance.RemovePageAsync(this, true);
+            ViewModel?.ManualResetEvent?.Set();
+        }
+    }
+}

@@ -1,0 +1,62 @@
+// Stands in for Android.Nfc of Mono.Android (not served). The phone's NFC reader is AndroidHost.Phone:
+// a tag held to it is a tag image file (see the README, "Data files"), handed to the reader-mode
+// callback or, when there is none, to the activity as a TAG_DISCOVERED intent.
+using System.IO;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace Android.Nfc
+{
+    /// <summary>Technologies reader mode listens for.</summary>
+    [System.Flags]
+    public enum NfcReaderFlags { NfcA = 1, NfcB = 2, NfcF = 4, NfcV = 8 }
+
+    /// <summary>The NFC reader of the phone.</summary>
+    public class NfcAdapter : Java.Lang.Object
+    {
+        public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
+        public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
+        public const string ExtraTag = "android.nfc.extra.TAG";
+
+        internal static NfcAdapter Default { get; } = new NfcAdapter();
+
+        /// <summary>Gets the reader-mode callback (null when reader mode is off).</summary>
+        public IReaderCallback ReaderCallback { get; private set; }
+
+        /// <summary>Gets the reader (null when the phone has none: AndroidHost.Phone.HasNfc).</summary>
+        public static NfcAdapter GetDefaultAdapter(Context context) => AndroidHost.Phone.HasNfc ? Default : null;
+
+        public bool IsEnabled => AndroidHost.Phone.NfcEnabled;
+
+        public void EnableReaderMode(Activity activity, IReaderCallback callback, NfcReaderFlags flags, Bundle extras) => ReaderCallback = callback;
+
+        public void DisableReaderMode(Activity activity) => ReaderCallback = null;
+
+        /// <summary>Called with each tag found in reader mode.</summary>
+        public interface IReaderCallback
+        {
+            void OnTagDiscovered(Tag tag);
+        }
+    }
+
+    /// <summary>A tag held to the phone: a tag image file, with the password that protects it (null: none).</summary>
+    public sealed class Tag : Java.Lang.Object, IParcelable
+    {
+        public Tag(string imagePath, byte[] password = null)
+        {
+            ImagePath = imagePath;
+            Password = password;
+        }
+
+        /// <summary>Gets the tag image file.</summary>
+        public string ImagePath { get; }
+
+        /// <summary>Gets the password of the tag.</summary>
+        public byte[] Password { get; }
+
+        /// <summary>Gets the identifier of the tag (the bytes of the image file's name).</summary>
+        public byte[] GetId() => Encoding.UTF8.GetBytes(Path.GetFileNameWithoutExtension(ImagePath));
+    }
+}
