@@ -7,13 +7,9 @@
  * copies its model into SelectedAlarm.
  */
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Data.Protocol;
-using ObvaVex.Commissioning.Legacy.Protocol.LogData.Records;
 using ObvaVex.Commissioning.Mobile.Http;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.UI.Services;
-using ObvaVex.Commissioning.Mobile.UI.Services.Common;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.Utils;
@@ -23,7 +19,6 @@ using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.WebServices;
 using ObvaVex.Commissioning.WebServices.Atvise.Services;
 using ObvaVex.Components.Services;
-using ObvaVex.Core;
 using ObvaVex.Targeting;
 using ObvaVex.Utils;
 using Rg.Plugins.Popup.Services;

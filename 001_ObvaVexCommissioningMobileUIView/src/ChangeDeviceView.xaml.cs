@@ -3,7 +3,6 @@
  * ChangeDeviceViewModel to initialize before the base appearing logic runs.
  */
 using System.Xml.Serialization;
-using ObvaVex.Commissioning.Mobile.RemoteConnection;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Internals;

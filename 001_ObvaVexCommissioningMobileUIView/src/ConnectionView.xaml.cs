@@ -12,12 +12,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
-using ObvaVex.Commissioning.Mobile.RemoteConnection;
 using ObvaVex.Utils;
 using ObvaVex.Commissioning.Mobile.Services;
 using Xamarin.Essentials;
-using ObvaVex.Commissioning.Mobile.UI.Services;
-using ObvaVex.Commissioning.Mobile.Services.Logger;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 using ObvaVex.Components.Services;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views

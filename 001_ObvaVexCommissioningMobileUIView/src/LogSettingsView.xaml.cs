@@ -6,9 +6,7 @@
 using System;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Forms.StateBehaviors.Service;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Utils;
 using ObvaVex;

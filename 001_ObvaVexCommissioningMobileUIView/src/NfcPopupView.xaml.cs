@@ -6,6 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaVex.Utils;
+using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views
 {

@@ -1,27 +1,20 @@
 /*
  * Page whose layout and behaviour come entirely from its XAML markup and the InitContentPage base.
  */
-using ObvaVex.Core.WorkingResults;
-using ObvaVex.Commissioning.Mobile.WebServices.Welsalia;
-using ObvaVex.Commissioning.Mobile.WebServices.Welsalia.DataModel;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Services;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Mobile.UI.Services;
-using ObvaVex.Mobile.UI.Views;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaVex.Utils;
-using ObvaVex.Commissioning.Mobile.UI.Services.Common;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.Http;
 using System.Diagnostics.CodeAnalysis;
-using ObvaVex.Commissioning.Mobile.Utils.Common;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Views

@@ -193,6 +193,13 @@ namespace ObvaVex.DeviceStandIn
         {
             JsonNode r = data["reportSlaveId"], id = data["identity"];
             byte[] texts = id["texts"].AsArray().SelectMany(text => Encoding.ASCII.GetBytes(((string)text).PadRight(16, '\0'))).ToArray();
+            // the identity section, or the optional sections of the data file as they are sent (base64): the report holds 255 bytes at most
+            byte[] sections = r["sections"] is JsonArray given ? given.SelectMany(section => Convert.FromBase64String((string)section)).ToArray() :
+            [
+                199, 0x10, 1, .. Big((uint)id["firmwareVersion"], 4), .. Big((uint)id["bootVersion"], 4), .. Big((ulong)id["serialNumber"], 8),
+                .. Guid.Parse((string)id["oemId"]).ToByteArray(), .. Guid.Parse((string)id["ovOemId"]).ToByteArray(),
+                .. Guid.Parse((string)id["systemCode"]).ToByteArray(), .. Big((uint)id["oemDate"], 4), .. texts
+            ];
             return
             [
                 SlaveAddress, (byte)(int)r["runIndicator"], .. Bytes(r["machineType"]), .. Bytes(r["fwRelease"]), .. Bytes(r["hwCode"]),
@@ -200,10 +207,7 @@ namespace ObvaVex.DeviceStandIn
                 (byte)(int)r["exportCode"], (byte)(int)r["applicationRelease"], .. Bytes(r["applicationCode"]), .. Bytes(r["customerCode"]),
                 // standard section: back compatibility, protocol revision, UUID
                 1, 0, 3, .. Big((ulong)r["uuid"], 8),
-                // identity section
-                199, 0x10, 1, .. Big((uint)id["firmwareVersion"], 4), .. Big((uint)id["bootVersion"], 4), .. Big((ulong)id["serialNumber"], 8),
-                .. Guid.Parse((string)id["oemId"]).ToByteArray(), .. Guid.Parse((string)id["ovOemId"]).ToByteArray(),
-                .. Guid.Parse((string)id["systemCode"]).ToByteArray(), .. Big((uint)id["oemDate"], 4), .. texts
+                .. sections
             ];
         }
 

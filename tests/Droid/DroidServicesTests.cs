@@ -18,6 +18,7 @@ using Xunit;
 namespace ObvaVex.Tests.Droid
 {
     /// <summary>The Android services through the contracts the shared code resolves, on the phone stand-in.</summary>
+    [Collection("Workspace")]
     public class DroidServicesTests
     {
         private static readonly PickingActivity activity = new PickingActivity();

@@ -7,6 +7,7 @@ using Xunit;
 namespace ObvaVex.Tests.Mobile
 {
     /// <summary>A view model shows its page: the view named after it is created, bound to it and handed to the navigator.</summary>
+    [Collection("Workspace")]
     public class NavigationTests
     {
         static NavigationTests()

@@ -25,6 +25,21 @@ namespace ObvaVex.Tests.Nfc
         }
 
         [Fact]
+        public void InteractionFlags_AreReadWhereTheyAreWritten()
+        {
+            // general header flags: written from RF (bit 7) and processing error (bit 5)
+            byte[] image = TagImage.Build();
+            TagImage.WithCrc(new byte[] { image[0], image[1], image[2], image[3], image[4], 0xA0 }).CopyTo(image, 0);
+            var header = new NFCHeader();
+
+            Assert.True(header.TryLoad(image, out string error), error);
+            Assert.True(header.GeneralNfcHeader.WrittenFromRF);
+            Assert.False(header.GeneralNfcHeader.ProcessedByDevice);
+            Assert.True(header.GeneralNfcHeader.ProcessedError);
+            Assert.Equal(image.Take(header.Size), header.GetBytes());
+        }
+
+        [Fact]
         public void TryLoad_RejectsAHeaderWithAWrongCrc()
         {
             byte[] image = TagImage.Build();

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace ObvaVex.Components.Entities
 {
     /// <summary>Base class of the entities that notify the changes of their properties.</summary>
-    public class NotificableEntity : INotifyPropertyChanged
+    public class NotificableEntity : DisposableEntity, INotifyPropertyChanged
     {
         /// <summary>Occurs when a property value changes.</summary>
         public event PropertyChangedEventHandler PropertyChanged;

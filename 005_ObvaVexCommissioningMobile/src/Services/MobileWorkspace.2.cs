@@ -381,8 +381,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             return await LoadingService.ExecuteOperationAsync(operation, async () =>
             {
-                await Task.CompletedTask;
-                return true;
+                return await InitAsync(nfcHeader, operation);
             });
         }
 

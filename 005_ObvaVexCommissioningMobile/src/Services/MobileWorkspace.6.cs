@@ -49,5 +49,13 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			return (generationResult, diagnosticsContainer);
 		}
+
+		/// <summary>
+		/// Applies the configuration to the device, returning whether every value was written and the values not written
+		/// </summary>
+		public Task<(bool, DiagnosticsContainer)> ApplyConfiguration(Configuration configuration, LoadingOperation operation)
+		{
+			return GenerateAndDiagnosticAfterEditAsync(operation, configuration);
+		}
 	}
 }

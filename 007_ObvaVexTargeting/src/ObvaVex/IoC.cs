@@ -55,6 +55,7 @@ namespace ObvaVex
                 if (typeof(TService) != typeof(TImplementation))
                     registrations[typeof(TImplementation)] = typeof(TImplementation);
                 instances.Remove(typeof(TService));
+                instances.Remove(typeof(TImplementation));
             }
         }
 
@@ -64,6 +65,15 @@ namespace ObvaVex
         public T Resolve<T>()
         {
             return (T)Resolve(typeof(T));
+        }
+
+        /// <summary>Gets the instance of a type known at run time, as the type asked for.</summary>
+        /// <typeparam name="T">Type the instance is given as.</typeparam>
+        /// <param name="type">Type of the instance.</param>
+        /// <returns>The instance, or null when no implementation is known.</returns>
+        public T Resolve<T>(Type type)
+        {
+            return (T)Resolve(type);
         }
 
         private object Resolve(Type type)

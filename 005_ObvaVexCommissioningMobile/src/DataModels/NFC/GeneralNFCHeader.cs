@@ -50,16 +50,16 @@ namespace ObvaVex.Commissioning.Mobile.DataModels.NFC
                 // create a bit array
             var bits = new BitArray(readedBytes.Slice(offset, INTERACTION_SECTION_SIZE));
             offset += INTERACTION_SECTION_SIZE;
-            // set bits positions
-            int bitPositions = 0;
+            // set bits positions: the flags are the high bits, as GetBytes writes them
+            int bitPositions = 7;
             
             // Tell TAG by RF that OEM info was modified by Magnetic Stone
             WrittenFromRF = bits[bitPositions];
-            bitPositions++;
+            bitPositions--;
 
             // Magnetic Stone Read the info
             ProcessedByDevice = bits[bitPositions];
-            bitPositions++;
+            bitPositions--;
 
             // General error for this header reading
             ProcessedError = bits[bitPositions];

@@ -32,5 +32,13 @@ namespace ObvaVex.Utils
                 return writer.ToString();
             }
         }
+
+        /// <summary>
+        /// Writes the records as a CSV file
+        /// </summary>
+        public static void ToCsv<T>(IEnumerable<T> records, string filePath, Configuration configuration)
+        {
+            File.WriteAllText(filePath, ToCsv(records, configuration));
+        }
     }
 }

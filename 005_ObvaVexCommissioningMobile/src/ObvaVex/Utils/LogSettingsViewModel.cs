@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using ObvaVex.Commissioning;
+using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Components.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
@@ -21,6 +23,67 @@ namespace ObvaVex.Utils
             public string Value { get; set; }
 
             public Action<LogAdapter> OnClick { get; set; }
+        }
+
+        /// <summary>
+        /// Gets the rows of the settings: the download of the logs on connection and the offer to send them, then the export
+        /// period, recipients and attachment name; a row changes its setting when it is clicked
+        /// </summary>
+        public List<LogAdapter> Logs { get; private set; }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            RefreshLogs();
+        }
+
+        private void RefreshLogs()
+        {
+            Logs = new List<LogAdapter>
+            {
+                SwitchRow(ApplicaStrings.Download, RegistryKeys.LogMgmtDownloadOnConnection),
+                SwitchRow(ApplicaStrings.LogFeatureAskToSendExport, RegistryKeys.LogMgmtAskSendLogsOnConnection),
+                InputRow($"{ApplicaStrings.Export} ({ApplicaStrings.Day})", DayCountToExport().ToString(), DialogInputType.Number, value => RegistryService.TrySetValue(RegistryKeys.LogMgmtExportPeriod, int.Parse(value))),
+                InputRow(ApplicaStrings.LogExportFeatureSendEmail, GetDefaultMails(), DialogInputType.Email, value => RegistryService.TrySetValue(RegistryKeys.LogMgmtDefaultExportEMails, value)),
+                InputRow(ApplicaStrings.Name, GetAttachmentSubtitle(), DialogInputType.Default, value => RegistryService.TrySetValue(RegistryKeys.LogMgmtDefaultExportAttachmentFileName, value)),
+            };
+            OnPropertyChanged(nameof(Logs));
+        }
+
+        private static IRegistryService RegistryService => IoC.Instance.Resolve<IRegistryService>();
+
+        /// <summary>A row of a setting on or off, switched by a click</summary>
+        private LogAdapter SwitchRow(string name, string key)
+        {
+            RegistryService.TryGetValue(key, out bool enabled, false);
+            return new LogAdapter
+            {
+                Name = name,
+                Value = enabled ? ApplicaStrings.Enabled : ApplicaStrings.Disabled,
+                OnClick = row =>
+                {
+                    RegistryService.TrySetValue(key, !enabled);
+                    RefreshLogs();
+                }
+            };
+        }
+
+        /// <summary>A row of a setting the user types in when clicking it</summary>
+        private LogAdapter InputRow(string name, string value, DialogInputType inputType, Action<string> store)
+        {
+            return new LogAdapter
+            {
+                Name = name,
+                Value = value,
+                OnClick = row =>
+                {
+                    string input = DialogService.RequestInput(new DialogInputSettings(name, PageTitle, inputType, null, null));
+                    if (input == null)
+                        return;
+                    store(input);
+                    RefreshLogs();
+                }
+            };
         }
 
         /// <summary>

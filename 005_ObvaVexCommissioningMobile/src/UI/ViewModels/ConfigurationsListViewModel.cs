@@ -9,6 +9,7 @@ using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.ViewModels;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Commissioning.Mobile.ViewModels.PopUps;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Components.Commands;
@@ -33,7 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
         private ICommand cmdConfigurationPage;       
         private ICommand cmdClonePage;        
         private ICommand cmdFactoryPage;
-        private DelegateCommand warningCommand;
+        private RelayCommand warningCommand;
         private DelegateCommand refreshCommand;
         private DelegateCommand browseCommand;
 
@@ -96,7 +97,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
         /// <summary>
         /// Gets the command that opens the <see cref="WarningsListViewModel"/> page.
         /// </summary>
-        public ICommand Warning => warningCommand ?? (warningCommand = new DelegateCommand(ExecuteWarning, CanWarning));
+        public ICommand Warning => warningCommand ?? (warningCommand = new RelayCommand(ExecuteWarning, CanWarning));
 
         /// <summary>
         /// Gets the command that reloads the configurations list.

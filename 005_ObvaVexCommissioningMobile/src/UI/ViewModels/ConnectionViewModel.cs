@@ -15,6 +15,7 @@ using ObvaVex.Commissioning.Mobile.Pgdx;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Utils;
+using ObvaVex.Commissioning.Extensions;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components;
@@ -35,6 +36,7 @@ using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Resources;
 using ObvaVex.Utils;
 using Xamarin.Essentials;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -424,7 +426,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         private bool ShowDialogEnableConnectivity(string messageTitle, DialogMessageType messageType, DialogButton button)
         {
-            var result = DialogService.ShowMessage(messageTitle, messageType, button);
+            var result = DialogService.ShowMessage(new DialogMessageSettings(messageTitle, messageType, button));
             if (result == DialogResult.Yes || result == DialogResult.OK)
                 return true;
             return false;
@@ -914,7 +916,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     await TaskUtils.DoAction(() =>
                     {
-                        if (base.DialogService.ShowMessage(Resources.ApplicaStrings.DisconnectRequest, Resources.ApplicaStrings.Warning, DialogMessageType.Ask, DialogButton.YesNo) == DialogResult.Yes)
+                        if (base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.DisconnectRequest, Resources.ApplicaStrings.Warning, DialogMessageType.Ask, DialogButton.YesNo)) == DialogResult.Yes)
                             this.BleChannel.Disconnect();
                     }, nameof(ConnectToDeviceAsync));
                     this.ScanDevicesAsync();
@@ -945,12 +947,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         if (MobileWorkspace.IsVerboseEnabled)
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{Environment.NewLine}{CommErr.GetErrDescr(err)}");
-                            IoC.Instance.Resolve<IPopupService>().ShowMessage($"{Environment.NewLine}{CommErr.GetErrDescr(err)}", CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                            IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings($"{Environment.NewLine}{CommErr.GetErrDescr(err)}", CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                         }
                         else if (err != Err.CON_AUTH_FAILED)
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {Resources.ApplicaStrings.UnableToConnect}:{Resources.ApplicaStrings.PleaseRetry}");
-                            DialogService.ShowMessage($"{Resources.ApplicaStrings.UnableToConnect}{Environment.NewLine}{Resources.ApplicaStrings.PleaseRetry}", Resources.ApplicaStrings.Retry, DialogMessageType.OK);
+                            DialogService.ShowMessage(new DialogMessageSettings($"{Resources.ApplicaStrings.UnableToConnect}{Environment.NewLine}{Resources.ApplicaStrings.PleaseRetry}", Resources.ApplicaStrings.Retry, DialogMessageType.OK));
                         }
                         this.ScanDevicesAsync();
                         return;
@@ -985,7 +987,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             {
                                 var info = Environment.NewLine + "Blank or incorrect modbus node";
                                 DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{info}");
-                                IoC.Instance.Resolve<IPopupService>().ShowMessage(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                                IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                             }
                             this.ScanDevicesAsync();
                             return;
@@ -1032,7 +1034,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             do
             {
-                pwd = base.DialogService.RequestInput(Resources.ApplicaStrings.InsertBluetoothPasswordRequest, Resources.ApplicaStrings.Bluetooth);
+                pwd = base.DialogService.RequestInput(new DialogInputSettings(Resources.ApplicaStrings.InsertBluetoothPasswordRequest, Resources.ApplicaStrings.Bluetooth));
                 if (pwd != null)
                 {
                     if (validate.Invoke(pwd))
@@ -1040,7 +1042,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         this.RegistryService.TrySetValue(RegistryKeys.GetProductKey("BLEChannelPassword", deviceGuid), pwd);
                         return true;
                     }
-                    base.DialogService.ShowMessage(Resources.ApplicaStrings.WrongPassword, DialogMessageType.OK);
+                    base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.WrongPassword, DialogMessageType.OK));
                 }
             } while (pwd != null);
             return false;
@@ -1239,7 +1241,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         if (!oemID.IsValid())
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.Error}:{Resources.ApplicaStrings.MissingOrInvalidOemIDError}");
-                            base.DialogService.ShowMessage(Resources.ApplicaStrings.MissingOrInvalidOemIDError, Resources.ApplicaStrings.Error, DialogMessageType.OK);
+                            base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.MissingOrInvalidOemIDError, Resources.ApplicaStrings.Error, DialogMessageType.OK));
                             return;
                         }
                         machineCode = service.Txt.FirstOrDefault(txt => txt.StartsWith("MachineCode=", StringComparison.InvariantCultureIgnoreCase));
@@ -1250,7 +1252,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (machineCode.Any(c => invalidChars.Contains(c)))
                     {
                         DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.Error}:{Resources.ApplicaStrings.InvalidMachineCodeError}");
-                        base.DialogService.ShowMessage(Resources.ApplicaStrings.InvalidMachineCodeError, Resources.ApplicaStrings.Error, DialogMessageType.OK);
+                        base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.InvalidMachineCodeError, Resources.ApplicaStrings.Error, DialogMessageType.OK));
                         return;
                     }
 
@@ -1264,7 +1266,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (!oemID.IsValid())
                     {
                         DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.Error}:{Resources.ApplicaStrings.MissingOrInvalidProjectGuidError}");
-                        base.DialogService.ShowMessage(Resources.ApplicaStrings.MissingOrInvalidProjectGuidError, Resources.ApplicaStrings.Error, DialogMessageType.OK);
+                        base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.MissingOrInvalidProjectGuidError, Resources.ApplicaStrings.Error, DialogMessageType.OK));
                         return;
                     }
                     prjGuid = oemID.ToString();
@@ -1294,12 +1296,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         if (MobileWorkspace.IsVerboseEnabled)
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{CommErr.GetErrDescr(err)}");
-                            IoC.Instance.Resolve<IPopupService>().ShowMessage($"{Environment.NewLine}{CommErr.GetErrDescr(err)}", CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                            IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings($"{Environment.NewLine}{CommErr.GetErrDescr(err)}", CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                         }
                         else
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {Resources.ApplicaStrings.Retry}:{Resources.ApplicaStrings.UnableToConnect}{Environment.NewLine}{Resources.ApplicaStrings.PleaseRetry}");
-                            base.DialogService.ShowMessage($"{Resources.ApplicaStrings.UnableToConnect}{Environment.NewLine}{Resources.ApplicaStrings.PleaseRetry}", Resources.ApplicaStrings.Retry, DialogMessageType.OK);
+                            base.DialogService.ShowMessage(new DialogMessageSettings($"{Resources.ApplicaStrings.UnableToConnect}{Environment.NewLine}{Resources.ApplicaStrings.PleaseRetry}", Resources.ApplicaStrings.Retry, DialogMessageType.OK));
                         }
                         MobileWorkspace.LegacyManager.Disconnect();
                         this.ScanDevicesAsync();
@@ -1332,7 +1334,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         {
                             var info = Environment.NewLine + $"Blank or incorrect modbus node";
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{info}");
-                            IoC.Instance.Resolve<IPopupService>().ShowMessage(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                            IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                         }
                         MobileWorkspace.LegacyManager.Disconnect();
                         this.ScanDevicesAsync();
@@ -1407,7 +1409,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         else if (MobileWorkspace.IsVerboseEnabled)
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{Environment.NewLine}{response.StatusCode}:{response.Content}");
-                            IoC.Instance.Resolve<IPopupService>().ShowMessage($"{Environment.NewLine}{response.StatusCode}:{response.Content}", CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                            IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings($"{Environment.NewLine}{response.StatusCode}:{response.Content}", CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                         }
                     }
                 }
@@ -1443,7 +1445,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         {
                             var info = $"{Environment.NewLine}{response.StatusCode}:{response.Content}";
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{info}");
-                            IoC.Instance.Resolve<IPopupService>().ShowMessage(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                            IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                         }
                     }
                 }
@@ -1451,14 +1453,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (token == null)
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {Resources.ApplicaStrings.Error}:{Resources.ApplicaStrings.AuthError}");
-                    base.DialogService.ShowMessage(Resources.ApplicaStrings.AuthError, Resources.ApplicaStrings.Error, DialogMessageType.OK);
+                    base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.AuthError, Resources.ApplicaStrings.Error, DialogMessageType.OK));
                     return false;
                 }
             }
 
             //Request parameters
             ParameterInfo[] parameters = new ParameterInfo[0];
-            Targeting.LanguageData[] languageData = new Targeting.LanguageData[0];
+            Commissioning.DataModels.LanguageData[] languageData = new Commissioning.DataModels.LanguageData[0];
             //retrieve value once at connection
             TaskUtils.Delay(5000);
             using (var response = PgdxApi.GetParametersMetadata(service.Addresses.First().ToString(), token, "AppGrp").Result)
@@ -1469,7 +1471,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         var info = $"{Environment.NewLine}{response.StatusCode}:{response.Content}";
                         DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{info}");
-                        IoC.Instance.Resolve<IPopupService>().ShowMessage(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                        IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                     }
                     return false;
                 }
@@ -1480,8 +1482,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     var cat = result.groups.FirstOrDefault();
                     parameters = cat?.tags.Select(t => CreateParameterInfoFromTag(t)).Where(p => p != null).ToArray() ?? new ParameterInfo[0];
-                    languageData = new Targeting.LanguageData[] {
-                        new Targeting.LanguageData{
+                    languageData = new Commissioning.DataModels.LanguageData[] {
+                        new Commissioning.DataModels.LanguageData{
                             Name = "EN",
                             Values = result.groups.FirstOrDefault()?.tags.Select(t=> new Targeting.LanguageValue{ Name = t.name, Text = t.comment }).ToArray() ?? new Targeting.LanguageValue[0],
                         },
@@ -1492,7 +1494,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             if (parameters.Length == 0)
             {
                 DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {Resources.ApplicaStrings.Error}:{Resources.ApplicaStrings.GetParametersMetadataError}");
-                base.DialogService.ShowMessage(Resources.ApplicaStrings.GetParametersMetadataError, Resources.ApplicaStrings.Error, DialogMessageType.OK);
+                base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.GetParametersMetadataError, Resources.ApplicaStrings.Error, DialogMessageType.OK));
                 return false;
             }
 
@@ -1515,7 +1517,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         var info = $"{Environment.NewLine}{response.StatusCode}:{response.Content}";
                         DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{info}");
-                        IoC.Instance.Resolve<IPopupService>().ShowMessage(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK).GetAwaiter().GetResult();
+                        IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK)).GetAwaiter().GetResult();
                     }
                     return false;
                 }
@@ -1531,7 +1533,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (parameters.Length == 0)
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {Resources.ApplicaStrings.Error}:{Resources.ApplicaStrings.GetParametersMetadataError}");
-                    base.DialogService.ShowMessage(Resources.ApplicaStrings.GetParametersMetadataError, Resources.ApplicaStrings.Error, DialogMessageType.OK);
+                    base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.GetParametersMetadataError, Resources.ApplicaStrings.Error, DialogMessageType.OK));
                     return false;
                 }
             }
@@ -1700,7 +1702,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             if (String.IsNullOrWhiteSpace(this.Tenant) || String.IsNullOrWhiteSpace(this.UserName) || String.IsNullOrWhiteSpace(this.Password))
             {
-                base.DialogService.ShowMessage(Resources.ApplicaStrings.FillAllFields, DialogMessageType.Exclamation, DialogButton.OK);
+                base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.FillAllFields, DialogMessageType.Exclamation, DialogButton.OK));
                 return;
             }
 
@@ -1717,11 +1719,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             {
                                 var info = $"{Environment.NewLine}{response.StatusCode}:{response.Content}";
                                 DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.DiagnosisInfo}:{info}");
-                                await IoC.Instance.Resolve<IPopupService>().ShowMessage(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK);
+                                await IoC.Instance.Resolve<IPopupService>().ShowMessage(new DialogMessageSettings(info, CommissioningStrings.DiagnosisInfo, DialogMessageType.OK));
                                 return;
                             }
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {Resources.ApplicaStrings.LoginFail}");
-                            base.DialogService.ShowMessage(Resources.ApplicaStrings.LoginFail, DialogMessageType.Exclamation);
+                            base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.LoginFail, DialogMessageType.Exclamation));
                             return;
                         }
                         var content = await response.Content.ReadAsStringAsync();
@@ -1736,13 +1738,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (MobileWorkspace.IsVerboseEnabled)
                     {
                         DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ex.Message}{Environment.NewLine}{ex.StackTrace}");
-                        base.DialogService.ShowMessage($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Resources.ApplicaStrings.LoginFail, DialogMessageType.OK);
+                        base.DialogService.ShowMessage(new DialogMessageSettings($"{ex.Message}{Environment.NewLine}{ex.StackTrace}", Resources.ApplicaStrings.LoginFail, DialogMessageType.OK));
                     }
                 }
 
                 if (this.token == null)
                 {
-                    base.DialogService.ShowMessage(Resources.ApplicaStrings.LoginFail, DialogMessageType.Exclamation);
+                    base.DialogService.ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.LoginFail, DialogMessageType.Exclamation));
                     return;
                 }
 

@@ -310,7 +310,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         public void SetVariableFromView()
         {
-            if(Parameter.PropertyHasError(nameof(Parameter.Value)))
+            if(!string.IsNullOrWhiteSpace(Parameter.GetPropertyError(nameof(Parameter.Value))))
             {
                 return;
             }

@@ -1,5 +1,4 @@
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Mobile.Views;
 using ObvaVex.Components;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Entities;

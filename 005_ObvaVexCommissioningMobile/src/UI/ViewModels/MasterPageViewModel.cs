@@ -1,10 +1,10 @@
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Commissioning.Mobile.ViewModels.PopUps;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Components.Views;
 using ObvaVex.Targeting;
 using System;
 using System.Collections.Generic;
@@ -13,11 +13,11 @@ using System.Linq;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
-    public class MasterPageViewModel : BaseServicesViewModel
+    public class MasterPageViewModel : BaseMobileNavigableViewModel
     {
         private MobileWorkspace mobileWorkspace = null;
 
-        public MobileWorkspace MobileWorkspace => this.mobileWorkspace ?? (this.mobileWorkspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>());
+        public new MobileWorkspace MobileWorkspace => this.mobileWorkspace ?? (this.mobileWorkspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>());
 
         public virtual IEnumerable<MasterPageItem> MasterPageItems => this.SetMasterPageItems();
         public string BackgroundImage { get; } = "gradient_background.png";
@@ -267,7 +267,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 workspaceEditor.ActiveProfile?.Parameters?.FirstOrDefault(p =>
                     p.Name == workspaceEditor.Wizard.Global.WizardStatus && p.DataKind.MatchWith(DataKind.BOOL | DataKind.BYTE | DataKind.WORD | DataKind.DWORD | DataKind.LWORD) &&
                     (!workspaceEditor.IsConnectionAlive && p.ValueUnion.HasValue && p.ValueUnion.Value.BOOL ||
-                     p.Watch != null && p.Watch.Read(out var rd) && rd.HasValue && rd.Value.BOOL)) != null)
+                     p.Watch != null && p.Watch.Read(out var rd) && rd.BOOL)) != null)
                 return typeof(WizardViewModel);
             if (!string.IsNullOrWhiteSpace(workspaceEditor.ErrorWizard) && File.Exists(workspaceEditor.Paths.WizardPath) && workspaceEditor.IsVerboseEnabled)
                 workspaceEditor.DialogService.ShowMessage(new Components.Services.DialogMessageSettings(

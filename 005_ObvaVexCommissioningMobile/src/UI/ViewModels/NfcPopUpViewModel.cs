@@ -1,7 +1,5 @@
-using ObvaVex.Commissioning.Mobile.Exceptions;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
-using ObvaVex.Commissioning.Mobile.Views.PopUps;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Components.Commands;
 using ObvaVex.Components.Services;

@@ -220,7 +220,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         DialogResult result = IoC.Instance.Resolve<LogoutViewModel>().Logout();
                         isChanging = false;
-                        if (result == DialogResult.OK)
+                        if (result == DialogResult.Yes)
                         {
                             PlantName = null;
                             RemoteDeviceName = null;

@@ -10,17 +10,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using Xamarin.Forms.Extensions;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
-using ObvaVex.Commissioning.Enums;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Components.Services;
-using ObvaVex.Contracts.Editors;
 using ObvaVex.Mobile.Contracts;
-using ObvaVex.Utils.Contracts;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
@@ -100,16 +96,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             set => SetProperty(ref filteredParameters,
                 CurrentConfiguration != null
-                    ? CurrentConfiguration.Parameters.Where(configurationParameter =>
-                        value.Any(parameter => parameter.Name.Equals(configurationParameter.Name)))
-                        .Select(p => p as Parameter)
-                        .ToList()
+                    ? value.Where(parameter => CurrentConfiguration.Parameters.ContainsKey(parameter.Name)).ToList()
                     : value);
         }
 
         private List<Parameter> Parameters => CurrentConfiguration != null
-            ? CurrentConfiguration.Parameters.ToList()
-            : MobileWorkspace.ActiveProfile.Parameters.ToList();
+            ? MobileWorkspace.ActiveProfile.Parameters.Where(p => CurrentConfiguration.Parameters.ContainsKey(p.Name)).ToList<Parameter>()
+            : MobileWorkspace.ActiveProfile.Parameters.ToList<Parameter>();
 
         public ICommand OpenFiletersPage { get; }
 

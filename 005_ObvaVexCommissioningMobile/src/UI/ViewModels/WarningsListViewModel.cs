@@ -72,8 +72,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             MailSender.ShowDraft(
                 subject: string.Format(ApplicaStrings.ImportConfigurationErrorEmailSubject, elementAdapter.Name),
-                message: string.Format(ApplicaStrings.ImportConfigurationErrorEmailMessage, elementAdapter.Name, elementAdapter.Path, System.IO.Path.GetFileName(logCsvFilePath)),
-                isHtml: false,
+                body: string.Format(ApplicaStrings.ImportConfigurationErrorEmailMessage, elementAdapter.Name, elementAdapter.Path, System.IO.Path.GetFileName(logCsvFilePath)),
+                html: false,
                 to: new string[] { },
                 cc: new string[] { },
                 bcc: new string[] { },

@@ -98,9 +98,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             {
                                 visibility = visibility.Replace(parameter.Name, $"{{{index++}}}");
 
-                                var value = default(Targeting.ValueUnion?);
+                                var value = default(Targeting.ValueUnion);
 
-                                watches.Add(string.IsNullOrWhiteSpace(parameter.Value) ? parameter.Watch?.Read(out value) == true ? parameter.ConvertAndFormatValue(value) : "null" : parameter.Value);
+                                watches.Add(string.IsNullOrWhiteSpace(parameter.Value) ? parameter.Watch?.Read(out value) == true ? value.ToText(parameter.DataKind) : "null" : parameter.Value);
                             }
                         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using ObvaVex.Commissioning.Mobile.NFC;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Components.Services;
@@ -45,6 +47,11 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
 
         /// <summary>Gets the service of the platform.</summary>
         public IPlatformService PlatformService => IoC.Instance.Resolve<IPlatformService>();
+
+        /// <summary>
+        /// Gets the workspace of the connected device
+        /// </summary>
+        public MobileWorkspace MobileWorkspace => IoC.Instance.Resolve<WorkspaceDesignerViewModel>() as MobileWorkspace;
 
         /// <summary>
         /// Gets the NFC manager of the platform

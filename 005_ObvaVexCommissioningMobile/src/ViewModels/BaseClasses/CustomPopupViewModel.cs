@@ -15,6 +15,9 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
         /// <summary>Gets or sets the text of the cancel button.</summary>
         public string CancelText { get => cancelText; set => SetProperty(ref cancelText, value); }
 
+        /// <summary>Gets or sets the title of the popup, its page title.</summary>
+        public string Title { get => PageTitle; set => PageTitle = value; }
+
         /// <summary>Gets the command run by the cancel button and the back button.</summary>
         public ICommand OnCancel { get; }
         #endregion

@@ -48,7 +48,16 @@ namespace ObvaVex.Utils
         /// Runs the function in the background, logging an exception under the caller name
         /// </summary>
         /// <returns>The value of the function, or the default value if it failed</returns>
-        public static Task<T> DoAction<T>(Func<T> action, string caller = null, CancellationToken token = default)
+        public static Task<T> DoAction<T>(Func<T> action, string caller = null)
+        {
+            return DoAction(action, caller, CancellationToken.None);
+        }
+
+        /// <summary>
+        /// Runs the function in the background unless the token is cancelled, logging an exception under the caller name
+        /// </summary>
+        /// <returns>The value of the function, or the default value if it failed</returns>
+        public static Task<T> DoAction<T>(Func<T> action, string caller, CancellationToken token)
         {
             return Task.Run(() =>
             {

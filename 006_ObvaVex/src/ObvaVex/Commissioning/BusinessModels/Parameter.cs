@@ -19,6 +19,11 @@ namespace ObvaVex.Commissioning.BusinessModels
         }
 
         public string Name { get; }
+
+        /// <summary>
+        /// Indicates whether only the parameters of the enabled tags are shown
+        /// </summary>
+        public bool Enabled { get; set; }
     }
 
     /// <summary>

@@ -199,6 +199,18 @@ namespace ObvaVex.Commissioning.BusinessModels
             }
         }
 
+        /// <summary>
+        /// Tells the views of the parameters that their values and units are to be shown in the new conversion zone
+        /// </summary>
+        public void OnConversionZoneChanged()
+        {
+            foreach (var parameter in this.Parameters)
+            {
+                parameter.OnPropertyChanged(nameof(Parameter.Value));
+                parameter.OnPropertyChanged(nameof(Parameter.UoMSymbol));
+            }
+        }
+
         #endregion
     }
 }

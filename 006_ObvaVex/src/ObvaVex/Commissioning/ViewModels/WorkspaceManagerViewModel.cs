@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
@@ -102,7 +103,6 @@ namespace ObvaVex.Commissioning.ViewModels
         private Language activeLanguage;
         private Parameter selectedParameter;
         private DeviceInfoData deviceInfo;
-        private IEnumerable<Parameter> visibleParameters = new Parameter[0];
         private string searchText;
         private bool canClone;
         private bool canCopyConfiguration;
@@ -212,11 +212,7 @@ namespace ObvaVex.Commissioning.ViewModels
         /// <summary>
         /// Parameters of the active profile that are shown
         /// </summary>
-        public IEnumerable<Parameter> VisibleParameters
-        {
-            get => this.visibleParameters;
-            private set => this.SetProperty(ref this.visibleParameters, value);
-        }
+        public BindingList<Parameter> VisibleParameters { get; } = new BindingList<Parameter>();
 
         /// <summary>
         /// Text the names or descriptions of the shown parameters contain
@@ -470,7 +466,28 @@ namespace ObvaVex.Commissioning.ViewModels
                 this.Workspace.IsModified = true;
             }
 
-            this.VisibleParameters = this.FilterVisibleParameters(this.ActiveProfile.Parameters).ToList();
+            this.SetVisibleParameters(this.FilterVisibleParameters(this.ActiveProfile.Parameters));
+        }
+
+        /// <summary>
+        /// Runs the action on the parameters, then refreshes the shown ones
+        /// </summary>
+        public void ProcessParametersOperation(Action action)
+        {
+            this.ProcessParametersOperation(action, WorkspaceContext.None);
+        }
+
+        /// <summary>
+        /// Replaces the shown parameters, notifying one reset of the list
+        /// </summary>
+        private void SetVisibleParameters(IEnumerable<Parameter> parameters)
+        {
+            var visible = parameters.ToList();
+            this.VisibleParameters.RaiseListChangedEvents = false;
+            this.VisibleParameters.Clear();
+            visible.ForEach(this.VisibleParameters.Add);
+            this.VisibleParameters.RaiseListChangedEvents = true;
+            this.VisibleParameters.ResetBindings();
         }
 
         /// <summary>
@@ -481,6 +498,7 @@ namespace ObvaVex.Commissioning.ViewModels
             return parameters.Where(p => string.IsNullOrEmpty(this.SearchText)
                                          || p.Name.Contains(this.SearchText, StringComparison.OrdinalIgnoreCase)
                                          || (p.Description?.Contains(this.SearchText, StringComparison.OrdinalIgnoreCase) ?? false))
+                             .Where(p => !this.tags.Any(t => t.Enabled) || p.Tags.Any(t => t.Enabled))
                              .Where(p => !this.IsCfgComparingMode || (p.ConfigurationValue != null && p.ConfigurationValue != p.Value));
         }
 
@@ -589,7 +607,7 @@ namespace ObvaVex.Commissioning.ViewModels
         protected void ToggleCfgComparingMode(Profile profile)
         {
             this.IsCfgComparingMode = !this.IsCfgComparingMode;
-            this.VisibleParameters = this.FilterVisibleParameters(profile.Parameters).ToList();
+            this.SetVisibleParameters(this.FilterVisibleParameters(profile.Parameters));
         }
 
         #endregion

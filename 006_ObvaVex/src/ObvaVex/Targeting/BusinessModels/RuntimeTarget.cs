@@ -107,8 +107,8 @@ namespace ObvaVex.Targeting.BusinessModels
                 return;
             }
             Master.Close();
-            Master = null;
             Disconnected?.Invoke(this, EventArgs.Empty);
+            Master = null;
         }
 
         /// <summary>

@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using ObvaVex.Commissioning;
+using ObvaVex.Commissioning.BusinessModels;
+using ObvaVex.Commissioning.Mobile.NFC;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.ViewModels;
+using ObvaVex.Communication;
+using ObvaVex.Components.Services;
+using ObvaVex.DeviceStandIn;
+using ObvaVex.Targeting;
+using ObvaVex.Targeting.BusinessModels;
+using ObvaVex.Targeting.Services;
+using ObvaVex.Tests.Mobile;
+using ObvaVex.Tests.Nfc;
+using Xunit;
+using static ObvaVex.Communication.CommMasterTypes;
+
+namespace ObvaVex.Tests.Workspace
+{
+    /// <summary>
+    /// MobileWorkspace as the connection screen joins it: a device on Wi-Fi (Modbus TCP, the device stand-in) whose
+    /// workspace opens from the sample package with the values read from the device
+    /// </summary>
+    [Collection("Workspace")]
+    public sealed class MobileWorkspaceTests : IDisposable
+    {
+        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+        private readonly DeviceServer device;
+        private readonly MobileWorkspace workspace;
+
+        public MobileWorkspaceTests()
+        {
+            // the device: the sample application's commissioning info with its parameter layout, Setpoint 21.5 at byte 400, Enable at bit 0 of byte 404, the alarm AlarmLog1 raised (code 7 at byte 406)
+            JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
+            info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404},{\"Name\":\"AlarmLog1_Code\",\"Offset\":406}]}]");
+            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
+            byte[] setpoint = BitConverter.GetBytes(21.5f);
+            JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "device.json")));
+            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
+            data["holdingRegisters"]["200"] = new JsonArray(setpoint[0] | setpoint[1] << 8, setpoint[2] | setpoint[3] << 8, 1, 7);
+            // as a legacy device: its report names the application (an Applica section), file 11 holds the commissioning info
+            // as one stored block, whose layout gives Setpoint in registers 300-301 (most significant first), Enable and the alarm code in 302 and 303
+            info["Layouts"][0]["Parameters"][0]["Offset"] = 300;
+            info["Layouts"][0]["Parameters"][1]["Offset"] = 302;
+            info["Layouts"][0]["Parameters"][2]["Offset"] = 303;
+            byte[] legacyInfo = Encoding.UTF8.GetBytes(info.ToJsonString());
+            data["files"]["11"] = Convert.ToBase64String([0, 0, 0, 0, .. BitConverter.GetBytes((uint)legacyInfo.Length), .. BitConverter.GetBytes(0u), .. BitConverter.GetBytes((ulong)Random.Shared.NextInt64()), .. legacyInfo, .. new byte[legacyInfo.Length % 2]]);
+            data["holdingRegisters"]["300"] = new JsonArray(setpoint[2] | setpoint[3] << 8, setpoint[0] | setpoint[1] << 8, 1, 7);
+            byte[] applica = [94, 1, 1, .. Guid.Parse("5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10").ToByteArray(true), 1, 0, 0, 0,
+                .. Guid.Parse("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10").ToByteArray(true), .. Encoding.UTF8.GetBytes("MC-0001".PadRight(16, '\0')),
+                .. new byte[16], .. new byte[16], 0, 0, 0, 0, 0, 0, 0];
+            data["reportSlaveId"]["sections"] = new JsonArray(Convert.ToBase64String(applica));
+            string dataFile = Path.Combine(folder, "device.json");
+            File.WriteAllText(dataFile, data.ToJsonString());
+            device = new DeviceServer(new DeviceSlave(dataFile));
+            device.Start();
+
+            // the app: its services, and the sample package in the cloud cache for the device's OEM and application
+            CommissioningConstants.ApplicationDataDir = folder;
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "applica";
+            Environment.SetEnvironmentVariable("OBVAVEX_SETTINGS_FILE", Path.Combine(folder, "Settings.json"));
+            IoC.Instance.Register<IPlatformService, OfflinePlatform>(true);
+            IoC.Instance.Register<IDialogService, Dialogs>(true);
+            Dialogs.Shown.Clear();
+            IoC.Instance.Register<ILoadingService, ImmediateLoading>(true);
+            IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
+            IoC.Instance.Register<IPopupService, Screen>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.Contracts.IResourcesDictionaryService, ExportColors>(true);
+            IoC.Instance.Register<IToPdfService, ObvaVex.Commissioning.Mobile.Droid.Services.DroidToPdfService>(true);
+            Xamarin.Essentials.Platform.Init(new Android.App.Activity(), null);
+            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
+            IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
+            IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
+            IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
+            IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
+            MobileWorkspace.LandingViewModelFactory = null;
+            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
+
+            var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
+            paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
+            Directory.CreateDirectory(paths.ProductPath);
+            ZipFile.CreateFromDirectory(Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
+            File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+        }
+
+        public void Dispose()
+        {
+            workspace.TargetsManager.ActiveTarget?.Disconnect();
+            device.Dispose();
+        }
+
+        private RuntimeTarget Connect()
+        {
+            var loaded = new ManualResetEventSlim();
+            workspace.LoadCompleted += (sender, e) => loaded.Set();
+            RuntimeTarget target = workspace.TargetsManager.GetOrAddTarget("wifi", true);
+            target.CommunicationType = CommTypes.cmtTCP;
+            Assert.True(target.Connect(new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } }, string.Empty));
+            Assert.True(loaded.Wait(10000));
+            return target;
+        }
+
+        [Fact]
+        public void ConnectOverWifi_OpensTheWorkspaceWithTheDeviceValues_AndWritesBack()
+        {
+            Connect();
+
+            Assert.Equal("Installer", workspace.ActiveProfile.Name);
+            Parameter setpoint = workspace.Workspace.GetParameter("Setpoint");
+            Assert.True(setpoint.Watch.Read(out ValueUnion value));
+            Assert.Equal(21.5f, value.REAL);
+            Assert.True(workspace.Workspace.GetParameter("Enable").Watch.Read(out value) && value.BOOL);
+
+            Assert.True(setpoint.Watch.Write(new ValueUnion(30f)));
+            Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task RaisedAlarm_IsListedAndTheParameterListExportsToPdf()
+        {
+            Connect();
+            workspace.Workspace.GetParameter("AlarmLog1_Code").Watch.Read(out _);
+
+            var alarm = Assert.Single(workspace.LoadAlarmsDataActive());
+            Assert.Equal("AlarmLog1_Code", alarm.AlarmName);
+            Assert.True(alarm.IsActive);
+
+            string pdf = await workspace.ExportParametersList();
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+            {
+                Assert.Contains("Setpoint", string.Join(" ", document.GetPage(1).GetWords().Select(w => w.Text)));
+            }
+        }
+
+        [Fact]
+        public void LostDevice_IsReportedAndClosesTheWorkspace()
+        {
+            Connect();
+            device.Dispose();
+
+            // the monitoring of the device finds it lost
+            Assert.True(SpinWait.SpinUntil(() => !workspace.Workspace.IsOpen, 5000));
+            Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.ConnectionLost, Dialogs.Shown);
+        }
+
+        [Fact]
+        public void LegacyDevice_LoadsItsCommissioningInfoAndPollsItsRegisters()
+        {
+            var loaded = new ManualResetEventSlim();
+            workspace.LoadCompleted += (sender, e) => loaded.Set();
+            var channel = new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } };
+            Assert.Equal(Err.OK, workspace.LegacyManager.Connect(channel));
+
+            var identity = workspace.GetReportSlaveID(channel, 1);
+            workspace.LoadWorkspaceModbus(channel, false, false, false, identity);
+
+            Assert.True(loaded.Wait(10000), string.Join("|", Dialogs.Shown));
+            Assert.Equal("1.0", workspace.ProjectVersion);
+            ValueUnion value = default;
+            Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("Setpoint").Watch.Read(out value), 5000));
+            Assert.Equal(21.5f, value.REAL);
+            workspace.LegacyManager.Disconnect();
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        {
+            // the package of the tag's project: its commissioning info with the tag's variable geometry (CRC 7), and a profile
+            string package = Directory.CreateDirectory(Path.Combine(folder, "nfc", "content")).FullName;
+            Directory.CreateDirectory(Path.Combine(package, "memory-layout"));
+            Directory.CreateDirectory(Path.Combine(package, "profiles"));
+            string project = $"\"Guid\":\"{TagImage.Project}\",\"Version\":\"1.0.2\"";
+            File.WriteAllText(Path.Combine(package, "memory-layout", "tag.stc"), "{\"Info\":{" + project + "},\"Parameters\":[{\"Name\":\"P1\",\"DataKind\":\"UINT\"},{\"Name\":\"P2\",\"DataKind\":\"UDINT\"},{\"Name\":\"Flag\",\"DataKind\":\"BOOL\"}]," +
+                "\"Layouts\":[{\"Type\":\"VariableGeometry\",\"Crc\":7,\"Size\":8,\"Parameters\":[{\"Name\":\"P1\",\"Offset\":0},{\"Name\":\"P2\",\"Offset\":2},{\"Name\":\"Flag\",\"Offset\":6,\"Bit\":3}]}]}");
+            File.WriteAllText(Path.Combine(package, "profiles", "Operator.stprofile"), $"<ProfileData><Name>Operator</Name><Info><Guid>{TagImage.Project}</Guid><Version>1.0.2</Version></Info><Parameters><ParameterData Name=\"P1\" /><ParameterData Name=\"P2\" /><ParameterData Name=\"Flag\" /></Parameters></ProfileData>");
+            var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
+            paths.SetProductPath(TagImage.Oem, TagImage.Project, "1.0.2", "MC-01");
+            Directory.CreateDirectory(paths.ProductPath);
+            ZipFile.CreateFromDirectory(package, paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
+            File.WriteAllText(paths.PackageInfoFilePath, File.ReadAllText(Path.Combine("Data", "package.xml")).Replace("1.0<", "1.0.2<"));
+
+            string tag = TagImage.WriteFile(TagImage.Build());
+            var nfc = (TestNFCManager)IoC.Instance.Resolve<BaseNFCManager>();
+            nfc.SetNfcSource(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(tag));
+            ObvaVex.Commissioning.Mobile.DataModels.NFC.NFCHeader header = null;
+            nfc.NfcReadHeaderCompleted += (sender, e) => header = e.NfcHeader;
+            await nfc.ReadHeaderAndCacheDataRequest();
+
+            Assert.True(await workspace.LoadWorkspaceNFC(header));
+            nfc.ReadCachedDataRequest();
+            Parameter p1 = workspace.Workspace.GetParameter("P1");
+            Assert.True(p1.Watch.Read(out ValueUnion value));
+            Assert.Equal(300, value.UINT);
+            Assert.True(workspace.Workspace.GetParameter("Flag").Watch.Read(out value) && value.BOOL);
+
+            Assert.True(p1.Watch.Write(new ValueUnion { UINT = 500 }));
+            await nfc.WriteRequest();
+            Assert.Equal(TagImage.Build(p1: 500, writtenFromRF: 1), File.ReadAllBytes(tag));
+        }
+
+        /// <summary>Keeps the messages shown.</summary>
+        public class Dialogs : ScriptedDialogs, IDialogService
+        {
+            public static readonly System.Collections.Generic.List<string> Shown = new System.Collections.Generic.List<string>();
+            DialogResult IDialogService.ShowMessage(DialogMessageSettings settings) { Shown.Add(settings.Message); return DialogResult.Ok; }
+            void IDialogService.ShowMessageAsync(DialogMessageSettings settings, int timeoutMilliseconds) => Shown.Add(settings.Message);
+        }
+
+        /// <summary>The colours of the exported reports.</summary>
+        public class ExportColors : ObvaVex.Commissioning.Contracts.IResourcesDictionaryService
+        {
+            public object Get(string key) => "#000000";
+            public bool Set(string key, object value) => false;
+        }
+    }
+}
