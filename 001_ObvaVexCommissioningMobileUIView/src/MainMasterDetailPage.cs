@@ -230,7 +230,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             // navigation.
                             await Task.Delay(200);
                             MasterPage.ViewModel.SelectedPageItem(pageItem);
-                        });
+                        }, nameof(OnClick));
                     }
                 }
             }

@@ -15,7 +15,6 @@ using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Commissioning.WebServices.Atvise;
 using ObvaVex.Commissioning.WebServices.Atvise.DataModels.Request;
 using ObvaVex.Commissioning.WebServices.Atvise.Services;
-using ObvaVex.Commissioning.WebServices.Services;
 using ObvaVex.Components.Services;
 using static ObvaVex.IoC;
 using ObvaVex.Mobile.Views.Contracts;

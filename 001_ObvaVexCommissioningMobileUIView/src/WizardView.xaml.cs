@@ -142,7 +142,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                             await IoC.Instance.Resolve<IPopupService>().EditParam(param);
                                         }
 
-                                        if (param.Watch.Read(out ValueUnion? parameterValue))
+                                        if (param.Watch.Read(out ValueUnion parameterValue))
                                         {
                                             param.ValueUnion = parameterValue;
                                             adapter.OnPropertyChanged("ParameterValue");
@@ -191,7 +191,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                             param.IsModified = true;
                                         }
 
-                                        if (param.Watch.Read(out ValueUnion? pValue))
+                                        if (param.Watch.Read(out ValueUnion pValue))
                                         {
                                             param.ValueUnion = pValue;
                                             adapter.OnPropertyChanged("ParameterValue");
@@ -221,7 +221,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                             };
                                             nfcModal.OperationCompleted += operationCompleted;
                                             nfcModal.Title = ApplicaStrings.ApproachNFCToWrite;
-                                            nfcModal.NfcRequest = NfcRequest.ToConnection;
+                                            nfcModal.NfcRequest = NfcRequest.Write;
                                             IoC.Instance.Resolve<IPopupService>()?.HideProgress();
                                             nfcModal.Appear();
                                             await manualResetEvent.WaitOneAsync();
@@ -350,10 +350,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {
             switch (type)
             {
-                case ExportType.Mail:
+                case ExportType.SendEmail:
                     IoC.Instance.Resolve<MobileWorkspace>().SendAttachmentsViaMail(Path.GetFileNameWithoutExtension(path), new string[] { path }, null, null);
                     break;
-                case ExportType.SaveFile:
+                case ExportType.ShareWith:
                     (IoC.Instance.Resolve<IDialogService>() as MobileDialogService).SaveFile(new string[] { path });
                     break;
                 default:

@@ -24,7 +24,7 @@ namespace ObvaVex.Tests.Web
             string url = new AtviseManager().GetWebContentUrl();
 
             server.StartListen();
-            using (var client = new HttpClient())
+            using (var client = new HttpClient { DefaultRequestHeaders = { ConnectionClose = true } })
             {
                 var page = await client.GetAsync(url);
                 Assert.Equal("text/html", page.Content.Headers.ContentType.MediaType);

@@ -81,6 +81,7 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
+            // no page opens when the device goes (the screens are not under test here)
             MobileWorkspace.LandingViewModelFactory = null;
             workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
 
@@ -95,6 +96,7 @@ namespace ObvaVex.Tests.Workspace
         {
             workspace.TargetsManager.ActiveTarget?.Disconnect();
             device.Dispose();
+            MobileWorkspace.LandingViewModelFactory = ObvaVex.Commissioning.Mobile.UI.ViewModels.MasterPageViewModel.ConnectPageViewModelFactory;
         }
 
         private RuntimeTarget Connect()
@@ -204,6 +206,30 @@ namespace ObvaVex.Tests.Workspace
             Assert.True(p1.Watch.Write(new ValueUnion { UINT = 500 }));
             await nfc.WriteRequest();
             Assert.Equal(TagImage.Build(p1: 500, writtenFromRF: 1), File.ReadAllBytes(tag));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task LocalServer_AnswersTheWebServicesOfTheDynamicUI()
+        {
+            Connect();
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.Services.Atvise.BaseDeviceInfoService, ObvaVex.Commissioning.Mobile.Services.Atvise.DeviceInfoService>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.Services.Atvise.BaseEditParameterService, ObvaVex.Commissioning.Mobile.Services.Atvise.EditParameterService>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.WebServices.LocalServersManager>(true);
+            var server = IoC.Instance.Resolve<ObvaVex.Commissioning.WebServices.LocalServersManager>();
+            server.StartListen();
+            using var client = new System.Net.Http.HttpClient();
+            client.DefaultRequestHeaders.ConnectionClose = true;
+            System.Net.Http.HttpResponseMessage Post(string service, string json) =>
+                client.PostAsync(server.BaseUrl + "services/" + service, new System.Net.Http.StringContent(json)).Result;
+
+            JsonArray info = JsonNode.Parse(await Post("DeviceInfo", "").Content.ReadAsStringAsync()).AsArray();
+            Assert.Contains(info, line => (string)line["value"] == workspace.ProjectVersion);
+
+            var edited = Post("EditParameter", "{\"name\":\"Setpoint\",\"value\":\"30\"}");
+            Assert.Equal("{\"name\":\"Setpoint\",\"value\":\"30\"}", await edited.Content.ReadAsStringAsync());
+            Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, Post("EditParameter", "{\"name\":\"Nothing\",\"value\":\"1\"}").StatusCode);
+            server.StopListen();
         }
 
         /// <summary>Keeps the messages shown.</summary>

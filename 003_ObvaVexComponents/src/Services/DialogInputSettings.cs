@@ -23,7 +23,7 @@ namespace ObvaVex.Components.Services
         /// <param name="validationRegex">Hint of the expected text, shown while the field is empty.</param>
         /// <param name="validationFunc">Function that returns an error message for an invalid input, or null.</param>
         /// <param name="token">Token that closes the dialog when it is cancelled.</param>
-        public DialogInputSettings(string enterInputMessage, string validationErrorMessage, DialogInputType dialogInputType, string validationRegex, Func<string, string> validationFunc, CancellationToken? token = null)
+        public DialogInputSettings(string enterInputMessage, string validationErrorMessage, DialogInputType dialogInputType, string validationRegex, Func<string, string> validationFunc = null, CancellationToken? token = null)
         {
             Message = enterInputMessage;
             Title = validationErrorMessage;

@@ -9,6 +9,8 @@ using Xamarin.Forms.Platform.Android.AppCompat;
 using App = Xamarin.Forms.Application;
 using Platform = Xamarin.Forms.Platform.Android.Platform;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaVex.Commissioning.Mobile.UI.Views.MainMasterDetailPage), typeof(ObvaVex.Commissioning.Mobile.Droid.CustomRenderers.CustomMasterDetailPageRenderer))]
+
 namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
 {
     /// <summary>

@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.AppCompat;
 using View = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaVex.Commissioning.Mobile.UI.Views.MainNavigationPage), typeof(ObvaVex.Commissioning.Mobile.Droid.CustomRenderers.CustomNavigationPageRenderer))]
+
 namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
 {
     /// <summary>

@@ -12,6 +12,8 @@ using ObvaVex.Components.Services;
 using Java.Lang;
 using Exception = System.Exception;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaVex.Commissioning.Mobile.UI.CustomControls.CustomWebView), typeof(ObvaVex.Commissioning.Mobile.Droid.CustomRenderers.CustomWebViewRenderer))]
+
 namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
 {
     public class CustomWebViewRenderer : ViewRenderer<CustomWebView, Android.Webkit.WebView>

@@ -8,6 +8,8 @@ using Java.Lang;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaVex.Commissioning.Mobile.UI.CustomControls.NoBorderEntry), typeof(ObvaVex.Commissioning.Mobile.Droid.CustomRenderers.NoBorderEntryRenderer))]
+
 namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
 {
     /// <summary>

@@ -106,6 +106,7 @@ namespace AndroidHost
         private static Element Find(string key) =>
             OnTop.FirstOrDefault(e => e.StyleId == key)
             ?? OnTop.FirstOrDefault(e => string.Equals(Text(e)?.Trim('"', '[', ']'), key, StringComparison.OrdinalIgnoreCase))
+            ?? OnTop.FirstOrDefault(e => e.GetType().Name == key)
             ?? throw new ArgumentException("nothing named or showing '" + key + "'");
 
         /// <summary>Runs a command; false when it is quit.</summary>

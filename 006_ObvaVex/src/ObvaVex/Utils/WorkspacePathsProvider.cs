@@ -17,6 +17,11 @@ namespace ObvaVex.Utils
         public static string ApplicationSettingsPath => PathUtils.Combine(ObvaVex.Commissioning.CommissioningConstants.ApplicationDataDir, "ApplicationSettings.ini");
 
         /// <summary>
+        /// Name of the app the folders belong to
+        /// </summary>
+        public static string AppName { get; set; }
+
+        /// <summary>
         /// Root folder of the contents
         /// </summary>
         public string AppFolder { get; set; }
@@ -78,6 +83,8 @@ namespace ObvaVex.Utils
         public string ConfigurationsFolder => PathUtils.Combine(this.VersionFolder, "configurations");
 
         public string DocumentsFolder => PathUtils.Combine(this.VersionFolder, "docs");
+
+        public string CustomFolder => PathUtils.Combine(this.VersionFolder, "custom");
 
         public string FirmwareFolder => PathUtils.Combine(this.VersionFolder, "firmware");
 

@@ -2,7 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ObvaVex.Commissioning.Mobile.Services.Atvise;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Utils;
@@ -11,13 +15,18 @@ namespace ObvaVex.Commissioning.WebServices
 {
     /// <summary>
     /// Local HTTP server, on the loopback address only, that serves the web UI of the loaded package to the web views of the
-    /// app: the files of <see cref="FilesRootPath"/>, or else of the UI folder of the workspace.
+    /// app: the files of <see cref="FilesRootPath"/>, or else of the UI folder of the workspace. A POST to
+    /// <c>/services/{Name}</c> with a JSON object as body calls the registered <c>Base{Name}Service</c>
+    /// (<see cref="BaseWebService"/>) and is answered with the JSON of its result, or 400 with <c>{error}</c>.
     /// </summary>
     public class LocalServersManager
     {
         #region Constants
         /// <summary>Page the web UI starts from.</summary>
         public const string StartPage = "index.htm";
+
+        /// <summary>Start of the path of the calls of the web services.</summary>
+        public const string ServicesPath = "/services/";
         #endregion
 
         #region Fields
@@ -93,6 +102,12 @@ namespace ObvaVex.Commissioning.WebServices
             {
                 try
                 {
+                    if (context.Request.HttpMethod == "POST" && context.Request.Url.AbsolutePath.StartsWith(ServicesPath))
+                    {
+                        await Call(context.Request, response);
+                        return;
+                    }
+
                     string root = Path.GetFullPath(FilesRootPath ?? IoC.Instance.Resolve<WorkspaceDesignerViewModel>().GetCurrentUIFolderPath()) + Path.DirectorySeparatorChar;
                     string path = Path.GetFullPath(PathUtils.Combine(root, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/')));
                     if (!path.StartsWith(root) || !File.Exists(path))
@@ -113,6 +128,37 @@ namespace ObvaVex.Commissioning.WebServices
                         response.StatusCode = (int)HttpStatusCode.InternalServerError;
                 }
             }
+        }
+
+        /// <summary>Answers the call of a web service: 404 when there is no such service, 400 with its error when it fails.</summary>
+        private static async Task Call(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            string name = request.Url.AbsolutePath.Substring(ServicesPath.Length);
+            Type type = typeof(BaseWebService).Assembly.GetType($"{typeof(BaseWebService).Namespace}.Base{name}Service");
+            if (type == null || !type.IsSubclassOf(typeof(BaseWebService)))
+            {
+                response.StatusCode = (int)HttpStatusCode.NotFound;
+                return;
+            }
+
+            object result;
+            try
+            {
+                string body;
+                using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                    body = await reader.ReadToEndAsync();
+                result = await IoC.Instance.Resolve<BaseWebService>(type).Invoke(string.IsNullOrWhiteSpace(body) ? new JObject() : JObject.Parse(body));
+            }
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is JsonException)
+            {
+                response.StatusCode = (int)HttpStatusCode.BadRequest;
+                result = new { error = e.Message };
+            }
+
+            byte[] content = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+            response.ContentType = "application/json";
+            response.ContentLength64 = content.Length;
+            await response.OutputStream.WriteAsync(content, 0, content.Length);
         }
 
         private static string GetContentType(string extension)

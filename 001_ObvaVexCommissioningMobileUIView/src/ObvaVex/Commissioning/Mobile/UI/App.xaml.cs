@@ -12,7 +12,6 @@ using ObvaVex.Commissioning.Mobile.Legacy;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Atvise;
-using ObvaVex.Commissioning.Mobile.UI.Services.Common;
 using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.Utils;
@@ -24,7 +23,7 @@ using ObvaVex.Commissioning.WebServices;
 using ObvaVex.Commissioning.WebServices.Atvise.Services;
 using ObvaVex.Components.Services;
 using ObvaVex.Components.ViewModels;
-using ObvaVex.Mobile.UI.Services;
+using ObvaVex.CloudServices;
 using ObvaVex.Services;
 using ObvaVex.Targeting.Services;
 using ObvaVex.Utils;
@@ -71,6 +70,8 @@ namespace ObvaVex.Commissioning.Mobile.UI
             // Runs after the XAML is loaded and before any registry access, so a subclass can
             // prepare state that the language and landing-page steps rely on.
             this.CustomInitializations();
+            RegistryService.TryGetValue(ContentManagerApi.BaseUrlKey, out string contentManagerUrl);
+            if (string.IsNullOrWhiteSpace(contentManagerUrl)) RegistryService.TrySetValue(ContentManagerApi.BaseUrlKey, ApplicationConstants.ContentManagerDefaultUrl);
             
             // A stored value wins. Without one, the system language is used, and "en-US" only if
             // that also returns null.
@@ -228,6 +229,9 @@ namespace ObvaVex.Commissioning.Mobile.UI
             IoC.Instance.Register<MultistateService>(true);
 
             IoC.Instance.Register<ObvaVex.Commissioning.Mobile.Services.Contracts.IPopupService, PopupService>(doForceRegistration: true);
+            IoC.Instance.Register<IDispatcherService, FormsDispatcherService>(false);
+            IoC.Instance.Register<ITaskService, FormsDispatcherService>(false);
+            IoC.Instance.Register<IMobileNavigator, MainMasterDetailPage>(doForceRegistration: true);
 
             IoC.Instance.Register<ObvaVex.Commissioning.Contracts.IResourcesDictionaryService, ResourcesDictionaryService>(doForceRegistration: false);
         }

@@ -36,6 +36,12 @@ namespace ObvaVex.Commissioning.WebServices.Atvise.Services
                 displaysStack.Add(displayCode);
         }
 
+        /// <summary>Asks the navigation to open a display (<see cref="OpenDisplayRequested"/>).</summary>
+        public void OpenDisplay(OpenDisplayRequest request)
+        {
+            OpenDisplayRequested?.Invoke(this, request);
+        }
+
         /// <summary>Empties the stack of the displays.</summary>
         public void Clear()
         {
