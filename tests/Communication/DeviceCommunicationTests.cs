@@ -18,6 +18,7 @@ namespace ObvaVex.Tests.Communication
     /// <summary>
     /// The app's Modbus master, channels and runtime target against the device stand-in on loopback
     /// </summary>
+    [Collection("Workspace")]
     public sealed class DeviceCommunicationTests : IDisposable
     {
         private readonly DeviceServer device = new DeviceServer(new DeviceSlave(Path.Combine(AppContext.BaseDirectory, "device.json")));

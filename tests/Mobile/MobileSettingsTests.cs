@@ -8,6 +8,7 @@ using Xunit;
 
 namespace ObvaVex.Tests.Mobile
 {
+    [Collection("Workspace")]
     public class MobileSettingsTests
     {
         /// <summary>Points the settings stand-in at a new file and returns its path.</summary>

@@ -16,6 +16,7 @@ using Xunit;
 namespace ObvaVex.Tests.Views
 {
     /// <summary>Each kind of popup shown through the app's PopupService and closed with its own buttons.</summary>
+    [Collection("Workspace")]
     public class PopupServiceTests
     {
         [Fact]

@@ -102,14 +102,27 @@ namespace ObvaVex.Targeting.BusinessModels
         /// </summary>
         public void Disconnect()
         {
-            if (Master == null)
+            lock (this)
             {
-                return;
+                if (Master == null || disconnecting)
+                {
+                    return;
+                }
+                disconnecting = true;
             }
-            Master.Close();
-            Disconnected?.Invoke(this, EventArgs.Empty);
-            Master = null;
+            try
+            {
+                Master.Close();
+                Disconnected?.Invoke(this, EventArgs.Empty);
+            }
+            finally
+            {
+                Master = null;
+                disconnecting = false;
+            }
         }
+
+        private bool disconnecting;
 
         /// <summary>
         /// Reads the logs of the target
