@@ -7,8 +7,6 @@
  * only while it is visible. Toolbar changes made in response to that event run on the UI thread.
  */
 using ObvaVex.Commissioning.Mobile.Services;
-using ObvaVex.Commissioning.Mobile.UI.Models.ExternalPages;
-using ObvaVex.Commissioning.Mobile.UI.Services;
 using ObvaVex.Commissioning.Mobile.UI.Styles;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
@@ -16,10 +14,7 @@ using ObvaVex.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.Models;
 using ObvaVex.Commissioning.Mobile.Resources;
-using ObvaVex.Targeting.Core;
-using ObvaVex.Commissioning.Mobile.RemoteConnection;
 using System;
 using System.ComponentModel;
 using ObvaVex.Components.Services;

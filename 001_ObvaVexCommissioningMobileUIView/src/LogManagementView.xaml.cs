@@ -1,15 +1,10 @@
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
-using ObvaVex.Commissioning.Mobile.UI.Components.Controls;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
-using ObvaVex.Core;
-using ObvaVex.Core.Contracts;
-using ObvaVex.Mobile.UI.Extensions;
-using ObvaVex.Mobile.UI.Services.Contracts.Navigation;
 using ObvaVex.Utils;
 using System;
 using System.ComponentModel;
@@ -97,7 +92,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 ViewModel.LiveTask = TaskUtils.DoAction(() =>
                 {
                     return ViewModel.RefreshLive(ViewModel.Cts.Token);
-                }, ViewModel.Cts.Token, nameof(OnAppearing));
+                }, nameof(OnAppearing), ViewModel.Cts.Token);
             }
         }
 

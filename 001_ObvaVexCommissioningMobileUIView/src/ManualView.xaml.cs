@@ -3,10 +3,8 @@
  * everything else comes from the markup and its bindings.
  */
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
-using ObvaVex.Commissioning.Mobile.UI.ViewModels.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using Xamarin.Forms;
-using Xamarin.Forms.StateBehaviors.Service;
 using ObvaVex.Utils;
 using ObvaVex.Commissioning.ViewModels;
 using Xamarin.Forms.Xaml;

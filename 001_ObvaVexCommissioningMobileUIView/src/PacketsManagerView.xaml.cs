@@ -7,6 +7,7 @@ using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Commissioning.Mobile.ViewModels.PopUps;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,16 +3,13 @@
  * element's adapter click action through TaskUtils.DoAction. A page-level flag keeps a second
  * selection from starting another action while one is still running.
  */
-using ObvaVex.Commissioning.Mobile.Commands;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels;
-using ObvaVex.Commissioning.Mobile.ViewModels.PopupModels;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
-using ObvaVex.Mobile.Commands;
 using ObvaVex.Mobile.Services;
 using ObvaVex.Utils;
 using Rg.Plugins.Popup.Pages;

@@ -8,18 +8,14 @@
  * parameter-changed command.
  */
 using ObvaVex.Commissioning.BusinessModels;
-using ObvaVex.Commissioning.Mobile.Commands;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views.BaseClasses;
 using ObvaVex.Commissioning.Mobile.ViewModels;
-using ObvaVex.Commissioning.Mobile.ViewModels.PopupModels;
-using ObvaVex.Commissioning.TabModels;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Entities;
 using ObvaVex.Components.Services;
-using ObvaVex.Mobile.Commands;
 using ObvaVex.Mobile.Services;
 using ObvaVex.Targeting;
 using ObvaVex.Utils;

@@ -5,10 +5,13 @@ using System.Runtime.CompilerServices;
 namespace ObvaVex.Components.Entities
 {
     /// <summary>Base class of the entities that notify the changes of their properties.</summary>
-    public class NotificableEntity : DisposableEntity, INotifyPropertyChanged
+    public class NotificableEntity : DisposableEntity, INotifyPropertyChanging, INotifyPropertyChanged
     {
         /// <summary>Occurs when a property value changes.</summary>
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Occurs when a property value is about to change.</summary>
+        public event PropertyChangingEventHandler PropertyChanging;
 
         /// <summary>Raises the <see cref="PropertyChanged"/> event.</summary>
         /// <param name="propertyName">Name of the changed property.</param>
@@ -28,6 +31,7 @@ namespace ObvaVex.Components.Entities
             if (EqualityComparer<T>.Default.Equals(field, value))
                 return false;
 
+            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
             field = value;
             OnPropertyChanged(propertyName);
             return true;

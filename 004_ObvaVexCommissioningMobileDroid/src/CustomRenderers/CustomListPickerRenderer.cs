@@ -10,6 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using LinearLayout = Android.Widget.LinearLayout;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaVex.Commissioning.Mobile.UI.CustomControls.CustomListPicker), typeof(ObvaVex.Commissioning.Mobile.Droid.CustomRenderers.CustomListPickerRenderer))]
+
 namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
 {
     /// <summary>

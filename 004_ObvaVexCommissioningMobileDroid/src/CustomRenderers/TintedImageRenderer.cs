@@ -6,6 +6,8 @@ using ObvaVex.Components.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ObvaVex.Commissioning.Mobile.UI.CustomControls.TintedImage), typeof(ObvaVex.Commissioning.Mobile.Droid.CustomRenderers.TintedImageRenderer))]
+
 namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
 {
     /// <summary>

@@ -114,6 +114,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid
             IoC.Instance.Register<INotificationService, DroidNotificationService>(true);
             IoC.Instance.Register<IToPdfService, DroidToPdfService>(true);
             IoC.Instance.Register<BaseNFCManager, DroidNFCManager>(true);
+            IoC.Instance.Register<IWifiService, DroidWifiService>(true);
         }
 
         #endregion
