@@ -95,6 +95,9 @@ namespace ObvaVex.DeviceStandIn
                 case 'N':
                     Name = Encoding.UTF8.GetString(payload);
                     return [1];
+                case 'P':
+                    data["blePassword"] = Encoding.UTF8.GetString(payload).Split('\0').Last();
+                    return [1];
                 default:
                     return Encoding.UTF8.GetBytes((string)data["information"]);
             }

@@ -70,7 +70,13 @@ namespace ObvaVex.Tests.Communication
             Assert.Equal("Device stand-in", channel.DeviceInformation.ModelNumberString);
             Assert.Null(target.Master.GetRTOption(RTOptions.oemData, out object oem));
             Assert.Equal("MC-0001", ((OemInfo)oem).MachineCode);
+            Assert.True(channel.SetPassword("87654321"));
             target.Disconnect();
+
+            // the device now refuses the old password
+            var again = new CommChannelBluetoothLE { AuthFunc = (guid, validate) => validate("12345678") };
+            again.BLEConfig.DeviceGuid = found.Device.Uuid;
+            Assert.False(new RuntimeTarget("ble") { CommunicationType = CommTypes.cmtBLE, BluetoothDevice = found.Device }.Connect(again, string.Empty));
         }
 
         [Fact]

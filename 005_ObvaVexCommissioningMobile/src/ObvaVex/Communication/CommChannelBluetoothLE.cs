@@ -28,6 +28,7 @@ namespace ObvaVex.Communication
 
         private const byte LINK_AUTHENTICATE = (byte)'A';
         private const byte LINK_SET_NAME = (byte)'N';
+        private const byte LINK_SET_PASSWORD = (byte)'P';
         private const byte LINK_INFORMATION = (byte)'I';
         #endregion
 
@@ -136,6 +137,21 @@ namespace ObvaVex.Communication
             try
             {
                 return LinkRequest(LINK_SET_NAME, Encoding.UTF8.GetBytes(name))[0] == 1;
+            }
+            catch (Exception e) when (e is IOException || e is TimeoutException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Gives the device a new Bluetooth password
+        /// </summary>
+        public bool SetPassword(string password)
+        {
+            try
+            {
+                return LinkRequest(LINK_SET_PASSWORD, Encoding.UTF8.GetBytes($"{Key}\0{password}"))[0] == 1;
             }
             catch (Exception e) when (e is IOException || e is TimeoutException)
             {
