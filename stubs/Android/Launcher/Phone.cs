@@ -167,7 +167,7 @@ namespace AndroidHost
         {
             Launch(Assembly.GetEntryAssembly());
             Screen.Print();
-            Show("commands: tap TEXT|NAME, type NAME TEXT, pick NAME ITEM, back, nfc FILE [PASSWORD], result PATH|cancel, online on|off, show, quit");
+            Show("commands: tap TEXT|NAME, type NAME TEXT, pick NAME ITEM, back, menu, nfc FILE [PASSWORD], result PATH|cancel, online on|off, show, quit");
             string line;
             while (!quit && (line = Console.In.ReadLine()) != null)
             {

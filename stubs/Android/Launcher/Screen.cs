@@ -64,7 +64,7 @@ namespace AndroidHost
                     lines.Add(new string(' ', depth * 2) + child.GetType().Name + Name(child) + (text == null ? "" : " " + text));
                 if (Items(child) is IEnumerable items)
                     foreach (object item in items)
-                        lines.Add(new string(' ', depth * 2 + 2) + "- " + item);
+                        lines.Add(new string(' ', depth * 2 + 2) + "- " + ItemText(item));
                 Print(child, named ? depth + 1 : depth, lines);
             }
         }
@@ -87,6 +87,10 @@ namespace AndroidHost
             Image image when image.Source is FileImageSource file => "(" + file.File + ")",
             _ => null,
         };
+
+        /// <summary>Text of a list item: its Title, Name or Text when it has one, else the item as text.</summary>
+        private static string ItemText(object item) =>
+            new[] { "Title", "Name", "Text" }.Select(name => item?.GetType().GetProperty(name)?.GetValue(item) as string).FirstOrDefault(text => text != null) ?? item?.ToString();
 
         private static string Quote(string text) => string.IsNullOrEmpty(text) ? null : "\"" + text + "\"";
 
@@ -155,6 +159,11 @@ namespace AndroidHost
                 case "online":
                     Phone.Online = rest != "off";
                     break;
+                case "menu":
+                    // the finger on the menu button of the title bar: the side menu opens or closes
+                    if (Application.Current.MainPage is FlyoutPage flyout)
+                        flyout.IsPresented = !flyout.IsPresented;
+                    break;
                 default:
                     throw new ArgumentException("unknown command '" + words[0] + "'");
             }
@@ -205,6 +214,13 @@ namespace AndroidHost
                     int index = IndexOf(list.ItemsSource, text);
                     list.NotifyRowTapped(index, null);
                     return;
+                case SelectableItemsView items when items.SelectionMode == SelectionMode.None && items.ItemTemplate != null:
+                    // a list whose rows answer a tap: the row is made from its template and tapped
+                    object row = items.ItemsSource.Cast<object>().ElementAt(IndexOf(items.ItemsSource, text));
+                    var view = (View)items.ItemTemplate.CreateContent();
+                    view.BindingContext = row;
+                    view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
+                    return;
                 case SelectableItemsView items:
                     items.SelectedItem = items.ItemsSource.Cast<object>().ElementAt(IndexOf(items.ItemsSource, text));
                     return;
@@ -214,7 +230,7 @@ namespace AndroidHost
 
         private static int IndexOf(IEnumerable items, string text)
         {
-            int index = items.Cast<object>().Select(i => i?.ToString()).ToList().FindIndex(s => string.Equals(s, text, StringComparison.OrdinalIgnoreCase));
+            int index = items.Cast<object>().Select(ItemText).ToList().FindIndex(s => string.Equals(s, text, StringComparison.OrdinalIgnoreCase));
             return index >= 0 ? index : int.TryParse(text, out index) ? index : throw new ArgumentException("no item '" + text + "'");
         }
     }
