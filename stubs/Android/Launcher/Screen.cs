@@ -88,9 +88,9 @@ namespace AndroidHost
             _ => null,
         };
 
-        /// <summary>Text of a list item: its Title, Name or Text when it has one, else the item as text.</summary>
+        /// <summary>Text of a list item: its Title, Name, Text or Instance when it has one, else the item as text.</summary>
         private static string ItemText(object item) =>
-            new[] { "Title", "Name", "Text" }.Select(name => item?.GetType().GetProperty(name)?.GetValue(item) as string).FirstOrDefault(text => text != null) ?? item?.ToString();
+            new[] { "Title", "Name", "Text", "Instance" }.Select(name => item?.GetType().GetProperty(name)?.GetValue(item) as string).FirstOrDefault(text => text != null) ?? item?.ToString();
 
         private static string Quote(string text) => string.IsNullOrEmpty(text) ? null : "\"" + text + "\"";
 
