@@ -33,7 +33,7 @@ namespace ObvaVex.CpcoWebStandIn
 
         public int Port { get; private set; }
 
-        /// <summary>Address of the controller as the app passes it, e.g. 127.0.0.1:5090</summary>
+        /// <summary>Address of the controller as host:port, e.g. 127.0.0.1:80 (the app calls the announced host alone: port 80)</summary>
         public string Address => $"127.0.0.1:{Port}";
 
         /// <summary>Starts listening on 127.0.0.1; port 0 takes a free port.</summary>
