@@ -21,6 +21,15 @@ namespace ObvaVex.Tests.Mobile
         public void ExecuteOnBackgroundThread(Action action) => Task.Run(action);
     }
 
+    /// <summary>Records the pages pushed; going back takes the last one off.</summary>
+    public class RecordingNavigator : ObvaVex.Commissioning.Mobile.UI.IMobileNavigator
+    {
+        public readonly List<(object View, bool Modal)> Pushed = new List<(object, bool)>();
+        public void NavigateTo(object view, bool showModal = false) => Pushed.Add((view, showModal));
+        public void GoBack(bool hideModal = false) => Pushed.RemoveAt(Pushed.Count - 1);
+        public void GoBackAsync(bool hideModal = false) => GoBack(hideModal);
+    }
+
     /// <summary>The main view and the progress popup: records what is shown.</summary>
     public class Screen : ObvaVex.Tests.Workspace.OfflinePlatform, IPopupService
     {

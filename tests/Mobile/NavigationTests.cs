@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Components.ViewModels;
@@ -10,7 +9,7 @@ namespace ObvaVex.Tests.Mobile
     [Collection("Workspace")]
     public class NavigationTests
     {
-        static NavigationTests()
+        public NavigationTests()
         {
             IoC.Instance.Register<IMobileNavigator, RecordingNavigator>(true);
         }
@@ -48,14 +47,6 @@ namespace ObvaVex.Tests.Mobile
 
             Assert.Empty(navigator.Pushed);
             Assert.Same(viewModel, SampleActionView.AppearedWith);
-        }
-
-        private class RecordingNavigator : IMobileNavigator
-        {
-            public readonly List<(object View, bool Modal)> Pushed = new List<(object, bool)>();
-            public void NavigateTo(object view, bool showModal = false) => Pushed.Add((view, showModal));
-            public void GoBack(bool hideModal = false) { }
-            public void GoBackAsync(bool hideModal = false) { }
         }
     }
 

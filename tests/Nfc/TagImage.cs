@@ -18,13 +18,13 @@ namespace ObvaVex.Tests.Nfc
         public static readonly Guid Oem = Guid.Parse("3f1c2a44-0b6e-4d55-9a0e-1d2c3b4a5f60");
         public static readonly Guid Project = Guid.Parse("a1b2c3d4-0000-4000-8000-000000000001");
 
-        public static byte[] Build(ushort p1 = 300, uint p2 = 70000, bool flag = true, byte writtenFromRF = 0, ulong serial = Serial)
+        public static byte[] Build(ushort p1 = 300, uint p2 = 70000, bool flag = true, byte writtenFromRF = 0, ulong serial = Serial, uint geometry = 7)
         {
             var image = new List<byte>();
             image.AddRange(WithCrc(new byte[] { 2 << 4, 0x34, 0x12, DataSize, 0, 0 }));
             image.AddRange(new DeviceInfoNFCHeader { HeaderVersion = 1, SerialNumber = serial, FirmwareVersion = 0x01020003, SpareBytes = new byte[8] }.GetBytes());
             image.AddRange(new OEMInfoNFCHeader { HeaderVersion = 1, OEMId = Oem, MachineCode = "MC-01", OvMachineCode = "", OEMField1 = "one", OEMField2 = "", OEMField3 = "", SpareBytes = new byte[8] }.GetBytes());
-            image.AddRange(WithCrc(new byte[] { 1, 0 }.Concat(Project.ToByteArray()).Concat(new byte[] { 1, 0, 2, 0 }).Concat(BitConverter.GetBytes(7u)).Concat(new byte[4]).ToArray()));
+            image.AddRange(WithCrc(new byte[] { 1, 0 }.Concat(Project.ToByteArray()).Concat(new byte[] { 1, 0, 2, 0 }).Concat(BitConverter.GetBytes(geometry)).Concat(new byte[4]).ToArray()));
             image.AddRange(new ApplicationNFCHeader { HeaderVersion = 1, WrittenFromRF = writtenFromRF, SpareBytes = new byte[6], Payload = new byte[84] }.GetBytes());
             image.AddRange(WithCrc(BitConverter.GetBytes(p1).Concat(BitConverter.GetBytes(p2)).Concat(new byte[] { (byte)(flag ? 0x08 : 0), 0 }).ToArray()));
             image.AddRange(new byte[16]);

@@ -10,6 +10,7 @@ using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
@@ -34,6 +35,8 @@ namespace ObvaVex.Tests.Workspace
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
         private readonly DeviceServer device;
         private readonly MobileWorkspace workspace;
+        private readonly Func<ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses.BaseMobileNavigableViewModel> homeFactory = MasterPageViewModel.HomeViewModelFactory;
+        private ConnectionViewModel connection;
 
         public MobileWorkspaceTests()
         {
@@ -94,6 +97,8 @@ namespace ObvaVex.Tests.Workspace
 
         public void Dispose()
         {
+            connection?.Release();
+            MasterPageViewModel.HomeViewModelFactory = homeFactory;
             workspace.TargetsManager.ActiveTarget?.Disconnect();
             device.Dispose();
             MobileWorkspace.LandingViewModelFactory = ObvaVex.Commissioning.Mobile.UI.ViewModels.MasterPageViewModel.ConnectPageViewModelFactory;
@@ -172,10 +177,9 @@ namespace ObvaVex.Tests.Workspace
             workspace.LegacyManager.Disconnect();
         }
 
-        [Fact]
-        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        /// <summary>Puts the package of the tag's project in the cloud cache: its commissioning info with the tag's variable geometry (CRC 7), and a profile.</summary>
+        private void AddNfcPackage()
         {
-            // the package of the tag's project: its commissioning info with the tag's variable geometry (CRC 7), and a profile
             string package = Directory.CreateDirectory(Path.Combine(folder, "nfc", "content")).FullName;
             Directory.CreateDirectory(Path.Combine(package, "memory-layout"));
             Directory.CreateDirectory(Path.Combine(package, "profiles"));
@@ -188,7 +192,12 @@ namespace ObvaVex.Tests.Workspace
             Directory.CreateDirectory(paths.ProductPath);
             ZipFile.CreateFromDirectory(package, paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
             File.WriteAllText(paths.PackageInfoFilePath, File.ReadAllText(Path.Combine("Data", "package.xml")).Replace("1.0<", "1.0.2<"));
+        }
 
+        [Fact]
+        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        {
+            AddNfcPackage();
             string tag = TagImage.WriteFile(TagImage.Build());
             var nfc = (TestNFCManager)IoC.Instance.Resolve<BaseNFCManager>();
             nfc.SetNfcSource(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(tag));
@@ -206,6 +215,93 @@ namespace ObvaVex.Tests.Workspace
             Assert.True(p1.Watch.Write(new ValueUnion { UINT = 500 }));
             await nfc.WriteRequest();
             Assert.Equal(TagImage.Build(p1: 500, writtenFromRF: 1), File.ReadAllBytes(tag));
+        }
+
+        /// <summary>
+        /// Holds the tag to the phone on the connection page (with the app's loading service) until the home page shows or
+        /// <paramref name="until"/> holds, 10 s at most; true when the home page showed
+        /// </summary>
+        private bool HoldTagOnTheConnectionPage(ObvaVex.Mobile.NFC.Contracts.INFCSource tag, Func<bool> until = null, Action<RecordingNavigator> typePasswords = null)
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            IoC.Instance.Register<IPlatformService, Screen>(true);
+            IoC.Instance.Register<ILoadingService, MobileLoadingService>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, RecordingNavigator>(true);
+            var home = new ManualResetEventSlim();
+            MasterPageViewModel.HomeViewModelFactory = () => { home.Set(); return null; };
+            connection = new ConnectionViewModel();
+            connection.Initialize();
+            IoC.Instance.Resolve<BaseNFCManager>().SetNfcSource(tag);
+            IoC.Instance.Resolve<BaseNFCManager>().AuthenticateRequest();
+            typePasswords?.Invoke((RecordingNavigator)IoC.Instance.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>());
+            return SpinWait.SpinUntil(() => home.IsSet || until?.Invoke() == true, 10000) && home.IsSet;
+        }
+
+        [Fact]
+        public void NfcTag_HeldOnTheConnectionPage_OpensItsWorkspaceWithTheTagsValues()
+        {
+            AddNfcPackage();
+
+            Assert.True(HoldTagOnTheConnectionPage(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build(p1: 42)))));
+
+            Assert.Equal((ushort)42, workspace.Workspace.GetParameter("P1").ValueUnion?.UINT);
+            Assert.Equal(70000u, workspace.Workspace.GetParameter("P2").ValueUnion?.UDINT);
+            Assert.True(workspace.Workspace.GetParameter("Flag").ValueUnion?.BOOL);
+        }
+
+        [Fact]
+        public void ProtectedNfcTag_OpensWithTheRightPassword_AndStaysLockedWithAWrongOne()
+        {
+            AddNfcPackage();
+            var tag = new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build()), Encoding.UTF8.GetBytes("1234"));
+            var shownWithThePage = new System.Collections.Generic.List<string>();
+
+            Assert.True(HoldTagOnTheConnectionPage(tag, typePasswords: navigator =>
+            {
+                foreach (string password in new[] { "0000", "1234" })
+                {
+                    Assert.True(SpinWait.SpinUntil(() => navigator.Pushed.Count == 1, 5000));
+                    shownWithThePage.Add(Dialogs.Shown.Last());
+                    var page = Assert.IsType<ObvaVex.Commissioning.Mobile.UI.Views.NFCPasswordCheckView>(navigator.Pushed[0].View);
+                    ((ObvaVex.Commissioning.Mobile.ViewModels.PopUps.NFCPasswordCheckViewModel)page.BindingContext).Password = password;
+                }
+            }));
+
+            Assert.Equal(Enumerable.Repeat(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.NFCDeviceBlocked, 2), shownWithThePage);
+            Assert.Equal((ushort)300, workspace.Workspace.GetParameter("P1").ValueUnion?.UINT);
+        }
+
+        [Fact]
+        public void NfcTag_WithAWrongDataCrc_EndsInTheCodesMessage_AndWaitsForATagOnceTakenAway()
+        {
+            AddNfcPackage();
+            byte[] image = TagImage.Build();
+            image[image.Length - 17] ^= 0xFF;
+            var tag = new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(image));
+            string wrongCrc = ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.WrongDataCRC;
+
+            // held, the tag is read again after each failure, as the connection page asks for a tag again
+            Assert.False(HoldTagOnTheConnectionPage(tag, () => Dialogs.Shown.Count(message => message == wrongCrc) >= 50));
+            tag.Dispose();
+
+            var nfc = IoC.Instance.Resolve<BaseNFCManager>();
+            Assert.True(SpinWait.SpinUntil(() => nfc.PendingRequest.Operation == ObvaVex.Commissioning.Mobile.NFC.NFCOperation.Auth && workspace.Workspace?.IsOpen != true, 5000));
+            Assert.Equal(wrongCrc, Dialogs.Shown.Last());
+        }
+
+        [Fact]
+        public void NfcTag_OfAnotherVariableGeometry_IsRetriedWithTheCodesMessage_UntilAMatchingTagIsHeld()
+        {
+            AddNfcPackage();
+            string mismatch = ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.GeometryMatchError;
+
+            Assert.False(HoldTagOnTheConnectionPage(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build(geometry: 8))),
+                () => Dialogs.Shown.Count(message => message == mismatch) >= 20));
+            IoC.Instance.Resolve<BaseNFCManager>().SetNfcSource(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build(p1: 42))));
+
+            Assert.True(SpinWait.SpinUntil(() => workspace.Workspace?.GetParameter("P1")?.ValueUnion?.UINT == 42, 5000));
+            Assert.DoesNotContain(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, Dialogs.Shown);
         }
 
         [Fact]

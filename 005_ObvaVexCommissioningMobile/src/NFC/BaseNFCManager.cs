@@ -118,6 +118,8 @@ namespace ObvaVex.Commissioning.Mobile.NFC {
 
 		protected NFCMessage pendingRequest;
 
+		private readonly object requestLock = new object();
+
 		#endregion
 
 		#endregion
@@ -548,8 +550,10 @@ namespace ObvaVex.Commissioning.Mobile.NFC {
 		#region Execution
 
 		private void ExecuteRequest(Action requestToExecute, LoadingOperation loadingOperation) {
-			requestToExecute();
-			ManageRequest(loadingOperation);
+			lock (requestLock) {
+				requestToExecute();
+				ManageRequest(loadingOperation);
+			}
 		}
 
 		#endregion
@@ -667,6 +671,8 @@ namespace ObvaVex.Commissioning.Mobile.NFC {
 			if ((NFCSource == null) || (pendingRequest == null) || (!NFCSource.IsConnected && (pendingRequest.Operation != NFCOperation.ReadCachedParametersData)) || !CanPerformAction) {
 				return;
 			}
+			// One request at a time: a request set while another runs waits, and one already performed is not run again
+			System.Threading.Monitor.Enter(requestLock);
 			try {
 				bool vibrate = false;
 				switch (pendingRequest.Operation) {
@@ -830,6 +836,8 @@ namespace ObvaVex.Commissioning.Mobile.NFC {
 				}
 			} catch (Exception exception) {
 				ShowError(exception.Message);
+			} finally {
+				System.Threading.Monitor.Exit(requestLock);
 			}
 		}
 

@@ -98,12 +98,16 @@ namespace ObvaVex.Commissioning.Mobile.Services
         }
 
         /// <summary>
-        /// Nfcs the service nfc read data completed.
+        /// Nfcs the service nfc read data completed: the monitored parameters get the values of the tag memory read.
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The data read.</param>
         public void NfcService_NfcReadDataCompleted(object sender, byte[] e)
         {
+            foreach (var parameter in Workspace.Parameters.Where(p => p.Watch?.IsMonitored == true))
+            {
+                parameter.Watch.Read(out _);
+            }
             DialogService.ShowMessageAsync(new DialogMessageSettings(ApplicaStrings.ReadCompleted, null, DialogMessageType.Warning, DialogButton.OK), 2000);
         }
 

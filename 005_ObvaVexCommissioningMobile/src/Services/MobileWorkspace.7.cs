@@ -96,7 +96,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ApplicaStrings.UnableToLoadWorkspace}");
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Warning));
-                    Close(true).ConfigureAwait(false);
+                    await Close(true);
                     return false;
                 }
 
@@ -106,7 +106,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ApplicaStrings.DownloadFailed}");
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.DownloadFailed, DialogMessageType.Warning));
-                    Close(true).ConfigureAwait(false);
+                    await Close(true);
                     return false;
                 }
 
@@ -125,7 +125,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         {
                             DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {error}");
                             DialogService.ShowMessage(new DialogMessageSettings(error, DialogMessageType.Warning));
-                            Close(true).ConfigureAwait(false);
+                            await Close(true);
                             return false;
                         }
 
@@ -154,7 +154,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ApplicaStrings.MissingProfiles}");
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.MissingProfiles, DialogMessageType.Warning));
-                    Close(true).ConfigureAwait(false);
+                    await Close(true);
                     return false;
                 }
 
@@ -179,7 +179,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Warning));
                     }
 
-                    Close(true).ConfigureAwait(false);
+                    await Close(true);
                     return false;
                 }
 
@@ -207,7 +207,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.Error}:{ApplicaStrings.ProjectIDMatchError}");
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.ProjectIDMatchError, DialogMessageType.Warning));
-                    Close(true).ConfigureAwait(false);
+                    await Close(true);
                     return false;
                 }
 
@@ -215,7 +215,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 {
                     DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {CommissioningStrings.Error}:{ApplicaStrings.GeometryMatchError}");
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.GeometryMatchError, DialogMessageType.Warning));
-                    Close(true).ConfigureAwait(false);
+                    await Close(true);
                     return false;
                 }
 
@@ -234,7 +234,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UnableToLoadWorkspace, DialogMessageType.Warning));
                 }
 
-                Close(true).ConfigureAwait(false);
+                await Close(true);
                 return false;
             }
         }

@@ -14,6 +14,7 @@ using ObvaVex.Commissioning.Mobile.NFC.Events;
 using ObvaVex.Commissioning.Mobile.Pgdx;
 using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
+using ObvaVex.Commissioning.Mobile.ViewModels.PopUps;
 using ObvaVex.Commissioning.Utils;
 using ObvaVex.Commissioning.Extensions;
 using ObvaVex.Commissioning.ViewModels;
@@ -558,6 +559,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private void NfcService_NfcAuthRequired(object sender, EventArgs e)
         {
             base.DialogService.ShowMessageAsync(new DialogMessageSettings(Resources.ApplicaStrings.NFCDeviceBlocked, null, DialogMessageType.OK, DialogButton.OK), 2000);
+            new NFCPasswordCheckViewModel().Appear();
         }
 
         private async void NfcService_NfcAuthCompleted(object sender, AuthenticationEventArg e)
@@ -593,6 +595,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         NFCManager.NfcReadDataCompleted -= MobileWorkspace.NfcService_NfcReadDataCompleted;
                         NFCManager.NfcReadDataCompleted += MobileWorkspace.NfcService_NfcReadDataCompleted;
+                        MobileWorkspace.NfcService_NfcReadDataCompleted(sender, e);
                         //Load Profile
                         (MobileWorkspace.ErrorWizard, MobileWorkspace.Wizard) = WizardHelper.LoadAndValidate(base.MobileWorkspace.Paths.WizardPath);
                         MobileWorkspace.OnLoadCompleted();
