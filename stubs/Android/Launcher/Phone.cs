@@ -30,6 +30,7 @@ namespace AndroidHost
         private static (Activity Activity, int RequestCode)? waitingForResult;
         private static Activity activity;
         private static Android.Widget.PopupMenu menu;
+        private static readonly List<Page> appeared = new List<Page>();
         private static bool quit;
 
         /// <summary>Gets or sets where the screen is written (the standard output).</summary>
@@ -111,6 +112,19 @@ namespace AndroidHost
                 activity?.NewIntent(new Intent(NfcAdapter.ActionTagDiscovered).PutExtra(NfcAdapter.ExtraTag, tag));
         }
 
+        /// <summary>Taps a notification shown: its intent goes to the activity (OnNewIntent) with its action and extras,
+        /// and the notification goes when it cancels itself.</summary>
+        public static void TapNotification(int id)
+        {
+            var notifications = (NotificationManager)GetSystemService(Context.NotificationService);
+            if (!notifications.Active.TryGetValue(id, out Notification notification))
+                throw new ArgumentException("no notification " + id);
+            if (notification.AutoCancel)
+                notifications.Active.Remove(id);
+            if (notification.ContentIntent != null)
+                activity?.NewIntent(notification.ContentIntent.Intent);
+        }
+
         /// <summary>Shows a popup menu; the next tap picks from it.</summary>
         internal static void ShowMenu(Android.Widget.PopupMenu shown)
         {
@@ -136,6 +150,9 @@ namespace AndroidHost
         /// <summary>Launches the activity marked MainLauncher in <paramref name="app"/>: OnCreate, OnStart, OnResume.</summary>
         public static Activity Launch(Assembly app)
         {
+            // the app's folders are there on a phone: .NET gives an empty path for a special folder that is not
+            foreach (var folder in new[] { Environment.SpecialFolder.ApplicationData, Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolder.MyDocuments })
+                Environment.GetFolderPath(folder, Environment.SpecialFolderOption.Create);
             Type type = app.GetTypes().SingleOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException(app.GetName().Name + " has no activity marked MainLauncher");
             activity = (Activity)Activator.CreateInstance(type);
@@ -147,19 +164,66 @@ namespace AndroidHost
             return activity;
         }
 
-        /// <summary>Shows the pages of the app as they change.</summary>
+        /// <summary>Shows the pages of the app as they change, and raises their Appearing and Disappearing as Forms'
+        /// Android platform does: when the main page is set, on a push or pop, a modal push or pop and a new Detail.</summary>
         internal static void Load(Application application)
         {
-            application.DescendantAdded += (sender, e) => Changed(e.Element);
-            application.DescendantRemoved += (sender, e) => Changed(e.Element);
-            application.ModalPushed += (sender, e) => Screen.Print();
-            application.ModalPopped += (sender, e) => Screen.Print();
+            application.PropertyChanged += (sender, e) => PageChanged(sender, e);
+            application.DescendantAdded += (sender, e) => Changed(e.Element, true);
+            application.DescendantRemoved += (sender, e) => Changed(e.Element, false);
+            application.ModalPushed += (sender, e) => Changed(e.Modal, true);
+            application.ModalPopped += (sender, e) => Changed(e.Modal, false);
+            Navigated();
         }
 
-        private static void Changed(Element element)
+        private static void Changed(Element element, bool added)
         {
+            // a modal page comes with its elements: the application hears of none of them
+            foreach (Element each in Screen.All(element).Prepend(element))
+            {
+                if (added)
+                    Screen.Watch(each);
+                if (each is Page page)
+                {
+                    page.PropertyChanged -= PageChanged;
+                    if (added)
+                        page.PropertyChanged += PageChanged;
+                }
+            }
             if (element is Page)
-                Screen.Print();
+                Navigated();
+        }
+
+        private static void PageChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName is nameof(Application.MainPage) or nameof(NavigationPage.CurrentPage) or nameof(FlyoutPage.Detail) or nameof(FlyoutPage.Flyout))
+                Navigated();
+        }
+
+        /// <summary>The pages shown changed: the pages gone disappear, then the pages come appear.</summary>
+        private static void Navigated()
+        {
+            List<Page> gone, come;
+            lock (appeared)
+            {
+                List<Page> now = Screen.Shown().ToList();
+                gone = appeared.Except(now).ToList();
+                come = now.Except(appeared).ToList();
+                appeared.Clear();
+                appeared.AddRange(now);
+            }
+            // a page's handler may navigate in turn: a page it took away again is not told
+            foreach (Page page in gone)
+                page.SendDisappearing();
+            foreach (Page page in come.Where(Appeared))
+                page.SendAppearing();
+            Screen.Print();
+        }
+
+        private static bool Appeared(Page page)
+        {
+            lock (appeared)
+                return appeared.Contains(page);
         }
 
         /// <summary>Runs the app of the entry assembly and reads commands until quit (or the end of the input).</summary>
@@ -167,7 +231,7 @@ namespace AndroidHost
         {
             Launch(Assembly.GetEntryAssembly());
             Screen.Print();
-            Show("commands: tap TEXT|NAME, type NAME TEXT, pick NAME ITEM, back, menu, nfc FILE [PASSWORD], result PATH|cancel, online on|off, show, quit");
+            Show("commands: tap TEXT|NAME|TYPE[:N], type NAME TEXT|DATE|TIME, pick NAME ITEM, row ROW [TEXT|NAME|TYPE], back, menu, nfc FILE [PASSWORD], notification ID, result PATH|cancel, online on|off, show, quit");
             string line;
             while (!quit && (line = Console.In.ReadLine()) != null)
             {
