@@ -265,14 +265,21 @@ namespace AndroidHost
         /// <summary>Finds a row of the lists on screen: the <paramref name="key"/>-th one (from 1), else the first whose title or a text is <paramref name="key"/>.</summary>
         private static (Element List, object Item, Element View) FindRow(string key, IEnumerable<Element> lists)
         {
-            var rows = lists.SelectMany(list => Rows(list).Where(row => !row.Header).Select(row => (list, row.Item, row.View))).ToList();
-            if (int.TryParse(key, out int number) && number >= 1 && number <= rows.Count)
-                return rows[number - 1];
-            return rows.FirstOrDefault(row => string.Equals(Title(row.Item, row.View), key, StringComparison.OrdinalIgnoreCase))
-                is var found && found.list != null ? found
-                : rows.FirstOrDefault(row => row.View != null && Captions(row.View).Contains(key, StringComparer.OrdinalIgnoreCase))
-                is var other && other.list != null ? other
+            var rows = Rows(lists).ToList();
+            return int.TryParse(key, out int number) && number >= 1 && number <= rows.Count ? rows[number - 1]
+                : Rows(lists, key).FirstOrDefault() is var found && found.List != null ? found
                 : throw new ArgumentException("no row '" + key + "'");
+        }
+
+        private static IEnumerable<(Element List, object Item, Element View)> Rows(IEnumerable<Element> lists) =>
+            lists.SelectMany(list => Rows(list).Where(row => !row.Header).Select(row => (list, row.Item, row.View))).ToList();
+
+        /// <summary>Gets the rows of the lists whose title is <paramref name="key"/>, then those showing <paramref name="key"/>.</summary>
+        private static IEnumerable<(Element List, object Item, Element View)> Rows(IEnumerable<Element> lists, string key)
+        {
+            var rows = Rows(lists);
+            return rows.Where(row => string.Equals(Title(row.Item, row.View), key, StringComparison.OrdinalIgnoreCase))
+                .Concat(rows.Where(row => row.View != null && Captions(row.View).Contains(key, StringComparer.OrdinalIgnoreCase)));
         }
 
         /// <summary>Taps a row: a list view tells its row tapped; a row that answers a tap is tapped; else the item is selected.</summary>
@@ -400,8 +407,11 @@ namespace AndroidHost
                         throw new ArgumentException("nothing to pick from in " + list.GetType().Name);
                     break;
                 case "row":
-                    var row = FindRow(words[1], OnTop.Where(e => e is ItemsView || e is ListView));
-                    if (words.Count < 3)
+                    // a title with spaces needs no quotes when no element of the row is named
+                    var lists = OnTop.Where(e => e is ItemsView || e is ListView).ToList();
+                    var whole = words.Count > 2 ? Rows(lists, rest).FirstOrDefault() : default;
+                    var row = whole.List != null ? whole : FindRow(words[1], lists);
+                    if (whole.List != null || words.Count < 3)
                         TapRow(row);
                     else if (row.View == null)
                         throw new ArgumentException("the row shows nothing to tap");

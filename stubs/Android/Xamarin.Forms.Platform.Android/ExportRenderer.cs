@@ -13,6 +13,14 @@ namespace Xamarin.Forms
         /// <param name="target">Type of the renderer.</param>
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
         {
+            Handler = handler;
+            Target = target;
         }
+
+        /// <summary>Gets the type of the control.</summary>
+        internal Type Handler { get; }
+
+        /// <summary>Gets the type of the renderer.</summary>
+        internal Type Target { get; }
     }
 }

@@ -2,7 +2,10 @@
 // Forms element and the native view made for it (views that are never drawn: the phone stand-in shows
 // the Forms elements as text), and tells its subclasses when the element or its properties change.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using Android.Content;
 
@@ -36,8 +39,38 @@ namespace Xamarin.Forms.Platform.Android
     public static class Platform
     {
         private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        private static readonly Lazy<ILookup<Type, Type>> exported = new Lazy<ILookup<Type, Type>>(() =>
+            AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetCustomAttributes<ExportRendererAttribute>()).ToLookup(e => e.Handler, e => e.Target));
+        private static readonly Dictionary<Type, Type> defaults = new Dictionary<Type, Type>
+        {
+            { typeof(Button), typeof(ButtonRenderer) },
+            { typeof(Entry), typeof(EntryRenderer) },
+            { typeof(Picker), typeof(PickerRenderer) },
+            { typeof(Image), typeof(ImageRenderer) },
+            { typeof(WebView), typeof(WebViewRenderer) },
+            { typeof(FlyoutPage), typeof(FlyoutPageRenderer) },
+            { typeof(NavigationPage), typeof(AppCompat.NavigationPageRenderer) },
+        };
 
-        public static IVisualElementRenderer GetRenderer(VisualElement bindable) => renderers.TryGetValue(bindable, out IVisualElementRenderer renderer) ? renderer : null;
+        /// <summary>Gets the renderer of an element, made as the platform makes it the first time: the renderer exported
+        /// for its type (or the nearest base type), else the platform's own, else a plain one.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement bindable)
+        {
+            if (bindable == null)
+                return null;
+            lock (renderers)
+            {
+                if (renderers.TryGetValue(bindable, out IVisualElementRenderer renderer))
+                    return renderer;
+                Type type = bindable.GetType();
+                while (exported.Value[type].LastOrDefault() == null && !defaults.ContainsKey(type) && type != typeof(VisualElement))
+                    type = type.BaseType;
+                Type rendererType = exported.Value[type].LastOrDefault() ?? (defaults.TryGetValue(type, out Type known) ? known : typeof(DefaultRenderer));
+                renderer = (IVisualElementRenderer)Activator.CreateInstance(rendererType, (Context)Xamarin.Essentials.Platform.CurrentActivity ?? global::Android.App.Application.Context);
+                renderer.SetElement(bindable);
+                return renderer;
+            }
+        }
 
         internal static void SetRenderer(VisualElement bindable, IVisualElementRenderer renderer) => renderers.AddOrUpdate(bindable, renderer);
     }
@@ -75,6 +108,12 @@ namespace Xamarin.Forms.Platform.Android
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
 
         protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+    }
+
+    /// <summary>Renders an element with no renderer of its own.</summary>
+    public class DefaultRenderer : VisualElementRenderer<VisualElement>
+    {
+        public DefaultRenderer(Context context) : base(context) { }
     }
 
     /// <summary>Renders a view as a native view.</summary>
