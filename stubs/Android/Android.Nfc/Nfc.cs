@@ -1,6 +1,6 @@
 // Stands in for Android.Nfc of Mono.Android (not served). The phone's NFC reader is AndroidHost.Phone:
 // a tag held to it is a tag image file (see the README, "Data files"), handed to the reader-mode
-// callback or, when there is none, to the activity as a TAG_DISCOVERED intent.
+// callback or, when there is none, to the activity as a TAG_DISCOVERED intent; it stays in reach until taken away.
 using System.IO;
 using System.Text;
 using Android.App;
@@ -55,6 +55,9 @@ namespace Android.Nfc
 
         /// <summary>Gets the password of the tag.</summary>
         public byte[] Password { get; }
+
+        /// <summary>Gets whether the tag is still in reach of the phone (false once AndroidHost.Phone takes it away).</summary>
+        public bool IsInReach { get; internal set; } = true;
 
         /// <summary>Gets the identifier of the tag (the bytes of the image file's name).</summary>
         public byte[] GetId() => Encoding.UTF8.GetBytes(Path.GetFileNameWithoutExtension(ImagePath));

@@ -83,14 +83,14 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    /// <summary>The locale of the phone: the culture of this process.</summary>
+    /// <summary>The locale of the phone: the culture of the machine (LANG), which the app's own culture does not change.</summary>
     public class Locale : Java.Lang.Object
     {
         private readonly CultureInfo culture;
 
         private Locale(CultureInfo culture) => this.culture = culture;
 
-        public static Locale Default => new Locale(CultureInfo.CurrentCulture);
+        public static Locale Default => new Locale(CultureInfo.InstalledUICulture);
 
         public string Language => culture.TwoLetterISOLanguageName;
 

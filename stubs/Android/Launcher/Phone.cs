@@ -30,6 +30,7 @@ namespace AndroidHost
         private static (Activity Activity, int RequestCode)? waitingForResult;
         private static Activity activity;
         private static Android.Widget.PopupMenu menu;
+        private static Tag held;
         private static readonly List<Page> appeared = new List<Page>();
         private static bool quit;
 
@@ -70,15 +71,17 @@ namespace AndroidHost
         internal static void StartActivity(Intent intent, Activity caller, int requestCode)
         {
             StartedIntents.Add(intent);
-            Intent target = intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent;
-            Show("intent: " + target.Action + (target.Type == null ? "" : " type " + target.Type) + (target.Data == null ? "" : " " + target.Data)
-                + string.Concat(target.Extras.Where(e => e.Key != Intent.ExtraIntent).Select(e => " " + e.Key.Split('.').Last() + "=" + Describe(e.Value))));
+            Show("intent: " + Describe(intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent));
             if (caller != null)
             {
                 waitingForResult = (caller, requestCode);
                 Show("  answer with: result PATH | result cancel");
             }
         }
+
+        private static string Describe(Intent intent) =>
+            intent.Action + (intent.Type == null ? "" : " type " + intent.Type) + (intent.Data == null ? "" : " " + intent.Data)
+            + string.Concat(intent.Extras.Where(e => e.Key != Intent.ExtraIntent).Select(e => " " + e.Key.Split('.').Last() + "=" + Describe(e.Value)));
 
         private static string Describe(object value) => value is IEnumerable list && !(value is string) ? "[" + string.Join(", ", list.Cast<object>()) + "]" : value?.ToString();
 
@@ -105,11 +108,21 @@ namespace AndroidHost
         /// <summary>Holds a tag to the phone: reader mode gets it, else the activity gets a TAG_DISCOVERED intent.</summary>
         public static void HoldTag(Tag tag)
         {
+            TakeTagAway();
+            held = tag;
             var callback = NfcAdapter.Default.ReaderCallback;
             if (callback != null)
                 callback.OnTagDiscovered(tag);
             else
                 activity?.NewIntent(new Intent(NfcAdapter.ActionTagDiscovered).PutExtra(NfcAdapter.ExtraTag, tag));
+        }
+
+        /// <summary>Takes the tag held away from the phone, as a user moves the phone off it.</summary>
+        public static void TakeTagAway()
+        {
+            if (held != null)
+                held.IsInReach = false;
+            held = null;
         }
 
         /// <summary>Taps a notification shown: its intent goes to the activity (OnNewIntent) with its action and extras,
@@ -121,8 +134,10 @@ namespace AndroidHost
                 throw new ArgumentException("no notification " + id);
             if (notification.AutoCancel)
                 notifications.Active.Remove(id);
-            if (notification.ContentIntent != null)
-                activity?.NewIntent(notification.ContentIntent.Intent);
+            if (notification.ContentIntent == null)
+                return;
+            Show("new intent: " + Describe(notification.ContentIntent.Intent));
+            activity?.NewIntent(notification.ContentIntent.Intent);
         }
 
         /// <summary>Shows a popup menu; the next tap picks from it.</summary>
@@ -231,7 +246,7 @@ namespace AndroidHost
         {
             Launch(Assembly.GetEntryAssembly());
             Screen.Print();
-            Show("commands: tap TEXT|NAME|TYPE[:N], type NAME TEXT|DATE|TIME, pick NAME ITEM, row ROW [TEXT|NAME|TYPE], back, menu, nfc FILE [PASSWORD], notification ID, result PATH|cancel, online on|off, show, quit");
+            Show("commands: tap TEXT|NAME|TYPE[:N], type NAME TEXT|DATE|TIME, pick NAME ITEM, row ROW [TEXT|NAME|TYPE], back, menu, nfc FILE [PASSWORD] | nfc off, notification ID, result PATH|cancel, online on|off, show, quit");
             string line;
             while (!quit && (line = Console.In.ReadLine()) != null)
             {

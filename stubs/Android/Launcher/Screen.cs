@@ -431,7 +431,10 @@ namespace AndroidHost
                     }
                     break;
                 case "nfc":
-                    Phone.HoldTag(new Tag(words[1], words.Count > 2 ? System.Text.Encoding.UTF8.GetBytes(second) : null));
+                    if (rest == "off")
+                        Phone.TakeTagAway();
+                    else
+                        Phone.HoldTag(new Tag(words[1], words.Count > 2 ? System.Text.Encoding.UTF8.GetBytes(second) : null));
                     break;
                 case "notification":
                     Phone.TapNotification(int.Parse(rest));

@@ -15,6 +15,8 @@ namespace ObvaVex.Mobile.NFC
 
         private INFCSource tag;
 
+        private Tag held;
+
         #endregion
 
         #region NfcAdapter.IReaderCallback
@@ -26,6 +28,7 @@ namespace ObvaVex.Mobile.NFC
         {
             this.tag?.Dispose();
             this.tag = new FileNFCSource(tag.ImagePath, tag.Password);
+            held = tag;
             ProcessNfcPendigRequests();
         }
 
@@ -40,7 +43,7 @@ namespace ObvaVex.Mobile.NFC
 
         public string TagId => tag?.TagId;
 
-        public bool IsConnected => tag?.IsConnected ?? false;
+        public bool IsConnected => (tag?.IsConnected ?? false) && held.IsInReach;
 
         public int Size() => tag.Size();
 
