@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using ObvaVex.ContentManagerStandIn;
 using Xunit;
 
 namespace ObvaVex.Tests.Droid
@@ -14,7 +16,10 @@ namespace ObvaVex.Tests.Droid
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
         /// <summary>Starts the app, types the commands and gives what the phone printed.</summary>
-        private string Run(params string[] commands)
+        private string Run(params string[] commands) => Run(() => true, commands);
+
+        /// <summary>Starts the app, types the commands, waits until <paramref name="done"/> (10 s at most), quits and gives what the phone printed.</summary>
+        private string Run(Func<bool> done, params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet", typeof(Applica.Droid.MainActivity).Assembly.Location)
             {
@@ -28,10 +33,11 @@ namespace ObvaVex.Tests.Droid
             using (Process app = Process.Start(start))
             {
                 app.StandardInput.WriteLine(string.Join(Environment.NewLine, commands));
+                var output = app.StandardOutput.ReadToEndAsync();
+                SpinWait.SpinUntil(done, 10000);
                 app.StandardInput.WriteLine("quit");
-                string output = app.StandardOutput.ReadToEnd();
                 Assert.True(app.WaitForExit(30000));
-                return output;
+                return output.Result;
             }
         }
 
@@ -44,6 +50,22 @@ namespace ObvaVex.Tests.Droid
             Assert.Contains("== ConnectionView", first.Substring(first.IndexOf("CheckBox [x]")));
 
             Assert.StartsWith("== ConnectionView", Run());
+        }
+
+        [Fact]
+        public void ConnectionPage_AppearsAndInitializes_UploadingTheQueuedCrashLogToTheContentManager()
+        {
+            using var server = new ContentManagerServer(Path.Combine(AppContext.BaseDirectory, "contentmanager.json"), Path.Combine(folder, "uploads"));
+            server.Start(0);
+            File.WriteAllText(Path.Combine(folder, "Settings.json"), $"{{\"SettingsServiceValuesKey\":{{\"Values\":{{\"EulaVersion\":\"1\",\"ContentManagerUrl\":\"{server.BaseUrl}\"}}}}}}");
+            string queued = Path.Combine(folder, "Documents", "CrashLogsQueue", "app", "crash.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(queued));
+            File.WriteAllText(queued, "stack trace");
+
+            string uploaded = Path.Combine(folder, "uploads", "crash-logs", "app", "crash.txt");
+            Assert.StartsWith("== ConnectionView", Run(() => File.Exists(uploaded) && !File.Exists(queued)));
+            Assert.Equal("stack trace", File.ReadAllText(uploaded));
+            Assert.False(File.Exists(queued));
         }
     }
 }
