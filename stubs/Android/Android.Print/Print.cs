@@ -337,6 +337,9 @@ namespace Android.Webkit
         /// <summary>Gets the address of the page loaded.</summary>
         public string Url { get; private set; }
 
+        /// <summary>Gets the text of the page loaded (null while none is).</summary>
+        internal string Text => html == null ? null : Android.Text.Html.FromHtml(html, Android.Text.FromHtmlOptions.ModeLegacy).ToString();
+
         public static void SetWebContentsDebuggingEnabled(bool enabled) => DebuggingEnabled = enabled;
 
         internal static bool DebuggingEnabled { get; private set; }

@@ -198,6 +198,9 @@ namespace AndroidHost
             {
                 if (added)
                     Screen.Watch(each);
+                // as the platform does for the views of a page, each gets its renderer
+                if (added && each is VisualElement visual)
+                    Xamarin.Forms.Platform.Android.Platform.GetRenderer(visual);
                 if (each is Page page)
                 {
                     page.PropertyChanged -= PageChanged;

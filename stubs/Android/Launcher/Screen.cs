@@ -115,6 +115,16 @@ namespace AndroidHost
                 WatchItems((Element)sender);
                 Later();
             }
+            // new items: as the platform's adapter, the list makes its rows anew (bound afresh)
+            if (e.PropertyName == ItemsView.ItemsSourceProperty.PropertyName && sender is ItemsView items && made.TryGetValue(items, out var views))
+            {
+                lock (views)
+                {
+                    foreach (Element view in views.Values.Where(view => view != null))
+                        items.RemoveLogicalChild(view);
+                    views.Clear();
+                }
+            }
         }
 
         private static void WatchItems(Element element)
@@ -164,6 +174,9 @@ namespace AndroidHost
             ActivityIndicator busy => busy.IsRunning ? "(busy)" : null,
             Image image when image.Source is FileImageSource file => "(" + file.File + ")",
             TextCell cell => string.Join(" ", new[] { Quote(cell.Text), Quote(cell.Detail) }.Where(text => text != null)),
+            // a web view (of Forms or the app's own) shows the page its renderer's native web view loaded
+            View view when (Xamarin.Forms.Platform.Android.Platform.GetRenderer(view).View as Android.Views.ViewGroup)?.GetChildAt(0) is Android.Webkit.WebView page =>
+                "<" + page.Url + "> " + Quote(page.Text == null ? null : Regex.Replace(page.Text, @"\s+", " ").Trim()),
             _ => null,
         };
 
