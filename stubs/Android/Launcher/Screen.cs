@@ -166,7 +166,7 @@ namespace AndroidHost
             Editor editor => "[" + editor.Text + "]",
             Switch toggle => toggle.IsToggled ? "(on)" : "(off)",
             CheckBox check => check.IsChecked ? "[x]" : "[ ]",
-            RadioButton radio => (radio.IsChecked ? "(o) " : "( ) ") + Quote(Caption(radio)),
+            RadioButton radio => string.Join(" ", new[] { radio.IsChecked ? "(o)" : "( )", Quote(Caption(radio)) }.Where(text => text != null)),
             Picker picker => "<" + picker.SelectedItem + "> " + Quote(picker.Title),
             DatePicker date => "<" + date.Date.ToShortDateString() + ">",
             TimePicker time => "<" + time.Time + ">",
@@ -271,7 +271,10 @@ namespace AndroidHost
         private static string RowText(object item, Element view)
         {
             string title = Title(item, view);
-            IEnumerable<string> texts = view == null ? Enumerable.Empty<string>() : new[] { view }.Concat(ShownIn(view)).Select(Text).Where(text => text != null && text != Quote(title));
+            string quoted = Quote(title);
+            IEnumerable<string> texts = view == null ? Enumerable.Empty<string>() : new[] { view }.Concat(ShownIn(view)).Select(Text)
+                .Select(text => quoted != null && text?.StartsWith(quoted + " ") == true ? text.Substring(quoted.Length + 1) : text)
+                .Where(text => text != null && text != quoted);
             return string.Join(" ", new[] { title }.Concat(texts));
         }
 
