@@ -76,8 +76,8 @@ namespace ObvaVex.Tests.Targeting
         private static ObvaVex.Targeting.DataLogs.ReadLogData Read(byte[] memory) =>
             (address, size, operation, offset, total, token) => (null, memory.Skip((int)address).Take((int)size).ToArray());
 
-        /// <summary>Memory of a device with one event log of 2 samples (INT temperature, BOOL flag) out of 3.</summary>
-        private static byte[] BuildLogMemory(out CommissioningInfo info)
+        /// <summary>Memory of a device with one event log of 2 samples (INT temperature, BOOL flag) out of 3, a minute apart from the time given.</summary>
+        internal static byte[] BuildLogMemory(out CommissioningInfo info, uint first = 1700000000)
         {
             info = new CommissioningInfo
             {
@@ -101,7 +101,7 @@ namespace ObvaVex.Tests.Targeting
             WithCrc(header);
 
             var memory = generic.Concat(header).ToList();
-            foreach (uint timestamp in new uint[] { 1700000000, 1700000060, 0 })
+            foreach (uint timestamp in new uint[] { first, first + 60, 0 })
                 memory.AddRange(BitConverter.GetBytes(timestamp));
             memory.AddRange(new byte[] { 215, 0, 1, 0xD8, 0xFF, 0, 0, 0, 0 });
             return memory.ToArray();

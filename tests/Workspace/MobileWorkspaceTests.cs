@@ -62,7 +62,12 @@ namespace ObvaVex.Tests.Workspace
             device = new DeviceServer(new DeviceSlave(dataFile));
             device.Start();
 
-            // the app: its services, and the sample package in the cloud cache for the device's OEM and application
+            workspace = StartApp<MobileSettingsService>(folder);
+        }
+
+        /// <summary>The app with its services over the folder, and the sample package in the cloud cache for the device's OEM and application.</summary>
+        internal static MobileWorkspace StartApp<TRegistry>(string folder) where TRegistry : class, IRegistryService
+        {
             CommissioningConstants.ApplicationDataDir = folder;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "applica";
@@ -76,20 +81,21 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<ObvaVex.Commissioning.Contracts.IResourcesDictionaryService, ExportColors>(true);
             IoC.Instance.Register<IToPdfService, ObvaVex.Commissioning.Mobile.Droid.Services.DroidToPdfService>(true);
             Xamarin.Essentials.Platform.Init(new Android.App.Activity(), null);
-            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
+            IoC.Instance.Register<IRegistryService, TRegistry>(true);
             IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
             IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
             // no page opens when the device goes (the screens are not under test here)
             MobileWorkspace.LandingViewModelFactory = null;
-            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
+            var workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
 
             var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
             Directory.CreateDirectory(paths.ProductPath);
             ZipFile.CreateFromDirectory(Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
             File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+            return workspace;
         }
 
         public void Dispose()

@@ -238,6 +238,14 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			target.Master.OnConnectionLost += Master_OnConnectionLost;
 
+			// identity of the device from its report slave id, read before it was connected as a target
+			DeviceInfo = new DataModels.DeviceInfoData()
+			{
+				FirmwareVersion = $"{CurrentSlaveIdResponse?.FwVersion}",
+				BootloaderVersion = $"{CurrentSlaveIdResponse?.BlVersion}",
+				SerialNumber = $"{Convert.ToUInt64(CurrentSlaveIdResponse?.SerialNumber):X16}",
+			};
+
 			bool result = base.OnTargetConnected(target, operation);
 
 			if (File.Exists(CommissioningConstants.DeviceSystemErrorFilePath))

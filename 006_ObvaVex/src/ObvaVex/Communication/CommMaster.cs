@@ -67,7 +67,7 @@ namespace ObvaVex.Communication
             Node = node;
             var adapter = new ModbusChannelAdapter(channel);
             Modbus = channel is CommChannelTcp ? ModbusIpMaster.CreateIp(adapter) : ModbusSerialMaster.CreateRtu(adapter);
-            DeviceID = new DeviceIdentifier(Transact(master => master.Execute(node, ModbusMessage.ReportSlaveId, [])).Data[1]);
+            Transact(master => master.Execute(node, ModbusMessage.ReportSlaveId, []));
         }
 
         #region public properties
@@ -85,11 +85,6 @@ namespace ObvaVex.Communication
         /// The Modbus master
         /// </summary>
         public ModbusMaster Modbus { get; }
-
-        /// <summary>
-        /// Identifier reported by the device
-        /// </summary>
-        public DeviceIdentifier DeviceID { get; }
         #endregion
 
         #region events
@@ -209,24 +204,5 @@ namespace ObvaVex.Communication
             OnConnectionClose?.Invoke(this, EventArgs.Empty);
         }
         #endregion
-
-        /// <summary>
-        /// Identifier of a device
-        /// </summary>
-        public class DeviceIdentifier
-        {
-            /// <summary>
-            /// Initializes the identifier
-            /// </summary>
-            public DeviceIdentifier(ulong id)
-            {
-                ID = id;
-            }
-
-            /// <summary>
-            /// The identifier
-            /// </summary>
-            public ulong ID { get; }
-        }
     }
 }

@@ -1465,7 +1465,7 @@ namespace ObvaVex.Commissioning.ViewModels
                 // save logs using cloudCache format
                 deviceLogs.CacheCloudLogsInfo(this.CurrentCommissioningInfo, this.CurrentWorkspaceData.Languages, null, 0, this.currentTarget.Name);
 
-                this.StorePeriodicLogsOnLocalCache(this.CurrentCommissioningInfo, deviceLogs, this.currentTarget?.Master?.DeviceID.ID ?? 0);
+                this.StorePeriodicLogsOnLocalCache(this.CurrentCommissioningInfo, deviceLogs, Convert.ToUInt64(this.DeviceInfo?.SerialNumber, 16));
             }
         }
 
