@@ -10,6 +10,8 @@ using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
@@ -107,6 +109,7 @@ namespace ObvaVex.Tests.Workspace
             target.CommunicationType = CommTypes.cmtTCP;
             Assert.True(target.Connect(new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } }, string.Empty));
             Assert.True(loaded.Wait(10000));
+            Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
             return target;
         }
 
@@ -172,8 +175,8 @@ namespace ObvaVex.Tests.Workspace
             workspace.LegacyManager.Disconnect();
         }
 
-        [Fact]
-        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        /// <summary>Opens the workspace of a tag (no live connection): the package of its project, then the tag read.</summary>
+        private async System.Threading.Tasks.Task<(TestNFCManager Nfc, string Tag)> OpenTag()
         {
             // the package of the tag's project: its commissioning info with the tag's variable geometry (CRC 7), and a profile
             string package = Directory.CreateDirectory(Path.Combine(folder, "nfc", "content")).FullName;
@@ -198,6 +201,13 @@ namespace ObvaVex.Tests.Workspace
 
             Assert.True(await workspace.LoadWorkspaceNFC(header));
             nfc.ReadCachedDataRequest();
+            return (nfc, tag);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        {
+            var (nfc, tag) = await OpenTag();
             Parameter p1 = workspace.Workspace.GetParameter("P1");
             Assert.True(p1.Watch.Read(out ValueUnion value));
             Assert.Equal(300, value.UINT);
@@ -206,6 +216,105 @@ namespace ObvaVex.Tests.Workspace
             Assert.True(p1.Watch.Write(new ValueUnion { UINT = 500 }));
             await nfc.WriteRequest();
             Assert.Equal(TagImage.Build(p1: 500, writtenFromRF: 1), File.ReadAllBytes(tag));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task OfflineEdit_IsListedAsAChange_AndWriteSendsItToTheTag()
+        {
+            var (_, tag) = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            var changes = new ChangesListViewModel();
+            Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
+            Assert.Equal(("P1", "500"), (changes.Changes[0].Alias, changes.Changes[0].Value));
+
+            changes.Write.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => File.ReadAllBytes(tag).SequenceEqual(TagImage.Build(p1: 500, writtenFromRF: 1)), 5000));
+            Assert.Empty(changes.Changes);
+        }
+
+        [Fact]
+        public void Search_HidesTheRowsThatDoNotMatch()
+        {
+            Connect();
+            var list = new VariableListViewModel();
+            Assert.Equal(new[] { "Enable", "Setpoint" }, list.FilteredParameters.Select(p => p.Name));
+
+            // a category of Setpoint, then the description of Enable
+            workspace.SearchText = "control";
+            Assert.Equal(new[] { "Setpoint" }, list.FilteredParameters.Select(p => p.Name));
+            workspace.SearchText = "OUTPUT";
+            Assert.Equal(new[] { "Enable" }, list.FilteredParameters.Select(p => p.Name));
+        }
+
+        [Fact]
+        public void ValueChangedOnTheDevice_IsAnnouncedOnTheRow()
+        {
+            Connect();
+            Parameter row = new VariableListViewModel().FilteredParameters.Single(p => p.Name == "Setpoint");
+            var announced = new ManualResetEventSlim();
+            row.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Parameter.MultistateValue) && row.MultistateValue == "30")
+                {
+                    announced.Set();
+                }
+            };
+
+            // 30 as a REAL: its high word in register 201
+            device.Slave.Handle([device.Slave.SlaveAddress, 0x06, 0, 201, 0x41, 0xF0]);
+            Assert.True(announced.Wait(5000));
+        }
+
+        [Fact]
+        public void BooleanSwitch_ShowsTrue_AndOneFlipWritesFalse()
+        {
+            Connect();
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            var list = new VariableListViewModel();
+            var page = new ObvaVex.Commissioning.Mobile.UI.Views.VariableListView { BindingContext = list };
+            var row = (Xamarin.Forms.View)((Xamarin.Forms.StackLayout)page.Content).Children.OfType<Xamarin.Forms.CollectionView>().Single().ItemTemplate.CreateContent();
+            row.BindingContext = list.FilteredParameters.Single(p => p.Name == "Enable");
+            var toggle = ((Xamarin.Forms.Grid)row).Children.OfType<Xamarin.Forms.Switch>().Single();
+            Assert.True(toggle.IsToggled);
+
+            toggle.IsToggled = false;
+            Assert.True(SpinWait.SpinUntil(() => (device.Slave.GetRegister(202) & 1) == 0, 5000));
+        }
+
+        [Fact]
+        public void ConfigurationEdit_ChangesTheConfigurationFile_AndNotTheDevice()
+        {
+            Connect();
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            string path = Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Mine.stconfiguration");
+            var configuration = workspace.LoadConfiguration(path);
+            var list = new VariableListViewModel { CurrentConfiguration = configuration };
+            workspace.ProcessParametersOperation(null);
+            Parameter row = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+            Assert.Equal("21.5", row.MultistateValue);
+
+            workspace.SetParameterValue(row, "42");
+            var changes = new ChangesListViewModel { CurrentConfiguration = configuration };
+            Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
+            changes.Write.Execute(null);
+
+            Assert.Equal("42", workspace.LoadConfiguration(path).Parameters["Setpoint"]);
+            Assert.Empty(changes.Changes);
+            Assert.Equal(0x41AC, device.Slave.GetRegister(201));
+        }
+
+        [Fact]
+        public void CloneMachine_SavesTheDeviceValuesInAStcloneFile()
+        {
+            Connect();
+            workspace.SaveCloneConfiguration("Machine");
+
+            var clone = ObvaVex.Commissioning.DataModels.ConfigurationData.Load(Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Machine.stclone"));
+            Assert.Equal(new[] { ("Enable", "1"), ("Setpoint", "21.5") }, clone.Parameters.Select(p => (p.Name, p.Value)).OrderBy(p => p.Name));
+            Assert.Equal((workspace.Workspace.Info.Guid, workspace.Workspace.Info.Version), (clone.Info.Guid, clone.Info.Version));
+            Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Saved, Dialogs.Shown);
         }
 
         [Fact]

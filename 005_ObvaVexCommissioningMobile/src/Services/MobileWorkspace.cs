@@ -332,6 +332,12 @@ namespace ObvaVex.Commissioning.Mobile.Services
 		}
 
 		/// <inheritdoc />
+		protected override IEnumerable<Parameter> FilterVisibleParameters(IEnumerable<Parameter> parameters)
+		{
+			return base.FilterVisibleParameters(parameters).Where(ShowParameter);
+		}
+
+		/// <inheritdoc />
 		protected override void LoadUserSettings()
 		{
 		}

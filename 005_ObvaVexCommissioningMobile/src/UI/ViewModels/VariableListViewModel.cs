@@ -96,7 +96,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             set => SetProperty(ref filteredParameters,
                 CurrentConfiguration != null
-                    ? value.Where(parameter => CurrentConfiguration.Parameters.ContainsKey(parameter.Name)).ToList()
+                    ? value.Where(parameter => CurrentConfiguration.Parameters.ContainsKey(parameter.Name)).Select(CurrentConfiguration.GetParameter).ToList()
                     : value);
         }
 

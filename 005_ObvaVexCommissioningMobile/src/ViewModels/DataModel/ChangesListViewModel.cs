@@ -41,10 +41,11 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
         /// <summary>Gets or sets the configuration being edited (null when the changes go to the device).</summary>
         public Configuration CurrentConfiguration { get; set; }
 
-        /// <summary>Gets the changed parameters of the active profile (of the configuration being edited, if any).</summary>
-        private IEnumerable<BusinessModels.Parameter> ChangedParameters => MobileWorkspace.ActiveProfile.Parameters
-            .Select(p => p.Parameter)
-            .Where(p => p != null && p.IsModified && p.Watch != null && (CurrentConfiguration == null || CurrentConfiguration.Parameters.ContainsKey(p.Name)));
+        /// <summary>Gets the changed parameters of the active profile (as the configuration being edited holds them, if any).</summary>
+        private IEnumerable<BusinessModels.Parameter> ChangedParameters => CurrentConfiguration == null
+            ? MobileWorkspace.ActiveProfile.Parameters.Select(p => p.Parameter).Where(p => p != null && p.IsModified && p.Watch != null)
+            : MobileWorkspace.ActiveProfile.Parameters.Where(p => CurrentConfiguration.Parameters.ContainsKey(p.Name)).Select(CurrentConfiguration.GetParameter)
+                .Where(p => p.Value != CurrentConfiguration.Parameters[p.Name]);
 
         /// <summary>Gets the changes to write.</summary>
         public List<ChangeAdapter> Changes => ChangedParameters.Select(p => new ChangeAdapter(p.Name, $"{p.MultistateValue} {p.UoMSymbol}".Trim())).ToList();
@@ -78,6 +79,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
             foreach (var parameter in ChangedParameters.ToList())
                 CurrentConfiguration.SetValue(parameter.Name, parameter.Value);
             bool saved = MobileWorkspace.SaveLocalConfiguration(CurrentConfiguration) != null;
+            OnPropertyChanged(nameof(Changes));
             DialogService.ShowMessageAsync(new DialogMessageSettings(saved ? ApplicaStrings.Saved : ApplicaStrings.SavingFailed, null, DialogMessageType.Warning, DialogButton.OK), 2000);
         }
         #endregion

@@ -24,6 +24,7 @@ namespace ObvaVex.Commissioning
     public class Configuration
     {
         private readonly Dictionary<string, string> values;
+        private readonly Dictionary<string, Parameter> parameters = new Dictionary<string, Parameter>();
 
         public Configuration(ConfigurationData data, Workspace workspace)
         {
@@ -50,6 +51,22 @@ namespace ObvaVex.Commissioning
         public void SetValue(string name, string value)
         {
             this.values[name] = value;
+        }
+
+        /// <summary>
+        /// Gets the parameter of the workspace as the configuration holds it: a parameter apart, not linked to the device, whose value
+        /// is the value in the configuration (an edit of it is a change until it is set with <see cref="SetValue"/>)
+        /// </summary>
+        public Parameter GetParameter(Parameter parameter)
+        {
+            if (!this.parameters.TryGetValue(parameter.Name, out var copy))
+            {
+                parameter.ParseAndConvertValue(this.values[parameter.Name], false, out var value);
+                copy = new Parameter(parameter.Data) { Description = parameter.Description, Min = parameter.Min, Max = parameter.Max, ValueUnion = value, Value = this.values[parameter.Name] };
+                this.parameters.Add(parameter.Name, copy);
+            }
+
+            return copy;
         }
 
         public ConfigurationData Save()

@@ -194,7 +194,13 @@ namespace ObvaVex.Commissioning.BusinessModels
         public virtual string Value
         {
             get => this.value;
-            set => this.SetProperty(ref this.value, value);
+            set
+            {
+                if (this.SetProperty(ref this.value, value))
+                {
+                    this.OnPropertyChanged(nameof(this.MultistateValue));
+                }
+            }
         }
 
         /// <summary>
@@ -208,9 +214,15 @@ namespace ObvaVex.Commissioning.BusinessModels
                 if (this.SetProperty(ref this.valueUnion, value))
                 {
                     this.Value = value?.ToText(this.DataKind);
+                    this.OnPropertyChanged(nameof(this.BoolValue));
                 }
             }
         }
+
+        /// <summary>
+        /// Current value of a BOOL parameter, false until read
+        /// </summary>
+        public bool BoolValue => this.ValueUnion?.BOOL == true;
 
         /// <summary>
         /// Current value as the text of its state, for a multistate parameter (the value itself otherwise)

@@ -6,7 +6,7 @@ using ObvaVex.Targeting;
 namespace ObvaVex.Commissioning.BusinessModels
 {
     /// <summary>
-    /// Parameter as a profile shows it: the workspace parameter with the attributes the profile adds
+    /// Parameter as a profile shows it: the workspace parameter with the attributes the profile adds (its changes are announced on the profile parameter too)
     /// </summary>
     public class ProfileParameter : Parameter
     {
@@ -20,6 +20,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             this.VisibilityParameter = parameter.VisibilityParameter;
             this.Min = parameter.Min;
             this.Max = parameter.Max;
+            parameter.PropertyChanged += (sender, e) => this.OnPropertyChanged(e.PropertyName);
         }
 
         /// <summary>

@@ -134,7 +134,7 @@ namespace ObvaVex.Commissioning.ViewModels
         /// <summary>
         /// Indicates whether <see cref="ObvaVex.Communication.CommMasterBase"/> has an active connection with target.
         /// </summary>
-        public bool IsConnectionAlive { get; set; }
+        public override bool IsConnectionAlive { get; set; }
 
         /// <summary>
         /// Indicates whether target device has a dynamic UI

@@ -103,7 +103,6 @@ namespace ObvaVex.Commissioning.ViewModels
         private Language activeLanguage;
         private Parameter selectedParameter;
         private DeviceInfoData deviceInfo;
-        private string searchText;
         private bool canClone;
         private bool canCopyConfiguration;
         private bool isSetTimeAvailable;
@@ -215,21 +214,6 @@ namespace ObvaVex.Commissioning.ViewModels
         public BindingList<Parameter> VisibleParameters { get; } = new BindingList<Parameter>();
 
         /// <summary>
-        /// Text the names or descriptions of the shown parameters contain
-        /// </summary>
-        public string SearchText
-        {
-            get => this.searchText;
-            set
-            {
-                if (this.SetProperty(ref this.searchText, value))
-                {
-                    this.ProcessParametersOperation(null, WorkspaceContext.None);
-                }
-            }
-        }
-
-        /// <summary>
         /// Categories of the parameters of the workspace
         /// </summary>
         public IEnumerable<Tag> AvailableTags => this.tags;
@@ -286,6 +270,11 @@ namespace ObvaVex.Commissioning.ViewModels
                 return enabled;
             }
         }
+
+        /// <summary>
+        /// Indicates whether the target is connected; while it is not, a value written is kept as a change (<see cref="Parameter.IsModified"/>) to write later
+        /// </summary>
+        public abstract bool IsConnectionAlive { get; set; }
 
         /// <summary>
         /// Writes the property (parameter) of <see cref="SelectedParameter"/> named by the command parameter
@@ -491,14 +480,11 @@ namespace ObvaVex.Commissioning.ViewModels
         }
 
         /// <summary>
-        /// Keeps the parameters matching <see cref="SearchText"/> and, in comparing mode, those differing from the active configuration
+        /// Keeps the parameters of the enabled tags and, in comparing mode, those differing from the active configuration
         /// </summary>
         protected virtual IEnumerable<Parameter> FilterVisibleParameters(IEnumerable<Parameter> parameters)
         {
-            return parameters.Where(p => string.IsNullOrEmpty(this.SearchText)
-                                         || p.Name.Contains(this.SearchText, StringComparison.OrdinalIgnoreCase)
-                                         || (p.Description?.Contains(this.SearchText, StringComparison.OrdinalIgnoreCase) ?? false))
-                             .Where(p => !this.tags.Any(t => t.Enabled) || p.Tags.Any(t => t.Enabled))
+            return parameters.Where(p => !this.tags.Any(t => t.Enabled) || p.Tags.Any(t => t.Enabled))
                              .Where(p => !this.IsCfgComparingMode || (p.ConfigurationValue != null && p.ConfigurationValue != p.Value));
         }
 
@@ -508,7 +494,7 @@ namespace ObvaVex.Commissioning.ViewModels
         }
 
         /// <summary>
-        /// Writes the value of the parameter to the target, or its configuration value to the active configuration
+        /// Writes the value of the parameter to the target (kept as a change while it is not connected), or its configuration value to the active configuration
         /// </summary>
         private void OnParameterChanged(string propertyName)
         {
@@ -525,6 +511,11 @@ namespace ObvaVex.Commissioning.ViewModels
             else if (parameter.ParseAndConvertValue(parameter.Value, out var value) != null || !parameter.Watch.Write(value))
             {
                 this.DialogService.ShowMessage(new DialogMessageSettings(string.Format(CommissioningStrings.UnableToSetParameter_0, parameter.Name), CommissioningStrings.Error, DialogMessageType.Error));
+            }
+            else if (!this.IsConnectionAlive)
+            {
+                parameter.ValueUnion = value;
+                this.Workspace.GetParameter(parameter.Name).UpdateWatchValue();
             }
         }
 
@@ -705,8 +696,10 @@ namespace ObvaVex.Commissioning.ViewModels
         /// <summary>
         /// Adds a configuration to the workspace and makes it active
         /// </summary>
+        /// <param name="info">Application the configuration is made for; when null, a copy of the application of the workspace</param>
         protected void AddConfiguration(string name, IEnumerable<ParameterData> parameters, ApplicationInfo info, ConfigurationType type)
         {
+            info ??= new ApplicationInfo { Guid = this.Workspace.Info.Guid, Version = this.Workspace.Info.Version, Crc = this.Workspace.Info.Crc, Name = this.Workspace.Info.Name };
             var configuration = new Configuration(new ConfigurationData { Name = name, Type = type, Info = info, Parameters = parameters.ToArray() }, this.Workspace);
             this.Workspace.Configurations.Add(configuration);
             this.Workspace.IsModified = true;
