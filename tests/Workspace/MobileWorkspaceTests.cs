@@ -223,6 +223,7 @@ namespace ObvaVex.Tests.Workspace
         {
             var (_, tag) = await OpenTag();
             Assert.Null(workspace.SetProfile());
+            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
             workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
             var changes = new ChangesListViewModel();
             Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));

@@ -200,6 +200,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     }
                 }
 
+                // the data read from the tag gives the parameters their values (the first monitoring of the session)
+                NfcManager.FirstMonitoringCompleted += delegate { Workspace.Parameters.Where(p => p.Watch != null).ToList().ForEach(p => p.Watch.Read(out _)); };
                 NfcManager.FirstMonitoringCompleted += delegate { FirstMonitoringCompleted = true; };
                 NfcManager.SetNfcDataModel(geomLayout.Size, Workspace.Info, TargetOemInfo, nfcHeader.DeviceInfoNfcHeader.SerialNumber);
 

@@ -445,7 +445,7 @@ namespace ObvaVex.Commissioning.ViewModels
         }
 
         /// <summary>
-        /// Runs the action on the parameters, then refreshes the shown ones
+        /// Runs the action on the parameters, then refreshes the shown ones (one refresh at a time: the monitoring refreshes them too, when a visibility parameter changes)
         /// </summary>
         protected void ProcessParametersOperation(Action action, WorkspaceContext context)
         {
@@ -455,7 +455,10 @@ namespace ObvaVex.Commissioning.ViewModels
                 this.Workspace.IsModified = true;
             }
 
-            this.SetVisibleParameters(this.FilterVisibleParameters(this.ActiveProfile.Parameters));
+            lock (this.VisibleParameters)
+            {
+                this.SetVisibleParameters(this.FilterVisibleParameters(this.ActiveProfile.Parameters));
+            }
         }
 
         /// <summary>
