@@ -552,7 +552,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
                 if (DialogService.ShowMessage(new Components.Services.DialogMessageSettings(ApplicaStrings.OpenConfigurationRequest, null, Components.Services.DialogMessageType.Question, Components.Services.DialogButton.YesNo)) == Components.Services.DialogResult.Yes) {
                     var operation = new Components.Services.LoadingOperation(ApplicaStrings.PleaseWait, ApplicaStrings.OpenConfigurations, 0, -1) { Cancelable = false, Indeterminate = true };
                     LoadingService.ExecuteOperationAsync(operation, () => {
-                        var parameterListVM = MasterPageViewModel.ParametersListViewModelFactory();
+                        var parameterListVM = new VariableListViewModel(); // a page of its own: the parameter list (one instance in IoC) stays on the device values
                         parameterListVM.CurrentConfiguration = element.Configuration; // First we load the configuration
                         parameterListVM.ShowInChildPage = true;
                         parameterListVM.PageTitle = ApplicaStrings.Edit;

@@ -140,10 +140,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private void ExecuteApplyChanges()
         {
             var changeListViewModel = MasterPageViewModel.ChangesListViewModelFactory();
-            if (CurrentConfiguration != null)
-            {
-                changeListViewModel.CurrentConfiguration = CurrentConfiguration;
-            }
+            changeListViewModel.CurrentConfiguration = CurrentConfiguration;
 
             changeListViewModel.Appear();
         }
