@@ -3,10 +3,14 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using ObvaVex.Commissioning;
+using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.UI.Views;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Components.Services;
 using ObvaVex.Tests.Nfc;
@@ -18,24 +22,89 @@ namespace ObvaVex.Tests.Mobile
     [Collection("Workspace")]
     public class ConfigurationsListTests
     {
-        [Fact]
-        public void OpenFolder_ListsItsConfigurationsAndTheWayBack_WhichReturnsToTheRoot()
+        /// <summary>A workspace with no device, in a new app folder.</summary>
+        private static MobileWorkspace NewWorkspace()
         {
             CommissioningConstants.ApplicationDataDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             IoC.Instance.Register<IPlatformService, OfflinePlatform>(true);
             IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
-            string folder = ((MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>()).PersonalPaths.ConfigurationsFolder;
+            return (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
+        }
+
+        /// <summary>Forms as the Android host sets it up, with the app's resources.</summary>
+        private static void StartForms()
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+        }
+
+        private static void Refresh(ConfigurationsListViewModel viewModel)
+        {
+            var refreshed = new ManualResetEventSlim();
+            viewModel.RefreshEnd += (sender, e) => refreshed.Set();
+            viewModel.Refresh.Execute(null);
+            Assert.True(refreshed.Wait(10000));
+        }
+
+        [Fact]
+        public void Tabs_ShowTheConfigurationsOfTheirKind()
+        {
+            StartForms();
+            var workspace = NewWorkspace();
+            string personal = Directory.CreateDirectory(workspace.PersonalPaths.ConfigurationsFolder).FullName;
+            string factory = Directory.CreateDirectory(workspace.Paths.ConfigurationsFolder).FullName;
+            new ConfigurationData("Mine") { Type = ConfigurationType.Personnal }.Save(Path.Combine(personal, "Mine.stconfiguration"), true);
+            new ConfigurationData("Site") { Type = ConfigurationType.Clone }.Save(Path.Combine(personal, "Site.stclone"), true);
+            new ConfigurationData("Default") { Type = ConfigurationType.Factory }.Save(Path.Combine(factory, "Default.stconfiguration"), false);
+
+            var viewModel = new ConfigurationsListViewModel();
+            var page = new ConfigurationsListView { BindingContext = viewModel };
+            Refresh(viewModel);
+            var list = ((Xamarin.Forms.Layout)page.Content).Descendants().OfType<Xamarin.Forms.CollectionView>().Single();
+            string[] Shown() => ((System.Collections.Generic.IEnumerable<ConfigurationListView_ElementAdapter>)list.ItemsSource).Select(e => e.Name).ToArray();
+
+            Assert.Equal(new[] { "Mine" }, Shown());
+            viewModel.CmdFactoryPage.Execute(null);
+            Assert.Equal(new[] { "Default" }, Shown());
+            viewModel.CmdClonePage.Execute(null);
+            Assert.Equal(new[] { "Site" }, Shown());
+            viewModel.CmdConfigurationPage.Execute(null);
+            Assert.Equal(new[] { "Mine" }, Shown());
+        }
+
+        [Fact]
+        public void WarningsOk_EmptiesTheWarningsAndTakesThePageOffTheNavigation()
+        {
+            StartForms();
+            NewWorkspace();
+            IoC.Instance.Register<IMobileNavigator, NavigationTests.RecordingNavigator>(true);
+            var navigator = (NavigationTests.RecordingNavigator)IoC.Instance.Resolve<IMobileNavigator>();
+            var diagnostics = new DiagnosticsContainer();
+            diagnostics.Add("Setpoint: 150 is out of range");
+            var warnings = new WarningsListViewModel();
+            warnings.SetConfigurationsListViewModel(new ConfigurationsListViewModel { ImportDiagnosticContainer = diagnostics });
+
+            warnings.Appear();
+            var page = Assert.IsType<WarningsListView>(Assert.Single(navigator.Pushed).View);
+            var ok = ((Xamarin.Forms.Layout)page.Content).Descendants().OfType<Xamarin.Forms.Button>().First();
+            ok.Command.Execute(null);
+
+            Assert.Null(warnings.Warnings);
+            Assert.Equal(new[] { false }, navigator.Popped);
+        }
+
+        [Fact]
+        public void OpenFolder_ListsItsConfigurationsAndTheWayBack_WhichReturnsToTheRoot()
+        {
+            string folder = NewWorkspace().PersonalPaths.ConfigurationsFolder;
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             new ConfigurationData("Root") { Type = ConfigurationType.Personnal }.Save(Path.Combine(folder, "Root.stconfiguration"), false);
             new ConfigurationData("Inner") { Type = ConfigurationType.Personnal }.Save(Path.Combine(folder, "sub", "Inner.stconfiguration"), false);
 
             var viewModel = new ConfigurationsListViewModel();
-            var refreshed = new ManualResetEventSlim();
-            viewModel.RefreshEnd += (sender, e) => refreshed.Set();
-            viewModel.Refresh.Execute(null);
-            Assert.True(refreshed.Wait(10000));
+            Refresh(viewModel);
             Assert.Equal(new[] { "sub", "Root" }, viewModel.ListPersonal.Select(e => e.Name));
 
             viewModel.ExecuteOpenFolder(viewModel.ListPersonal[0]);

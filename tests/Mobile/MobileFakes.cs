@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -51,7 +52,14 @@ namespace ObvaVex.Tests.Mobile
 
         public Task EditParam(Parameter parameter) => throw new NotSupportedException();
         public Task ShowAlarm(AlarmInfoModel alarmInfo) => throw new NotSupportedException();
-        public Task<bool?> ConfirmChanges(string title, string subtitle1, string subtitle2, IEnumerable<string> elements1, IEnumerable<string> elements2, DialogButton dialogButton) => throw new NotSupportedException();
+        /// <summary>The lines of the changes confirmed.</summary>
+        public readonly List<string> Confirmed = new List<string>();
+
+        public Task<bool?> ConfirmChanges(string title, string subtitle1, string subtitle2, IEnumerable<string> elements1, IEnumerable<string> elements2, DialogButton dialogButton)
+        {
+            Confirmed.AddRange(elements1.Concat(elements2));
+            return Task.FromResult<bool?>(true);
+        }
         public Task<(string path, ExportType exportType, (DateTime startTime, DateTime stopTime))?> ShowExport(ExportRequest request) => throw new NotSupportedException();
         public Task<string> RequestInput(DialogInputSettings settings) => throw new NotSupportedException();
         public Task<int?> RequestInteger(DialogInputIntegerSettings settings) => throw new NotSupportedException();

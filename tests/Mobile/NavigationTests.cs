@@ -21,6 +21,7 @@ namespace ObvaVex.Tests.Mobile
             var viewModel = new SampleNavigationViewModel { IsModal = true };
             var navigator = IoC.Instance.Resolve<IMobileNavigator>() as RecordingNavigator;
             navigator.Pushed.Clear();
+            navigator.Popped.Clear();
 
             viewModel.Appear();
             viewModel.Appear();
@@ -33,6 +34,7 @@ namespace ObvaVex.Tests.Mobile
 
             viewModel.Disappear();
             Assert.Equal(1, viewModel.Released);
+            Assert.Equal(new[] { true }, navigator.Popped);
             viewModel.Appear();
             Assert.Equal(2, viewModel.Initialized);
         }
@@ -50,11 +52,12 @@ namespace ObvaVex.Tests.Mobile
             Assert.Same(viewModel, SampleActionView.AppearedWith);
         }
 
-        private class RecordingNavigator : IMobileNavigator
+        internal class RecordingNavigator : IMobileNavigator
         {
             public readonly List<(object View, bool Modal)> Pushed = new List<(object, bool)>();
+            public readonly List<bool> Popped = new List<bool>();
             public void NavigateTo(object view, bool showModal = false) => Pushed.Add((view, showModal));
-            public void GoBack(bool hideModal = false) { }
+            public void GoBack(bool hideModal = false) => Popped.Add(hideModal);
             public void GoBackAsync(bool hideModal = false) { }
         }
     }

@@ -7,9 +7,11 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.BusinessModels;
+using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
@@ -151,6 +153,51 @@ namespace ObvaVex.Tests.Workspace
             // the monitoring of the device finds it lost
             Assert.True(SpinWait.SpinUntil(() => !workspace.Workspace.IsOpen, 5000));
             Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.ConnectionLost, Dialogs.Shown);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SavedAndFactoryConfigurations_AreListed_AndApplyingThemWritesTheDevice()
+        {
+            Connect();
+            Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
+            // the versions the device reports (its report slave id)
+            workspace.DeviceInfo ??= new ObvaVex.Commissioning.Mobile.DataModels.DeviceInfoData { FirmwareVersion = "1.2.3", BootloaderVersion = string.Empty };
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            Assert.True(workspace.Workspace.GetParameter("Setpoint").Watch.Write(new ValueUnion(30f)));
+            var list = new ConfigurationsListViewModel();
+            var refreshed = new ManualResetEventSlim();
+            list.RefreshEnd += (sender, e) => refreshed.Set();
+            list.Refresh.Execute(null);
+            Assert.True(refreshed.Wait(10000));
+            Assert.Equal(new[] { "Mine" }, list.ListPersonal.Select(e => e.Name));
+            Assert.Equal(new[] { "Default" }, list.ListFactory.Select(e => e.Name));
+
+            float Setpoint() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16)));
+            Assert.True((await workspace.ApplyConfiguration(list.ListPersonal[0].Configuration, null)).Item1);
+            Assert.Equal(21.5f, Setpoint());
+            Assert.True((await workspace.ApplyConfiguration(list.ListFactory[0].Configuration, null)).Item1);
+            Assert.Equal(25f, Setpoint());
+
+            // made for another version of the application: the versions are shown and nothing is written
+            var data = new ConfigurationData("Old") { Type = ConfigurationType.Personnal, Info = new ApplicationInfo { Guid = workspace.Workspace.Info.Guid, Version = "0.9" }, Parameters = new[] { new ParameterData("Setpoint") { Value = "10" } } };
+            var (applied, warnings) = await workspace.ApplyConfiguration(new Configuration(data, workspace.Workspace), null);
+            Assert.False(applied);
+            Assert.Null(warnings);
+            Assert.Contains($"{ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.FirmwareB}: 0.9", ((Screen)IoC.Instance.Resolve<IPopupService>()).Confirmed);
+            Assert.Equal(25f, Setpoint());
+        }
+
+        [Fact]
+        public void Share_ListsTheSavedConfigurationsBesideTheirSignatures_AndOnesSavedLater()
+        {
+            Connect();
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            Assert.True(File.Exists(Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Mine.stconfiguration.sign")));
+            var share = IoC.Instance.Resolve<ShareConfigurationViewModel>();
+            Assert.Equal(new[] { "Mine" }, share.ConfigurationsGroup.Select(c => c.Name));
+
+            Assert.True(workspace.SaveCloudConfigurationSilent("Later"));
+            Assert.Equal(new[] { "Later", "Mine" }, share.ConfigurationsGroup.Select(c => c.Name).OrderBy(n => n));
         }
 
         [Fact]

@@ -266,7 +266,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         /// <param name="configurationName">Name of the configuration.</param>
         public bool SaveCloudConfigurationSilent(string configurationName)
         {
-            var configuration = new Configuration(new ConfigurationData(configurationName) { Type = ConfigurationType.Configuration, Parameters = Enumerable.Empty<ParameterData>().ToArray(), Info = null }, Workspace);
+            var configuration = new Configuration(new ConfigurationData(configurationName) { Type = ConfigurationType.Personnal, Parameters = Enumerable.Empty<ParameterData>().ToArray(), Info = null }, Workspace);
             CopyValuesToConfiguration(configuration, ActiveProfile.Parameters);
 
             string path = SaveLocalConfiguration(configuration);

@@ -25,9 +25,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			bool generationResult = false;
 			DiagnosticsContainer diagnosticsContainer = null;
-			// MatchApp is awaited only for common-application configurations. Any other type, or a
-			// failed match, returns false with a null diagnostics container.
-			if (configuration.Type == ConfigurationType.CommonApplication && await MatchApp(configuration))
+			// A common-application configuration is applied as it is; any other must match the
+			// device's application (MatchApp), else false returns with a null diagnostics container.
+			if (configuration.Type == ConfigurationType.CommonApplication || await MatchApp(configuration))
 			{
 				generationResult = GenerateAdvanced(
 				configuration,

@@ -8,15 +8,14 @@ using ObvaVex.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 {
     public class ShareConfigurationViewModel : BaseMobileNavigableViewModel
     {
-        private List<ShareConfig> configurationsGroup;
-
-        public List<ShareConfig> ConfigurationsGroup => configurationsGroup ?? (configurationsGroup = GetDevicesList());
+        public List<ShareConfig> ConfigurationsGroup => GetDevicesList();
 
         public ShareConfigurationViewModel()
         {
@@ -96,7 +95,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             if (Directory.Exists(path))
             {
-                foreach (string company in Directory.GetFiles(path))
+                foreach (string company in Directory.GetFiles(path).Where(file => file.EndsWith(CommissioningConstants.ConfigurationFileExtension) || file.EndsWith(CommissioningConstants.CloneFileExtension)))
                 {
                     var configuration = MobileWorkspace.LoadConfiguration(company);
                     if (configuration.Type == ConfigurationType.Archives)

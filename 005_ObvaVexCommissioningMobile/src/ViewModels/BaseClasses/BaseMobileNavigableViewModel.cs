@@ -82,7 +82,10 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
                 Navigator?.NavigateTo(view, IsModal);
         }
 
-        /// <summary>Releases what the view model took when it appeared; it is initialized again on its next appearance.</summary>
+        /// <summary>
+        /// Takes the page of the view model off the navigation and releases what the view model took when it appeared; it is
+        /// initialized again on its next appearance.
+        /// </summary>
         public virtual void Disappear()
         {
             if (!isInitialized)
@@ -90,6 +93,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
 
             isInitialized = false;
             Release();
+            Navigator?.GoBack(IsModal);
         }
 
         /// <summary>Prepares the view model (subscriptions, resources) before its first appearance.</summary>
