@@ -62,14 +62,14 @@ namespace ObvaVex.Tests.Mobile
             var viewModel = new ConfigurationsListViewModel();
             var page = new ConfigurationsListView { BindingContext = viewModel };
             Refresh(viewModel);
-            var list = ((Xamarin.Forms.Layout)page.Content).Descendants().OfType<Xamarin.Forms.CollectionView>().Single();
-            string[] Shown() => ((System.Collections.Generic.IEnumerable<ConfigurationListView_ElementAdapter>)list.ItemsSource).Select(e => e.Name).ToArray();
+            var lists = ((Xamarin.Forms.Layout)page.Content).Descendants().OfType<Xamarin.Forms.CollectionView>();
+            string[] Shown() => lists.Where(l => l.IsVisible).SelectMany(l => (System.Collections.Generic.IEnumerable<ConfigurationListView_ElementAdapter>)l.ItemsSource).Select(e => e.Name).ToArray();
 
             Assert.Equal(new[] { "Mine" }, Shown());
-            viewModel.CmdFactoryPage.Execute(null);
-            Assert.Equal(new[] { "Default" }, Shown());
             viewModel.CmdClonePage.Execute(null);
             Assert.Equal(new[] { "Site" }, Shown());
+            viewModel.CmdFactoryPage.Execute(null);
+            Assert.Equal(new[] { "Default" }, Shown());
             viewModel.CmdConfigurationPage.Execute(null);
             Assert.Equal(new[] { "Mine" }, Shown());
         }
