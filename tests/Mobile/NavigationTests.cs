@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ObvaVex.Commissioning.Mobile.UI;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Components.ViewModels;
@@ -9,7 +10,7 @@ namespace ObvaVex.Tests.Mobile
     [Collection("Workspace")]
     public class NavigationTests
     {
-        public NavigationTests()
+        static NavigationTests()
         {
             IoC.Instance.Register<IMobileNavigator, RecordingNavigator>(true);
         }
@@ -20,6 +21,7 @@ namespace ObvaVex.Tests.Mobile
             var viewModel = new SampleNavigationViewModel { IsModal = true };
             var navigator = IoC.Instance.Resolve<IMobileNavigator>() as RecordingNavigator;
             navigator.Pushed.Clear();
+            navigator.Popped.Clear();
 
             viewModel.Appear();
             viewModel.Appear();
@@ -32,6 +34,7 @@ namespace ObvaVex.Tests.Mobile
 
             viewModel.Disappear();
             Assert.Equal(1, viewModel.Released);
+            Assert.Equal(new[] { true }, navigator.Popped);
             viewModel.Appear();
             Assert.Equal(2, viewModel.Initialized);
         }
@@ -47,6 +50,15 @@ namespace ObvaVex.Tests.Mobile
 
             Assert.Empty(navigator.Pushed);
             Assert.Same(viewModel, SampleActionView.AppearedWith);
+        }
+
+        internal class RecordingNavigator : IMobileNavigator
+        {
+            public readonly List<(object View, bool Modal)> Pushed = new List<(object, bool)>();
+            public readonly List<bool> Popped = new List<bool>();
+            public void NavigateTo(object view, bool showModal = false) => Pushed.Add((view, showModal));
+            public void GoBack(bool hideModal = false) => Popped.Add(hideModal);
+            public void GoBackAsync(bool hideModal = false) { }
         }
     }
 

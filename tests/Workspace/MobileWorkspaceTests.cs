@@ -7,10 +7,12 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.BusinessModels;
+using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
@@ -65,7 +67,12 @@ namespace ObvaVex.Tests.Workspace
             device = new DeviceServer(new DeviceSlave(dataFile));
             device.Start();
 
-            // the app: its services, and the sample package in the cloud cache for the device's OEM and application
+            workspace = StartApp<MobileSettingsService>(folder);
+        }
+
+        /// <summary>The app with its services over the folder, and the sample package in the cloud cache for the device's OEM and application.</summary>
+        internal static MobileWorkspace StartApp<TRegistry>(string folder) where TRegistry : class, IRegistryService
+        {
             CommissioningConstants.ApplicationDataDir = folder;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "applica";
@@ -79,20 +86,21 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<ObvaVex.Commissioning.Contracts.IResourcesDictionaryService, ExportColors>(true);
             IoC.Instance.Register<IToPdfService, ObvaVex.Commissioning.Mobile.Droid.Services.DroidToPdfService>(true);
             Xamarin.Essentials.Platform.Init(new Android.App.Activity(), null);
-            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
+            IoC.Instance.Register<IRegistryService, TRegistry>(true);
             IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
             IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
             // no page opens when the device goes (the screens are not under test here)
             MobileWorkspace.LandingViewModelFactory = null;
-            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
+            var workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
 
             var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
             Directory.CreateDirectory(paths.ProductPath);
             ZipFile.CreateFromDirectory(Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
             File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+            return workspace;
         }
 
         public void Dispose()
@@ -112,6 +120,7 @@ namespace ObvaVex.Tests.Workspace
             target.CommunicationType = CommTypes.cmtTCP;
             Assert.True(target.Connect(new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } }, string.Empty));
             Assert.True(loaded.Wait(10000));
+            Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
             return target;
         }
 
@@ -159,6 +168,51 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task SavedAndFactoryConfigurations_AreListed_AndApplyingThemWritesTheDevice()
+        {
+            Connect();
+            Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
+            // the versions the device reports (its report slave id)
+            workspace.DeviceInfo ??= new ObvaVex.Commissioning.Mobile.DataModels.DeviceInfoData { FirmwareVersion = "1.2.3", BootloaderVersion = string.Empty };
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            Assert.True(workspace.Workspace.GetParameter("Setpoint").Watch.Write(new ValueUnion(30f)));
+            var list = new ConfigurationsListViewModel();
+            var refreshed = new ManualResetEventSlim();
+            list.RefreshEnd += (sender, e) => refreshed.Set();
+            list.Refresh.Execute(null);
+            Assert.True(refreshed.Wait(10000));
+            Assert.Equal(new[] { "Mine" }, list.ListPersonal.Select(e => e.Name));
+            Assert.Equal(new[] { "Default" }, list.ListFactory.Select(e => e.Name));
+
+            float Setpoint() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16)));
+            Assert.True((await workspace.ApplyConfiguration(list.ListPersonal[0].Configuration, null)).Item1);
+            Assert.Equal(21.5f, Setpoint());
+            Assert.True((await workspace.ApplyConfiguration(list.ListFactory[0].Configuration, null)).Item1);
+            Assert.Equal(25f, Setpoint());
+
+            // made for another version of the application: the versions are shown and nothing is written
+            var data = new ConfigurationData("Old") { Type = ConfigurationType.Personnal, Info = new ApplicationInfo { Guid = workspace.Workspace.Info.Guid, Version = "0.9" }, Parameters = new[] { new ParameterData("Setpoint") { Value = "10" } } };
+            var (applied, warnings) = await workspace.ApplyConfiguration(new Configuration(data, workspace.Workspace), null);
+            Assert.False(applied);
+            Assert.Null(warnings);
+            Assert.Contains($"{ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.FirmwareB}: 0.9", ((Screen)IoC.Instance.Resolve<IPopupService>()).Confirmed);
+            Assert.Equal(25f, Setpoint());
+        }
+
+        [Fact]
+        public void Share_ListsTheSavedConfigurationsBesideTheirSignatures_AndOnesSavedLater()
+        {
+            Connect();
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            Assert.True(File.Exists(Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Mine.stconfiguration.sign")));
+            var share = IoC.Instance.Resolve<ShareConfigurationViewModel>();
+            Assert.Equal(new[] { "Mine" }, share.ConfigurationsGroup.Select(c => c.Name));
+
+            Assert.True(workspace.SaveCloudConfigurationSilent("Later"));
+            Assert.Equal(new[] { "Later", "Mine" }, share.ConfigurationsGroup.Select(c => c.Name).OrderBy(n => n));
+        }
+
+        [Fact]
         public void LegacyDevice_LoadsItsCommissioningInfoAndPollsItsRegisters()
         {
             var loaded = new ManualResetEventSlim();
@@ -194,8 +248,8 @@ namespace ObvaVex.Tests.Workspace
             File.WriteAllText(paths.PackageInfoFilePath, File.ReadAllText(Path.Combine("Data", "package.xml")).Replace("1.0<", "1.0.2<"));
         }
 
-        [Fact]
-        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        /// <summary>Opens the workspace of a tag (no live connection): the package of its project, then the tag read.</summary>
+        private async System.Threading.Tasks.Task<(TestNFCManager Nfc, string Tag)> OpenTag()
         {
             AddNfcPackage();
             string tag = TagImage.WriteFile(TagImage.Build());
@@ -207,6 +261,13 @@ namespace ObvaVex.Tests.Workspace
 
             Assert.True(await workspace.LoadWorkspaceNFC(header));
             nfc.ReadCachedDataRequest();
+            return (nfc, tag);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
+        {
+            var (nfc, tag) = await OpenTag();
             Parameter p1 = workspace.Workspace.GetParameter("P1");
             Assert.True(p1.Watch.Read(out ValueUnion value));
             Assert.Equal(300, value.UINT);
@@ -217,24 +278,40 @@ namespace ObvaVex.Tests.Workspace
             Assert.Equal(TagImage.Build(p1: 500, writtenFromRF: 1), File.ReadAllBytes(tag));
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task OfflineEdit_IsListedAsAChange_AndWriteSendsItToTheTag()
+        {
+            var (_, tag) = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            var changes = new ChangesListViewModel();
+            Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
+            Assert.Equal(("P1", "500"), (changes.Changes[0].Alias, changes.Changes[0].Value));
+
+            changes.Write.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => File.ReadAllBytes(tag).SequenceEqual(TagImage.Build(p1: 500, writtenFromRF: 1)), 5000));
+            Assert.Empty(changes.Changes);
+        }
+
         /// <summary>
         /// Holds the tag to the phone on the connection page (with the app's loading service) until the home page shows or
         /// <paramref name="until"/> holds, 10 s at most; true when the home page showed
         /// </summary>
-        private bool HoldTagOnTheConnectionPage(ObvaVex.Mobile.NFC.Contracts.INFCSource tag, Func<bool> until = null, Action<RecordingNavigator> typePasswords = null)
+        private bool HoldTagOnTheConnectionPage(ObvaVex.Mobile.NFC.Contracts.INFCSource tag, Func<bool> until = null, Action<NavigationTests.RecordingNavigator> typePasswords = null)
         {
             Xamarin.Forms.Platform.Android.Forms.Init();
             Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
             IoC.Instance.Register<IPlatformService, Screen>(true);
             IoC.Instance.Register<ILoadingService, MobileLoadingService>(true);
-            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, RecordingNavigator>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, NavigationTests.RecordingNavigator>(true);
             var home = new ManualResetEventSlim();
             MasterPageViewModel.HomeViewModelFactory = () => { home.Set(); return null; };
             connection = new ConnectionViewModel();
             connection.Initialize();
             IoC.Instance.Resolve<BaseNFCManager>().SetNfcSource(tag);
             IoC.Instance.Resolve<BaseNFCManager>().AuthenticateRequest();
-            typePasswords?.Invoke((RecordingNavigator)IoC.Instance.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>());
+            typePasswords?.Invoke((NavigationTests.RecordingNavigator)IoC.Instance.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>());
             return SpinWait.SpinUntil(() => home.IsSet || until?.Invoke() == true, 10000) && home.IsSet;
         }
 
@@ -261,9 +338,9 @@ namespace ObvaVex.Tests.Workspace
             {
                 foreach (string password in new[] { "0000", "1234" })
                 {
-                    Assert.True(SpinWait.SpinUntil(() => navigator.Pushed.Count == 1, 5000));
+                    Assert.True(SpinWait.SpinUntil(() => navigator.Pushed.Count == navigator.Popped.Count + 1, 5000));
                     shownWithThePage.Add(Dialogs.Shown.Last());
-                    var page = Assert.IsType<ObvaVex.Commissioning.Mobile.UI.Views.NFCPasswordCheckView>(navigator.Pushed[0].View);
+                    var page = Assert.IsType<ObvaVex.Commissioning.Mobile.UI.Views.NFCPasswordCheckView>(navigator.Pushed.Last().View);
                     ((ObvaVex.Commissioning.Mobile.ViewModels.PopUps.NFCPasswordCheckViewModel)page.BindingContext).Password = password;
                 }
             }));
@@ -302,6 +379,90 @@ namespace ObvaVex.Tests.Workspace
 
             Assert.True(SpinWait.SpinUntil(() => workspace.Workspace?.GetParameter("P1")?.ValueUnion?.UINT == 42, 5000));
             Assert.DoesNotContain(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UnableToLoadWorkspace, Dialogs.Shown);
+        }
+
+        [Fact]
+        public void Search_HidesTheRowsThatDoNotMatch()
+        {
+            Connect();
+            var list = new VariableListViewModel();
+            Assert.Equal(new[] { "Enable", "Setpoint" }, list.FilteredParameters.Select(p => p.Name));
+
+            // a category of Setpoint, then the description of Enable
+            workspace.SearchText = "control";
+            Assert.Equal(new[] { "Setpoint" }, list.FilteredParameters.Select(p => p.Name));
+            workspace.SearchText = "OUTPUT";
+            Assert.Equal(new[] { "Enable" }, list.FilteredParameters.Select(p => p.Name));
+        }
+
+        [Fact]
+        public void ValueChangedOnTheDevice_IsAnnouncedOnTheRow()
+        {
+            Connect();
+            Parameter row = new VariableListViewModel().FilteredParameters.Single(p => p.Name == "Setpoint");
+            var announced = new ManualResetEventSlim();
+            row.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Parameter.MultistateValue) && row.MultistateValue == "30")
+                {
+                    announced.Set();
+                }
+            };
+
+            // 30 as a REAL: its high word in register 201
+            device.Slave.Handle([device.Slave.SlaveAddress, 0x06, 0, 201, 0x41, 0xF0]);
+            Assert.True(announced.Wait(5000));
+        }
+
+        [Fact]
+        public void BooleanSwitch_ShowsTrue_AndOneFlipWritesFalse()
+        {
+            Connect();
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            var list = new VariableListViewModel();
+            var page = new ObvaVex.Commissioning.Mobile.UI.Views.VariableListView { BindingContext = list };
+            var row = (Xamarin.Forms.View)((Xamarin.Forms.StackLayout)page.Content).Children.OfType<Xamarin.Forms.CollectionView>().Single().ItemTemplate.CreateContent();
+            row.BindingContext = list.FilteredParameters.Single(p => p.Name == "Enable");
+            var toggle = ((Xamarin.Forms.Grid)row).Children.OfType<Xamarin.Forms.Switch>().Single();
+            Assert.True(toggle.IsToggled);
+
+            toggle.IsToggled = false;
+            Assert.True(SpinWait.SpinUntil(() => (device.Slave.GetRegister(202) & 1) == 0, 5000));
+        }
+
+        [Fact]
+        public void ConfigurationEdit_ChangesTheConfigurationFile_AndNotTheDevice()
+        {
+            Connect();
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            string path = Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Mine.stconfiguration");
+            var configuration = workspace.LoadConfiguration(path);
+            var list = new VariableListViewModel { CurrentConfiguration = configuration };
+            workspace.ProcessParametersOperation(null);
+            Parameter row = list.FilteredParameters.Single(p => p.Name == "Setpoint");
+            Assert.Equal("21.5", row.MultistateValue);
+
+            workspace.SetParameterValue(row, "42");
+            var changes = new ChangesListViewModel { CurrentConfiguration = configuration };
+            Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
+            changes.Write.Execute(null);
+
+            Assert.Equal("42", workspace.LoadConfiguration(path).Parameters["Setpoint"]);
+            Assert.Empty(changes.Changes);
+            Assert.Equal(0x41AC, device.Slave.GetRegister(201));
+        }
+
+        [Fact]
+        public void CloneMachine_SavesTheDeviceValuesInAStcloneFile()
+        {
+            Connect();
+            workspace.SaveCloneConfiguration("Machine");
+
+            var clone = ObvaVex.Commissioning.DataModels.ConfigurationData.Load(Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Machine.stclone"));
+            Assert.Equal(new[] { ("Enable", "1"), ("Setpoint", "21.5") }, clone.Parameters.Select(p => (p.Name, p.Value)).OrderBy(p => p.Name));
+            Assert.Equal((workspace.Workspace.Info.Guid, workspace.Workspace.Info.Version), (clone.Info.Guid, clone.Info.Version));
+            Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Saved, Dialogs.Shown);
         }
 
         [Fact]

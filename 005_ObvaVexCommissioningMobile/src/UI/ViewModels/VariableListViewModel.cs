@@ -96,7 +96,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             set => SetProperty(ref filteredParameters,
                 CurrentConfiguration != null
-                    ? value.Where(parameter => CurrentConfiguration.Parameters.ContainsKey(parameter.Name)).ToList()
+                    ? value.Where(parameter => CurrentConfiguration.Parameters.ContainsKey(parameter.Name)).Select(CurrentConfiguration.GetParameter).ToList()
                     : value);
         }
 
@@ -140,10 +140,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private void ExecuteApplyChanges()
         {
             var changeListViewModel = MasterPageViewModel.ChangesListViewModelFactory();
-            if (CurrentConfiguration != null)
-            {
-                changeListViewModel.CurrentConfiguration = CurrentConfiguration;
-            }
+            changeListViewModel.CurrentConfiguration = CurrentConfiguration;
 
             changeListViewModel.Appear();
         }

@@ -134,7 +134,7 @@ namespace ObvaVex.Commissioning.ViewModels
         /// <summary>
         /// Indicates whether <see cref="ObvaVex.Communication.CommMasterBase"/> has an active connection with target.
         /// </summary>
-        public bool IsConnectionAlive { get; set; }
+        public override bool IsConnectionAlive { get; set; }
 
         /// <summary>
         /// Indicates whether target device has a dynamic UI
@@ -1465,7 +1465,7 @@ namespace ObvaVex.Commissioning.ViewModels
                 // save logs using cloudCache format
                 deviceLogs.CacheCloudLogsInfo(this.CurrentCommissioningInfo, this.CurrentWorkspaceData.Languages, null, 0, this.currentTarget.Name);
 
-                this.StorePeriodicLogsOnLocalCache(this.CurrentCommissioningInfo, deviceLogs, this.currentTarget?.Master?.DeviceID.ID ?? 0);
+                this.StorePeriodicLogsOnLocalCache(this.CurrentCommissioningInfo, deviceLogs, Convert.ToUInt64(this.DeviceInfo?.SerialNumber, 16));
             }
         }
 
