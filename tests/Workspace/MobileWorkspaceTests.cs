@@ -168,8 +168,8 @@ namespace ObvaVex.Tests.Workspace
         {
             Connect();
             Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
-            // the versions the device reports (its report slave id)
-            workspace.DeviceInfo ??= new ObvaVex.Commissioning.Mobile.DataModels.DeviceInfoData { FirmwareVersion = "1.2.3", BootloaderVersion = string.Empty };
+            // the versions the device reports (this one's report slave id holds an Applica section instead of its identity)
+            workspace.DeviceInfo = new ObvaVex.Commissioning.Mobile.DataModels.DeviceInfoData { FirmwareVersion = "1.2.3", BootloaderVersion = string.Empty };
             Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
             Assert.True(workspace.Workspace.GetParameter("Setpoint").Watch.Write(new ValueUnion(30f)));
             var list = new ConfigurationsListViewModel();
