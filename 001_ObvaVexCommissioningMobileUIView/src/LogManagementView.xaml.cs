@@ -68,18 +68,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         #endregion
 
         #region Private methods
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-            if (ViewModel != null)
-            {
-                ViewModel.PropertyChanged += ViewModel_PropertyChanged;
-            }
-        }
-
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            ViewModel.PropertyChanged += ViewModel_PropertyChanged;
 
             RefreshMenuItems();
 
@@ -102,6 +94,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
             if (ViewModel != null)
             {
+                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
                 ViewModel.Cts.Cancel();
                 ViewModel.Cts = null;
 
@@ -248,6 +241,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         {
             if (e.SelectedItem != null)
                 (sender as ListView).SelectedItem = null;
+        }
+
+        private void QueryButton_Clicked(object sender, EventArgs e)
+        {
+            ViewModel.SelectedTimestampLiveTime = DateTime.Today + QueryTime.Time;
+            TaskUtils.DoAction(ViewModel.DateSelected, nameof(QueryButton_Clicked));
         }
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

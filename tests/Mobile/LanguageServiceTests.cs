@@ -22,6 +22,8 @@ namespace ObvaVex.Tests.Mobile
             Directory.CreateDirectory(Path.GetDirectoryName(WorkspacePathsProvider.ApplicationSettingsPath));
             File.WriteAllText(WorkspacePathsProvider.ApplicationSettingsPath, "[ENABLE]\nLanguages=de-DE\n");
             IoC.Instance.Register<LanguageService, ItalianPhone>(true);
+            // the managed languages are kept once read (a log download reads them): read them again from this settings file
+            typeof(LanguageService).GetField("managedLanguages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         }
 
         [Theory]

@@ -83,8 +83,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 // Get the area references.
                 if (IsPeriodicalSelected)
                 {
-                    int index = area_maxs.IndexOf(m => m.Value == result[i].Name);
-                    int index2 = area_mins.IndexOf(m => m.Value == result[i].Name);
+                    int index = area_maxs?.IndexOf(m => m.Value == result[i].Name) ?? -1;
+                    int index2 = area_mins?.IndexOf(m => m.Value == result[i].Name) ?? -1;
                     string area = index >= 0 ? area_maxs.ElementAt(index).Key : index2 >= 0 ? area_mins.ElementAt(index2).Key : null;
                     if (!string.IsNullOrWhiteSpace(area))
                         areaRefs.Add((i, area));

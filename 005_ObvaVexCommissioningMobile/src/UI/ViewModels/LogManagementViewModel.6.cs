@@ -63,7 +63,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         AskForName = true,
                         DefaultFileName = LogSettingsViewModel.GetAttachmentSubtitle(),
                         PeriodLimit = SelectedPage == VisualizationType.LIVE ? ((DateTime, DateTime)?)null : (samples?.Count() > 0 ? samples.Min(l => l.LocalDate) : DateTime.Today.AddDays(-LogSettingsViewModel.DayCountToExport()), DateTime.Today.AddDays(1).AddSeconds(-1)),
-                        DefaultStart = new DateTime?[] { samples?.Min(l => l.LocalDate), DateTime.Today.AddDays(-LogSettingsViewModel.DayCountToExport()) }.Max(),
+                        DefaultStart = new DateTime?[] { samples?.Min(l => (DateTime?)l.LocalDate), DateTime.Today.AddDays(-LogSettingsViewModel.DayCountToExport()) }.Max(),
                     });
 
                     if (selection == null) return;

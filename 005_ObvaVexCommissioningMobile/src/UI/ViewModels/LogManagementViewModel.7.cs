@@ -135,9 +135,23 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 			//Prepare the date and time variables.
 			DateTime selectedDate = SelectedTimestampLiveDate.Date;
 			DateTimeOffset selectedDateOffSet = new DateTimeOffset(selectedDate, TimeSpan.Zero);
-			ushort totalTime = (ushort)(Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Hour * 3600 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Minute * 60 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Second);
+			uint totalTime = (uint)(Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Hour * 3600 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Minute * 60 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Second);
 			ulong totalSeconds = DateAndTime.UInt40ToUInt64(Convert.ToUInt64(selectedDateOffSet.ToUnixTimeSeconds())) + totalTime;
 			QueryLogsBySelectedDateAndTimeRequestSent?.Invoke(this, totalSeconds);
+		}
+
+		/// <summary>Creates the view model, whose date queries are answered from the logs stored for the device.</summary>
+		public LogManagementViewModel()
+		{
+			QueryLogsBySelectedDateAndTimeRequestSent += QueryStoredLogs;
+		}
+
+		/// <summary>Lists the events stored up to the queried time, the latest first; the next refresh lists them all again.</summary>
+		private void QueryStoredLogs(object sender, ulong totalSeconds)
+		{
+			LogsForCurrentDevice = MobileWorkspace.RetrieveStoredLogsForDeviceForPeriodAsync(MobileWorkspace.DeviceInfo?.SerialNumber, null, DateAndTime.MinValue.AddSeconds(totalSeconds + 1)).GetAwaiter().GetResult();
+			initRequired = true;
+			RefreshTimestamps();
 		}
 
 		#endregion
@@ -201,7 +215,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 			{
 				LiveSeriesList = GetSeries(LiveSeriesList);
 				LiveAreaSeriesList = GetAreaSeries(LiveAreaSeriesList, LiveSeriesList);
-				OnPropertyChanged(nameof(LogSeriesList));
+				OnPropertyChanged(nameof(LiveSeriesList));
 				IsPaused = false;
 			}
 		}

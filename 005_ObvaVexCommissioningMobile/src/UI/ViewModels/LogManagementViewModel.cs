@@ -154,7 +154,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
         public void SetSelectedFilterName(string value, LoadingOperation operation)
         {
-            SetProperty(ref selectedFilterName, value);
+            SetProperty(ref selectedFilterName, value, nameof(SelectedFilterName));
             hasChanges = true;
             SelectedDataFilter = IniFilters.FirstOrDefault(filter => filter.VisualizationType == SelectedPage && filter.FilterName == selectedFilterName);
             CachedFilter[(VisualizationType)SelectedPage] = selectedFilterName;
@@ -496,9 +496,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         }
                         break;
                     case VisualizationType.LIVE:
-                        LiveSeriesList = GetSeries(LiveSeriesList);
-                        LiveAreaSeriesList = GetAreaSeries(LiveAreaSeriesList, LiveSeriesList);
-                        OnPropertyChanged(nameof(LiveSeriesList));
+                        RefreshAllDataGraphic(o);
                         break;
                 }
                 hasChanges = false;

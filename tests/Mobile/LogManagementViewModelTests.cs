@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using ObvaVex.Commissioning;
+using ObvaVex.Commissioning.Mobile;
+using ObvaVex.Commissioning.Mobile.DataModels;
+using ObvaVex.Commissioning.Mobile.NFC;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.ViewModels.DataModel;
+using ObvaVex.Commissioning.ViewModels;
+using ObvaVex.Communication;
+using ObvaVex.Components.Services;
+using ObvaVex.DeviceStandIn;
+using ObvaVex.Targeting;
+using ObvaVex.Targeting.BusinessModels;
+using ObvaVex.Targeting.DataLogs;
+using ObvaVex.Targeting.Services;
+using ObvaVex.Tests.Nfc;
+using ObvaVex.Tests.Workspace;
+using ObvaVex.Utils;
+using Xunit;
+using static ObvaVex.Communication.CommMasterTypes;
+
+namespace ObvaVex.Tests.Mobile
+{
+    /// <summary>
+    /// The data page of a device on Wi-Fi (the device stand-in holding a periodic log "Trend" of Setpoint and an event log
+    /// "Events" of Setpoint and Enable, a sample of each yesterday at 19:00, 20:00 and 21:00 UTC), with the presets of its package.
+    /// </summary>
+    [Collection("Workspace")]
+    public sealed class LogManagementViewModelTests : IDisposable
+    {
+        private static readonly DateTime Yesterday = DateTime.UtcNow.Date.AddDays(-1);
+        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+        private readonly DeviceServer device;
+        private readonly MobileWorkspace workspace;
+        private readonly LogManagementViewModel page = new LogManagementViewModel();
+
+        public LogManagementViewModelTests()
+        {
+            JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
+            info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404}]}," +
+                "{\"Type\":\"Log\",\"Id\":1,\"Name\":\"Trend\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":0}]},{\"Type\":\"Log\",\"Id\":2,\"Name\":\"Events\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":0},{\"Name\":\"Enable\",\"Offset\":4}]}]");
+            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
+            JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "device.json")));
+            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
+            data["files"]["1000"] = Convert.ToBase64String(LogMemory(new[] { 19, 20, 21 }.Select(hour => (uint)DateAndTime.ToSeconds(Yesterday.AddHours(hour))).ToArray()));
+            File.WriteAllText(Path.Combine(folder, "device.json"), data.ToJsonString());
+            device = new DeviceServer(new DeviceSlave(Path.Combine(folder, "device.json")));
+            device.Start();
+
+            CommissioningConstants.ApplicationDataDir = CommissioningConstants.ApplicationDir = folder;
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            Xamarin.Essentials.Platform.Init(new Android.App.Activity(), null);
+            ApplicationConstants.ContentManagerApp = "applica";
+            ApplicationConstants.LiveSupport = true;
+            Environment.SetEnvironmentVariable("OBVAVEX_SETTINGS_FILE", Path.Combine(folder, "Settings.json"));
+            IoC.Instance.Register<IPlatformService, OfflinePlatform>(true);
+            IoC.Instance.Register<IDialogService, MobileWorkspaceTests.Dialogs>(true);
+            MobileWorkspaceTests.Dialogs.Shown.Clear();
+            IoC.Instance.Register<IPopupService, ExportScreen>(true);
+            IoC.Instance.Register<ILoadingService, ImmediateLoading>(true);
+            IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
+            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
+            IoC.Instance.Register<ILogsDbService, LogsDatabase>(true);
+            IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
+            IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
+            IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
+            IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
+            MobileWorkspace.LandingViewModelFactory = null;
+            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
+
+            // the sample package with the presets of the data page: two live ones, a custom graph one and an event one
+            string package = Path.Combine(folder, "package", "content");
+            foreach (string file in Directory.GetFiles(Path.Combine("Data", "SamplePackage"), "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(package, Path.GetRelativePath(Path.Combine("Data", "SamplePackage"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            Directory.CreateDirectory(Path.Combine(package, "data-presentation"));
+            File.WriteAllText(Path.Combine(package, "data-presentation", "data.ini"), "[Live]\ntype=live\nvars=Setpoint\n[LiveAll]\ntype=live\nvars=Setpoint,Enable\n" +
+                "[MyTrend]\ntype=graph\niscustom=true\na.log=Trend\na.vars=Setpoint\n[Switches]\ntype=event\nb.log=Events\nb.vars=Setpoint,Enable\n");
+            var paths = new WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
+            paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
+            Directory.CreateDirectory(paths.ProductPath);
+            ZipFile.CreateFromDirectory(package, paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
+            File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+
+            var loaded = new ManualResetEventSlim();
+            workspace.LoadCompleted += (sender, e) => loaded.Set();
+            RuntimeTarget target = workspace.TargetsManager.GetOrAddTarget("wifi", true);
+            target.CommunicationType = CommTypes.cmtTCP;
+            Assert.True(target.Connect(new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } }, string.Empty));
+            Assert.True(loaded.Wait(10000));
+            // the id the downloaded logs are stored under, while the load of a standard device leaves DeviceInfo empty
+            workspace.DeviceInfo ??= new DeviceInfoData { SerialNumber = target.Master.DeviceID.ID.ToString("X16") };
+            page.InitializeData();
+        }
+
+        public void Dispose()
+        {
+            page.Cts?.Cancel();
+            CommissioningConstants.ApplicationDir = null;
+            workspace.Close(false).Wait();
+            device.Dispose();
+            MobileWorkspace.LandingViewModelFactory = MasterPageViewModel.ConnectPageViewModelFactory;
+        }
+
+        [Fact]
+        public void ChosenPreset_IsAnnounced()
+        {
+            var changed = new List<string>();
+            page.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            page.SelectedFilterName = "LiveAll";
+
+            Assert.Contains(nameof(page.SelectedFilterName), changed);
+            Assert.Equal("LiveAll", page.SelectedFilterName);
+            Assert.Equal(new[] { "Setpoint", "Enable" }, page.SelectedDataFilter.DataAssociation.Single().Vars.Values);
+        }
+
+        [Fact]
+        public void LiveTrend_UpdatesWithoutATapOnPause()
+        {
+            Assert.True(page.IsLiveTrendSelected);
+            var updated = new ManualResetEventSlim();
+            page.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(page.LiveSeriesList)) updated.Set(); };
+
+            Assert.False(page.IsPaused);
+            Assert.True(updated.Wait(3000));
+            Assert.Equal("Setpoint", Assert.Single(page.LiveSeriesList).Name);
+        }
+
+        [Fact]
+        public void CustomGraphPreset_YieldsTheSeriesOfItsLog()
+        {
+            page.CmdPeriodicalPage.Execute(null);
+            page.CmdRefreshData.Execute(null);
+
+            Assert.True(page.SelectedDataFilter.IsCustom);
+            SerieViewModel serie = Assert.Single(page.LogSeriesList);
+            Assert.Equal("Setpoint", serie.Name);
+            Assert.Equal(new double?[] { 20.5, 21.5, 22.5 }, serie.Source.Where(s => s.ConvertedDoubleValue != null).Select(s => s.ConvertedDoubleValue));
+        }
+
+        [Fact]
+        public void DateQuery_ListsTheSamplesOfThatTimeFirst_AndAFutureDateIsRefused()
+        {
+            page.CmdEventsPage.Execute(null);
+            page.CmdRefreshData.Execute(null);
+            Assert.Equal(3, page.Timestamps.Count);
+
+            page.SelectedTimestampLiveDate = Yesterday;
+            page.SelectedTimestampLiveTime = Yesterday.AddHours(20);
+            page.DateSelected();
+
+            Assert.Equal(new DateTime?[] { Yesterday.AddHours(20), Yesterday.AddHours(19) }, page.Timestamps.Select(g => g.TimeStamp));
+            Assert.Equal(new[] { "21.5", "0" }, page.Timestamps[0].Select(l => l.TextValue.ToLowerInvariant()));
+
+            page.SelectedTimestampLiveDate = DateTime.Today.AddDays(1);
+            page.DateSelected();
+            Assert.Equal(ApplicaStrings.LogInvalidDateSelectionMessage1, MobileWorkspaceTests.Dialogs.Shown.Last());
+            Assert.Equal(2, page.Timestamps.Count);
+        }
+
+        [Fact]
+        public void Export_WithNoLogs_SaysThereAreNone()
+        {
+            page.CmdEventsPage.Execute(null);
+            Assert.Empty(page.Timestamps);
+
+            page.CmdExportLogs.Execute(null);
+
+            Assert.True(SpinWait.SpinUntil(() => MobileWorkspaceTests.Dialogs.Shown.Contains(ApplicaStrings.NoLogsToExport), 5000));
+        }
+
+        /// <summary>Log memory: the generic header, then a periodic log (id 1) and an event log (id 2), each with a sample at each time (Setpoint 20.5, 21.5…, Enable on every other).</summary>
+        private static byte[] LogMemory(uint[] times)
+        {
+            var memory = new List<byte> { 1 };
+            memory.AddRange(BitConverter.GetBytes((ushort)15));
+            memory.AddRange(BitConverter.GetBytes((ushort)2));
+            memory.AddRange(new byte[8]);
+            memory.AddRange(BitConverter.GetBytes(new Crc16().ComputeChecksum(memory.ToArray(), 0)));
+            foreach (LogKind kind in new[] { LogKind.Periodic, LogKind.Event })
+            {
+                var header = new List<byte>(BitConverter.GetBytes(0x1234UL)) { (byte)kind, 2 };
+                header.AddRange(BitConverter.GetBytes((ushort)(kind == LogKind.Periodic ? 48 : 36)));
+                header.AddRange(BitConverter.GetBytes((ushort)(kind == LogKind.Periodic ? 1 : 2)));
+                foreach (uint value in new uint[] { (uint)times.Length, 5, (uint)times.Length, (uint)times.Length - 1 }.Concat(kind == LogKind.Periodic ? new[] { 3600u, times[0], times[^1] } : []))
+                    header.AddRange(BitConverter.GetBytes(value));
+                header.AddRange(new byte[4]);
+                header.AddRange(BitConverter.GetBytes(new Crc16().ComputeChecksum(header.ToArray(), 0)));
+                memory.AddRange(header);
+                memory.AddRange(times.SelectMany(BitConverter.GetBytes));
+                memory.AddRange(times.SelectMany((time, i) => BitConverter.GetBytes(20.5f + i).Append((byte)((i + 1) % 2))));
+            }
+            return memory.ToArray();
+        }
+
+        /// <summary>The export dialog, confirmed on the period it offers.</summary>
+        public class ExportScreen : Screen, IPopupService
+        {
+            Task<(string path, ExportType exportType, (DateTime startTime, DateTime stopTime))?> IPopupService.ShowExport(ExportRequest request) =>
+                Task.FromResult<(string, ExportType, (DateTime, DateTime))?>(("export", ExportType.ShareWith, (request.DefaultStart ?? DateTime.Today, DateTime.Today.AddDays(1))));
+        }
+    }
+}
