@@ -9,7 +9,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.Mobile;
-using ObvaVex.Commissioning.Mobile.DataModels;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -98,12 +97,14 @@ namespace ObvaVex.Tests.Mobile
 
             var loaded = new ManualResetEventSlim();
             workspace.LoadCompleted += (sender, e) => loaded.Set();
+            // as the Wi-Fi page joins a standard device: its report slave id read, then the target connected
+            var channel = new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } };
+            Assert.Equal(Err.OK, workspace.LegacyManager.Connect(channel));
+            workspace.GetReportSlaveID(channel, 1);
             RuntimeTarget target = workspace.TargetsManager.GetOrAddTarget("wifi", true);
             target.CommunicationType = CommTypes.cmtTCP;
-            Assert.True(target.Connect(new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } }, string.Empty));
+            Assert.True(target.Connect(channel, string.Empty));
             Assert.True(loaded.Wait(10000));
-            // the id the downloaded logs are stored under, while the load of a standard device leaves DeviceInfo empty
-            workspace.DeviceInfo ??= new DeviceInfoData { SerialNumber = target.Master.DeviceID.ID.ToString("X16") };
             page.InitializeData();
         }
 
