@@ -79,7 +79,7 @@ namespace ObvaVex.Tests.Mobile
                 Assert.Equal(20, item.ConvertedDoubleValue);
                 Assert.Equal("°C", item.UomSymbol);
 
-                service.ConversionZone = service.AvailableZones.Single(z => z.Id == "IMPERIAL");
+                service.ConversionZone = service.AvailableZones.Single(z => z.Id == "Imperial");
                 Assert.Equal(68, item.ConvertedDoubleValue.Value, 3);
                 Assert.Equal("°F", item.UomSymbol);
                 var minusTen = new ValueUnion();

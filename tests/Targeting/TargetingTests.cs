@@ -36,7 +36,7 @@ namespace ObvaVex.Tests.Targeting
         [Fact]
         public void ImperialZone_ConvertsCelsiusAndRelativeUnitsThroughTheirReference()
         {
-            ConversionZone imperial = ConversionInfo.Default.Zones.Single(z => z.Id == "IMPERIAL");
+            ConversionZone imperial = ConversionInfo.Default.Zones.Single(z => z.Id == "Imperial");
 
             Assert.Equal(1.8, imperial.GetConverterFrom(UnitOfMeasure.Parse("DEGREE_CELSIUS")).Factor);
             Assert.Equal("BAR_TO_PSI", ConversionConverter.GetConverterId(UnitOfMeasure.Parse("BAR_G"), UnitOfMeasure.Parse("PSI")));

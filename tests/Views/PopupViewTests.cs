@@ -1,11 +1,19 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ObvaVex.Commissioning.Mobile.Droid.Services;
+using ObvaVex.Commissioning.Mobile.Resources;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI.Styles;
 using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.UI.Views;
 using ObvaVex.Components.Services;
+using ObvaVex.Tests.Mobile;
+using ObvaVex.Utils;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
@@ -93,6 +101,42 @@ namespace ObvaVex.Tests.Views
             Assert.True(closeRequest.WaitOne(5000));
             Assert.Equal(12, viewModel.Result);
             Assert.Empty(mainPage.Navigation.ModalStack);
+        }
+
+        [Fact]
+        public void LogSettingsDayCount_AskedWithTheIntegerDialog_KeepsTheStoredCountOnAnEmptyOne_AndStaysUsable()
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Application.Current = new Application { MainPage = new ContentPage(), Resources = new AppResources() };
+            Environment.SetEnvironmentVariable("OBVAVEX_SETTINGS_FILE", Path.Combine(Directory.CreateTempSubdirectory().FullName, "Settings.json"));
+            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
+            IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
+            IoC.Instance.Register<IPlatformService, Screen>(true);
+            IoC.Instance.Register<IPopupService, PopupService>(true);
+            IoC.Instance.Register<ILoadingService, MobileLoadingService>(true);
+            IoC.Instance.Register<IDialogService, DroidDialogService>(true);
+            var settings = new LogSettingsViewModel();
+            settings.Initialize();
+
+            // a click on the day count row, answered in the integer dialog it opens with the buttons tapped in turn
+            void Answer(string days, params string[] buttons)
+            {
+                var row = settings.Logs[2];
+                Task clicked = Task.Run(() => row.OnClick(row));
+                Assert.True(SpinWait.SpinUntil(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is RequestIntegerDialogView, 5000));
+                var view = PopupNavigation.Instance.PopupStack.Last();
+                view.Descendants().OfType<Entry>().Single().Text = days;
+                foreach (string text in buttons)
+                    ((IButtonController)view.Descendants().OfType<Button>().Single(b => b.Text == text)).SendClicked();
+                Assert.True(clicked.Wait(5000));
+            }
+
+            // an empty count is refused (the dialog stays), then given up
+            Answer(string.Empty, ApplicaStrings.Ok, ApplicaStrings.Cancel);
+            Assert.Equal("7", settings.Logs[2].Value);
+            Answer("3", ApplicaStrings.Ok);
+            Assert.Equal(3, LogSettingsViewModel.DayCountToExport());
+            Assert.Equal("3", settings.Logs[2].Value);
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using ObvaVex.Commissioning.BusinessModels;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.ViewModels;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
@@ -39,6 +40,7 @@ namespace ObvaVex.Tests.Workspace
         {
             // the device: the sample application's commissioning info with its parameter layout, Setpoint 21.5 at byte 400, Enable at bit 0 of byte 404, the alarm AlarmLog1 raised (code 7 at byte 406)
             JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
+            info["Parameters"][1]["UoM"] = "DEGREE_CELSIUS";
             info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404},{\"Name\":\"AlarmLog1_Code\",\"Offset\":406}]}]");
             byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
             byte[] setpoint = BitConverter.GetBytes(21.5f);
@@ -62,7 +64,8 @@ namespace ObvaVex.Tests.Workspace
             device = new DeviceServer(new DeviceSlave(dataFile));
             device.Start();
 
-            // the app: its services, and the sample package in the cloud cache for the device's OEM and application
+            // the app: its services (the test's own over them), and the sample package in the cloud cache for the device's OEM and application
+            ObvaVex.Commissioning.Mobile.UI.App.InitIoC();
             CommissioningConstants.ApplicationDataDir = folder;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "applica";
@@ -70,6 +73,7 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<IPlatformService, OfflinePlatform>(true);
             IoC.Instance.Register<IDialogService, Dialogs>(true);
             Dialogs.Shown.Clear();
+            Dialogs.Answer = DialogResult.Ok;
             IoC.Instance.Register<ILoadingService, ImmediateLoading>(true);
             IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
             IoC.Instance.Register<IPopupService, Screen>(true);
@@ -153,8 +157,8 @@ namespace ObvaVex.Tests.Workspace
             Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.ConnectionLost, Dialogs.Shown);
         }
 
-        [Fact]
-        public void LegacyDevice_LoadsItsCommissioningInfoAndPollsItsRegisters()
+        /// <summary>Connects the device as a legacy one (its Modbus registers polled by the legacy manager).</summary>
+        private void ConnectLegacy()
         {
             var loaded = new ManualResetEventSlim();
             workspace.LoadCompleted += (sender, e) => loaded.Set();
@@ -165,11 +169,65 @@ namespace ObvaVex.Tests.Workspace
             workspace.LoadWorkspaceModbus(channel, false, false, false, identity);
 
             Assert.True(loaded.Wait(10000), string.Join("|", Dialogs.Shown));
+        }
+
+        [Fact]
+        public void LegacyDevice_LoadsItsCommissioningInfoAndPollsItsRegisters()
+        {
+            ConnectLegacy();
             Assert.Equal("1.0", workspace.ProjectVersion);
             ValueUnion value = default;
             Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("Setpoint").Watch.Read(out value), 5000));
             Assert.Equal(21.5f, value.REAL);
             workspace.LegacyManager.Disconnect();
+        }
+
+        [Fact]
+        public void ImperialUnits_ChosenInTheSettings_ShowTheValueInFahrenheit_AndWriteItBackInCelsius()
+        {
+            ConnectLegacy();
+            Parameter setpoint = workspace.ActiveProfile.Parameters.Single(p => p.Name == "Setpoint");
+            Assert.True(SpinWait.SpinUntil(() => setpoint.Value != null, 5000));
+            var settings = new SettingsViewModel();
+            settings.Initialize();
+
+            // one row of the units of the device (none for the ISAI zones it does not have), showing the zone by its name
+            var units = Assert.Single(settings.DeviceSettings, row => row.Name == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UoM);
+            Dialogs.Pick = ObvaVex.Commissioning.Resources.CommissioningStrings.UOM_Imperial;
+            units.OnClick(units);
+            Assert.Equal(ObvaVex.Commissioning.Resources.CommissioningStrings.UOM_Imperial, units.Value);
+
+            var edit = new CustomParameterDialogViewModel(setpoint, null);
+            Assert.Equal("70.7 °F (32..212)", $"{edit.Value} {edit.UoM} ({edit.MinMax})");
+            edit.Value = "86";
+            edit.SetVariableFromView();
+            Assert.True(SpinWait.SpinUntil(() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(301) | device.Slave.GetRegister(300) << 16))) == 30f, 5000));
+            Assert.Equal("86", setpoint.MultistateValue);
+            workspace.LegacyManager.Disconnect();
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task InfoPage_OpensBeforeAConnect_ShowsTheDeviceAfterOne_AndNotAfterADisconnect_AndExportsItWithThePosition()
+        {
+            InfoViewModel Info() => (InfoViewModel)new MasterPageViewModel().MasterPageItems.Single(item => item.Title == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Info).ProduceTargetViewModel();
+            Assert.False(Info().IsDeviceInfoVisible);
+
+            RuntimeTarget target = Connect();
+            InfoViewModel info = Info();
+            Assert.Contains(info.DeviceInfos, row => row.Value == "Field 1");
+
+            // the position asked for the first export (answered yes), then the PDF of the rows
+            Dialogs.Answer = DialogResult.Yes;
+            string pdf = await workspace.ExportDeviceInfo(info.DeviceInfos);
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+            {
+                string text = string.Join(" ", document.GetPages().SelectMany(page => page.GetWords()).Select(w => w.Text));
+                Assert.Contains("Field 1", text);
+                Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Position, text);
+            }
+
+            target.Disconnect();
+            Assert.False(Info().IsDeviceInfoVisible);
         }
 
         [Fact]
@@ -236,7 +294,11 @@ namespace ObvaVex.Tests.Workspace
         public class Dialogs : ScriptedDialogs, IDialogService
         {
             public static readonly System.Collections.Generic.List<string> Shown = new System.Collections.Generic.List<string>();
-            DialogResult IDialogService.ShowMessage(DialogMessageSettings settings) { Shown.Add(settings.Message); return DialogResult.Ok; }
+            /// <summary>The answer to the messages, and the item picked from a list.</summary>
+            public static DialogResult Answer;
+            public static string Pick;
+            DialogResult IDialogService.ShowMessage(DialogMessageSettings settings) { Shown.Add(settings.Message); return Answer; }
+            string[] IDialogService.SelectInput(DialogInputSettings settings) => new[] { Pick };
             void IDialogService.ShowMessageAsync(DialogMessageSettings settings, int timeoutMilliseconds) => Shown.Add(settings.Message);
         }
 

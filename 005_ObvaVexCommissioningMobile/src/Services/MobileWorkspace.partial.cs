@@ -130,7 +130,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 $@"<tr>
                     <td>{(HttpUtility.HtmlEncode(p?.Name ?? ""))}</td>
                     <td>{(HttpUtility.HtmlEncode(p?.Description ?? ""))}</td>
-                    <td>{(HttpUtility.HtmlEncode((p?.MultistateValue) + (string.IsNullOrWhiteSpace(p?.UoMSymbol) ? "" : " " + p?.UoMSymbol)))}</td>
+                    <td>{(HttpUtility.HtmlEncode((p?.MultistateValue) + (string.IsNullOrWhiteSpace(p?.ConvertedUoMSymbol) ? "" : " " + p?.ConvertedUoMSymbol)))}</td>
                 </tr>")).Replace("'", "'").Replace("16#", "0x")}
             </tbody>
         </table>

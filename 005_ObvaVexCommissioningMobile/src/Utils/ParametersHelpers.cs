@@ -28,7 +28,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                 string parsingErrorMessage = null;
 
                 ValueUnion packedValue;
-                var ret = DataTypeConverter.TryParseValue(parameterValue, parameter.DataKind, out packedValue);
+                var ret = DataTypeConverter.TryParseValue(conversionZoneUomApplied ? parameter.ConvertValue(parameterValue, true) : parameterValue, parameter.DataKind, out packedValue);
                 // A parse failure is recorded, but validation still runs on whatever value the
                 // parse produced. Its message is then replaced by the parse error.
                 if (!string.IsNullOrWhiteSpace(ret))

@@ -68,7 +68,7 @@ namespace ObvaVex.Utils
             };
         }
 
-        /// <summary>A row of a setting the user types in when clicking it</summary>
+        /// <summary>A row of a setting the user types in when clicking it (a number through the integer input dialog, which refuses any other text)</summary>
         private LogAdapter InputRow(string name, string value, DialogInputType inputType, Action<string> store)
         {
             return new LogAdapter
@@ -77,7 +77,9 @@ namespace ObvaVex.Utils
                 Value = value,
                 OnClick = row =>
                 {
-                    string input = DialogService.RequestInput(new DialogInputSettings(name, PageTitle, inputType, null, null));
+                    string input = inputType == DialogInputType.Number
+                        ? DialogService.RequestInteger(new DialogInputIntegerSettings(name, PageTitle, int.Parse(value), 0))?.ToString()
+                        : DialogService.RequestInput(new DialogInputSettings(name, PageTitle, inputType, null, null));
                     if (input == null)
                         return;
                     store(input);

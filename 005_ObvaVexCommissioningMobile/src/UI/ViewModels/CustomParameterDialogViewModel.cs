@@ -55,7 +55,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return string.Empty;
                 }
 
-                return Parameter?.Min?.Value + ".." + Parameter?.Max?.Value;
+                return Parameter.ConvertValue(Parameter.Min?.Value, false) + ".." + Parameter.ConvertValue(Parameter.Max?.Value, false);
             }
         }
 
@@ -63,7 +63,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
         public bool IsKeyboardAvailable { get; set; }
 
-        public string UoM => Parameter.UoMSymbol ?? string.Empty;
+        public string UoM => Parameter.ConvertedUoMSymbol ?? string.Empty;
 
         private bool errorExists;
         public bool ErrorExists
@@ -318,7 +318,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             var newValue = string.Empty;
             if (Value != null)
             {
-                newValue = Value;
+                newValue = Parameter.ConvertValue(Value, true);
             }
 
             if (IsText)

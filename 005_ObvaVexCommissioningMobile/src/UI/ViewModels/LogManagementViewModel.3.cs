@@ -75,7 +75,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 result[i].Color = colors?.ContainsKey(vars?.ElementAt(i).Key) == true ? colors[vars?.ElementAt(i).Key] : DefaultColors[i];
 
                 // Set the UoM.
-                result[i].Uom = param?.UoMSymbol;
+                result[i].Uom = param?.ConvertedUoMSymbol;
 
                 // Set the type of curve.
                 result[i].Curve = param?.ReadOnly == false || (param != null && param.DataKind.MatchWith(DataKind.Number | DataKind.Bool | DataKind.Enum | DataKind.SaticEnum)) ? "StepAfter" : "Linear";

@@ -148,7 +148,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             IsEnabled = true,
             ProduceTargetViewModel = () =>
             {
-                InfoViewModel infoViewModel = IoC.Instance.Resolve<InfoViewModel>();
+                InfoViewModel infoViewModel = new InfoViewModel();
                 infoViewModel.ShowInChildPage = false;
                 return infoViewModel;
             }

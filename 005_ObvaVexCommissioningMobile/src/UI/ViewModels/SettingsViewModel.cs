@@ -258,7 +258,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     DeviceSettings.Add(new SettingAdapter(() => ApplicaStrings.UoM, GetLocalizedStringForZone(ConversionService.AvailableZones[selIdx].Id), ExecuteSelectUoM));
                 }
 
-                IEnumerable<ISAI_UoMZoneIndexT?> availableZones = ISAIConversionService.AvailableZones;
+                IEnumerable<ISAI_UoMZoneIndexT?> availableZones = ISAIConversionService.Zones.Keys;
                 if (availableZones != null && availableZones.Count() > 0)
                 {
                     // ISAI conversions

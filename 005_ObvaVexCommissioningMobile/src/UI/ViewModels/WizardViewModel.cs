@@ -150,7 +150,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return null;
                 }
 
-                return $"{parameter.MultistateValue} {parameter.UoMSymbol}";
+                return $"{parameter.MultistateValue} {parameter.ConvertedUoMSymbol}";
             }
         }
 

@@ -47,7 +47,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
             .Where(p => p != null && p.IsModified && p.Watch != null && (CurrentConfiguration == null || CurrentConfiguration.Parameters.ContainsKey(p.Name)));
 
         /// <summary>Gets the changes to write.</summary>
-        public List<ChangeAdapter> Changes => ChangedParameters.Select(p => new ChangeAdapter(p.Name, $"{p.MultistateValue} {p.UoMSymbol}".Trim())).ToList();
+        public List<ChangeAdapter> Changes => ChangedParameters.Select(p => new ChangeAdapter(p.Name, $"{p.MultistateValue} {p.ConvertedUoMSymbol}".Trim())).ToList();
 
         /// <summary>Gets the command that writes the changes.</summary>
         public ICommand Write => write ?? (write = new DelegateCommand(ExecuteWrite));

@@ -5,6 +5,7 @@ using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Services;
 using ObvaVex.Components.Entities;
 using ObvaVex.Targeting;
+using Pribero.Compiler.DataModel;
 
 namespace ObvaVex.Commissioning.BusinessModels
 {
@@ -213,14 +214,20 @@ namespace ObvaVex.Commissioning.BusinessModels
         }
 
         /// <summary>
-        /// Current value as the text of its state, for a multistate parameter (the value itself otherwise)
+        /// Current value as the text of its state, for a multistate parameter (the value itself in the unit of the chosen conversion zone otherwise)
         /// </summary>
-        public string MultistateValue => IoC.Instance.Resolve<MultistateService>().GetEnumFromValue(this.Name, this.Value, this.DataKind);
+        public string MultistateValue => IoC.Instance.Resolve<MultistateService>().GetEnumFromValue(this.Name, this.ConvertValue(this.Value, false), this.DataKind);
 
         /// <summary>
         /// Symbol of the unit of measure of the value, null when it has none
         /// </summary>
         public string UoMSymbol => this.Data.Unit;
+
+        /// <summary>
+        /// Symbol of the unit the value is shown in (that of the chosen conversion zone); <see cref="UoMSymbol"/> itself when it names no known unit
+        /// </summary>
+        public string ConvertedUoMSymbol => this.ISAI_UoM != null ? ISAIConversionService.GetConvertedSymbol((ISAI_VarUoMT)this.ISAI_UoM)
+            : UnitOfMeasure.Parse(this.UoMSymbol) is UnitOfMeasure uom ? IoC.Instance.Resolve<ConversionService>().GetSymbol(uom) : this.UoMSymbol;
 
         /// <summary>
         /// Indicates whether the value was set while the device was not connected and is still to be written to it
@@ -323,6 +330,25 @@ namespace ObvaVex.Commissioning.BusinessModels
                 this.Watch.Update(this.ValueUnion.Value);
                 this.IsModified = true;
             }
+        }
+
+        /// <summary>
+        /// Converts a value of the parameter (invariant text) from its unit to that of the chosen conversion zone, or back to its unit
+        /// </summary>
+        /// <returns>The converted text; the text itself when it is not a value of the parameter or its unit is not converted</returns>
+        public string ConvertValue(string text, bool back)
+        {
+            if (DataTypeConverter.TryParseValue(text, this.DataKind, out ValueUnion value) != null)
+            {
+                return text;
+            }
+
+            var isaiUoM = (ISAI_VarUoMT?)this.ISAI_UoM;
+            var service = IoC.Instance.Resolve<ConversionService>();
+            ValueUnion converted = isaiUoM != null
+                ? (back ? ISAIConversionService.ConvertValueTo(value, this.DataKind, isaiUoM) : ISAIConversionService.ConvertValueFrom(value, this.DataKind, isaiUoM))
+                : (back ? service.ConvertValueTo(value, this.DataKind, UnitOfMeasure.Parse(this.UoMSymbol)) : service.ConvertValueFrom(value, this.DataKind, UnitOfMeasure.Parse(this.UoMSymbol)));
+            return converted.Equals(value) ? text : converted.ToText(this.DataKind);
         }
 
         private static Parameter Limit(string value, DataKind dataKind)

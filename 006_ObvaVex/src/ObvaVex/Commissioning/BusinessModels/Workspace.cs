@@ -206,8 +206,8 @@ namespace ObvaVex.Commissioning.BusinessModels
         {
             foreach (var parameter in this.Parameters)
             {
-                parameter.OnPropertyChanged(nameof(Parameter.Value));
-                parameter.OnPropertyChanged(nameof(Parameter.UoMSymbol));
+                parameter.OnPropertyChanged(nameof(Parameter.MultistateValue));
+                parameter.OnPropertyChanged(nameof(Parameter.ConvertedUoMSymbol));
             }
         }
 

@@ -164,9 +164,9 @@ namespace ObvaVex.Commissioning.ViewModels
 
         /// <summary>
         /// Current <see cref="OemInfo"/> entity retrieved by target.
-        /// <br></br>It contains <see cref="Guid"/>s used to retrieve data from cloud.
+        /// <br></br>It contains <see cref="Guid"/>s used to retrieve data from cloud; empty while no target is connected.
         /// </summary>
-        public OemInfo TargetOemInfo { get; set; }
+        public OemInfo TargetOemInfo { get; set; } = new OemInfo();
 
         /// <summary>
         /// Current <see cref="ObvaVex.Targeting.CommissioningInfo"/> retrieved by target.
@@ -288,7 +288,7 @@ namespace ObvaVex.Commissioning.ViewModels
 
             this.ProductManifest = null;
             this.ProjectVersion = null;
-            this.TargetOemInfo = default(OemInfo);
+            this.TargetOemInfo = new OemInfo();
             this.ApplicationInfo = null;
             this.FirstMonitoringCompleted = false;
             this.currentTarget = null;
@@ -449,7 +449,7 @@ namespace ObvaVex.Commissioning.ViewModels
 
         protected override void OnTargetDisconnected(RuntimeTarget target, LoadingOperation operation)
         {
-            this.TargetOemInfo = default(OemInfo);
+            this.TargetOemInfo = new OemInfo();
             this.ProjectVersion = null;
 
             if (this.Workspace.IsOpen)

@@ -32,7 +32,7 @@ namespace Pribero.Compiler.Helpers
         }
 
         /// <summary>
-        /// Converts a parameter of the commissioning info: attribute flags to a list, categories split on ';'
+        /// Converts a parameter of the commissioning info: attribute flags to a list, categories split on ';', the unit by its id (its symbol when it has none)
         /// </summary>
         public static ParameterData ToParameterData(ParameterInfo p)
         {
@@ -45,7 +45,7 @@ namespace Pribero.Compiler.Helpers
                 DefaultValue = p.DefaultValue,
                 Min = p.Min,
                 Max = p.Max,
-                Unit = p.UomSymbol,
+                Unit = p.UoM ?? p.UomSymbol,
                 ReadOnly = p.ReadOnly,
                 Visibility = p.Visibility
             };

@@ -203,6 +203,7 @@ namespace ObvaVex.Commissioning.Mobile.UI
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(doForceRegistration: true);
             IoC.Instance.Register<LocalServersManager>(doForceRegistration: true);
             IoC.Instance.Register<ConversionService>(doForceRegistration: true);
+            IoC.Instance.Register<IGeolocationService, MobileGeolocationService>(doForceRegistration: true);
 
             IoC.Instance.Register<IRegistryService, MobileSettingsService>(doForceRegistration: true);
 

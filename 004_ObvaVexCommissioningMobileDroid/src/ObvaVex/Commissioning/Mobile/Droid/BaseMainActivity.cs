@@ -115,6 +115,8 @@ namespace ObvaVex.Commissioning.Mobile.Droid
             IoC.Instance.Register<IToPdfService, DroidToPdfService>(true);
             IoC.Instance.Register<BaseNFCManager, DroidNFCManager>(true);
             IoC.Instance.Register<IWifiService, DroidWifiService>(true);
+            IoC.Instance.Register<IWebViewInfo, DroidWebViewInfo>(true);
+            IoC.Instance.Register<IIdiomService, DroidIdiomService>(true);
         }
 
         #endregion

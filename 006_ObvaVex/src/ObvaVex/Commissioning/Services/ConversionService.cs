@@ -66,11 +66,29 @@ namespace ObvaVex.Commissioning.Services
         /// <returns>The converted value, of the same data kind, or the value itself when the zone has no converter for its unit.</returns>
         public ValueUnion ConvertValueFrom(ValueUnion value, DataKind dataKind, UnitOfMeasure uom)
         {
+            return ConvertValue(value, dataKind, uom, false);
+        }
+
+        /// <summary>
+        /// Converts a value in the unit of the conversion zone back to the device unit indicated ((value - offset) / factor).
+        /// </summary>
+        /// <param name="value">Value to convert.</param>
+        /// <param name="dataKind">Data kind of the value.</param>
+        /// <param name="uom">Unit of measure of the device value.</param>
+        /// <returns>The device value, of the same data kind, or the value itself when the zone has no converter for its unit.</returns>
+        public ValueUnion ConvertValueTo(ValueUnion value, DataKind dataKind, UnitOfMeasure uom)
+        {
+            return ConvertValue(value, dataKind, uom, true);
+        }
+
+        private ValueUnion ConvertValue(ValueUnion value, DataKind dataKind, UnitOfMeasure uom, bool back)
+        {
             ConversionConverter converter = GetConverter(uom);
             if (converter == null || !dataKind.MatchWith(DataKind.ANY_NUM))
                 return value;
 
-            double converted = Convert.ToDouble(value.ToObject(dataKind), CultureInfo.InvariantCulture) * converter.Factor + converter.Offset;
+            double number = Convert.ToDouble(value.ToObject(dataKind), CultureInfo.InvariantCulture);
+            double converted = back ? (number - converter.Offset) / converter.Factor : number * converter.Factor + converter.Offset;
             var result = new ValueUnion();
             if (dataKind.MatchWith(DataKind.REAL))
                 result.REAL = (float)converted;

@@ -77,11 +77,25 @@ namespace ObvaVex.Commissioning.Services
         /// </summary>
         public static ValueUnion ConvertValueFrom(ValueUnion value, DataKind dataKind, ISAI_VarUoMT? uom)
         {
+            return ConvertValue(value, dataKind, uom, false);
+        }
+
+        /// <summary>
+        /// Converts a value in the unit of the chosen zone back to the unit of the application
+        /// </summary>
+        public static ValueUnion ConvertValueTo(ValueUnion value, DataKind dataKind, ISAI_VarUoMT? uom)
+        {
+            return ConvertValue(value, dataKind, uom, true);
+        }
+
+        private static ValueUnion ConvertValue(ValueUnion value, DataKind dataKind, ISAI_VarUoMT? uom, bool back)
+        {
             var conversion = GetConversion(uom);
             if (conversion == null || !dataKind.MatchWith(DataKind.ANY_NUM))
                 return value;
 
-            double converted = System.Convert.ToDouble(value.ToObject(dataKind), CultureInfo.InvariantCulture) * conversion.Factor + conversion.Offset;
+            double number = System.Convert.ToDouble(value.ToObject(dataKind), CultureInfo.InvariantCulture);
+            double converted = back ? (number - conversion.Offset) / conversion.Factor : number * conversion.Factor + conversion.Offset;
             string text = (dataKind.MatchWith(DataKind.ANY_REAL) ? converted : System.Math.Round(converted)).ToString(CultureInfo.InvariantCulture);
             return ValueUnion.TryParse(text, dataKind, out ValueUnion result) ? result : value;
         }
