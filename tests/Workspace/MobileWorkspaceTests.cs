@@ -64,7 +64,12 @@ namespace ObvaVex.Tests.Workspace
             device = new DeviceServer(new DeviceSlave(dataFile));
             device.Start();
 
-            // the app: its services (the test's own over them), and the sample package in the cloud cache for the device's OEM and application
+            workspace = StartApp<MobileSettingsService>(folder);
+        }
+
+        /// <summary>The app with its services over the folder (the test's own over the app's), and the sample package in the cloud cache for the device's OEM and application.</summary>
+        internal static MobileWorkspace StartApp<TRegistry>(string folder) where TRegistry : class, IRegistryService
+        {
             ObvaVex.Commissioning.Mobile.UI.App.InitIoC();
             CommissioningConstants.ApplicationDataDir = folder;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
@@ -80,20 +85,21 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<ObvaVex.Commissioning.Contracts.IResourcesDictionaryService, ExportColors>(true);
             IoC.Instance.Register<IToPdfService, ObvaVex.Commissioning.Mobile.Droid.Services.DroidToPdfService>(true);
             Xamarin.Essentials.Platform.Init(new Android.App.Activity(), null);
-            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
+            IoC.Instance.Register<IRegistryService, TRegistry>(true);
             IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
             IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
             // no page opens when the device goes (the screens are not under test here)
             MobileWorkspace.LandingViewModelFactory = null;
-            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
+            var workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
 
             var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
             Directory.CreateDirectory(paths.ProductPath);
             ZipFile.CreateFromDirectory(Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
             File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+            return workspace;
         }
 
         public void Dispose()
@@ -134,6 +140,8 @@ namespace ObvaVex.Tests.Workspace
         {
             Connect();
             workspace.Workspace.GetParameter("AlarmLog1_Code").Watch.Read(out _);
+            // Setpoint is listed once Enable, its visibility, is read true (the polling may not have read it yet)
+            workspace.Workspace.GetParameter("Enable").Watch.Read(out _);
 
             var alarm = Assert.Single(workspace.LoadAlarmsDataActive());
             Assert.Equal("AlarmLog1_Code", alarm.AlarmName);
@@ -157,8 +165,8 @@ namespace ObvaVex.Tests.Workspace
             Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.ConnectionLost, Dialogs.Shown);
         }
 
-        /// <summary>Connects the device as a legacy one (its Modbus registers polled by the legacy manager).</summary>
-        private void ConnectLegacy()
+        [Fact]
+        public void LegacyDevice_LoadsItsCommissioningInfoAndPollsItsRegisters()
         {
             var loaded = new ManualResetEventSlim();
             workspace.LoadCompleted += (sender, e) => loaded.Set();
@@ -169,12 +177,6 @@ namespace ObvaVex.Tests.Workspace
             workspace.LoadWorkspaceModbus(channel, false, false, false, identity);
 
             Assert.True(loaded.Wait(10000), string.Join("|", Dialogs.Shown));
-        }
-
-        [Fact]
-        public void LegacyDevice_LoadsItsCommissioningInfoAndPollsItsRegisters()
-        {
-            ConnectLegacy();
             Assert.Equal("1.0", workspace.ProjectVersion);
             ValueUnion value = default;
             Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("Setpoint").Watch.Read(out value), 5000));
@@ -185,7 +187,7 @@ namespace ObvaVex.Tests.Workspace
         [Fact]
         public void ImperialUnits_ChosenInTheSettings_ShowTheValueInFahrenheit_AndWriteItBackInCelsius()
         {
-            ConnectLegacy();
+            Connect();
             Parameter setpoint = workspace.ActiveProfile.Parameters.Single(p => p.Name == "Setpoint");
             Assert.True(SpinWait.SpinUntil(() => setpoint.Value != null, 5000));
             var settings = new SettingsViewModel();
@@ -201,9 +203,8 @@ namespace ObvaVex.Tests.Workspace
             Assert.Equal("70.7 °F (32..212)", $"{edit.Value} {edit.UoM} ({edit.MinMax})");
             edit.Value = "86";
             edit.SetVariableFromView();
-            Assert.True(SpinWait.SpinUntil(() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(301) | device.Slave.GetRegister(300) << 16))) == 30f, 5000));
+            Assert.True(SpinWait.SpinUntil(() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))) == 30f, 5000));
             Assert.Equal("86", setpoint.MultistateValue);
-            workspace.LegacyManager.Disconnect();
         }
 
         [Fact]
