@@ -201,10 +201,19 @@ namespace ObvaVex.Tests.Workspace
 
             var edit = new CustomParameterDialogViewModel(setpoint, null);
             Assert.Equal("70.7 °F (32..212)", $"{edit.Value} {edit.UoM} ({edit.MinMax})");
+            Assert.False(ObvaVex.Commissioning.Mobile.Utils.ParametersHelpers.IsValidValueForVariable(setpoint, "250", true, out string error));
+            Assert.Contains("[32;212]", error);
             edit.Value = "86";
             edit.SetVariableFromView();
             Assert.True(SpinWait.SpinUntil(() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))) == 30f, 5000));
             Assert.Equal("86", setpoint.MultistateValue);
+
+            // the next start (an app not older than the minimum version) applies the stored zone again
+            IoC.Instance.Register<ObvaVex.Commissioning.Services.ConversionService>(true);
+            IoC.Instance.Register<IPlatformService, StartedPhone>(true);
+            ObvaVex.Commissioning.Mobile.ApplicationConstants.TeraPortalDefaultAutoFill = string.Empty;
+            new ConnectionViewModel().OnInizialize();
+            Assert.Equal("86 °F", $"{setpoint.MultistateValue} {setpoint.ConvertedUoMSymbol}");
         }
 
         [Fact]
@@ -289,6 +298,12 @@ namespace ObvaVex.Tests.Workspace
             Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
             Assert.Equal(System.Net.HttpStatusCode.BadRequest, Post("EditParameter", "{\"name\":\"Nothing\",\"value\":\"1\"}").StatusCode);
             server.StopListen();
+        }
+
+        /// <summary>The phone at a start: the app's version, no network.</summary>
+        private class StartedPhone : OfflinePlatform, IPlatformService
+        {
+            string IPlatformService.AssemblyVersion => "1.0.0";
         }
 
         /// <summary>Keeps the messages shown.</summary>

@@ -28,7 +28,7 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                 string parsingErrorMessage = null;
 
                 ValueUnion packedValue;
-                var ret = DataTypeConverter.TryParseValue(conversionZoneUomApplied ? parameter.ConvertValue(parameterValue, true) : parameterValue, parameter.DataKind, out packedValue);
+                var ret = DataTypeConverter.TryParseValue(parameterValue, parameter.DataKind, out packedValue);
                 // A parse failure is recorded, but validation still runs on whatever value the
                 // parse produced. Its message is then replaced by the parse error.
                 if (!string.IsNullOrWhiteSpace(ret))
@@ -39,10 +39,11 @@ namespace ObvaVex.Commissioning.Mobile.Utils
                     parsingErrorMessage = ApplicaStrings.InsertedValueIsNotValid;
                 }
 
-                // Missing Min or Max are passed as null. A parameter without Watch gets
-                // Int32.MaxValue as its capacity.
+                // Missing Min or Max are passed as null, and in the unit of the chosen conversion zone when the value is
+                // in it. A parameter without Watch gets Int32.MaxValue as its capacity.
                 var validationErrorFromDataTypeConverter = DataTypeConverter.ValidateValue(
-                        packedValue, parameter.DataKind, parameter.Min?.Value, parameter.Max?.Value, parameter.Watch?.Capacity ?? Int32.MaxValue);
+                        packedValue, parameter.DataKind, conversionZoneUomApplied ? parameter.ConvertValue(parameter.Min?.Value, false) : parameter.Min?.Value,
+                        conversionZoneUomApplied ? parameter.ConvertValue(parameter.Max?.Value, false) : parameter.Max?.Value, parameter.Watch?.Capacity ?? Int32.MaxValue);
                 validationError = !string.IsNullOrWhiteSpace(parsingErrorMessage) ? parsingErrorMessage : validationErrorFromDataTypeConverter;
                 valid = string.IsNullOrWhiteSpace(validationError);
             }

@@ -305,6 +305,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             RemoteInitializeOptions();
 
+            if (RegistryService.TryGetValue("ContentUoM", out string storedUoM, null))
+            {
+                int idx = ConversionService.AvailableZones.IndexOf(z => z.Id == storedUoM);
+                ConversionService.ConversionZone = ConversionService.AvailableZones[idx];
+            }
+
             var version = base.PlatformService.AssemblyVersion;
             var minVersion = string.Empty;
             RegistryService.TryGetValue("MinAppVersion", out minVersion, "0.0.0.0");
@@ -319,12 +325,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     NFCManager.AuthenticateRequest();
                     return;
                 }
-            }
-
-            if (RegistryService.TryGetValue("ContentUoM", out string storedUoM, null))
-            {
-                int idx = ConversionService.AvailableZones.IndexOf(z => z.Id == storedUoM);
-                ConversionService.ConversionZone = ConversionService.AvailableZones[idx];
             }
 
             var loadingOp = new LoadingOperation(Resources.ApplicaStrings.PleaseWait, Resources.ApplicaStrings.UpdatingCloudSettings, 100);
