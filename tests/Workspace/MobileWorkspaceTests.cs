@@ -44,6 +44,7 @@ namespace ObvaVex.Tests.Workspace
         {
             // the device: the sample application's commissioning info with its parameter layout, Setpoint 21.5 at byte 400, Enable at bit 0 of byte 404, the alarm AlarmLog1 raised (code 7 at byte 406)
             JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
+            info["Parameters"][1]["UoM"] = "DEGREE_CELSIUS";
             info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404},{\"Name\":\"AlarmLog1_Code\",\"Offset\":406}]}]");
             byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
             byte[] setpoint = BitConverter.GetBytes(21.5f);
@@ -70,9 +71,10 @@ namespace ObvaVex.Tests.Workspace
             workspace = StartApp<MobileSettingsService>(folder);
         }
 
-        /// <summary>The app with its services over the folder, and the sample package in the cloud cache for the device's OEM and application.</summary>
+        /// <summary>The app with its services over the folder (the test's own over the app's), and the sample package in the cloud cache for the device's OEM and application.</summary>
         internal static MobileWorkspace StartApp<TRegistry>(string folder) where TRegistry : class, IRegistryService
         {
+            ObvaVex.Commissioning.Mobile.UI.App.InitIoC();
             CommissioningConstants.ApplicationDataDir = folder;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "applica";
@@ -80,6 +82,7 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<IPlatformService, OfflinePlatform>(true);
             IoC.Instance.Register<IDialogService, Dialogs>(true);
             Dialogs.Shown.Clear();
+            Dialogs.Answer = DialogResult.Ok;
             IoC.Instance.Register<ILoadingService, ImmediateLoading>(true);
             IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
             IoC.Instance.Register<IPopupService, Screen>(true);
@@ -144,6 +147,8 @@ namespace ObvaVex.Tests.Workspace
         {
             Connect();
             workspace.Workspace.GetParameter("AlarmLog1_Code").Watch.Read(out _);
+            // Setpoint is listed once Enable, its visibility, is read true (the polling may not have read it yet)
+            workspace.Workspace.GetParameter("Enable").Watch.Read(out _);
 
             var alarm = Assert.Single(workspace.LoadAlarmsDataActive());
             Assert.Equal("AlarmLog1_Code", alarm.AlarmName);
@@ -172,8 +177,8 @@ namespace ObvaVex.Tests.Workspace
         {
             Connect();
             Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
-            // the versions the device reports (its report slave id)
-            workspace.DeviceInfo ??= new ObvaVex.Commissioning.Mobile.DataModels.DeviceInfoData { FirmwareVersion = "1.2.3", BootloaderVersion = string.Empty };
+            // the versions the device reports (this one's report slave id holds an Applica section instead of its identity)
+            workspace.DeviceInfo = new ObvaVex.Commissioning.Mobile.DataModels.DeviceInfoData { FirmwareVersion = "1.2.3", BootloaderVersion = string.Empty };
             Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
             Assert.True(workspace.Workspace.GetParameter("Setpoint").Watch.Write(new ValueUnion(30f)));
             var list = new ConfigurationsListViewModel();
@@ -229,6 +234,62 @@ namespace ObvaVex.Tests.Workspace
             Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("Setpoint").Watch.Read(out value), 5000));
             Assert.Equal(21.5f, value.REAL);
             workspace.LegacyManager.Disconnect();
+        }
+
+        [Fact]
+        public void ImperialUnits_ChosenInTheSettings_ShowTheValueInFahrenheit_AndWriteItBackInCelsius()
+        {
+            Connect();
+            Parameter setpoint = workspace.ActiveProfile.Parameters.Single(p => p.Name == "Setpoint");
+            Assert.True(SpinWait.SpinUntil(() => setpoint.Value != null, 5000));
+            var settings = new SettingsViewModel();
+            settings.Initialize();
+
+            // one row of the units of the device (none for the ISAI zones it does not have), showing the zone by its name
+            var units = Assert.Single(settings.DeviceSettings, row => row.Name == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UoM);
+            Dialogs.Pick = ObvaVex.Commissioning.Resources.CommissioningStrings.UOM_Imperial;
+            units.OnClick(units);
+            Assert.Equal(ObvaVex.Commissioning.Resources.CommissioningStrings.UOM_Imperial, units.Value);
+
+            var edit = new CustomParameterDialogViewModel(setpoint, null);
+            Assert.Equal("70.7 °F (32..212)", $"{edit.Value} {edit.UoM} ({edit.MinMax})");
+            Assert.False(ObvaVex.Commissioning.Mobile.Utils.ParametersHelpers.IsValidValueForVariable(setpoint, "250", true, out string error));
+            Assert.Contains("[32;212]", error);
+            edit.Value = "86";
+            edit.SetVariableFromView();
+            Assert.True(SpinWait.SpinUntil(() => BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))) == 30f, 5000));
+            Assert.Equal("86", setpoint.MultistateValue);
+
+            // the next start (an app not older than the minimum version) applies the stored zone again
+            IoC.Instance.Register<ObvaVex.Commissioning.Services.ConversionService>(true);
+            IoC.Instance.Register<IPlatformService, StartedPhone>(true);
+            ObvaVex.Commissioning.Mobile.ApplicationConstants.TeraPortalDefaultAutoFill = string.Empty;
+            new ConnectionViewModel().OnInizialize();
+            Assert.Equal("86 °F", $"{setpoint.MultistateValue} {setpoint.ConvertedUoMSymbol}");
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task InfoPage_OpensBeforeAConnect_ShowsTheDeviceAfterOne_AndNotAfterADisconnect_AndExportsItWithThePosition()
+        {
+            InfoViewModel Info() => (InfoViewModel)new MasterPageViewModel().MasterPageItems.Single(item => item.Title == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Info).ProduceTargetViewModel();
+            Assert.False(Info().IsDeviceInfoVisible);
+
+            RuntimeTarget target = Connect();
+            InfoViewModel info = Info();
+            Assert.Contains(info.DeviceInfos, row => row.Value == "Field 1");
+
+            // the position asked for the first export (answered yes), then the PDF of the rows
+            Dialogs.Answer = DialogResult.Yes;
+            string pdf = await workspace.ExportDeviceInfo(info.DeviceInfos);
+            using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
+            {
+                string text = string.Join(" ", document.GetPages().SelectMany(page => page.GetWords()).Select(w => w.Text));
+                Assert.Contains("Field 1", text);
+                Assert.Contains(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Position, text);
+            }
+
+            target.Disconnect();
+            Assert.False(Info().IsDeviceInfoVisible);
         }
 
         /// <summary>Puts the package of the tag's project in the cloud cache: its commissioning info with the tag's variable geometry (CRC 7), and a profile.</summary>
@@ -489,11 +550,21 @@ namespace ObvaVex.Tests.Workspace
             server.StopListen();
         }
 
+        /// <summary>The phone at a start: the app's version, no network.</summary>
+        private class StartedPhone : OfflinePlatform, IPlatformService
+        {
+            string IPlatformService.AssemblyVersion => "1.0.0";
+        }
+
         /// <summary>Keeps the messages shown.</summary>
         public class Dialogs : ScriptedDialogs, IDialogService
         {
             public static readonly System.Collections.Generic.List<string> Shown = new System.Collections.Generic.List<string>();
-            DialogResult IDialogService.ShowMessage(DialogMessageSettings settings) { Shown.Add(settings.Message); return DialogResult.Ok; }
+            /// <summary>The answer to the messages, and the item picked from a list.</summary>
+            public static DialogResult Answer;
+            public static string Pick;
+            DialogResult IDialogService.ShowMessage(DialogMessageSettings settings) { Shown.Add(settings.Message); return Answer; }
+            string[] IDialogService.SelectInput(DialogInputSettings settings) => new[] { Pick };
             void IDialogService.ShowMessageAsync(DialogMessageSettings settings, int timeoutMilliseconds) => Shown.Add(settings.Message);
         }
 

@@ -48,7 +48,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.DataModel
                 .Where(p => p.Value != CurrentConfiguration.Parameters[p.Name]);
 
         /// <summary>Gets the changes to write.</summary>
-        public List<ChangeAdapter> Changes => ChangedParameters.Select(p => new ChangeAdapter(p.Name, $"{p.MultistateValue} {p.UoMSymbol}".Trim())).ToList();
+        public List<ChangeAdapter> Changes => ChangedParameters.Select(p => new ChangeAdapter(p.Name, $"{p.MultistateValue} {p.ConvertedUoMSymbol}".Trim())).ToList();
 
         /// <summary>Gets the command that writes the changes.</summary>
         public ICommand Write => write ?? (write = new DelegateCommand(ExecuteWrite));
