@@ -377,15 +377,21 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
-        public void NfcTag_HeldOnTheConnectionPage_OpensItsWorkspaceWithTheTagsValues()
+        public async System.Threading.Tasks.Task NfcTag_HeldOnTheConnectionPage_OpensItsWorkspaceWithTheTagsValues_AndEachReadRefreshesThem()
         {
             AddNfcPackage();
 
             Assert.True(HoldTagOnTheConnectionPage(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build(p1: 42)))));
-
             Assert.Equal((ushort)42, workspace.Workspace.GetParameter("P1").ValueUnion?.UINT);
             Assert.Equal(70000u, workspace.Workspace.GetParameter("P2").ValueUnion?.UDINT);
             Assert.True(workspace.Workspace.GetParameter("Flag").ValueUnion?.BOOL);
+
+            // the device changed its values since: the next read of its tag shows them
+            var nfc = IoC.Instance.Resolve<BaseNFCManager>();
+            nfc.SetNfcSource(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build(p1: 43, flag: false))));
+            await nfc.ReadRequest();
+            Assert.Equal((ushort)43, workspace.Workspace.GetParameter("P1").ValueUnion?.UINT);
+            Assert.False(workspace.Workspace.GetParameter("Flag").ValueUnion?.BOOL);
         }
 
         [Fact]

@@ -595,7 +595,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     {
                         NFCManager.NfcReadDataCompleted -= MobileWorkspace.NfcService_NfcReadDataCompleted;
                         NFCManager.NfcReadDataCompleted += MobileWorkspace.NfcService_NfcReadDataCompleted;
-                        MobileWorkspace.NfcService_NfcReadDataCompleted(sender, e);
                         //Load Profile
                         (MobileWorkspace.ErrorWizard, MobileWorkspace.Wizard) = WizardHelper.LoadAndValidate(base.MobileWorkspace.Paths.WizardPath);
                         MobileWorkspace.OnLoadCompleted();

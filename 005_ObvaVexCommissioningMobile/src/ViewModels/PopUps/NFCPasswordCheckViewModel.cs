@@ -20,7 +20,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.PopUps
             {
                 if (SetProperty(ref password, value) && ValidLenghtPassword(value))
                 {
-                    Navigator?.GoBack(IsModal);
+                    Disappear();
                     NFCManager.Authenticate(value);
                 }
             }
