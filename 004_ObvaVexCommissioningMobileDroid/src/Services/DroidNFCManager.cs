@@ -10,10 +10,11 @@ using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Mobile.Contracts;
 using Android.Content;
 using Android.Provider;
+using ObvaVex.Commissioning.Mobile.Droid.Receivers;
 
 namespace ObvaVex.Commissioning.Mobile.Droid.Services
 {
-    public class DroidNFCManager : BaseNFCManager
+    public class DroidNFCManager : BaseNFCManager, INFCStateReceiverListner
     {
         #region --- Properties ---
 
@@ -120,6 +121,20 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                 var intent = new Android.Content.Intent("android.settings.NFC_SETTINGS");
                 Platform.CurrentActivity.StartActivity(intent);
             }
+        }
+
+        #endregion
+
+        #region --- INFCStateReceiverListner ---
+
+        public void NFCAvailable()
+        {
+            EnableNFCReaderMode();
+        }
+
+        public void NFCUnavailable()
+        {
+            DisableNFCReaderMode();
         }
 
         #endregion

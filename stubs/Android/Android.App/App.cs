@@ -1,8 +1,9 @@
 // Stands in for Android.App and Android.App.Job of Mono.Android (not served): activities and services
 // of the app as plain objects whose lifecycle AndroidHost.Phone drives; notifications are shown by the
-// phone stand-in as text and kept in NotificationManager.
+// phone stand-in as text and kept in NotificationManager; JobScheduler runs the scheduled jobs.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -282,6 +283,12 @@ namespace Android.App
         }
     }
 
+    /// <summary>Alarms: only the intervals the app names.</summary>
+    public class AlarmManager : Java.Lang.Object
+    {
+        public const long IntervalDay = 86400000;
+    }
+
     /// <summary>Flags of a pending intent.</summary>
     [Flags]
     public enum PendingIntentFlags { UpdateCurrent = 134217728, Immutable = 67108864 }
@@ -299,23 +306,31 @@ namespace Android.App
 
 namespace Android.App.Job
 {
+    /// <summary>The network a job needs.</summary>
+    public enum NetworkType { None = 0, Any = 1, Unmetered = 2 }
+
     /// <summary>A job's parameters.</summary>
     public class JobParameters : Java.Lang.Object
     {
-        public int JobId { get; set; }
+        public int JobId => Job.Id;
+
+        internal JobInfo Job { get; set; }
+
+        internal int Attempt { get; set; }
+
+        internal bool Finished { get; set; }
     }
 
     /// <summary>A service that runs scheduled jobs.</summary>
     public abstract class JobService : Service
     {
-        /// <summary>Gets whether the last job finished and whether it asked to be rescheduled.</summary>
-        public (bool Finished, bool Reschedule) LastJob { get; private set; }
-
         public abstract bool OnStartJob(JobParameters @params);
 
         public abstract bool OnStopJob(JobParameters @params);
 
-        public void JobFinished(JobParameters @params, bool wantsReschedule) => LastJob = (true, wantsReschedule);
+        /// <summary>Tells the scheduler that the job is done, and whether it wants to run again (after a back-off).</summary>
+        public void JobFinished(JobParameters @params, bool wantsReschedule) =>
+            (GetSystemService(JobSchedulerService) as JobScheduler)?.Finished(@params, wantsReschedule);
 
         public override IBinder OnBind(Intent intent) => new Binder();
     }
@@ -326,6 +341,10 @@ namespace Android.App.Job
         public int Id { get; private set; }
 
         public ComponentName Service { get; private set; }
+
+        public long IntervalMillis { get; private set; }
+
+        public NetworkType NetworkType { get; private set; }
 
         /// <summary>Builds a job.</summary>
         public class Builder : Java.Lang.Object
@@ -338,7 +357,89 @@ namespace Android.App.Job
                 job.Service = jobService;
             }
 
+            public Builder SetPeriodic(long intervalMillis) { job.IntervalMillis = intervalMillis; return this; }
+            public Builder SetRequiredNetworkType(NetworkType networkType) { job.NetworkType = networkType; return this; }
             public JobInfo Build() => job;
+        }
+    }
+
+    /// <summary>
+    /// The phone's job scheduler. A scheduled job (which replaces the one of the same id) runs at once, on a worker
+    /// thread, in a new instance of its service; one that needs a network waits until the phone is online. A job that
+    /// asks for it runs again after a back-off doubling from 30 s, a periodic one again after its period; a job's second
+    /// JobFinished is ignored. The phone writes a line as each job finishes. The app's process has the threads of a
+    /// phone's many cores ready (32 at least, where this machine's runtime starts with one per core), so a job that waits
+    /// for tasks of its own (a one-second connection check) gets them while the app starts.
+    /// </summary>
+    public class JobScheduler : Java.Lang.Object
+    {
+        public const int ResultSuccess = 1;
+
+        private const long BackoffMillis = 30000;
+
+        private readonly Dictionary<int, JobInfo> jobs = new Dictionary<int, JobInfo>();
+        private readonly List<JobParameters> waitingForNetwork = new List<JobParameters>();
+
+        public JobScheduler()
+        {
+            System.Threading.ThreadPool.GetMinThreads(out int workers, out int ports);
+            System.Threading.ThreadPool.SetMinThreads(Math.Max(workers, 32), ports);
+        }
+
+        public int Schedule(JobInfo job)
+        {
+            lock (jobs)
+                jobs[job.Id] = job;
+            Run(new JobParameters { Job = job }, 0);
+            return ResultSuccess;
+        }
+
+        internal void Finished(JobParameters @params, bool wantsReschedule)
+        {
+            lock (jobs)
+            {
+                if (@params.Finished)
+                    return;
+                @params.Finished = true;
+            }
+            AndroidHost.Phone.Show("job " + @params.JobId + " " + @params.Job.Service.ClassName.Split('.')[^1] + (wantsReschedule ? ": to run again" : ": finished"));
+            if (wantsReschedule)
+                Run(new JobParameters { Job = @params.Job, Attempt = @params.Attempt + 1 }, BackoffMillis << Math.Min(@params.Attempt, 10));
+            else if (@params.Job.IntervalMillis > 0)
+                Run(new JobParameters { Job = @params.Job }, @params.Job.IntervalMillis);
+        }
+
+        /// <summary>Runs the jobs that waited for a network once the phone is online.</summary>
+        internal void NetworkChanged()
+        {
+            List<JobParameters> waiting;
+            lock (jobs)
+            {
+                waiting = new List<JobParameters>(waitingForNetwork);
+                waitingForNetwork.Clear();
+            }
+            waiting.ForEach(@params => Run(@params, 0));
+        }
+
+        private void Run(JobParameters @params, long delayMillis)
+        {
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ =>
+            {
+                lock (jobs)
+                {
+                    if (!jobs.TryGetValue(@params.JobId, out JobInfo current) || current != @params.Job)
+                        return;
+                    if (@params.Job.NetworkType != NetworkType.None && !AndroidHost.Phone.Online)
+                    {
+                        waitingForNetwork.Add(@params);
+                        return;
+                    }
+                }
+                Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(@params.Job.Service.ClassName)).First(t => t != null);
+                var service = (JobService)Activator.CreateInstance(type);
+                if (!service.OnStartJob(@params))
+                    Finished(@params, false);
+            });
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stands in for Android.Content, Android.Content.PM, Android.Content.Res and Android.Database of
 // Mono.Android (not served). A context is the app on this machine: its files are under the app data
 // folder, its system services are the plain ones of AndroidHost.Phone, and activities it starts for
-// other apps are shown as text by the phone stand-in.
+// other apps are shown as text by the phone stand-in; broadcasts go to the receivers registered for their action.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +23,9 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string WifiService = "wifi";
         public const string PowerService = "power";
+        public const string JobSchedulerService = "jobscheduler";
+
+        private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
         /// <summary>Gets a system service by name (null when the phone has none of that name).</summary>
         public virtual object GetSystemService(string name) => AndroidHost.Phone.GetSystemService(name);
@@ -53,6 +56,39 @@ namespace Android.Content
 
         /// <summary>Binds a service of the app; the service is created when <see cref="Bind.AutoCreate"/> is given.</summary>
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => AndroidHost.Phone.BindService(this, service, conn, flags);
+
+        /// <summary>Registers a receiver of the broadcasts whose action the filter names (no sticky broadcast: null).</summary>
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (receivers)
+                receivers.Add((receiver, filter));
+            return null;
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers)
+                receivers.RemoveAll(r => r.Receiver == receiver);
+        }
+
+        /// <summary>Gives the intent to each registered receiver whose filter names its action (the phone writes which).</summary>
+        public void SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> told;
+            lock (receivers)
+                told = receivers.Where(r => r.Filter.Actions.Contains(intent.Action)).Select(r => r.Receiver).ToList();
+            AndroidHost.Phone.Show("broadcast " + intent.Action + string.Concat(told.Select(r => ", told " + r.GetType().Name)));
+            foreach (BroadcastReceiver receiver in told)
+                receiver.OnReceive(this, intent);
+        }
+    }
+
+    /// <summary>The actions of the broadcasts a receiver is registered for.</summary>
+    public class IntentFilter : Java.Lang.Object
+    {
+        public IntentFilter(string action) => Actions.Add(action);
+
+        public IList<string> Actions { get; } = new List<string>();
     }
 
     /// <summary>A context that passes everything to another one.</summary>

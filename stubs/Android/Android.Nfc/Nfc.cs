@@ -1,6 +1,7 @@
 // Stands in for Android.Nfc of Mono.Android (not served). The phone's NFC reader is AndroidHost.Phone:
 // a tag held to it is a tag image file (see the README, "Data files"), handed to the reader-mode
 // callback or, when there is none, to the activity as a TAG_DISCOVERED intent; it stays in reach until taken away.
+// Turning NFC on or off broadcasts ADAPTER_STATE_CHANGED to the receivers the app registered.
 using System.IO;
 using System.Text;
 using Android.App;
@@ -19,10 +20,13 @@ namespace Android.Nfc
         public const string ActionNdefDiscovered = "android.nfc.action.NDEF_DISCOVERED";
         public const string ActionTagDiscovered = "android.nfc.action.TAG_DISCOVERED";
         public const string ExtraTag = "android.nfc.extra.TAG";
+        public const string ActionAdapterStateChanged = "android.nfc.action.ADAPTER_STATE_CHANGED";
 
         internal static NfcAdapter Default { get; } = new NfcAdapter();
 
-        /// <summary>Gets the reader-mode callback (null when reader mode is off).</summary>
+        private bool readerModeWasOn;
+
+        /// <summary>Gets the reader-mode callback (null when reader mode is off; the phone writes a line when it goes off and on again).</summary>
         public IReaderCallback ReaderCallback { get; private set; }
 
         /// <summary>Gets the reader (null when the phone has none: AndroidHost.Phone.HasNfc).</summary>
@@ -30,9 +34,27 @@ namespace Android.Nfc
 
         public bool IsEnabled => AndroidHost.Phone.NfcEnabled;
 
-        public void EnableReaderMode(Activity activity, IReaderCallback callback, NfcReaderFlags flags, Bundle extras) => ReaderCallback = callback;
+        public void EnableReaderMode(Activity activity, IReaderCallback callback, NfcReaderFlags flags, Bundle extras)
+        {
+            if (ReaderCallback == null && readerModeWasOn)
+                AndroidHost.Phone.Show("nfc reader mode on");
+            ReaderCallback = callback;
+            readerModeWasOn = true;
+        }
 
-        public void DisableReaderMode(Activity activity) => ReaderCallback = null;
+        public void DisableReaderMode(Activity activity)
+        {
+            if (ReaderCallback != null)
+                AndroidHost.Phone.Show("nfc reader mode off");
+            ReaderCallback = null;
+        }
+
+        /// <summary>Turns NFC on or off, as in the phone's settings, and broadcasts the change.</summary>
+        internal static void SetEnabled(bool enabled)
+        {
+            AndroidHost.Phone.NfcEnabled = enabled;
+            Application.Context.SendBroadcast(new Intent(ActionAdapterStateChanged));
+        }
 
         /// <summary>Called with each tag found in reader mode.</summary>
         public interface IReaderCallback

@@ -1,7 +1,8 @@
 // Stands in for Android.OS, Android.Net, Android.Net.Wifi and Android.Bluetooth of Mono.Android (not
 // served): the phone is on API level 33; its network is the one AndroidHost.Phone describes (a Wi-Fi
-// network with internet, or none).
+// network with internet, or none), whose coming and going the registered network callbacks are told.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 
@@ -132,6 +133,48 @@ namespace Android.Net
     public class ConnectivityManager : Java.Lang.Object
     {
         private static readonly Network wifi = new Network();
+
+        private readonly List<NetworkCallback> callbacks = new List<NetworkCallback>();
+
+        /// <summary>Tells the callback of the default network from now on, at once when there is one (as the platform does).</summary>
+        public void RegisterDefaultNetworkCallback(NetworkCallback networkCallback)
+        {
+            lock (callbacks)
+                callbacks.Add(networkCallback);
+            if (AndroidHost.Phone.Online)
+                Tell(networkCallback);
+        }
+
+        public void UnregisterNetworkCallback(NetworkCallback networkCallback)
+        {
+            lock (callbacks)
+                callbacks.Remove(networkCallback);
+        }
+
+        /// <summary>Tells the callbacks that the Wi-Fi network came or went (AndroidHost.Phone.Online), and the job scheduler.</summary>
+        internal void NetworkChanged()
+        {
+            List<NetworkCallback> told;
+            lock (callbacks)
+                told = new List<NetworkCallback>(callbacks);
+            AndroidHost.Phone.Show("network " + (AndroidHost.Phone.Online ? "available" : "lost") + string.Concat(told.Select(c => ", told " + c.GetType().Name)));
+            foreach (NetworkCallback callback in told)
+                Tell(callback);
+            (AndroidHost.Phone.GetSystemService(Content.Context.JobSchedulerService) as App.Job.JobScheduler)?.NetworkChanged();
+        }
+
+        private static void Tell(NetworkCallback callback)
+        {
+            if (AndroidHost.Phone.Online)
+            {
+                callback.OnAvailable(wifi);
+                callback.OnCapabilitiesChanged(wifi, new NetworkCapabilities());
+            }
+            else
+            {
+                callback.OnLost(wifi);
+            }
+        }
 
         public Network[] GetAllNetworks() => AndroidHost.Phone.Online ? new[] { wifi } : new Network[0];
 

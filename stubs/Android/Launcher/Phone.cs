@@ -26,7 +26,9 @@ namespace AndroidHost
             { Context.NotificationService, new NotificationManager() },
             { Context.WifiService, new Android.Net.Wifi.WifiManager() },
             { Context.PowerService, new Android.OS.PowerManager() },
+            { Context.JobSchedulerService, new Android.App.Job.JobScheduler() },
         };
+        private static bool online = Environment.GetEnvironmentVariable("OBVAVEX_ONLINE") != "0";
         private static (Activity Activity, int RequestCode)? waitingForResult;
         private static Activity activity;
         private static Android.Widget.PopupMenu menu;
@@ -44,8 +46,18 @@ namespace AndroidHost
         public static string ExternalFilesDir => Environment.GetEnvironmentVariable("OBVAVEX_FILES_DIR")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), PackageName ?? "app", "files");
 
-        /// <summary>Gets or sets whether the phone is on a Wi-Fi network with internet (OBVAVEX_ONLINE=0: offline).</summary>
-        public static bool Online { get; set; } = Environment.GetEnvironmentVariable("OBVAVEX_ONLINE") != "0";
+        /// <summary>Gets or sets whether the phone is on a Wi-Fi network with internet (OBVAVEX_ONLINE=0: offline); a change reaches the network callbacks.</summary>
+        public static bool Online
+        {
+            get => online;
+            set
+            {
+                if (online == value)
+                    return;
+                online = value;
+                ((Android.Net.ConnectivityManager)GetSystemService(Context.ConnectivityService)).NetworkChanged();
+            }
+        }
 
         /// <summary>Gets or sets whether the phone has an NFC reader.</summary>
         public static bool HasNfc { get; set; } = true;
@@ -105,10 +117,12 @@ namespace AndroidHost
             return true;
         }
 
-        /// <summary>Holds a tag to the phone: reader mode gets it, else the activity gets a TAG_DISCOVERED intent.</summary>
+        /// <summary>Holds a tag to the phone: reader mode gets it, else the activity gets a TAG_DISCOVERED intent (none while NFC is off).</summary>
         public static void HoldTag(Tag tag)
         {
             TakeTagAway();
+            if (!NfcEnabled)
+                return;
             held = tag;
             var callback = NfcAdapter.Default.ReaderCallback;
             if (callback != null)
@@ -249,7 +263,7 @@ namespace AndroidHost
         {
             Launch(Assembly.GetEntryAssembly());
             Screen.Print();
-            Show("commands: tap TEXT|NAME|TYPE[:N], type NAME TEXT|DATE|TIME, pick NAME ITEM, row ROW [TEXT|NAME|TYPE], back, menu, nfc FILE [PASSWORD] | nfc off, notification ID, result PATH|cancel, online on|off, show, quit");
+            Show("commands: tap TEXT|NAME|TYPE[:N], type NAME TEXT|DATE|TIME, pick NAME ITEM, row ROW [TEXT|NAME|TYPE], back, menu, nfc FILE [PASSWORD] | nfc off | nfc enable|disable, notification ID, result PATH|cancel, online on|off, show, quit");
             string line;
             while (!quit && (line = Console.In.ReadLine()) != null)
             {

@@ -449,6 +449,8 @@ namespace AndroidHost
                 case "nfc":
                     if (rest == "off")
                         Phone.TakeTagAway();
+                    else if (rest == "enable" || rest == "disable")
+                        NfcAdapter.SetEnabled(rest == "enable");
                     else
                         Phone.HoldTag(new Tag(words[1], words.Count > 2 ? System.Text.Encoding.UTF8.GetBytes(second) : null));
                     break;

@@ -1,16 +1,22 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
+using Android.App.Job;
 using Android.Content;
+using Android.Net;
 using Android.Nfc;
 using Android.OS;
+using ObvaVex.Commissioning.Mobile.Droid.Helpers;
 using ObvaVex.Commissioning.Mobile.Droid.NFC;
+using ObvaVex.Commissioning.Mobile.Droid.Receivers;
 using ObvaVex.Commissioning.Mobile.Droid.Services;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Services;
 using ObvaVex.Commissioning.Mobile.Services.Contracts;
 using ObvaVex.Commissioning.Mobile.UI;
+using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using ObvaVex.Components.Services;
 using ObvaVex.Mobile.Contracts;
 using ObvaVex.Mobile.NFC;
@@ -22,15 +28,26 @@ namespace ObvaVex.Commissioning.Mobile.Droid
     /// <summary>
     /// Start activity of the apps: sets the app's constants, fills the container with the shared
     /// services and the Android ones, loads the app, puts the NFC reader in reader mode and hands it
-    /// the NFC tags the system delivers as intents. It also starts the activities of other apps for
-    /// the services and gives them back their results.
+    /// the NFC tags the system delivers as intents. It registers the receivers of the NFC and network
+    /// states, schedules the background jobs and opens the page a tapped notification names. It also
+    /// starts the activities of other apps for the services and gives them back their results.
     /// </summary>
     public abstract class BaseMainActivity : FormsAppCompatActivity, IIntentsLauncher
     {
+        #region Constants
+
+        private const int ContentManagerNotifyUpdateJobId = 1;
+        private const int UploadCrashLogsJobId = 2;
+        private const int UploadDeviceSystemErrorsJobId = 3;
+
+        #endregion
+
         #region Fields
 
         private readonly Dictionary<int, Action<Result, Intent>> pendingResults = new Dictionary<int, Action<Result, Intent>>();
         private int lastRequestCode;
+        private NFCStateReceiver nfcStateReceiver;
+        private NetworkStateReceiver networkStateReceiver;
 
         #endregion
 
@@ -50,13 +67,21 @@ namespace ObvaVex.Commissioning.Mobile.Droid
             App.InitIoC();
             App.RegisterBaseUnhandledExceptionManager();
             RegisterPlatformServices();
+            App.InitialViewModel = GetNotificationLandingViewModel(Intent);
             LoadApplication(GetCustomApplicationInstance());
 
             if (IoC.Instance.Resolve<BaseNFCManager>() is DroidNFCManager nfcManager)
             {
                 nfcManager.SetNfcSource(new SToneNFC(nfcManager));
                 nfcManager.Initialize(ApplicationConstants.NfcSupport);
+                nfcStateReceiver = new NFCStateReceiver();
+                nfcStateReceiver.AddListener(nfcManager);
+                RegisterReceiver(nfcStateReceiver, new IntentFilter(NfcAdapter.ActionAdapterStateChanged));
             }
+            networkStateReceiver = new NetworkStateReceiver(this);
+            networkStateReceiver.AddListener(IoC.Instance.Resolve<IPlatformService>() as INetworkStateReceiverListener);
+            ((ConnectivityManager)GetSystemService(ConnectivityService)).RegisterDefaultNetworkCallback(networkStateReceiver);
+            ScheduleJobs();
             HandleNfcIntent(Intent);
         }
 
@@ -64,6 +89,15 @@ namespace ObvaVex.Commissioning.Mobile.Droid
         {
             base.OnNewIntent(intent);
             HandleNfcIntent(intent);
+            GetNotificationLandingViewModel(intent)?.Appear();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (nfcStateReceiver != null)
+                UnregisterReceiver(nfcStateReceiver);
+            ((ConnectivityManager)GetSystemService(ConnectivityService)).UnregisterNetworkCallback(networkStateReceiver);
+            base.OnDestroy();
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
@@ -139,6 +173,37 @@ namespace ObvaVex.Commissioning.Mobile.Droid
                 pendingResults[requestCode] = onResult;
             }
             StartActivityForResult(intent, requestCode);
+        }
+
+        #endregion
+
+        #region Background jobs
+
+        /// <summary>
+        /// Schedules the daily check for newer revisions of the content packages, and the uploads of the queued crash logs
+        /// and device system errors, which the scheduler runs again while they fail.
+        /// </summary>
+        private void ScheduleJobs()
+        {
+            var jobScheduler = (JobScheduler)GetSystemService(JobSchedulerService);
+            jobScheduler.Schedule(this.CreateJobBuilderUsingJobId<ContentManagerNotifyUpdateService>(ContentManagerNotifyUpdateJobId).SetPeriodic(AlarmManager.IntervalDay).Build());
+            jobScheduler.Schedule(this.CreateJobBuilderUsingJobId<UploadCrashLogsService>(UploadCrashLogsJobId).SetRequiredNetworkType(NetworkType.Any).Build());
+            jobScheduler.Schedule(this.CreateJobBuilderUsingJobId<UploadDeviceSystemErrorsService>(UploadDeviceSystemErrorsJobId).SetRequiredNetworkType(NetworkType.Any).Build());
+        }
+
+        #endregion
+
+        #region Notifications
+
+        /// <summary>
+        /// Gets the view model of the page a tapped notification opens: "ShowPageAction" names it in the
+        /// "com.pribero.rootpage" extra (see DroidNotificationService); null for any other intent.
+        /// </summary>
+        private static BaseMobileNavigableViewModel GetNotificationLandingViewModel(Intent intent)
+        {
+            string name = intent?.Action == "ShowPageAction" ? intent.GetStringExtra("com.pribero.rootpage") : null;
+            Type type = typeof(BaseMobileNavigableViewModel).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
+            return type == null ? null : IoC.Instance.Resolve<BaseMobileNavigableViewModel>(type);
         }
 
         #endregion
