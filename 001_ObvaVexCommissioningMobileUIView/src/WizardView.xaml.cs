@@ -112,6 +112,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                         break;
                                     }
                                     break;
+                                case ActionType.Write:
                                 case ActionType.Parameter:
                                     try
                                     {
@@ -125,7 +126,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
                                         if (!string.IsNullOrWhiteSpace(action.Value))
                                         {
-                                            error = param.ParseAndConvertValue(action.Value, false, out ValueUnion value);
+                                            error = param.ParseAndConvertValue(action.Value, true, out ValueUnion value);
 
                                             if (string.IsNullOrWhiteSpace(error))
                                             {
@@ -191,7 +192,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                             param.IsModified = true;
                                         }
 
-                                        if (param.Watch.Read(out ValueUnion pValue))
+                                        if (param != null && param.Watch.Read(out ValueUnion pValue))
                                         {
                                             param.ValueUnion = pValue;
                                             adapter.OnPropertyChanged("ParameterValue");

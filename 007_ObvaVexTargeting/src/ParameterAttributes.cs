@@ -159,7 +159,7 @@ namespace ObvaVex.Targeting
         RTC_DATE = DateSet,
         Alarm = AlarmActive,
         AlarmParam = AlarmActive,
-        AlarmName = AlarmCode,
+        AlarmName = AlarmActive,
         ResetAlarms = AlarmMasterReset,
         ResetLogs = LogAlarmReset,
     }

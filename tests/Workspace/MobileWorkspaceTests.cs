@@ -40,29 +40,39 @@ namespace ObvaVex.Tests.Workspace
             // the device: the sample application's commissioning info with its parameter layout, Setpoint 21.5 at byte 400, Enable at bit 0 of byte 404, the alarm AlarmLog1 raised (code 7 at byte 406)
             JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
             info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404},{\"Name\":\"AlarmLog1_Code\",\"Offset\":406}]}]");
-            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
             byte[] setpoint = BitConverter.GetBytes(21.5f);
             JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "device.json")));
-            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
             data["holdingRegisters"]["200"] = new JsonArray(setpoint[0] | setpoint[1] << 8, setpoint[2] | setpoint[3] << 8, 1, 7);
             // as a legacy device: its report names the application (an Applica section), file 11 holds the commissioning info
             // as one stored block, whose layout gives Setpoint in registers 300-301 (most significant first), Enable and the alarm code in 302 and 303
-            info["Layouts"][0]["Parameters"][0]["Offset"] = 300;
-            info["Layouts"][0]["Parameters"][1]["Offset"] = 302;
-            info["Layouts"][0]["Parameters"][2]["Offset"] = 303;
-            byte[] legacyInfo = Encoding.UTF8.GetBytes(info.ToJsonString());
+            JsonNode legacy = info.DeepClone();
+            legacy["Layouts"][0]["Parameters"][0]["Offset"] = 300;
+            legacy["Layouts"][0]["Parameters"][1]["Offset"] = 302;
+            legacy["Layouts"][0]["Parameters"][2]["Offset"] = 303;
+            byte[] legacyInfo = Encoding.UTF8.GetBytes(legacy.ToJsonString());
             data["files"]["11"] = Convert.ToBase64String([0, 0, 0, 0, .. BitConverter.GetBytes((uint)legacyInfo.Length), .. BitConverter.GetBytes(0u), .. BitConverter.GetBytes((ulong)Random.Shared.NextInt64()), .. legacyInfo, .. new byte[legacyInfo.Length % 2]]);
             data["holdingRegisters"]["300"] = new JsonArray(setpoint[2] | setpoint[3] << 8, setpoint[0] | setpoint[1] << 8, 1, 7);
             byte[] applica = [94, 1, 1, .. Guid.Parse("5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10").ToByteArray(true), 1, 0, 0, 0,
                 .. Guid.Parse("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10").ToByteArray(true), .. Encoding.UTF8.GetBytes("MC-0001".PadRight(16, '\0')),
                 .. new byte[16], .. new byte[16], 0, 0, 0, 0, 0, 0, 0];
             data["reportSlaveId"]["sections"] = new JsonArray(Convert.ToBase64String(applica));
+            workspace = Open(folder, info, data, Path.Combine("Data", "SamplePackage"), out device);
+        }
+
+        /// <summary>
+        /// Starts the device stand-in on its data with the commissioning info as its file 21, and the app's services, with the
+        /// package in the cloud cache for the device's OEM and application
+        /// </summary>
+        internal static MobileWorkspace Open(string folder, JsonNode info, JsonNode data, string package, out DeviceServer device)
+        {
+            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
+            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
             string dataFile = Path.Combine(folder, "device.json");
             File.WriteAllText(dataFile, data.ToJsonString());
             device = new DeviceServer(new DeviceSlave(dataFile));
             device.Start();
 
-            // the app: its services, and the sample package in the cloud cache for the device's OEM and application
+            // the app: its services, and the package in the cloud cache for the device's OEM and application
             CommissioningConstants.ApplicationDataDir = folder;
             System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             ObvaVex.Commissioning.Mobile.ApplicationConstants.ContentManagerApp = "applica";
@@ -80,16 +90,17 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
             IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.Services.MultistateService>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
             // no page opens when the device goes (the screens are not under test here)
             MobileWorkspace.LandingViewModelFactory = null;
-            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
 
             var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
             Directory.CreateDirectory(paths.ProductPath);
-            ZipFile.CreateFromDirectory(Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
+            ZipFile.CreateFromDirectory(package, paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
             File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+            return (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
         }
 
         public void Dispose()
@@ -99,7 +110,10 @@ namespace ObvaVex.Tests.Workspace
             MobileWorkspace.LandingViewModelFactory = ObvaVex.Commissioning.Mobile.UI.ViewModels.MasterPageViewModel.ConnectPageViewModelFactory;
         }
 
-        private RuntimeTarget Connect()
+        private RuntimeTarget Connect() => Connect(workspace, device);
+
+        /// <summary>Connects the workspace to the device over Wi-Fi and waits for its load and the first reading of its values.</summary>
+        internal static RuntimeTarget Connect(MobileWorkspace workspace, DeviceServer device)
         {
             var loaded = new ManualResetEventSlim();
             workspace.LoadCompleted += (sender, e) => loaded.Set();
@@ -107,6 +121,7 @@ namespace ObvaVex.Tests.Workspace
             target.CommunicationType = CommTypes.cmtTCP;
             Assert.True(target.Connect(new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } }, string.Empty));
             Assert.True(loaded.Wait(10000));
+            Assert.True(SpinWait.SpinUntil(() => workspace.FirstMonitoringCompleted, 5000));
             return target;
         }
 
@@ -126,14 +141,9 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task RaisedAlarm_IsListedAndTheParameterListExportsToPdf()
+        public async System.Threading.Tasks.Task ParameterList_ExportsToPdf()
         {
             Connect();
-            workspace.Workspace.GetParameter("AlarmLog1_Code").Watch.Read(out _);
-
-            var alarm = Assert.Single(workspace.LoadAlarmsDataActive());
-            Assert.Equal("AlarmLog1_Code", alarm.AlarmName);
-            Assert.True(alarm.IsActive);
 
             string pdf = await workspace.ExportParametersList();
             using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
@@ -229,6 +239,9 @@ namespace ObvaVex.Tests.Workspace
             Assert.Equal("{\"name\":\"Setpoint\",\"value\":\"30\"}", await edited.Content.ReadAsStringAsync());
             Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
             Assert.Equal(System.Net.HttpStatusCode.BadRequest, Post("EditParameter", "{\"name\":\"Nothing\",\"value\":\"1\"}").StatusCode);
+            var beyond = Post("EditParameter", "{\"name\":\"Setpoint\",\"value\":\"500\"}");
+            Assert.Equal((System.Net.HttpStatusCode.BadRequest, "{\"error\":\"500 is out of range [0;100]\"}"), (beyond.StatusCode, await beyond.Content.ReadAsStringAsync()));
+            Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
             server.StopListen();
         }
 

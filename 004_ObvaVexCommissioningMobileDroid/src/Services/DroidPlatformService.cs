@@ -51,6 +51,27 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
         {
             return TryConnect(timeout);
         }
+
+        /// <summary>
+        /// Opens the file with the app of the phone that views it, as <see cref="DroidPdfOpener"/> does: a view intent on the
+        /// file's content URI (its type given by the provider).
+        /// </summary>
+        public override bool OpenFilePath(string filePath)
+        {
+            var uri = AndroidX.Core.Content.FileProvider.GetUriForFile(Platform.CurrentActivity, Platform.CurrentActivity.ApplicationContext.PackageName + ".provider", new Java.IO.File(filePath));
+            var intent = new Intent(Intent.ActionView, uri);
+            intent.SetFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.ClearTop);
+
+            try
+            {
+                Platform.CurrentActivity.StartActivity(intent);
+                return true;
+            }
+            catch (ActivityNotFoundException)
+            {
+                return false;
+            }
+        }
         #endregion
 
         #region --- Internal methods ---

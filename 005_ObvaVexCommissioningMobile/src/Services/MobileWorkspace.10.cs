@@ -265,7 +265,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         /// <returns></returns>
         public string ExportActiveAlarms()
         {
-            string path = CreateAlarmsCSV(LoadAlarmsDataActive(), $"{BleDeviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}_active_alarms_log_{DateTime.Now.ToString(DateUtils.DateTimeFormat)}.csv", false);
+            string path = CreateAlarmsCSV(LoadAlarmsDataActive(), $"{BleDeviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}_active_alarms_log_{ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat))}.csv", false);
             return path;
         }
 
@@ -275,7 +275,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         /// <returns></returns>
         public string ExportAlarmHistory()
         {
-            string path =  CreateAlarmsCSV(LoadAlarmsDataHistory(), $"{BleDeviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}_history_alarms_log_{DateTime.Now.ToString(DateUtils.DateTimeFormat)}.csv", true);
+            string path =  CreateAlarmsCSV(LoadAlarmsDataHistory(), $"{BleDeviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}_history_alarms_log_{ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat))}.csv", true);
             return path;
         }
 

@@ -443,7 +443,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 GetAlarmsHistory().GroupBy(a => a.Code.Value).ToList().ForEach(gr =>
                   {
                       // NameCodeCap param name
-                      ParamNameCode paramNameCode = associations.FirstOrDefault(a => a.ParamCode.Value == gr.Key);
+                      ParamNameCode paramNameCode = associations.FirstOrDefault(a => a.ParamCode?.Value == gr.Key);
                       if (paramNameCode == null)
                           return;
 

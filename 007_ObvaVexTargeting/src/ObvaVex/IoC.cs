@@ -5,7 +5,8 @@ using System.Reflection;
 
 namespace ObvaVex
 {
-    /// <summary>Container of the services and view models of the application (one instance of each).</summary>
+    /// <summary>Container of the services and view models of the application: one instance of each registered or looked-up service,
+    /// a new one at each request of a class not registered (the view models and pages).</summary>
     public sealed class IoC
     {
         #region Fields
@@ -59,7 +60,7 @@ namespace ObvaVex
             }
         }
 
-        /// <summary>Gets the instance of a service, creating it the first time.</summary>
+        /// <summary>Gets the instance of a service, creating it the first time (a class not registered: at each request).</summary>
         /// <typeparam name="T">Type that is asked for.</typeparam>
         /// <returns>The instance, or null when no implementation is known.</returns>
         public T Resolve<T>()
@@ -91,6 +92,8 @@ namespace ObvaVex
                 {
                     var constructor = implementation.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
                     instance = constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
+                    if (implementation == type && !registrations.ContainsKey(type))
+                        return instance;
                     instances[implementation] = instance;
                 }
 

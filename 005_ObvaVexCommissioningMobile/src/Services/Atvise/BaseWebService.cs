@@ -27,7 +27,7 @@ namespace ObvaVex.Commissioning.Mobile.Services.Atvise
         /// <returns>The result, written as JSON.</returns>
         public abstract Task<object> Invoke(JObject request);
 
-        /// <summary>Writes the value given as invariant text to the parameter of the connected device, and reads it back.</summary>
+        /// <summary>Writes the value given as invariant text to the parameter of the connected device, within its limits, and reads it back.</summary>
         /// <param name="name">Name of the parameter.</param>
         /// <param name="value">Value to write.</param>
         /// <returns>The name and the value read back.</returns>
@@ -36,8 +36,9 @@ namespace ObvaVex.Commissioning.Mobile.Services.Atvise
             Parameter parameter = MobileWorkspace.Workspace.GetParameter(name) ?? throw new ArgumentException($"Unknown parameter {name}");
             if (parameter.ReadOnly)
                 throw new InvalidOperationException($"{name} is read only");
-            if (!ValueUnion.TryParse(value, parameter.DataKind, out ValueUnion written))
-                throw new ArgumentException($"{value} is not a value of {name}");
+            string error = parameter.ParseAndConvertValue(value, true, out ValueUnion written);
+            if (error != null)
+                throw new ArgumentException(error);
             if (!parameter.Watch.Write(written) || !parameter.Watch.Read(out ValueUnion read))
                 throw new InvalidOperationException($"{name} not written");
             return new { name, value = read.ToText(parameter.DataKind) };

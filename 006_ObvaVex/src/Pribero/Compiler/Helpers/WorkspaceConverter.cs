@@ -11,7 +11,8 @@ namespace Pribero.Compiler.Helpers
     public static class WorkspaceConverter
     {
         /// <summary>
-        /// Converts the parameters of the commissioning info (see <see cref="ToParameterData"/>) and groups the alarm log parameters by the name before their last '_'
+        /// Converts the parameters of the commissioning info (see <see cref="ToParameterData"/>), groups the alarm log parameters by the name before their last '_'
+        /// and pairs each alarm parameter with the parameter of its code, named after it with a '_' suffix (e.g. HighPressure and HighPressure_Code)
         /// </summary>
         public static WorkspaceData ToWorkspaceData(CommissioningInfo commissioningInfo, string name, LanguageData[] languages, ProfileData[] profiles, ConfigurationData[] configurations)
         {
@@ -24,6 +25,8 @@ namespace Pribero.Compiler.Helpers
                 Parameters = parameters,
                 Alarms = parameters.Where(p => p.Attributes.Contains(ParameterAttributes.LOG_ALARM) && p.Name.Contains('_'))
                                    .Select(p => p.Name.Substring(0, p.Name.LastIndexOf('_'))).Distinct().ToArray(),
+                AlarmsActive = parameters.Where(p => p.Attributes.Contains(ParameterAttributes.AlarmName))
+                                         .Select(p => new AlarmActiveData { Name = p.Name, Code = parameters.FirstOrDefault(c => c.Attributes.Contains(ParameterAttributes.AlarmActiveCode) && c.Name.StartsWith(p.Name + "_"))?.Name }).ToArray(),
                 Layouts = commissioningInfo.Layouts,
                 Languages = languages,
                 Profiles = profiles,
