@@ -221,6 +221,9 @@ namespace ObvaVex.Commissioning.Mobile.UI
             IoC.Instance.Register<ITargetsManager, TargetsManager>(doForceRegistration: true);
 
             IoC.Instance.Register<TextMessageViewModel>(doForceRegistration: true);
+            // these view models take the workspace's and the NFC manager's events for the whole run: one instance of each
+            IoC.Instance.Register<ConnectionViewModel>(doForceRegistration: true);
+            IoC.Instance.Register<NfcPopupViewModel>(doForceRegistration: true);
             IoC.Instance.Register<CommunicationStatusService>(doForceRegistration: true);            
 
             IoC.Instance.Register<LegacyManager>(doForceRegistration: true);
