@@ -46,33 +46,43 @@ namespace ObvaVex.Tests.Workspace
             JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
             info["Parameters"][1]["UoM"] = "DEGREE_CELSIUS";
             info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404},{\"Name\":\"AlarmLog1_Code\",\"Offset\":406}]}]");
-            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
             byte[] setpoint = BitConverter.GetBytes(21.5f);
             JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "device.json")));
-            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
             data["holdingRegisters"]["200"] = new JsonArray(setpoint[0] | setpoint[1] << 8, setpoint[2] | setpoint[3] << 8, 1, 7);
             // as a legacy device: its report names the application (an Applica section), file 11 holds the commissioning info
             // as one stored block, whose layout gives Setpoint in registers 300-301 (most significant first), Enable and the alarm code in 302 and 303
-            info["Layouts"][0]["Parameters"][0]["Offset"] = 300;
-            info["Layouts"][0]["Parameters"][1]["Offset"] = 302;
-            info["Layouts"][0]["Parameters"][2]["Offset"] = 303;
-            byte[] legacyInfo = Encoding.UTF8.GetBytes(info.ToJsonString());
+            JsonNode legacy = info.DeepClone();
+            legacy["Layouts"][0]["Parameters"][0]["Offset"] = 300;
+            legacy["Layouts"][0]["Parameters"][1]["Offset"] = 302;
+            legacy["Layouts"][0]["Parameters"][2]["Offset"] = 303;
+            byte[] legacyInfo = Encoding.UTF8.GetBytes(legacy.ToJsonString());
             data["files"]["11"] = Convert.ToBase64String([0, 0, 0, 0, .. BitConverter.GetBytes((uint)legacyInfo.Length), .. BitConverter.GetBytes(0u), .. BitConverter.GetBytes((ulong)Random.Shared.NextInt64()), .. legacyInfo, .. new byte[legacyInfo.Length % 2]]);
             data["holdingRegisters"]["300"] = new JsonArray(setpoint[2] | setpoint[3] << 8, setpoint[0] | setpoint[1] << 8, 1, 7);
             byte[] applica = [94, 1, 1, .. Guid.Parse("5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10").ToByteArray(true), 1, 0, 0, 0,
                 .. Guid.Parse("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10").ToByteArray(true), .. Encoding.UTF8.GetBytes("MC-0001".PadRight(16, '\0')),
                 .. new byte[16], .. new byte[16], 0, 0, 0, 0, 0, 0, 0];
             data["reportSlaveId"]["sections"] = new JsonArray(Convert.ToBase64String(applica));
+            workspace = Open(folder, info, data, Path.Combine("Data", "SamplePackage"), out device);
+        }
+
+        /// <summary>
+        /// Starts the device stand-in on its data with the commissioning info as its file 21, and the app's services, with the
+        /// package in the cloud cache for the device's OEM and application
+        /// </summary>
+        internal static MobileWorkspace Open(string folder, JsonNode info, JsonNode data, string package, out DeviceServer device)
+        {
+            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
+            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
             string dataFile = Path.Combine(folder, "device.json");
             File.WriteAllText(dataFile, data.ToJsonString());
             device = new DeviceServer(new DeviceSlave(dataFile));
             device.Start();
 
-            workspace = StartApp<MobileSettingsService>(folder);
+            return StartApp<MobileSettingsService>(folder, package);
         }
 
-        /// <summary>The app with its services over the folder (the test's own over the app's), and the sample package in the cloud cache for the device's OEM and application.</summary>
-        internal static MobileWorkspace StartApp<TRegistry>(string folder) where TRegistry : class, IRegistryService
+        /// <summary>The app with its services over the folder (the test's own over the app's), and the package (by default the sample) in the cloud cache for the device's OEM and application.</summary>
+        internal static MobileWorkspace StartApp<TRegistry>(string folder, string package = null) where TRegistry : class, IRegistryService
         {
             ObvaVex.Commissioning.Mobile.UI.App.InitIoC();
             CommissioningConstants.ApplicationDataDir = folder;
@@ -93,6 +103,7 @@ namespace ObvaVex.Tests.Workspace
             IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
             IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
             IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
+            IoC.Instance.Register<ObvaVex.Commissioning.Services.MultistateService>(true);
             IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
             // no page opens when the device goes (the screens are not under test here)
             MobileWorkspace.LandingViewModelFactory = null;
@@ -101,7 +112,7 @@ namespace ObvaVex.Tests.Workspace
             var paths = new ObvaVex.Utils.WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
             Directory.CreateDirectory(paths.ProductPath);
-            ZipFile.CreateFromDirectory(Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
+            ZipFile.CreateFromDirectory(package ?? Path.Combine("Data", "SamplePackage"), paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
             File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
             return workspace;
         }
@@ -115,7 +126,10 @@ namespace ObvaVex.Tests.Workspace
             MobileWorkspace.LandingViewModelFactory = ObvaVex.Commissioning.Mobile.UI.ViewModels.MasterPageViewModel.ConnectPageViewModelFactory;
         }
 
-        private RuntimeTarget Connect()
+        private RuntimeTarget Connect() => Connect(workspace, device);
+
+        /// <summary>Connects the workspace to the device over Wi-Fi and waits for its load and the first reading of its values.</summary>
+        internal static RuntimeTarget Connect(MobileWorkspace workspace, DeviceServer device)
         {
             var loaded = new ManualResetEventSlim();
             workspace.LoadCompleted += (sender, e) => loaded.Set();
@@ -143,16 +157,11 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task RaisedAlarm_IsListedAndTheParameterListExportsToPdf()
+        public async System.Threading.Tasks.Task ParameterList_ExportsToPdf()
         {
             Connect();
-            workspace.Workspace.GetParameter("AlarmLog1_Code").Watch.Read(out _);
             // Setpoint is listed once Enable, its visibility, is read true (the polling may not have read it yet)
             workspace.Workspace.GetParameter("Enable").Watch.Read(out _);
-
-            var alarm = Assert.Single(workspace.LoadAlarmsDataActive());
-            Assert.Equal("AlarmLog1_Code", alarm.AlarmName);
-            Assert.True(alarm.IsActive);
 
             string pdf = await workspace.ExportParametersList();
             using (var document = UglyToad.PdfPig.PdfDocument.Open(pdf))
@@ -553,6 +562,9 @@ namespace ObvaVex.Tests.Workspace
             Assert.Equal("{\"name\":\"Setpoint\",\"value\":\"30\"}", await edited.Content.ReadAsStringAsync());
             Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
             Assert.Equal(System.Net.HttpStatusCode.BadRequest, Post("EditParameter", "{\"name\":\"Nothing\",\"value\":\"1\"}").StatusCode);
+            var beyond = Post("EditParameter", "{\"name\":\"Setpoint\",\"value\":\"500\"}");
+            Assert.Equal((System.Net.HttpStatusCode.BadRequest, "{\"error\":\"500 is out of range [0;100]\"}"), (beyond.StatusCode, await beyond.Content.ReadAsStringAsync()));
+            Assert.Equal(30f, BitConverter.ToSingle(BitConverter.GetBytes((uint)(device.Slave.GetRegister(200) | device.Slave.GetRegister(201) << 16))));
             server.StopListen();
         }
 
