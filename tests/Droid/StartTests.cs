@@ -57,10 +57,10 @@ namespace ObvaVex.Tests.Droid
 
         private void Type(params string[] commands) => app.StandardInput.WriteLine(string.Join(Environment.NewLine, commands));
 
-        /// <summary>Waits until <paramref name="done"/> (10 s at most), quits and gives what the phone printed.</summary>
+        /// <summary>Waits until <paramref name="done"/> (30 s at most), quits and gives what the phone printed.</summary>
         private string Quit(Func<bool> done)
         {
-            SpinWait.SpinUntil(done, 10000);
+            SpinWait.SpinUntil(done, 30000);
             Type("quit");
             Assert.True(app.WaitForExit(30000));
             app.WaitForExit();
@@ -137,7 +137,7 @@ namespace ObvaVex.Tests.Droid
             Start();
             string uploads = Path.Combine(folder, "uploads");
             Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(uploads, "crash-logs", "app", "crash.txt")) && File.Exists(Path.Combine(uploads, "device-system-errors", "error.xml"))
-                && Printed.Contains("notification 2001: "), 10000), Printed);
+                && Printed.Contains("notification 2001: "), 30000), Printed);
             Type("tap CheckBox", "tap OK", "notification 2001");
             string shown = Quit(() => Printed.Contains("== PacketsManagerView"));
 

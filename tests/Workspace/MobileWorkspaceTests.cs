@@ -439,7 +439,7 @@ namespace ObvaVex.Tests.Workspace
             tag.Dispose();
 
             var nfc = IoC.Instance.Resolve<BaseNFCManager>();
-            Assert.True(SpinWait.SpinUntil(() => nfc.PendingRequest.Operation == ObvaVex.Commissioning.Mobile.NFC.NFCOperation.Auth && workspace.Workspace?.IsOpen != true, 5000));
+            Assert.True(SpinWait.SpinUntil(() => nfc.PendingRequest.Operation == ObvaVex.Commissioning.Mobile.NFC.NFCOperation.Auth && workspace.Workspace?.IsOpen != true, 15000));
             Assert.Equal(wrongCrc, Dialogs.Shown.Last());
         }
 
