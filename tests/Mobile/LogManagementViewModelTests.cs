@@ -86,9 +86,6 @@ namespace ObvaVex.Tests.Mobile
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
-            Directory.CreateDirectory(Path.Combine(package, "data-presentation"));
-            File.WriteAllText(Path.Combine(package, "data-presentation", "data.ini"), "[Live]\ntype=live\nvars=Setpoint\n[LiveAll]\ntype=live\nvars=Setpoint,Enable\n" +
-                "[MyTrend]\ntype=graph\niscustom=true\na.log=Trend\na.vars=Setpoint\n[Switches]\ntype=event\nb.log=Events\nb.vars=Setpoint,Enable\n");
             var paths = new WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
             paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
             Directory.CreateDirectory(paths.ProductPath);
@@ -123,10 +120,10 @@ namespace ObvaVex.Tests.Mobile
             var changed = new List<string>();
             page.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
 
-            page.SelectedFilterName = "LiveAll";
+            page.SelectedFilterName = "All live values";
 
             Assert.Contains(nameof(page.SelectedFilterName), changed);
-            Assert.Equal("LiveAll", page.SelectedFilterName);
+            Assert.Equal("All live values", page.SelectedFilterName);
             Assert.Equal(new[] { "Setpoint", "Enable" }, page.SelectedDataFilter.DataAssociation.Single().Vars.Values);
         }
 
