@@ -60,6 +60,13 @@ namespace ObvaVex.Tests.Mobile
                 Assert.Equal(2, (await db.GetItemsForDeviceAsync(device)).Count);
                 Assert.Equal(3, await db.CleanDBAsync());
                 Assert.False(db.HasLogsForDevice("other"));
+
+                // a database of another version is deleted at start (as on the first one): the logs downloaded next are stored again
+                await db.SaveItemAsync(Log("other", now, 1f));
+                Assert.True(db.DeleteDB());
+                Assert.False(db.HasLogsForDevice("other"));
+                await db.SaveItemAsync(Log(device, now, 20f));
+                Assert.True(db.HasLogsForDevice(device));
             }
             finally
             {

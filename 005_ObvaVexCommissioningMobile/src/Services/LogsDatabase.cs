@@ -96,7 +96,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             try
             {
-                database.DropTableAsync<LogItem>();
+                database.DropTableAsync<LogItem>().Wait();
+                database.CreateTableAsync<LogItem>().Wait();
                 return true;
             }
             catch (Exception) { }
