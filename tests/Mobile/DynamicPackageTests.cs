@@ -88,6 +88,13 @@ namespace ObvaVex.Tests.Mobile
             Assert.Equal(new[] { "Pumps", "Valves" }, navigation.Navigation.NavigationStack.Skip(1).Select(page => page.Title));
             await navigation.PopAsync();
             Assert.Equal(("Pumps", atvise.GetWebContentUrl("Pumps")), (navigation.CurrentPage.Title, ((DynamicUIViewModel)navigation.CurrentPage.BindingContext).WebContentUrl));
+            // a view model of a page gone, once finalized, leaves the server to the pages still shown
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            static void Gone() => _ = new DynamicUIViewModel();
+            Gone();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.True(IoC.Instance.Resolve<LocalServersManager>().IsActive);
             navigation.SendDisappearing();
         }
 

@@ -36,9 +36,19 @@ namespace ObvaVex.Commissioning.WebServices.Atvise.Services
                 displaysStack.Add(displayCode);
         }
 
-        /// <summary>Asks the navigation to open a display (<see cref="OpenDisplayRequested"/>).</summary>
+        /// <summary>
+        /// Asks the navigation to open a display (<see cref="OpenDisplayRequested"/>); the display goes on the stack, above the
+        /// entry of the start page when the stack is empty (the server started with the app), and its page takes it off
+        /// </summary>
         public void OpenDisplay(OpenDisplayRequest request)
         {
+            lock (displaysStack)
+            {
+                if (displaysStack.Count == 0)
+                    displaysStack.Add("_ root _");
+                displaysStack.Add(request.displayName);
+            }
+
             OpenDisplayRequested?.Invoke(this, request);
         }
 
