@@ -50,12 +50,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             Initialize();
         }
 
-        protected override void OnChildRemoved(Element child)
+        protected override void OnChildRemoved(Element child, int oldLogicalIndex)
         {
             // The removed child goes to PageHelper.ClearChildPage before the base class handles
             // the removal.
             PageHelper.ClearChildPage(child);
-            base.OnChildRemoved(child);
+            base.OnChildRemoved(child, oldLogicalIndex);
         }
 
         /// <summary>

@@ -81,11 +81,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             IsDisappeared = true;
         }
 
-        protected override void OnChildRemoved(Element child)
+        protected override void OnChildRemoved(Element child, int oldLogicalIndex)
         {
             PageHelper.ClearChildPage(child);
 
-            base.OnChildRemoved(child);
+            base.OnChildRemoved(child, oldLogicalIndex);
         }
 
         /// <summary>

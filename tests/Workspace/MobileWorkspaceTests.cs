@@ -364,6 +364,49 @@ namespace ObvaVex.Tests.Workspace
             Assert.Empty(changes.Changes);
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task EachNfcWrite_ReachesTheTag()
+        {
+            var (_, tag) = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            foreach (ushort p1 in new ushort[] { 500, 600 })
+            {
+                workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), p1.ToString());
+                var changes = new ChangesListViewModel();
+                Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
+                changes.Write.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => File.ReadAllBytes(tag).SequenceEqual(TagImage.Build(p1: p1, writtenFromRF: 1)), 5000));
+            }
+        }
+
+        [Fact]
+        public void NfcSession_AfterADisconnect_ATagHeldOpensTheParameterListAgain()
+        {
+            AddNfcPackage();
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            IoC.Instance.Register<IPlatformService, Screen>(true);
+            IoC.Instance.Register<ILoadingService, MobileLoadingService>(true);
+            MobileWorkspace.LandingViewModelFactory = MasterPageViewModel.ConnectPageViewModelFactory;
+            ObvaVex.Commissioning.Mobile.ApplicationConstants.TeraPortalDefaultUrl = ObvaVex.Commissioning.Mobile.ApplicationConstants.TeraPortalDefaultAutoFill = string.Empty;
+            // the app's shell, whose pages let go of their view models when they leave the screen
+            var shell = (ObvaVex.Commissioning.Mobile.UI.Views.MainMasterDetailPage)IoC.Instance.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>();
+            Xamarin.Forms.Page Shown() => ((Xamarin.Forms.NavigationPage)shell.Detail).CurrentPage;
+            var nfc = IoC.Instance.Resolve<BaseNFCManager>();
+
+            MasterPageViewModel.ConnectPageViewModelFactory().Appear();
+            foreach (ushort p1 in new ushort[] { 42, 43 })
+            {
+                Assert.True(SpinWait.SpinUntil(() => Shown() is ObvaVex.Commissioning.Mobile.UI.Views.ConnectionView, 10000));
+                nfc.SetNfcSource(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(TagImage.WriteFile(TagImage.Build(p1: p1))));
+                nfc.AuthenticateRequest();
+                Assert.True(SpinWait.SpinUntil(() => Shown() is ObvaVex.Commissioning.Mobile.UI.Views.VariableListView, 10000));
+                Assert.Equal(p1, workspace.Workspace.GetParameter("P1").ValueUnion?.UINT);
+                Dialogs.Answer = DialogResult.Yes;
+                new LogoutViewModel().Logout();
+            }
+        }
+
         /// <summary>
         /// Holds the tag to the phone on the connection page (with the app's loading service) until the home page shows or
         /// <paramref name="until"/> holds, 10 s at most; true when the home page showed

@@ -24,7 +24,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             get => nfcRequest;
             set
             {
-                if (SetProperty(ref nfcRequest, value))
+                // one instance for the run (App.InitIoC): a request is made each time it is set, not only when it changes
+                if (SetProperty(ref nfcRequest, value) || value != NfcRequest.None)
                 {
                     switch (nfcRequest)
                     {
@@ -80,6 +81,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             CancelAction?.Invoke();
             NFCManager.ClearPendingRequest();
             base.ExecuteOnCancel();
+        }
+        /// <summary>Forgets the cancel action of the popup (one instance for the run): a caller that sets none gets none.</summary>
+        public override void Release()
+        {
+            CancelAction = null;
+            base.Release();
         }
         #endregion
 

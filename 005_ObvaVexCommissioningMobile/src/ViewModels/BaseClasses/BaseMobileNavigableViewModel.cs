@@ -91,9 +91,21 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses
             if (!isInitialized)
                 return;
 
+            Leave();
+            Navigator?.GoBack(IsModal);
+        }
+
+        /// <summary>
+        /// Releases what the view model took when it appeared, once its page has left the screen (without navigating); it is
+        /// initialized again on its next appearance.
+        /// </summary>
+        public void Leave()
+        {
+            if (!isInitialized)
+                return;
+
             isInitialized = false;
             Release();
-            Navigator?.GoBack(IsModal);
         }
 
         /// <summary>Prepares the view model (subscriptions, resources) before its first appearance.</summary>

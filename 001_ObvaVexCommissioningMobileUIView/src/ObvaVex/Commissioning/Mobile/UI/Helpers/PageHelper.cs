@@ -1,3 +1,4 @@
+using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
 using Xamarin.Forms;
 
 namespace ObvaVex.Commissioning.Mobile.UI.Helpers
@@ -7,14 +8,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.Helpers
     /// </summary>
     public static class PageHelper
     {
-        /// <summary>Clears the binding context of a page removed from a shell; for a navigation stack, of each page on it.</summary>
+        /// <summary>
+        /// Lets go of the view model of a page removed from a shell (for a navigation stack, of each page on it): it leaves,
+        /// released until its next appearance. The binding context stays: the page is told it disappears after its removal.
+        /// </summary>
         public static void ClearChildPage(Element child)
         {
             if (child is NavigationPage navigationPage)
                 foreach (Page page in navigationPage.Navigation.NavigationStack)
-                    ClearBindingContext(page);
+                    (page.BindingContext as BaseMobileNavigableViewModel)?.Leave();
             else
-                ClearBindingContext(child as Page);
+                ((child as Page)?.BindingContext as BaseMobileNavigableViewModel)?.Leave();
         }
 
         /// <summary>Clears the binding context of a page (nothing for no page).</summary>
