@@ -96,6 +96,28 @@ namespace ObvaVex.Tests.Mobile
         }
 
         [Fact]
+        public void RowMenu_ShowsOnlyOnTheRowsThatHaveMenuActions()
+        {
+            StartForms();
+            string folder = NewWorkspace().PersonalPaths.ConfigurationsFolder;
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            new ConfigurationData("Root") { Type = ConfigurationType.Personnal }.Save(Path.Combine(folder, "Root.stconfiguration"), false);
+            new ConfigurationData("Inner") { Type = ConfigurationType.Personnal }.Save(Path.Combine(folder, "sub", "Inner.stconfiguration"), false);
+            var viewModel = new ConfigurationsListViewModel();
+            var page = new ConfigurationsListView { BindingContext = viewModel };
+            Refresh(viewModel);
+
+            var template = ((Xamarin.Forms.CollectionView)((Xamarin.Forms.Layout)page.Content).Descendants().First(v => v is Xamarin.Forms.CollectionView)).ItemTemplate;
+            bool MenuShown(ConfigurationListView_ElementAdapter row)
+            {
+                var view = (Xamarin.Forms.Layout)template.CreateContent();
+                view.BindingContext = row;
+                return view.Descendants().OfType<Xamarin.Forms.Button>().Single().IsVisible;
+            }
+            Assert.Equal(new[] { ("sub", false), ("Root", true) }, viewModel.ListPersonal.Select(e => (e.Name, MenuShown(e))));
+        }
+
+        [Fact]
         public void OpenFolder_ListsItsConfigurationsAndTheWayBack_WhichReturnsToTheRoot()
         {
             string folder = NewWorkspace().PersonalPaths.ConfigurationsFolder;

@@ -515,6 +515,17 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void FilterButton_ShowsItsText()
+        {
+            Connect();
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            var page = new ObvaVex.Commissioning.Mobile.UI.Views.VariableListView { BindingContext = new VariableListViewModel() };
+
+            Assert.Equal(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Filters, ((Xamarin.Forms.StackLayout)page.Content).Children.OfType<Xamarin.Forms.Button>().Single().Text);
+        }
+
+        [Fact]
         public void ValueChangedOnTheDevice_IsAnnouncedOnTheRow()
         {
             Connect();

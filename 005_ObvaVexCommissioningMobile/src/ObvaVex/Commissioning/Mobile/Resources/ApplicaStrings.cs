@@ -114,6 +114,7 @@ namespace ObvaVex.Commissioning.Mobile.Resources
         public static string ExtractingFile => ResourceManager.GetString(nameof(ExtractingFile), Culture);
         public static string FileNotFound => ResourceManager.GetString(nameof(FileNotFound), Culture);
         public static string FillAllFields => ResourceManager.GetString(nameof(FillAllFields), Culture);
+        public static string Filters => ResourceManager.GetString(nameof(Filters), Culture);
         public static string FirmwareA => ResourceManager.GetString(nameof(FirmwareA), Culture);
         public static string FirmwareB => ResourceManager.GetString(nameof(FirmwareB), Culture);
         public static string From => ResourceManager.GetString(nameof(From), Culture);
