@@ -82,12 +82,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             NFCManager.ClearPendingRequest();
             base.ExecuteOnCancel();
         }
-        /// <summary>Forgets the cancel action of the popup (one instance for the run): a caller that sets none gets none.</summary>
-        public override void Release()
-        {
-            CancelAction = null;
-            base.Release();
-        }
         #endregion
 
         #region Event Handlers
