@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -49,48 +47,14 @@ namespace ObvaVex.Tests.Mobile
             JsonNode info = JsonNode.Parse(File.ReadAllText(Path.Combine("Data", "Commissioning.stc")));
             info["Layouts"] = JsonNode.Parse("[{\"Type\":\"Parameters\",\"Name\":\"Parameters\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":400},{\"Name\":\"Enable\",\"Offset\":404}]}," +
                 "{\"Type\":\"Log\",\"Id\":1,\"Name\":\"Trend\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":0}]},{\"Type\":\"Log\",\"Id\":2,\"Name\":\"Events\",\"Parameters\":[{\"Name\":\"Setpoint\",\"Offset\":0},{\"Name\":\"Enable\",\"Offset\":4}]}]");
-            byte[] stc = Encoding.UTF8.GetBytes(info.ToJsonString());
             JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "device.json")));
-            data["files"]["21"] = Convert.ToBase64String([(byte)(stc.Length >> 8), (byte)stc.Length, .. stc]);
             data["files"]["1000"] = Convert.ToBase64String(LogMemory(new[] { 19, 20, 21 }.Select(hour => (uint)DateAndTime.ToSeconds(Yesterday.AddHours(hour))).ToArray()));
-            File.WriteAllText(Path.Combine(folder, "device.json"), data.ToJsonString());
-            device = new DeviceServer(new DeviceSlave(Path.Combine(folder, "device.json")));
-            device.Start();
-
-            CommissioningConstants.ApplicationDataDir = CommissioningConstants.ApplicationDir = folder;
-            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
-            Xamarin.Essentials.Platform.Init(new Android.App.Activity(), null);
-            ApplicationConstants.ContentManagerApp = "applica";
+            // the sample package holds the presets of the data page: two live ones, a custom graph one and an event one
+            workspace = MobileWorkspaceTests.Open(folder, info, data, Path.Combine("Data", "SamplePackage"), out device);
+            CommissioningConstants.ApplicationDir = folder;
             ApplicationConstants.LiveSupport = true;
-            Environment.SetEnvironmentVariable("OBVAVEX_SETTINGS_FILE", Path.Combine(folder, "Settings.json"));
-            IoC.Instance.Register<IPlatformService, OfflinePlatform>(true);
-            IoC.Instance.Register<IDialogService, MobileWorkspaceTests.Dialogs>(true);
-            MobileWorkspaceTests.Dialogs.Shown.Clear();
             IoC.Instance.Register<IPopupService, ExportScreen>(true);
-            IoC.Instance.Register<ILoadingService, ImmediateLoading>(true);
-            IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
-            IoC.Instance.Register<IRegistryService, MobileSettingsService>(true);
             IoC.Instance.Register<ILogsDbService, LogsDatabase>(true);
-            IoC.Instance.Register<ITargetsManager, TargetsManager>(true);
-            IoC.Instance.Register<LanguageService, LanguageServiceTests.ItalianPhone>(true);
-            IoC.Instance.Register<BaseNFCManager, TestNFCManager>(true);
-            IoC.Instance.Register<WorkspaceDesignerViewModel, MobileWorkspace>(true);
-            MobileWorkspace.LandingViewModelFactory = null;
-            workspace = (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
-
-            // the sample package with the presets of the data page: two live ones, a custom graph one and an event one
-            string package = Path.Combine(folder, "package", "content");
-            foreach (string file in Directory.GetFiles(Path.Combine("Data", "SamplePackage"), "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(package, Path.GetRelativePath(Path.Combine("Data", "SamplePackage"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            var paths = new WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
-            paths.SetProductPath("6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "1.0", "MC-0001");
-            Directory.CreateDirectory(paths.ProductPath);
-            ZipFile.CreateFromDirectory(package, paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
-            File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
 
             var loaded = new ManualResetEventSlim();
             workspace.LoadCompleted += (sender, e) => loaded.Set();
