@@ -365,6 +365,29 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task OfflineEdit_IsPending_ApplyIsRefusedUntilTheWrite()
+        {
+            var (nfc, _) = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("P1").IsModified, 5000));
+            var pumpA = new ConfigurationListView_ElementAdapter("PumpA.stconfiguration", new Configuration(new ConfigurationData("PumpA") { Type = ConfigurationType.Personnal }, workspace.Workspace), ConfigurationType.Personnal);
+            Dialogs.Answer = DialogResult.No;
+            string Apply()
+            {
+                Dialogs.Shown.Clear();
+                new ConfigurationsListViewModel().ExecuteApply(pumpA);
+                Assert.True(SpinWait.SpinUntil(() => Dialogs.Shown.Count > 0, 5000));
+                return Dialogs.Shown[0];
+            }
+
+            Assert.EndsWith(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.PleaseApplyOrRevertChanges, Apply());
+            await nfc.WriteRequest();
+            Assert.Equal(string.Format(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.ApplyConfigurationRequest, ObvaVex.Commissioning.Resources.CommissioningStrings.Configuration.ToLower()), Apply());
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task EachNfcWrite_ReachesTheTag()
         {
             var (_, tag) = await OpenTag();

@@ -244,7 +244,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// <summary>
         /// Indicates whether the value was set while the device was not connected and is still to be written to it
         /// </summary>
-        public bool IsModified
+        public virtual bool IsModified
         {
             get => this.isModified;
             set => this.SetProperty(ref this.isModified, value);
@@ -253,7 +253,7 @@ namespace ObvaVex.Commissioning.BusinessModels
         /// <summary>
         /// Value of the device variable before the value <see cref="IsModified"/> was set, to restore when the change is given up
         /// </summary>
-        public ValueUnion? SavedValue { get; private set; }
+        public virtual ValueUnion? SavedValue { get; internal set; }
 
         /// <summary>
         /// Value in the active configuration

@@ -54,5 +54,17 @@ namespace ObvaVex.Commissioning.BusinessModels
             get => this.Parameter.Watch;
             set => this.Parameter.Watch = value;
         }
+
+        public override bool IsModified
+        {
+            get => this.Parameter.IsModified;
+            set => this.Parameter.IsModified = value;
+        }
+
+        public override ValueUnion? SavedValue
+        {
+            get => this.Parameter.SavedValue;
+            internal set => this.Parameter.SavedValue = value;
+        }
     }
 }
