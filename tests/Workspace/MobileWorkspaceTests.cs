@@ -214,6 +214,26 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void UnreadableConfigurationFiles_AreSkipped_TheNextConnectOpens_AndTheOthersAreListed()
+        {
+            var target = Connect();
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            Assert.True(workspace.SaveCloudConfigurationSilent("Tampered"));
+            File.AppendAllText(Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Tampered.stconfiguration"), " ");
+            File.WriteAllText(Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Broken.stconfiguration"), "not a configuration");
+            target.Disconnect();
+            Assert.True(SpinWait.SpinUntil(() => !workspace.Workspace.IsOpen, 5000));
+
+            Connect();
+            var list = new ConfigurationsListViewModel();
+            var refreshed = new ManualResetEventSlim();
+            list.RefreshEnd += (sender, e) => refreshed.Set();
+            list.Refresh.Execute(null);
+            Assert.True(refreshed.Wait(10000));
+            Assert.Equal(new[] { "Mine" }, list.ListPersonal.Select(e => e.Name));
+        }
+
+        [Fact]
         public void Share_ListsTheSavedConfigurationsBesideTheirSignatures_AndOnesSavedLater()
         {
             Connect();

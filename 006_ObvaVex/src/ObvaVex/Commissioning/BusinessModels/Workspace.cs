@@ -91,7 +91,7 @@ namespace ObvaVex.Commissioning.BusinessModels
             }
 
             this.Languages.AddRange(data.Languages.Select(l => new Language(l)));
-            this.Configurations.AddRange(data.Configurations.Select(c => new Configuration(c, this)));
+            this.Configurations.AddRange(data.Configurations.Where(c => c != null).Select(c => new Configuration(c, this)));
             this.Alarms.AddRange(data.Alarms);
             this.AlarmsActive.AddRange(data.AlarmsActive);
             this.Layouts.AddRange(data.Layouts);

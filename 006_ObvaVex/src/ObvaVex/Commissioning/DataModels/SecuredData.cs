@@ -14,18 +14,24 @@ namespace ObvaVex.Commissioning.DataModels
         /// <summary>
         /// Reads the data of the file
         /// </summary>
-        /// <exception cref="InvalidDataException">The file does not match its signature</exception>
-        /// <exception cref="InvalidOperationException">The file is not valid XML of the data</exception>
+        /// <returns>The data; default when the file does not match its signature or is not valid XML of the data</returns>
         public static T Load(string path)
         {
             byte[] content = File.ReadAllBytes(path);
             string signPath = path + CommissioningConstants.SignExtension;
             if (File.Exists(signPath) && File.ReadAllText(signPath).Trim() != Convert.ToHexString(SHA256.HashData(content)))
             {
-                throw new InvalidDataException("Signature mismatch: " + path);
+                return default;
             }
 
-            return (T)new XmlSerializer(typeof(T)).Deserialize(new MemoryStream(content));
+            try
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(new MemoryStream(content));
+            }
+            catch (InvalidOperationException)
+            {
+                return default;
+            }
         }
 
         /// <summary>
