@@ -75,6 +75,22 @@ namespace ObvaVex.Tests.Mobile
         }
 
         [Fact]
+        public void FilterEntry_ShowsOnlyOnTheFactoryTab_WhereItFilters()
+        {
+            StartForms();
+            NewWorkspace();
+            var viewModel = new ConfigurationsListViewModel();
+            var page = new ConfigurationsListView { BindingContext = viewModel };
+            var entry = ((Xamarin.Forms.Layout)page.Content).Descendants().OfType<Xamarin.Forms.Entry>().Single();
+
+            Assert.False(entry.IsVisible);
+            viewModel.CmdFactoryPage.Execute(null);
+            Assert.True(entry.IsVisible);
+            viewModel.CmdClonePage.Execute(null);
+            Assert.False(entry.IsVisible);
+        }
+
+        [Fact]
         public void WarningsOk_EmptiesTheWarningsAndTakesThePageOffTheNavigation()
         {
             StartForms();
