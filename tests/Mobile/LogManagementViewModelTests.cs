@@ -5,8 +5,11 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.Content;
+using AndroidHost;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.Mobile;
+using ObvaVex.Commissioning.Mobile.Droid.Services;
 using ObvaVex.Commissioning.Mobile.NFC;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.Services;
@@ -144,6 +147,29 @@ namespace ObvaVex.Tests.Mobile
             page.CmdExportLogs.Execute(null);
 
             Assert.True(SpinWait.SpinUntil(() => MobileWorkspaceTests.Dialogs.Shown.Contains(ApplicaStrings.NoLogsToExport), 5000));
+        }
+
+        [Fact]
+        public void ExportOfTwoLogs_AttachesACsvFileOfEachLog_WithItsOwnRows()
+        {
+            // the logs downloaded, then sent as the app offers after a connect
+            page.CmdPeriodicalPage.Execute(null);
+            page.CmdRefreshData.Execute(null);
+            IoC.Instance.Register<IMailSender, DroidMailSender>(true);
+            IoC.Instance.Resolve<IRegistryService>().TrySetValue(RegistryKeys.LogMgmtDownloadOnConnection, true);
+            IoC.Instance.Resolve<IRegistryService>().TrySetValue(RegistryKeys.LogMgmtAskSendLogsOnConnection, true);
+            MobileWorkspaceTests.Dialogs.Answer = DialogResult.Yes;
+            int intents = Phone.StartedIntents.Count;
+
+            workspace.SendPeriodicLogs(DateTime.Today.AddDays(-LogSettingsViewModel.DayCountToExport()), DateTime.Today.AddDays(1).AddSeconds(-1));
+
+            Assert.True(SpinWait.SpinUntil(() => Phone.StartedIntents.Count > intents, 5000));
+            var csv = ((IList<Android.OS.IParcelable>)Phone.StartedIntents.Last().Extras[Intent.ExtraStream]).Cast<Android.Net.Uri>()
+                .Select(uri => uri.Path).Where(path => Path.GetExtension(path) == ".csv").ToList();
+            Assert.Equal(2, csv.Distinct().Count());
+            // the header, then a row per sample of each of the log's variables
+            Assert.Equal(new[] { ("Trend", 3), ("Events", 6) }, csv.Select(path => File.ReadAllLines(path).Skip(1).ToList())
+                .Select(rows => (rows.Select(row => row.Contains(",Trend,") ? "Trend" : row.Contains(",Events,") ? "Events" : row).Distinct().Single(), rows.Count)));
         }
 
         /// <summary>Log memory: the generic header, then a periodic log (id 1) and an event log (id 2), each with a sample at each time (Setpoint 20.5, 21.5…, Enable on every other).</summary>

@@ -280,7 +280,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             samples.GroupBy(s => s.LogName).ForEach(groupByLog =>
             {
                 // store on CSV
-                string fileFullPath = Path.Combine(CommissioningConstants.CachePath, $"{partialFilePath}.csv");
+                string fileFullPath = Path.Combine(CommissioningConstants.CachePath, $"{partialFilePath}_{groupByLog.Key}.csv");
                 using (TextWriter sw = new StreamWriter(fileFullPath, false))
                 {
                     CsvHelper.CsvWriter csv = new CsvHelper.CsvWriter(sw);
