@@ -172,6 +172,45 @@ namespace ObvaVex.Tests.Mobile
                 .Select(rows => (rows.Select(row => row.Contains(",Trend,") ? "Trend" : row.Contains(",Events,") ? "Events" : row).Distinct().Single(), rows.Count)));
         }
 
+        [Fact]
+        public void ClearDataOnTheLogSettingsPage_EmptiesTheLogsDatabaseAfterYes_AndKeepsItAfterNo()
+        {
+            page.CmdPeriodicalPage.Execute(null);
+            page.CmdRefreshData.Execute(null);
+            ILogsDbService logs = IoC.Instance.Resolve<ILogsDbService>();
+            string device = workspace.DeviceInfo.SerialNumber;
+            Assert.True(logs.HasLogsForDevice(device));
+            var settings = new LogSettingsViewModel();
+            settings.Initialize();
+            LogSettingsViewModel.LogAdapter clear = settings.Logs.Single(row => row.Name == ApplicaStrings.Delete);
+
+            MobileWorkspaceTests.Dialogs.Answer = DialogResult.No;
+            clear.OnClick(clear);
+            Assert.True(SpinWait.SpinUntil(() => MobileWorkspaceTests.Dialogs.Shown.Contains(ApplicaStrings.LogFeatureLogsWillBeDeletedDescription), 5000));
+            Assert.False(SpinWait.SpinUntil(() => !logs.HasLogsForDevice(device), 1000));
+
+            MobileWorkspaceTests.Dialogs.Answer = DialogResult.Yes;
+            clear.OnClick(clear);
+            Assert.True(SpinWait.SpinUntil(() => MobileWorkspaceTests.Dialogs.Shown.Contains(ApplicaStrings.OperationComplete), 5000));
+            Assert.False(logs.HasLogsForDevice(device));
+        }
+
+        [Fact]
+        public void DownloadPeriodChosenOnTheLogSettingsPage_IsTheOneTheDownloadReachesBackTo()
+        {
+            var settings = new LogSettingsViewModel();
+            settings.Initialize();
+            LogSettingsViewModel.LogAdapter period = settings.Logs.Single(row => row.Name == ApplicaStrings.LogFeatureDownloadPeriod);
+            Assert.Equal(ApplicaStrings.Month, period.Value);
+
+            MobileWorkspaceTests.Dialogs.Pick = ApplicaStrings.Week;
+            period.OnClick(period);
+
+            Assert.Equal(ApplicaStrings.Week, settings.Logs.Single(row => row.Name == ApplicaStrings.LogFeatureDownloadPeriod).Value);
+            uint weekAgo = Convert.ToUInt32((DateTime.UtcNow.AddDays(-7) - DateAndTime.MinValue).TotalSeconds);
+            Assert.InRange(workspace.GetLastManagedTargetLogDate(), weekAgo, weekAgo + 2);
+        }
+
         /// <summary>Log memory: the generic header, then a periodic log (id 1) and an event log (id 2), each with a sample at each time (Setpoint 20.5, 21.5…, Enable on every other).</summary>
         private static byte[] LogMemory(uint[] times)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.Mobile.Resources;
 using ObvaVex.Commissioning.Mobile.ViewModels.BaseClasses;
@@ -9,7 +10,7 @@ using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 namespace ObvaVex.Utils
 {
     /// <summary>
-    /// Settings of the device logs: how many days an export covers, the default recipients and attachment name
+    /// Settings of the device logs: how many days an export covers, the default recipients and attachment name, how far back a download reaches, and the deletion of the stored logs
     /// </summary>
     public class LogSettingsViewModel : BaseMobileNavigableViewModel
     {
@@ -27,7 +28,7 @@ namespace ObvaVex.Utils
 
         /// <summary>
         /// Gets the rows of the settings: the download of the logs on connection and the offer to send them, then the export
-        /// period, recipients and attachment name; a row changes its setting when it is clicked
+        /// period, recipients and attachment name, the download period and the deletion of the stored logs; a row changes its setting when it is clicked
         /// </summary>
         public List<LogAdapter> Logs { get; private set; }
 
@@ -46,6 +47,8 @@ namespace ObvaVex.Utils
                 InputRow($"{ApplicaStrings.Export} ({ApplicaStrings.Day})", DayCountToExport().ToString(), DialogInputType.Number, value => RegistryService.TrySetValue(RegistryKeys.LogMgmtExportPeriod, int.Parse(value))),
                 InputRow(ApplicaStrings.LogExportFeatureSendEmail, GetDefaultMails(), DialogInputType.Email, value => RegistryService.TrySetValue(RegistryKeys.LogMgmtDefaultExportEMails, value)),
                 InputRow(ApplicaStrings.Name, GetAttachmentSubtitle(), DialogInputType.Default, value => RegistryService.TrySetValue(RegistryKeys.LogMgmtDefaultExportAttachmentFileName, value)),
+                ChoiceRow(ApplicaStrings.LogFeatureDownloadPeriod, RegistryKeys.LogMgmtDownloadPeriod, 3, ApplicaStrings.Day, ApplicaStrings.Week, ApplicaStrings.Month, ApplicaStrings.LogFeatureSixMonths),
+                new LogAdapter { Name = ApplicaStrings.Delete, Value = ApplicaStrings.LogFeatureLogsWillBeDeletedDescription, OnClick = row => MobileWorkspace.ClearDataLogs() },
             };
             OnPropertyChanged(nameof(Logs));
         }
@@ -83,6 +86,25 @@ namespace ObvaVex.Utils
                     if (input == null)
                         return;
                     store(input);
+                    RefreshLogs();
+                }
+            };
+        }
+
+        /// <summary>A row of a setting chosen in a list when clicking it, stored as the number of the choice counted from 1</summary>
+        private LogAdapter ChoiceRow(string name, string key, int defaultChoice, params string[] choices)
+        {
+            RegistryService.TryGetValue(key, out int choice, defaultChoice);
+            return new LogAdapter
+            {
+                Name = name,
+                Value = choices.ElementAtOrDefault(choice - 1),
+                OnClick = row =>
+                {
+                    string[] results = DialogService.SelectInput(new DialogInputSettings(name, PageTitle, choices, false, row.Value));
+                    if (results == null || results.Length == 0)
+                        return;
+                    RegistryService.TrySetValue(key, Array.IndexOf(choices, results[0]) + 1);
                     RefreshLogs();
                 }
             };

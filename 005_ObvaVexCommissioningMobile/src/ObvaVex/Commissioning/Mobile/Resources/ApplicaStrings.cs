@@ -145,6 +145,7 @@ namespace ObvaVex.Commissioning.Mobile.Resources
         public static string LogExportFeatureShareWith => ResourceManager.GetString(nameof(LogExportFeatureShareWith), Culture);
         public static string LogFeatureAskToSendExport => ResourceManager.GetString(nameof(LogFeatureAskToSendExport), Culture);
         public static string LogFeatureCheckingForNewLogs => ResourceManager.GetString(nameof(LogFeatureCheckingForNewLogs), Culture);
+        public static string LogFeatureDownloadPeriod => ResourceManager.GetString(nameof(LogFeatureDownloadPeriod), Culture);
         public static string LogFeatureEvents => ResourceManager.GetString(nameof(LogFeatureEvents), Culture);
         public static string LogFeatureExportEventLogs => ResourceManager.GetString(nameof(LogFeatureExportEventLogs), Culture);
         public static string LogFeatureExportLiveData => ResourceManager.GetString(nameof(LogFeatureExportLiveData), Culture);
@@ -163,6 +164,7 @@ namespace ObvaVex.Commissioning.Mobile.Resources
         public static string LogFeatureRestoreLivePresets => ResourceManager.GetString(nameof(LogFeatureRestoreLivePresets), Culture);
         public static string LogFeatureRestoreLogPresets => ResourceManager.GetString(nameof(LogFeatureRestoreLogPresets), Culture);
         public static string LogFeatureRetrievingLogsFromDevice => ResourceManager.GetString(nameof(LogFeatureRetrievingLogsFromDevice), Culture);
+        public static string LogFeatureSixMonths => ResourceManager.GetString(nameof(LogFeatureSixMonths), Culture);
         public static string LogFeatureUnitData => ResourceManager.GetString(nameof(LogFeatureUnitData), Culture);
         public static string LogFileError => ResourceManager.GetString(nameof(LogFileError), Culture);
         public static string LogInvalidDateSelectionMessage1 => ResourceManager.GetString(nameof(LogInvalidDateSelectionMessage1), Culture);
