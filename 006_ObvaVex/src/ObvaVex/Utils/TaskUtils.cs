@@ -87,7 +87,7 @@ namespace ObvaVex.Utils
         /// </summary>
         public static void Delay(int milliseconds)
         {
-            Task.Delay(milliseconds).Wait();
+            Thread.Sleep(milliseconds);
         }
 
         private static void Log(Exception ex, string caller)
