@@ -151,5 +151,26 @@ namespace ObvaVex.Tests.Mobile
             Assert.Equal(4, workspace.LogItems.Count);
             Assert.True(SpinWait.SpinUntil(() => MobileWorkspaceTests.Dialogs.Shown.Contains(ApplicaStrings.LogFeatureAskToSendExport), 5000));
         }
+
+        [Fact]
+        public void BleConnect_ToADeviceNotAnsweringTheNode_ClosesTheChannel_SoTheNextPickConnects()
+        {
+            // a second device at node 5: the node 1 asked of an ACU gets no answer
+            JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "device.json")));
+            data["slaveAddress"] = 5;
+            File.WriteAllText(Path.Combine(folder, "node5.json"), data.ToJsonString());
+            using var atNode5 = new DeviceServer(new DeviceSlave(Path.Combine(folder, "node5.json")));
+            atNode5.Start();
+            Environment.SetEnvironmentVariable("OBVAVEX_BLE_DEVICES", $"Node 5=127.0.0.1:{atNode5.RtuPort}:2;Stand-in=127.0.0.1:{device.RtuPort}:2");
+            IList<IScanResult> found = CrossBleAdapter.Current.Scan().Take(2).ToList().Wait();
+            var loaded = new ManualResetEventSlim();
+            workspace.LoadCompleted += (sender, e) => loaded.Set();
+
+            connection.CmdSelectBLEDevice.Execute(found.Single(result => result.AdvertisementData.LocalName == "Node 5"));
+            connection.CmdSelectBLEDevice.Execute(found.Single(result => result.AdvertisementData.LocalName == "Stand-in"));
+
+            // no "Disconnect from the device?" for a channel left open
+            Assert.True(loaded.Wait(10000), string.Join("|", MobileWorkspaceTests.Dialogs.Shown));
+        }
     }
 }

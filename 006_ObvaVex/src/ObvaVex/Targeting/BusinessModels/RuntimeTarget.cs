@@ -91,6 +91,7 @@ namespace ObvaVex.Targeting.BusinessModels
             }
             catch (Exception e) when (e is IOException || e is TimeoutException || e is SlaveException)
             {
+                unansweredChannel = channel;
                 return false;
             }
             Connected?.Invoke(this, EventArgs.Empty);
@@ -106,6 +107,8 @@ namespace ObvaVex.Targeting.BusinessModels
             {
                 if (Master == null || disconnecting)
                 {
+                    unansweredChannel?.Disconnect();
+                    unansweredChannel = null;
                     return;
                 }
                 disconnecting = true;
@@ -123,6 +126,9 @@ namespace ObvaVex.Targeting.BusinessModels
         }
 
         private bool disconnecting;
+
+        // The channel Connect opened for a device that did not answer, closed by Disconnect
+        private ICommChannel unansweredChannel;
 
         /// <summary>
         /// Reads the logs of the target
