@@ -107,6 +107,22 @@ namespace ObvaVex.Tests.Communication
         }
 
         [Fact]
+        public void LostDevice_DuringPolling_RaisesTheConnectionLostOnce()
+        {
+            var target = new RuntimeTarget("tcp");
+            Assert.True(target.Connect(ConnectTcp(), string.Empty));
+            int lost = 0;
+            target.Master.OnConnectionLost += (sender, e) => lost++;
+
+            device.Dispose();
+
+            // each poll of the lost device fails
+            Assert.NotNull(target.Master.GetRTOption(RTOptions.master, out _));
+            Assert.NotNull(target.Master.GetRTOption(RTOptions.master, out _));
+            Assert.Equal(1, lost);
+        }
+
+        [Fact]
         public void DownloadsSmartPacket()
         {
             var target = new RuntimeTarget("tcp");

@@ -157,7 +157,7 @@ namespace ObvaVex.Communication
         }
 
         /// <summary>
-        /// Runs a transaction; a lost device raises <see cref="OnConnectionLost"/>
+        /// Runs a transaction; a lost device raises <see cref="OnConnectionLost"/> once (its handlers are let go)
         /// </summary>
         public T Transact<T>(Func<ModbusMaster, T> transaction)
         {
@@ -170,6 +170,7 @@ namespace ObvaVex.Communication
                 catch (Exception e) when (e is IOException || e is TimeoutException)
                 {
                     OnConnectionLost?.Invoke(this, EventArgs.Empty);
+                    OnConnectionLost = null;
                     throw;
                 }
             }
