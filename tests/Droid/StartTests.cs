@@ -115,7 +115,7 @@ namespace ObvaVex.Tests.Droid
         }
 
         [Fact]
-        public async Task Start_SchedulesTheJobs_WhichUploadTheQueuedFilesAndNotifyANewerPackage_WhoseNotificationOpensThePacketsManager()
+        public async Task Start_SchedulesTheJobs_WhichUploadTheQueuedFilesAndNotifyANewerPackage_WhoseNotificationOpensThePacketsManagerListingIt()
         {
             using var server = new ContentManagerServer(Path.Combine(AppContext.BaseDirectory, "contentmanager.json"), Path.Combine(folder, "uploads"));
             server.Start(0);
@@ -125,23 +125,25 @@ namespace ObvaVex.Tests.Droid
             {
                 token = (string)JsonNode.Parse(await answer.Content.ReadAsStringAsync())["token"];
             }
-            // signed in, the disclaimer not yet accepted (so the connection page does not upload or check itself)
-            File.WriteAllText(Path.Combine(folder, "Settings.json"), $"{{\"SettingsServiceValuesKey\":{{\"Values\":{{\"ContentManagerUrl\":\"{server.BaseUrl}\",\"ContentToken\":\"{token}\"}}}}}}");
-            // queued: a crash log and a device system error; cached: the stand-in's packet at revision r0, older than its r1
+            // signed in, the disclaimer accepted (a second start)
+            File.WriteAllText(Path.Combine(folder, "Settings.json"), $"{{\"SettingsServiceValuesKey\":{{\"Values\":{{\"EulaVersion\":\"1\",\"ContentManagerUrl\":\"{server.BaseUrl}\",\"ContentToken\":\"{token}\"}}}}}}");
+            // queued: a crash log and a device system error; downloaded: the stand-in's packet at revision r0, older than its r1
             Write(Path.Combine(folder, "Documents", "CrashLogsQueue", "app", "crash.txt"), "stack trace");
             Write(Path.Combine(folder, "Documents", "DeviceSystemErrors", "error.xml"), "<error />");
-            string cached = Path.Combine(folder, "CloudCache", "6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10-5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "MC-0001_v1.0");
-            Write(cached + ".zip", string.Empty);
-            Write(cached + ".xml", File.ReadAllText(Path.Combine("Data", "package.xml")).Replace(">r1<", ">r0<"));
+            Write(Path.Combine(folder, "CloudCache", "6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10-5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10", "MC-0001_v1.0", "manifest.xml"),
+                File.ReadAllText(Path.Combine("Data", "package.xml")).Replace(">r1<", ">r0<").Replace("</ProjectVersion>", "</ProjectVersion><MachineCode>MC-0001</MachineCode>"));
 
             Start();
             string uploads = Path.Combine(folder, "uploads");
             Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(uploads, "crash-logs", "app", "crash.txt")) && File.Exists(Path.Combine(uploads, "device-system-errors", "error.xml"))
                 && Printed.Contains("notification 2001: "), 30000), Printed);
-            Type("tap CheckBox", "tap OK", "notification 2001");
-            string shown = Quit(() => Printed.Contains("== PacketsManagerView"));
+            Type("notification 2001");
+            Assert.True(SpinWait.SpinUntil(() => Printed.Contains("- MC-0001 [⋮]"), 30000), Printed);
+            Type("row MC-0001 ⋮");
+            string shown = Quit(() => Printed.Contains("menu: "));
 
             Assert.Contains("new intent: ShowPageAction rootpage=PacketsManagerViewModel" + Environment.NewLine + "== PacketsManagerView", shown);
+            Assert.Contains("menu: Update | Delete", shown);
         }
     }
 }

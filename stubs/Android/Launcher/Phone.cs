@@ -202,6 +202,8 @@ namespace AndroidHost
             application.DescendantRemoved += (sender, e) => Changed(e.Element, false);
             application.ModalPushed += (sender, e) => Changed(e.Modal, true);
             application.ModalPopped += (sender, e) => Changed(e.Modal, false);
+            // the pages built before (in the App constructor) are followed as those added after
+            Changed(application, true);
             Navigated();
         }
 
