@@ -72,18 +72,16 @@ namespace Rg.Plugins.Popup.Services
             return Invoke(async () =>
             {
                 var navigation = Navigation;
-                if (navigation.ModalStack.LastOrDefault() == page)
-                    await navigation.PopModalAsync(animate);
-                else if (navigation.ModalStack.Contains(page))
-                {
-                    // Forms only pops the top modal page: the pages above go and come back.
-                    var above = new Stack<Page>();
-                    while (navigation.ModalStack.Last() != page)
-                        above.Push(await navigation.PopModalAsync(false));
-                    await navigation.PopModalAsync(false);
-                    while (above.Count > 0)
-                        await navigation.PushModalAsync(above.Pop(), false);
-                }
+                if (!navigation.ModalStack.Contains(page))
+                    return;
+                // Forms only pops the top modal page: the pages above go and come back, and so does a page pushed
+                // while this pops (work runs on the calling thread here, so another thread can push meanwhile).
+                var above = new Stack<Page>();
+                Page popped;
+                while ((popped = await navigation.PopModalAsync(false)) != page)
+                    above.Push(popped);
+                while (above.Count > 0)
+                    await navigation.PushModalAsync(above.Pop(), false);
             });
         }
 
