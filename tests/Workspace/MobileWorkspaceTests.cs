@@ -354,6 +354,16 @@ namespace ObvaVex.Tests.Workspace
             return (nfc, tag);
         }
 
+        /// <summary>Opens the workspace of a tag, then edits P1 (300 on the tag) to 500 from the parameter list, as a change to write.</summary>
+        private async System.Threading.Tasks.Task<(TestNFCManager Nfc, string Tag)> OpenTagAndEditP1()
+        {
+            var opened = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            return opened;
+        }
+
         [Fact]
         public async System.Threading.Tasks.Task NfcTag_LoadsTheWorkspaceOfItsProject_AndWritesAChangeBack()
         {
@@ -371,10 +381,7 @@ namespace ObvaVex.Tests.Workspace
         [Fact]
         public async System.Threading.Tasks.Task OfflineEdit_IsListedAsAChange_AndWriteSendsItToTheTag()
         {
-            var (_, tag) = await OpenTag();
-            Assert.Null(workspace.SetProfile());
-            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
-            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            var (_, tag) = await OpenTagAndEditP1();
             var changes = new ChangesListViewModel();
             Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
             Assert.Equal(("P1", "500"), (changes.Changes[0].Alias, changes.Changes[0].Value));
@@ -387,10 +394,7 @@ namespace ObvaVex.Tests.Workspace
         [Fact]
         public async System.Threading.Tasks.Task OfflineEdit_IsPending_ApplyIsRefusedUntilTheWrite()
         {
-            var (nfc, _) = await OpenTag();
-            Assert.Null(workspace.SetProfile());
-            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
-            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            var (nfc, _) = await OpenTagAndEditP1();
             Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("P1").IsModified, 5000));
             var pumpA = new ConfigurationListView_ElementAdapter("PumpA.stconfiguration", new Configuration(new ConfigurationData("PumpA") { Type = ConfigurationType.Personnal }, workspace.Workspace), ConfigurationType.Personnal);
             Dialogs.Answer = DialogResult.No;
