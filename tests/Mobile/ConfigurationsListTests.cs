@@ -33,13 +33,6 @@ namespace ObvaVex.Tests.Mobile
             return (MobileWorkspace)IoC.Instance.Resolve<WorkspaceDesignerViewModel>();
         }
 
-        /// <summary>Forms as the Android host sets it up, with the app's resources.</summary>
-        private static void StartForms()
-        {
-            Xamarin.Forms.Platform.Android.Forms.Init();
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
-        }
-
         private static void Refresh(ConfigurationsListViewModel viewModel)
         {
             var refreshed = new ManualResetEventSlim();
@@ -51,7 +44,7 @@ namespace ObvaVex.Tests.Mobile
         [Fact]
         public void Tabs_ShowTheConfigurationsOfTheirKind()
         {
-            StartForms();
+            MobileWorkspaceTests.StartForms();
             var workspace = NewWorkspace();
             string personal = Directory.CreateDirectory(workspace.PersonalPaths.ConfigurationsFolder).FullName;
             string factory = Directory.CreateDirectory(workspace.Paths.ConfigurationsFolder).FullName;
@@ -77,7 +70,7 @@ namespace ObvaVex.Tests.Mobile
         [Fact]
         public void FilterEntry_ShowsOnlyOnTheFactoryTab_WhereItFilters()
         {
-            StartForms();
+            MobileWorkspaceTests.StartForms();
             NewWorkspace();
             var viewModel = new ConfigurationsListViewModel();
             var page = new ConfigurationsListView { BindingContext = viewModel };
@@ -93,7 +86,7 @@ namespace ObvaVex.Tests.Mobile
         [Fact]
         public void WarningsOk_EmptiesTheWarningsAndTakesThePageOffTheNavigation()
         {
-            StartForms();
+            MobileWorkspaceTests.StartForms();
             NewWorkspace();
             IoC.Instance.Register<IMobileNavigator, NavigationTests.RecordingNavigator>(true);
             var navigator = (NavigationTests.RecordingNavigator)IoC.Instance.Resolve<IMobileNavigator>();
@@ -114,7 +107,7 @@ namespace ObvaVex.Tests.Mobile
         [Fact]
         public void RowMenu_ShowsOnlyOnTheRowsThatHaveMenuActions()
         {
-            StartForms();
+            MobileWorkspaceTests.StartForms();
             string folder = NewWorkspace().PersonalPaths.ConfigurationsFolder;
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             new ConfigurationData("Root") { Type = ConfigurationType.Personnal }.Save(Path.Combine(folder, "Root.stconfiguration"), false);

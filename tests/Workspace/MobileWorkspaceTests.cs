@@ -338,6 +338,13 @@ namespace ObvaVex.Tests.Workspace
             File.WriteAllText(paths.PackageInfoFilePath, File.ReadAllText(Path.Combine("Data", "package.xml")).Replace("1.0<", "1.0.2<"));
         }
 
+        /// <summary>Forms as the Android host sets it up, with the app's resources.</summary>
+        internal static void StartForms()
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+        }
+
         /// <summary>Opens the workspace of a tag (no live connection): the package of its project, then the tag read.</summary>
         private async System.Threading.Tasks.Task<(TestNFCManager Nfc, string Tag)> OpenTag()
         {
@@ -414,6 +421,8 @@ namespace ObvaVex.Tests.Workspace
         [Fact]
         public async System.Threading.Tasks.Task EachNfcWrite_ReachesTheTag()
         {
+            // the second write shows the NFC popup, a Forms view
+            StartForms();
             var (_, tag) = await OpenTag();
             Assert.Null(workspace.SetProfile());
             foreach (ushort p1 in new ushort[] { 500, 600 })
@@ -430,8 +439,7 @@ namespace ObvaVex.Tests.Workspace
         public void NfcSession_AfterADisconnect_ATagHeldOpensTheParameterListAgain()
         {
             AddNfcPackage();
-            Xamarin.Forms.Platform.Android.Forms.Init();
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            StartForms();
             IoC.Instance.Register<IPlatformService, Screen>(true);
             IoC.Instance.Register<ILoadingService, MobileLoadingService>(true);
             MobileWorkspace.LandingViewModelFactory = MasterPageViewModel.ConnectPageViewModelFactory;
@@ -460,8 +468,7 @@ namespace ObvaVex.Tests.Workspace
         /// </summary>
         private bool HoldTagOnTheConnectionPage(ObvaVex.Mobile.NFC.Contracts.INFCSource tag, Func<bool> until = null, Action<NavigationTests.RecordingNavigator> typePasswords = null)
         {
-            Xamarin.Forms.Platform.Android.Forms.Init();
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            StartForms();
             IoC.Instance.Register<IPlatformService, Screen>(true);
             IoC.Instance.Register<ILoadingService, MobileLoadingService>(true);
             IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, NavigationTests.RecordingNavigator>(true);
@@ -565,8 +572,7 @@ namespace ObvaVex.Tests.Workspace
         public void FilterButton_ShowsItsText()
         {
             Connect();
-            Xamarin.Forms.Platform.Android.Forms.Init();
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            StartForms();
             var page = new ObvaVex.Commissioning.Mobile.UI.Views.VariableListView { BindingContext = new VariableListViewModel() };
 
             Assert.Equal(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Filters, ((Xamarin.Forms.StackLayout)page.Content).Children.OfType<Xamarin.Forms.Button>().Single().Text);
@@ -595,8 +601,7 @@ namespace ObvaVex.Tests.Workspace
         public void BooleanSwitch_ShowsTrue_AndOneFlipWritesFalse()
         {
             Connect();
-            Xamarin.Forms.Platform.Android.Forms.Init();
-            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = new ObvaVex.Commissioning.Mobile.UI.Styles.AppResources() };
+            StartForms();
             var list = new VariableListViewModel();
             var page = new ObvaVex.Commissioning.Mobile.UI.Views.VariableListView { BindingContext = list };
             var row = (Xamarin.Forms.View)((Xamarin.Forms.StackLayout)page.Content).Children.OfType<Xamarin.Forms.CollectionView>().Single().ItemTemplate.CreateContent();
