@@ -83,6 +83,8 @@ namespace ObvaVex.Tests.Workspace
         [Fact]
         public void TimeRules_GenerationDiagnosticsAndSavedWorkspace()
         {
+            // the UI culture the app's LanguageService sets at start
+            System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
             var workspace = new ManagerWorkspace();
             Assert.True(workspace.Open(new WorkspaceData
             {
