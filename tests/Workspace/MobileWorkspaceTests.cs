@@ -436,6 +436,38 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task CancelledApply_IsGivenUpOnTheTag_AndTheWritePagesCancelKeepsItsEditPending()
+        {
+            // the NFC popup is a Forms view; the tag is taken away, so that each write waits in the popup
+            StartForms();
+            var (nfc, tag) = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
+            nfc.NFCSource.Dispose();
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, NavigationTests.RecordingNavigator>(true);
+            var popup = IoC.Instance.Resolve<NfcPopupViewModel>();
+
+            var pumpB = new Configuration(new ConfigurationData("PumpB") { Type = ConfigurationType.Personnal, Parameters = [new ParameterData("P1") { Value = "900" }, new ParameterData("Flag") { Value = "0" }] }, workspace.Workspace);
+            Dialogs.Answer = DialogResult.Yes;
+            new ConfigurationsListViewModel().ExecuteApply(new ConfigurationListView_ElementAdapter("PumpB.stconfiguration", pumpB, ConfigurationType.Personnal));
+            Assert.True(SpinWait.SpinUntil(() => popup.CancelAction != null, 5000));
+            popup.OnCancel.Execute(null);
+            Assert.Equal("300", workspace.ActiveProfile.GetParameter("P1").Value);
+
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P2"), "80000");
+            var changes = new ChangesListViewModel();
+            Assert.True(SpinWait.SpinUntil(() => changes.Changes.Count == 1, 5000));
+            changes.Write.Execute(null);
+            popup.OnCancel.Execute(null);
+            changes = new ChangesListViewModel();
+            Assert.Equal(("P2", "80000"), (changes.Changes.Single().Alias, changes.Changes.Single().Value));
+
+            nfc.SetNfcSource(new ObvaVex.Mobile.NFC.File2CF.FileNFCSource(tag));
+            changes.Write.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => File.ReadAllBytes(tag).SequenceEqual(TagImage.Build(p2: 80000, writtenFromRF: 1)), 5000));
+        }
+
+        [Fact]
         public void NfcSession_AfterADisconnect_ATagHeldOpensTheParameterListAgain()
         {
             AddNfcPackage();

@@ -57,5 +57,15 @@ namespace ObvaVex.Commissioning.Mobile.NFC
             this.manager.AddWriteSection(this.section);
             return true;
         }
+
+        /// <summary>
+        /// Puts the value before the change back in the section and takes the section out of the next write of the tag
+        /// </summary>
+        public override void Revert(ValueUnion value)
+        {
+            this.Write(value);
+            this.manager.RemoveWriteSection(this.section);
+            base.Revert(value);
+        }
     }
 }

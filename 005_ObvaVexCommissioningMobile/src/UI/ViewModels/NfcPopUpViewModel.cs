@@ -79,6 +79,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         protected override void ExecuteOnCancel()
         {
             CancelAction?.Invoke();
+            CancelAction = null;
             NFCManager.ClearPendingRequest();
             base.ExecuteOnCancel();
         }
@@ -91,6 +92,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
         private void NfcService_NfcOperationCompleted(object sender, EventArgs e)
         {
+            // the cancel action belongs to the request that set it
+            CancelAction = null;
             Disappear();
             OperationCompleted?.Invoke(this, EventArgs.Empty);
         }

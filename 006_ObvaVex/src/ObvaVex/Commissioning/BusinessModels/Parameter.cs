@@ -242,12 +242,26 @@ namespace ObvaVex.Commissioning.BusinessModels
             : UnitOfMeasure.Parse(this.UoMSymbol) is UnitOfMeasure uom ? IoC.Instance.Resolve<ConversionService>().GetSymbol(uom) : this.UoMSymbol;
 
         /// <summary>
-        /// Indicates whether the value was set while the device was not connected and is still to be written to it
+        /// Indicates whether the value was set while the device was not connected and is still to be written to it; set, it
+        /// records <see cref="SavedValue"/>; cleared with the value set back to <see cref="SavedValue"/>, the change is given up
+        /// and the watch gets that value back
         /// </summary>
         public virtual bool IsModified
         {
             get => this.isModified;
-            set => this.SetProperty(ref this.isModified, value);
+            set
+            {
+                if (value && !this.isModified)
+                {
+                    this.SavedValue = this.Watch?.Values.LastOrDefault()?.Value;
+                }
+                else if (!value && this.isModified && this.SavedValue is ValueUnion saved && saved.Equals(this.ValueUnion))
+                {
+                    this.Watch?.Revert(saved);
+                }
+
+                this.SetProperty(ref this.isModified, value);
+            }
         }
 
         /// <summary>
@@ -334,13 +348,8 @@ namespace ObvaVex.Commissioning.BusinessModels
         {
             if (this.ValueUnion.HasValue && this.Watch != null)
             {
-                if (!this.IsModified)
-                {
-                    this.SavedValue = this.Watch.Values.LastOrDefault()?.Value;
-                }
-
-                this.Watch.Update(this.ValueUnion.Value);
                 this.IsModified = true;
+                this.Watch.Update(this.ValueUnion.Value);
             }
         }
 

@@ -77,6 +77,14 @@ namespace ObvaVex.Commissioning.BusinessModels
         }
 
         /// <summary>
+        /// Gives up a change not yet written: records the value before it as the value of the variable again
+        /// </summary>
+        public virtual void Revert(ValueUnion value)
+        {
+            this.Update(value);
+        }
+
+        /// <summary>
         /// Records a value read and raises <see cref="ValueChanged"/> when it differs from the previous one
         /// </summary>
         protected void OnValueRead(ValueUnion value)
