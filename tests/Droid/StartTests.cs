@@ -142,7 +142,9 @@ namespace ObvaVex.Tests.Droid
             Type("row MC-0001 ⋮");
             string shown = Quit(() => Printed.Contains("menu: "));
 
-            Assert.Contains("new intent: ShowPageAction rootpage=PacketsManagerViewModel" + Environment.NewLine + "== PacketsManagerView", shown);
+            Assert.Contains("new intent: ShowPageAction rootpage=PacketsManagerViewModel", shown);
+            // the progress popup closing in between prints the page below it again first
+            Assert.Contains("== PacketsManagerView", shown.Substring(shown.IndexOf("new intent: ShowPageAction")));
             Assert.Contains("menu: Update | Delete", shown);
         }
     }
