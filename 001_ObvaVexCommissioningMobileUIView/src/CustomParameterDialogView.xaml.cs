@@ -67,6 +67,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 					this.buttonsGrid.ColumnDefinitions[1].Width = new GridLength(0);
 				}
 
+				// the switch of a BOOL shows its value ("1"/"0", or "true"/"false") and sets it back as "1"/"0"
+				this.Switch.IsToggled = ViewModel.IsBool && ViewModel.Parameter.ParseAndConvertValue(ViewModel.Value, false, out ValueUnion value) == null && value.BOOL;
+
 				this.ForceLayout();
 			}
 		}
@@ -196,6 +199,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 			}
 
 		}
+
+		private void Switch_Toggled(object sender, ToggledEventArgs e) => this.ViewModel.Value = e.Value ? "1" : "0";
 
 		#endregion
 

@@ -646,6 +646,25 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void BooleanValueDialog_OpensOnForTrue_AndSwitchedOffOkWritesFalse()
+        {
+            Connect();
+            StartForms();
+            Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.ContentPage();
+            IoC.Instance.Register<IPopupService, PopupService>(true);
+            var list = new VariableListViewModel();
+            list.SelectedParameter = list.FilteredParameters.Single(p => p.Name == "Enable");
+            Assert.True(SpinWait.SpinUntil(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault() is ObvaVex.Commissioning.Mobile.UI.Views.CustomParameterDialogView, 5000));
+            var dialog = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Last();
+            var toggle = dialog.Descendants().OfType<Xamarin.Forms.Switch>().Single();
+            Assert.True(toggle.IsToggled);
+
+            toggle.IsToggled = false;
+            ((Xamarin.Forms.IButtonController)dialog.Descendants().OfType<Xamarin.Forms.Button>().Single(b => b.Text == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Ok)).SendClicked();
+            Assert.True(SpinWait.SpinUntil(() => (device.Slave.GetRegister(202) & 1) == 0, 5000));
+        }
+
+        [Fact]
         public void ConfigurationEdit_ChangesTheConfigurationFile_AndNotTheDevice()
         {
             Connect();
