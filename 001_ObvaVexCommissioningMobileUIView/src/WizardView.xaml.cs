@@ -136,7 +136,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                                 if (!param.Watch.Write(value))
                                                     error = string.Format(CommissioningStrings.UnableToSetParameter_0, action.Param);
                                             }
-                                            param.IsModified = true;
+                                            param.IsModified |= !ViewModel.MobileWorkspace.IsConnectionAlive;
                                         }
                                         else
                                         {
@@ -189,7 +189,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                                 if (!param.Watch.Write(value))
                                                     error = string.Format(CommissioningStrings.UnableToSetParameter_0, parameterName);
                                             }
-                                            param.IsModified = true;
+                                            param.IsModified |= !ViewModel.MobileWorkspace.IsConnectionAlive;
                                         }
 
                                         if (param != null && param.Watch.Read(out ValueUnion pValue))

@@ -114,7 +114,7 @@ namespace ObvaVex.Tests.Mobile
         }
 
         [Fact]
-        public void WizardParamRow_ShowsItsParameter_AndWritesItsValueWithinTheLimits()
+        public void WizardParamRow_ShowsItsParameter_WritesItsValueWithinTheLimits_AndLeavesNothingPendingOnTheConnectedDevice()
         {
             var setup = new WizardViewModel();
             var list = new WizardView { BindingContext = setup }.Content.LogicalChildren.OfType<StackLayout>().Single().Children.OfType<CollectionView>().Single();
@@ -125,6 +125,7 @@ namespace ObvaVex.Tests.Mobile
             Assert.True(SpinWait.SpinUntil(() => device.Slave.GetRegister(204) == 1, 5000), string.Join("|", screen.Messages));
             Assert.True(SpinWait.SpinUntil(() => mode.Children.OfType<Label>().Any(label => label.Text?.Trim() == "Auto"), 5000));
             Assert.Contains("Mode", mode.Children.OfType<Label>().Select(label => label.Text));
+            Assert.DoesNotContain(workspace.Workspace.Parameters, p => p.IsModified);
 
             var row = setup.Elements.Single(e => e.Parameter == "Setpoint");
             row.Element.Actions[0].Value = "500";

@@ -468,6 +468,30 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task OfflineEdit_ReadBackBeforeItIsMarked_KeepsThePreEditValueToGiveBack()
+        {
+            var (nfc, tag) = await OpenTag();
+            Assert.Null(workspace.SetProfile());
+            Assert.True(SpinWait.SpinUntil(() => workspace.ActiveProfile.GetParameter("P1").Value == "300", 5000));
+            Parameter p1 = workspace.Workspace.GetParameter("P1");
+            // the wizard reads the value back after its dialog, while the edit runs: here once the value is in the watch, before the edit is marked pending
+            System.ComponentModel.PropertyChangedEventHandler readBack = (sender, e) => { if (e.PropertyName == nameof(Parameter.ValueUnion)) p1.Watch.Read(out _); };
+            p1.PropertyChanged += readBack;
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("P1"), "500");
+            Assert.True(SpinWait.SpinUntil(() => p1.IsModified && p1.ValueUnion?.UINT == 500, 5000));
+            p1.PropertyChanged -= readBack;
+            Assert.Equal((ushort)300, p1.SavedValue?.UINT);
+
+            // the cancel of the wizard's NFC write, then a write of another change
+            p1.ValueUnion = p1.SavedValue;
+            p1.IsModified = false;
+            workspace.SetParameterValue(workspace.ActiveProfile.GetParameter("Flag"), "0");
+            Assert.True(SpinWait.SpinUntil(() => workspace.Workspace.GetParameter("Flag").IsModified, 5000));
+            await nfc.WriteRequest();
+            Assert.Equal(TagImage.Build(flag: false, writtenFromRF: 1), File.ReadAllBytes(tag));
+        }
+
+        [Fact]
         public void NfcSession_AfterADisconnect_ATagHeldOpensTheParameterListAgain()
         {
             AddNfcPackage();

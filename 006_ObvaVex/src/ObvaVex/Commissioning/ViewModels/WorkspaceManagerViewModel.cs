@@ -511,14 +511,23 @@ namespace ObvaVex.Commissioning.ViewModels
             {
                 this.ProcessParametersOperation(() => this.SetConfigurationValue(this.ActiveConfiguration, parameter), WorkspaceContext.Configuration);
             }
-            else if (parameter.ParseAndConvertValue(parameter.Value, out var value) != null || !parameter.Watch.Write(value))
+            else
             {
-                this.DialogService.ShowMessage(new DialogMessageSettings(string.Format(CommissioningStrings.UnableToSetParameter_0, parameter.Name), CommissioningStrings.Error, DialogMessageType.Error));
-            }
-            else if (!this.IsConnectionAlive)
-            {
-                parameter.ValueUnion = value;
-                this.Workspace.GetParameter(parameter.Name).UpdateWatchValue();
+                // while the target is not connected, the change is marked before its value reaches the watch, so that SavedValue is the value before it
+                var target = this.Workspace.GetParameter(parameter.Name);
+                bool wasModified = target.IsModified;
+                bool valid = parameter.ParseAndConvertValue(parameter.Value, out var value) == null;
+                target.IsModified |= valid && !this.IsConnectionAlive;
+                if (!valid || !parameter.Watch.Write(value))
+                {
+                    target.IsModified = wasModified;
+                    this.DialogService.ShowMessage(new DialogMessageSettings(string.Format(CommissioningStrings.UnableToSetParameter_0, parameter.Name), CommissioningStrings.Error, DialogMessageType.Error));
+                }
+                else if (!this.IsConnectionAlive)
+                {
+                    parameter.ValueUnion = value;
+                    target.UpdateWatchValue();
+                }
             }
         }
 
