@@ -711,6 +711,29 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void ConfigurationEdit_SwitchToggledOffAndOnAgain_IsSavedOn()
+        {
+            Connect();
+            StartForms();
+            Assert.True(workspace.SaveCloudConfigurationSilent("Mine"));
+            string path = Path.Combine(workspace.PersonalPaths.ConfigurationsFolder, "Mine.stconfiguration");
+            var list = new VariableListViewModel { CurrentConfiguration = workspace.LoadConfiguration(path) };
+            var page = new ObvaVex.Commissioning.Mobile.UI.Views.VariableListView { BindingContext = list };
+            var row = (Xamarin.Forms.View)((Xamarin.Forms.StackLayout)page.Content).Children.OfType<Xamarin.Forms.CollectionView>().Single().ItemTemplate.CreateContent();
+            Parameter enable = list.FilteredParameters.Single(p => p.Name == "Enable");
+            row.BindingContext = enable;
+            var toggle = ((Xamarin.Forms.Grid)row).Children.OfType<Xamarin.Forms.Switch>().Single();
+
+            toggle.SetValueFromRenderer(Xamarin.Forms.Switch.IsToggledProperty, false);
+            Assert.True(SpinWait.SpinUntil(() => !enable.BoolValue, 5000));
+            toggle.SetValueFromRenderer(Xamarin.Forms.Switch.IsToggledProperty, true);
+            Assert.True(SpinWait.SpinUntil(() => enable.BoolValue, 5000));
+            new ChangesListViewModel { CurrentConfiguration = list.CurrentConfiguration }.Write.Execute(null);
+
+            Assert.Equal("1", workspace.LoadConfiguration(path).Parameters["Enable"]);
+        }
+
+        [Fact]
         public void CloneMachine_SavesTheDeviceValuesInAStcloneFile()
         {
             Connect();

@@ -496,7 +496,7 @@ namespace AndroidHost
                     ((IButtonController)button).SendClicked();
                     return;
                 case Switch toggle:
-                    toggle.IsToggled = !toggle.IsToggled;
+                    toggle.SetValueFromRenderer(Switch.IsToggledProperty, !toggle.IsToggled);
                     return;
                 case CheckBox check:
                     check.IsChecked = !check.IsChecked;

@@ -55,7 +55,8 @@ namespace ObvaVex.Commissioning
 
         /// <summary>
         /// Gets the parameter of the workspace as the configuration holds it: a parameter apart, not linked to the device, whose value
-        /// is the value in the configuration (an edit of it is a change until it is set with <see cref="SetValue"/>)
+        /// is the value in the configuration (an edit of it is a change until it is set with <see cref="SetValue"/>; a valid one sets its
+        /// <see cref="Parameter.ValueUnion"/> too, as no watch does)
         /// </summary>
         public Parameter GetParameter(Parameter parameter)
         {
@@ -63,6 +64,13 @@ namespace ObvaVex.Commissioning
             {
                 parameter.ParseAndConvertValue(this.values[parameter.Name], false, out var value);
                 copy = new Parameter(parameter.Data) { Description = parameter.Description, Min = parameter.Min, Max = parameter.Max, ValueUnion = value, Value = this.values[parameter.Name] };
+                copy.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Parameter.Value) && copy.ParseAndConvertValue(copy.Value, false, out var edited) == null)
+                    {
+                        copy.ValueUnion = edited;
+                    }
+                };
                 this.parameters.Add(parameter.Name, copy);
             }
 
