@@ -63,6 +63,12 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             base.OnAppearing();
             ViewModel.TabChanged += ViewModel_TabChanged;
 
+            if (resetAlarmsToolbarItem != null) ToolbarItems.Remove(resetAlarmsToolbarItem);
+            if (clearLogsToolbarItem != null) ToolbarItems.Remove(clearLogsToolbarItem);
+            if (refreshAlarmsToolbarItem != null) ToolbarItems.Remove(refreshAlarmsToolbarItem);
+            resetAlarmsToolbarItem = null;
+            clearLogsToolbarItem = null;
+
             // The reset and clear items bind the same command and label properties, so the view
             // model decides what that action does and how it is labelled.
             if (ViewModel.MobileWorkspace.ActiveProfile.Parameters.FirstOrDefault(p => p.HasAttribute(ParameterAttributes.ResetAlarms)) != null)
