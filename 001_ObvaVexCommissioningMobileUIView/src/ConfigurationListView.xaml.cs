@@ -34,6 +34,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         private ToolbarItem importConfigurationToolbarItem;
 
         private ConfigurationsListViewModel ViewModel => BindingContext as ConfigurationsListViewModel;
+        private ConfigurationsListViewModel subscribedViewModel;
 
         public ConfigurationsListView()
         {
@@ -49,15 +50,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         }
 
         /// <summary>
-        /// Unsubscribes from the old view model before the base call replaces the context, then
-        /// subscribes to the new one, so a context swap never leaves two subscriptions. The last
+        /// Unsubscribes from the previously subscribed view model, kept in a field since the context
+        /// is already replaced here, then subscribes to the new one, so a context swap never leaves two subscriptions. The last
         /// call brings the warning icon in line with the new view model straight away.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
-            if (ViewModel != null)
-                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            if (subscribedViewModel != null)
+                subscribedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             base.OnBindingContextChanged();
+            subscribedViewModel = ViewModel;
             if (ViewModel != null)
                 ViewModel.PropertyChanged += ViewModel_PropertyChanged;
             ViewModel_WarningCommandCanExecuteChanged(null, EventArgs.Empty);
