@@ -58,6 +58,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// more when it ends.
         /// </summary>
         private bool _needToCheck = false;
+
+        /// <summary>
+        /// Guards _isUpdatingIcon and _needToCheck, which are read and written from several threads.
+        /// </summary>
+        private readonly object _iconLock = new object();
         #endregion
 
         /// <summary>
@@ -198,17 +203,28 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 return;
             // Only one check runs at a time; a request that comes in meanwhile is remembered
             // instead of starting a second one.
-            if (_isUpdatingIcon)
+            lock (_iconLock)
             {
-                _needToCheck = true;
-                return;
+                if (_isUpdatingIcon)
+                {
+                    _needToCheck = true;
+                    return;
+                }
             }
             // No check runs until the first monitoring pass is done;
             // MobileWorkspace_PropertyChanged calls again when that property changes.
             if (ViewModel.MobileWorkspace.FirstMonitoringCompleted)
             {
-                _isUpdatingIcon = true;
-                _needToCheck = false;
+                lock (_iconLock)
+                {
+                    if (_isUpdatingIcon)
+                    {
+                        _needToCheck = true;
+                        return;
+                    }
+                    _isUpdatingIcon = true;
+                    _needToCheck = false;
+                }
                 TaskUtils.DoAction(() =>
                 {
                     try
@@ -236,8 +252,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         // Runs even if the check throws. It clears the busy flag and runs one more
                         // check if a request arrived in the meantime, so the latest value change
                         // is not missed.
-                        _isUpdatingIcon = false;
-                        if (_needToCheck)
+                        bool checkAgain;
+                        lock (_iconLock)
+                        {
+                            _isUpdatingIcon = false;
+                            checkAgain = _needToCheck;
+                        }
+                        if (checkAgain)
                         {
                             AlarmsIconManagement();
                         }
