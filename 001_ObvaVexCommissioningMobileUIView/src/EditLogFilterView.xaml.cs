@@ -114,10 +114,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             // CS4014 is suppressed because the returned task is not awaited, so the handler
             // returns at once. The stamp field is shared by every pending action, and only the
             // action that finds the stamp still at least DELAY_REFRESH old applies its own text.
+            var refreshTime = DateTime.UtcNow;
+            this.lastSeachTextRefreshTime = refreshTime;
             TaskUtils.DoAction(() =>
             {
                 //Wait some time to refresh search text
-                this.lastSeachTextRefreshTime = DateTime.UtcNow;
 
                 // For example, keystrokes at 0 ms and 200 ms: at 500 ms the first action sees 300
                 // ms since the stamp and skips. At 700 ms the second sees 500 ms and sets its
@@ -125,7 +126,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 TaskUtils.Delay(DELAY_REFRESH_MILLISECONDS);
 
                 //Set the search text value
-                if (DateTime.UtcNow - this.lastSeachTextRefreshTime >= EditLogFilterView.DELAY_REFRESH)
+                if (this.lastSeachTextRefreshTime == refreshTime && DateTime.UtcNow - this.lastSeachTextRefreshTime >= EditLogFilterView.DELAY_REFRESH)
                     if (ViewModel != null)
                         ViewModel.MobileWorkspace.SearchText = e.NewTextValue;
             }, "Entry_TextChanged");
