@@ -26,6 +26,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// </summary>
         private ToolbarItem exportInfosToolbarItem;
 
+        private InfoViewModel subscribedViewModel;
+
         #region Accessors
 
         public InfoViewModel ViewModel => BindingContext as InfoViewModel;
@@ -73,8 +75,15 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     ToolbarItems.Add(exportInfosToolbarItem);
                 }
 
+            if (exportInfosToolbarItem != null && ToolbarItems.Contains(exportInfosToolbarItem) && !(ViewModel?.IsDeviceInfoSelected ?? false))
+                ToolbarItems.Remove(exportInfosToolbarItem);
+
             // Called even when nothing was added in this pass.
             OnToolbarItemAdded();
+
+            if (subscribedViewModel != null)
+                subscribedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            subscribedViewModel = ViewModel;
 
             if (ViewModel != null)
             {
