@@ -8,6 +8,7 @@ using ObvaVex.Components.Services;
 using ObvaVex.Utils;
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Xamarin.Essentials;
@@ -98,7 +99,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                 ViewModel.Cts.Cancel();
                 ViewModel.Cts = null;
 
-                ViewModel.LiveTask?.Dispose();
+                if (ViewModel.LiveTask?.IsCompleted == true) ViewModel.LiveTask.Dispose();
                 ViewModel.LiveTask = null;
 
                 ViewModel.RefreshLiveScript = false;
@@ -112,7 +113,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             {
                 var fill = s.IsBoolean ? s.Color : "#00000000";
                 var state = s.IsBoolean ? 0 : s.IsInteger ? 1 : 2;
-                return $"{{ name:'{EscapeJsString(s.Label)}' , uom:'{EscapeJsString(s.Uom)}' , color:'{EscapeJsString(s.Color)}' , fill:'{EscapeJsString(fill)}' , min:'{EscapeJsString($"{s.Min}")}' , max:'{EscapeJsString($"{s.Max}")}' , state:'{state}' , source:[{string.Join(" , ", s.Source.Select(s1 => $"{{x:{(long)(s1.Date - ObvaVex.Targeting.DateAndTime.MinValue).TotalMilliseconds},y:{s1.ConvertedDoubleValue?.ToString() ?? "null"}}}"))}]}}";
+                return $"{{ name:'{EscapeJsString(s.Label)}' , uom:'{EscapeJsString(s.Uom)}' , color:'{EscapeJsString(s.Color)}' , fill:'{EscapeJsString(fill)}' , min:'{EscapeJsString(FormattableString.Invariant($"{s.Min}"))}' , max:'{EscapeJsString(FormattableString.Invariant($"{s.Max}"))}' , state:'{state}' , source:[{string.Join(" , ", s.Source.Select(s1 => $"{{x:{(long)(s1.Date - ObvaVex.Targeting.DateAndTime.MinValue).TotalMilliseconds},y:{s1.ConvertedDoubleValue?.ToString(CultureInfo.InvariantCulture) ?? "null"}}}"))}]}}";
             }) ?? new System.Collections.Generic.List<string>();
 
             return $"source = [{string.Join(separator, data)}]";
@@ -124,7 +125,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             var data = series?.Select(s =>
             {
                 var state = s.IsBoolean ? 0 : s.IsInteger ? 1 : 2;
-                return $"{{ name:'{EscapeJsString(s.Label)}' , uom:'{EscapeJsString(s.Uom)}' , color:'#00000000' , fill:'{EscapeJsString(s.Color)}' , min:'{EscapeJsString($"{s.Min}")}' , max:'{EscapeJsString($"{s.Max}")}' , state:'{state}' , source:[{string.Join(" , ", s.AreaSource.Select(s1 => $"{{x:{(long)(s1.Item1 - ObvaVex.Targeting.DateAndTime.MinValue).TotalMilliseconds},y:{s1.Item2.ConvertedDoubleValue?.ToString() ?? "null"},y0:{s1.Item2.ConvertedDoubleValue?.ToString() ?? "null"},y1:{s1.Item3.ConvertedDoubleValue?.ToString() ?? "null"}}}"))}]}}";
+                return $"{{ name:'{EscapeJsString(s.Label)}' , uom:'{EscapeJsString(s.Uom)}' , color:'#00000000' , fill:'{EscapeJsString(s.Color)}' , min:'{EscapeJsString(FormattableString.Invariant($"{s.Min}"))}' , max:'{EscapeJsString(FormattableString.Invariant($"{s.Max}"))}' , state:'{state}' , source:[{string.Join(" , ", s.AreaSource.Select(s1 => $"{{x:{(long)(s1.Item1 - ObvaVex.Targeting.DateAndTime.MinValue).TotalMilliseconds},y:{s1.Item2.ConvertedDoubleValue?.ToString(CultureInfo.InvariantCulture) ?? "null"},y0:{s1.Item2.ConvertedDoubleValue?.ToString(CultureInfo.InvariantCulture) ?? "null"},y1:{s1.Item3.ConvertedDoubleValue?.ToString(CultureInfo.InvariantCulture) ?? "null"}}}"))}]}}";
             }) ?? new System.Collections.Generic.List<string>();
 
             return $"sourceStripe = [{string.Join(separator, data)}]";
@@ -805,7 +806,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 			createChart();
 
 			// set initial zoom to 5 min
-			var scale = {dt.TotalMinutes.ToString()}/5;
+			var scale = {dt.TotalMinutes.ToString(CultureInfo.InvariantCulture)}/5;
 			d3.select(document.getElementById('container1')).call(zoom.transform, d3.zoomIdentity.scale(scale).translate(-width * (1 - 1/scale), 0));
 
 			loadCompleted=true;
@@ -935,7 +936,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 				brush.extent([[0, 0], [width, height2]])
 					.on('brush end', brushed);
 				
-				zoom.scaleExtent([1, {zoomParameter.ToString()}])
+				zoom.scaleExtent([1, {zoomParameter.ToString(CultureInfo.InvariantCulture)}])
 					.translateExtent([[0, 0], [width, height]])
 					.extent([[0, 0], [width, height]])
 					.on('zoom', zoomed);				
@@ -1342,8 +1343,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                     ViewModel.RefreshLiveScript = true;
                                 }
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                System.Diagnostics.Debug.WriteLine(ex);
                             }
                         }
                         break;
@@ -1795,7 +1797,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 			createChart();
 
 			// set initial zoom to 1 day
-			var scale = {Math.Max((dt.TotalDays / 1d), 1d).ToString()};
+			var scale = {Math.Max((dt.TotalDays / 1d), 1d).ToString(CultureInfo.InvariantCulture)};
 			d3.select(document.getElementById('container1')).call(zoom.transform, d3.zoomIdentity.scale(scale).translate(-width * (1 - 1/scale), 0));
 			
 			function measure(el, fn) {{
@@ -2331,8 +2333,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                     };
                                 });
                             }
-                            catch (Exception)
+                            catch (Exception ex)
                             {
+                                System.Diagnostics.Debug.WriteLine(ex);
                             }
                         }
                         break;
@@ -2345,7 +2348,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             if (ViewModel.SelectedTimeWindows == ApplicaStrings.Hour)
                             {
                                 string script = $@"
-										var scale = {Math.Max(dt.TotalHours, 1d)};
+										var scale = {Math.Max(dt.TotalHours, 1d).ToString(CultureInfo.InvariantCulture)};
 										d3.select(document.getElementById('container1')).call(zoom.transform, d3.zoomIdentity.scale(scale).translate(-width * (1 - 1/scale), 0));";
 
                                 if (DeviceInfo.Platform == DevicePlatform.iOS)
@@ -2363,7 +2366,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             else if (ViewModel.SelectedTimeWindows == ApplicaStrings.Week)
                             {
                                 string script = $@"
-										var scale = {Math.Max((dt.TotalDays / 7d), 1d)};
+										var scale = {Math.Max((dt.TotalDays / 7d), 1d).ToString(CultureInfo.InvariantCulture)};
 										d3.select(document.getElementById('container1')).call(zoom.transform, d3.zoomIdentity.scale(scale).translate(-width * (1 - 1/scale), 0));";
 
                                 if (DeviceInfo.Platform == DevicePlatform.iOS)
@@ -2381,7 +2384,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             else if (ViewModel.SelectedTimeWindows == ApplicaStrings.Month)
                             {
                                 string script = $@"
-										var scale = {Math.Max((dt.TotalDays / 31d), 1d)};
+										var scale = {Math.Max((dt.TotalDays / 31d), 1d).ToString(CultureInfo.InvariantCulture)};
 										d3.select(document.getElementById('container1')).call(zoom.transform, d3.zoomIdentity.scale(scale).translate(-width * (1 - 1/scale), 0));";
 
                                 if (DeviceInfo.Platform == DevicePlatform.iOS)
@@ -2399,7 +2402,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             else if (ViewModel.SelectedTimeWindows == ApplicaStrings.Day)
                             {
                                 string script = $@"
-										var scale = {Math.Max((dt.TotalDays / 1d), 1d)};
+										var scale = {Math.Max((dt.TotalDays / 1d), 1d).ToString(CultureInfo.InvariantCulture)};
 										d3.select(document.getElementById('container1')).call(zoom.transform, d3.zoomIdentity.scale(scale).translate(-width * (1 - 1/scale), 0));";
 
                                 if (DeviceInfo.Platform == DevicePlatform.iOS)
