@@ -42,8 +42,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     if (!isPerformingAction)
                     {
                         isPerformingAction = true;
-                        logAdapter?.OnClick?.Invoke(logAdapter);
-                        isPerformingAction = false;
+                        try
+                        {
+                            logAdapter?.OnClick?.Invoke(logAdapter);
+                        }
+                        finally
+                        {
+                            isPerformingAction = false;
+                        }
                     }
                 });
             }
