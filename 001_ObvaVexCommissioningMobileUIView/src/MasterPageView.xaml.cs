@@ -32,6 +32,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         public ViewModels.MasterPageViewModel ViewModel
             => BindingContext as ViewModels.MasterPageViewModel;
 
+        private ViewModels.MasterPageViewModel _attachedViewModel;
+
         public MasterPageView()
         {
             InitializeComponent();
@@ -54,14 +56,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// </summary>
         protected override void OnBindingContextChanged()
         {
-            if (ViewModel != null)
+            if (_attachedViewModel != null)
             {
-                ViewModel.MobileWorkspace.LoadCompleted -= MobileWorkspace_LoadCompleted;
-                ViewModel.MobileWorkspace.Disconnected -= MobileWorkspace_Disconnected;
-                ViewModel.PropertyChanged -= ViewModel_PropertyChanged;
+                _attachedViewModel.MobileWorkspace.LoadCompleted -= MobileWorkspace_LoadCompleted;
+                _attachedViewModel.MobileWorkspace.Disconnected -= MobileWorkspace_Disconnected;
+                _attachedViewModel.PropertyChanged -= ViewModel_PropertyChanged;
             }
 
             base.OnBindingContextChanged();
+
+            _attachedViewModel = ViewModel;
 
             if (ViewModel != null)
             {
