@@ -339,9 +339,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             var viewModel = new RequestInputDialogViewModel(settings, closeDialogRequest);
 
+            CancellationTokenRegistration? registration = null;
             if (settings.Token != null)
             {
-                settings.Token?.Register(() => closeDialogRequest.Set());
+                registration = settings.Token?.Register(() => closeDialogRequest.Set());
             }
 
             await PopupNavigation.Instance.PushAsync(new RequestInputDialogView
@@ -351,6 +352,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }, true);
 
             await closeDialogRequest.WaitOneAsync();
+            registration?.Dispose();
 
             isRequestInputVisible = false;
 
@@ -435,9 +437,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             var viewModel = new SelectInputDialogViewModel(settings, closeDialogRequest);
 
+            CancellationTokenRegistration? registration = null;
             if (settings.Token != null)
             {
-                settings.Token?.Register(() => closeDialogRequest.Set());
+                registration = settings.Token?.Register(() => closeDialogRequest.Set());
             }
 
             await PopupNavigation.Instance.PushAsync(new SelectInputDialogView
@@ -447,6 +450,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }, true);
 
             await closeDialogRequest.WaitOneAsync();
+            registration?.Dispose();
 
             isSelectInputVisible = false;
 
@@ -489,9 +493,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             var viewModel = new ShowMessageViewModel(settings, closeDialogRequest);
 
+            CancellationTokenRegistration? registration = null;
             if (settings.Token != null)
             {
-                settings.Token?.Register(() => closeDialogRequest.Set());
+                registration = settings.Token?.Register(() => closeDialogRequest.Set());
             }
 
             await PopupNavigation.Instance.PushAsync(new ShowMessageView
@@ -501,6 +506,8 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }, true);
 
             await closeDialogRequest.WaitOneAsync();
+
+            registration?.Dispose();
 
             using (await MessageSettings_mutex.LockAsync())
             {
@@ -559,6 +566,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             await PopupNavigation.Instance.PushAsync(view, true);
 
             await cts.Token.WaitHandle.WaitOneAsync();
+            cts.Dispose();
 
             using (await MessageSettings_mutex.LockAsync())
             {
