@@ -66,10 +66,15 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                    if (!isPerformingAction)
                    {
                        isPerformingAction = true;
-                       adapter?.OnClick.Invoke(adapter);
-                       // Cleared only after OnClick returns normally, so an exception in OnClick
-                       // leaves the flag set.
-                       isPerformingAction = false;
+                       try
+                       {
+                           adapter?.OnClick.Invoke(adapter);
+                       }
+                       finally
+                       {
+                           // Cleared once OnClick returns, whether normally or by an exception.
+                           isPerformingAction = false;
+                       }
                    }
                });
                 
