@@ -48,8 +48,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                     if (!isPerformingAction)
                     {
                         isPerformingAction = true;
-                        adapter?.OnClick.Invoke(adapter);
-                        isPerformingAction = false;
+                        try
+                        {
+                            adapter?.OnClick.Invoke(adapter);
+                        }
+                        finally
+                        {
+                            isPerformingAction = false;
+                        }
                     }
                 }, $"{nameof(ListView_ItemSelected)}");
         }
