@@ -61,6 +61,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
         /// that arrived during it so that one more check runs afterwards.
         /// </summary>
         private bool _isUpdatingIcon, _needToCheck;
+        private readonly object _iconLock = new object();
 
         /// <summary>
         /// Null when the binding context is unset or of another type.
@@ -184,18 +185,29 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
             // A request during a running check is only recorded; the running check repeats once in
             // its finally block.
-            if (_isUpdatingIcon)
+            lock (_iconLock)
             {
-                _needToCheck = true;
-                return;
+                if (_isUpdatingIcon)
+                {
+                    _needToCheck = true;
+                    return;
+                }
             }
 
             // Before the first monitoring pass nothing happens; MobileWorkspace_PropertyChanged
             // calls this again when FirstMonitoringCompleted changes.
             if (ViewModel.MobileWorkspace.FirstMonitoringCompleted)
             {
-                _isUpdatingIcon = true;
-                _needToCheck = false;
+                lock (_iconLock)
+                {
+                    if (_isUpdatingIcon)
+                    {
+                        _needToCheck = true;
+                        return;
+                    }
+                    _isUpdatingIcon = true;
+                    _needToCheck = false;
+                }
 
                 TaskUtils.DoAction(() =>
                 {
@@ -229,8 +241,13 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                         // Cleared in finally so a failed check cannot block later ones. For
                         // example, if an alarm value changes mid-check, _needToCheck is set, and
                         // this block runs a second check with the new value.
-                        _isUpdatingIcon = false;
-                        if (_needToCheck == true)
+                        bool recheck;
+                        lock (_iconLock)
+                        {
+                            _isUpdatingIcon = false;
+                            recheck = _needToCheck;
+                        }
+                        if (recheck == true)
                         {
                             AlarmsIconManagement();
                         }
@@ -241,14 +258,15 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // Each keystroke stamps the time, waits 500 ms, then applies its text only if no
+            // later keystroke restamped it. Typing "a" then "b" 200 ms apart: the "a" pass
+            // sees only 300 ms since "b" and skips, and the "b" pass sets "ab".
+            var refreshTime = DateTime.UtcNow;
+            lastSeachTextRefreshTime = refreshTime;
             TaskUtils.DoAction(() =>
             {
-                // Each keystroke stamps the time, waits 500 ms, then applies its text only if no
-                // later keystroke restamped it. Typing "a" then "b" 200 ms apart: the "a" pass
-                // sees only 300 ms since "b" and skips, and the "b" pass sets "ab".
-                lastSeachTextRefreshTime = DateTime.UtcNow;
                 TaskUtils.Delay(DELAY_REFRESH_MILLISECONDS);
-                if (DateTime.UtcNow - lastSeachTextRefreshTime >= DELAY_REFRESH &&
+                if (lastSeachTextRefreshTime == refreshTime && DateTime.UtcNow - lastSeachTextRefreshTime >= DELAY_REFRESH &&
                     ViewModel != null)
                 {
                     // Uses the text captured with this keystroke's event.
