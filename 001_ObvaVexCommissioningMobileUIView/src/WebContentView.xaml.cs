@@ -46,6 +46,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             }
         }
         private int ErrorCount { get; set; }
+        private bool isRetrying;
 
         public WebContentView()
         {
@@ -102,7 +103,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
 
             // Retries triggered by an error skip ShowLoading, because the indicator from the first
             // attempt is still showing.
-            if (ErrorCount == 0)
+            if (!isRetrying)
                 ViewModel.ShowLoading();
 
             Browser = new CustomWebView()
@@ -150,7 +151,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
             }
 
             RemoveWebView();
+            isRetrying = true;
             AddWebView();
+            isRetrying = false;
             return false;
         }
     }
