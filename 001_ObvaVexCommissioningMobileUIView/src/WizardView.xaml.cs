@@ -261,7 +261,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                                 try
                                 {
                                     string pathDoc = PathUtils.Combine(ViewModel.MobileWorkspace.Paths.WizardFolder, action.Value) ?? "";
-                                    IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() => { Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(pathDoc) }); });
+                                    await IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() => Launcher.OpenAsync(new OpenFileRequest() { File = new ReadOnlyFile(pathDoc) }));
                                 }
                                 catch (Exception ex)
                                 {
@@ -271,7 +271,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.Views
                             case ActionType.Browser:
                                 try
                                 {
-                                    IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() => { Browser.OpenAsync(action.Value); });
+                                    await IoC.Instance.Resolve<IDispatcherService>().ExecuteOnUiThreadAsync(() => Browser.OpenAsync(action.Value));
                                 }
                                 catch (Exception ex)
                                 {
