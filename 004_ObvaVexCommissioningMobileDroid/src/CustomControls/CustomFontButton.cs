@@ -57,6 +57,9 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomControls
             var styledAttributes = context.ObtainStyledAttributes(attrs, Resource.Styleable.CustomFonts);
             var font = styledAttributes.GetString(Resource.Styleable.CustomFonts_customFont);
             styledAttributes.Recycle();
+            MyFont = font;
+            if (!string.IsNullOrEmpty(font))
+                SetCustomFont(font);
         }
 
         /// <summary>
