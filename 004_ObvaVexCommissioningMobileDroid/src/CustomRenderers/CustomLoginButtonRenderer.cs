@@ -45,8 +45,8 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
                 var colors = new int[]
                 {
                     ((Color)Application.Current.Resources["AccentColor"]).ToAndroid(),
-                    ((Color)Application.Current.Resources["LoginButtonEnabledTextColor"]).ToAndroid(),
-                    ((Color)Application.Current.Resources["AccentColor"]).ToAndroid()
+                    ((Color)Application.Current.Resources["AccentColor"]).ToAndroid(),
+                    ((Color)Application.Current.Resources["LoginButtonEnabledTextColor"]).ToAndroid()
                 };
 
                 var stateList = new Android.Content.Res.ColorStateList(states, colors);
