@@ -68,6 +68,20 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
                 new MenuClickListener(Element as MainNavigationPage, layout));
         }
 
+        /// <summary>
+        /// Gets called when this navigation page is detached from its window.
+        /// </summary>
+        protected override void OnDetachedFromWindow()
+        {
+            if (Element is MainNavigationPage navigationPage)
+            {
+                navigationPage.Pushed -= CustomNavigationPageRenderer_Pushed_or_Popped;
+                navigationPage.Popped -= CustomNavigationPageRenderer_Pushed_or_Popped;
+            }
+
+            base.OnDetachedFromWindow();
+        }
+
         private void CustomNavigationPageRenderer_Pushed_or_Popped(object sender, NavigationEventArgs e)
         {
             TaskUtils.DoAction(() =>

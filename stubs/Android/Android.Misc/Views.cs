@@ -101,6 +101,8 @@ namespace Android.Views
 
         protected virtual void OnAttachedToWindow() { }
 
+        protected virtual void OnDetachedFromWindow() { }
+
         /// <summary>Event data of a focus change.</summary>
         public class FocusChangeEventArgs : EventArgs
         {
