@@ -48,13 +48,19 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
         {
             base.OnElementChanged(e);
 
-            SetNativeControl(new EditText(Xamarin.Essentials.Platform.CurrentActivity));
-            Control.Click += this.Control_Click;
+            if (e.NewElement == null)
+                return;
+
+            if (Control == null)
+            {
+                SetNativeControl(new EditText(Xamarin.Essentials.Platform.CurrentActivity));
+                Control.Click += this.Control_Click;
+                Control.FocusChange += this.Control_FocusChange;
+            }
 
             SetCurrentDateAndTextValue(e.NewElement.Time);
             Control.SetTextColor(Android.Graphics.Color.ParseColor("#3b4961"));
             Control.KeyListener = null;
-            Control.FocusChange += this.Control_FocusChange;
         }
 
         /// <summary>
