@@ -52,7 +52,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.CustomRenderers
                     var cookieString = c.Name + "=" + c.Value + "; Path=" + c.Path + ";" +
                                        (c.Secure ? " Secure; SameSite=None;" : "") +
                                        (c.HttpOnly ? " HttpOnly;" : "") +
-                                       (c.Expires > DateTime.Now ? $" Expires={c.Expires:r};" : "");
+                                       (c.Expires > DateTime.Now ? $" Expires={c.Expires.ToUniversalTime():r};" : "");
                     cookieManager.SetCookie((c.Secure ? "https://" : "") + c.Domain, cookieString);
                 });
 
