@@ -21,7 +21,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Helpers
             // calling here.
             return new NotificationChannel(channelId, channelName, NotificationImportance.Default)
             {
-                LightColor = Android.Resource.Color.HoloBlueBright,
+                LightColor = Android.App.Application.Context.GetColor(Android.Resource.Color.HoloBlueBright),
                 LockscreenVisibility = NotificationVisibility.Public,
             };
         }

@@ -46,6 +46,9 @@ namespace Android.Content
             string file = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "drawable", Res.Resources.NameOf(id, "drawable") + ".png");
             return File.Exists(file) ? new BitmapDrawable(new Bitmap(File.ReadAllBytes(file))) : throw new Res.Resources.NotFoundException(file);
         }
+
+        /// <summary>Gets the ARGB value of the colour with the id (the platform's holo blue is the one colour known).</summary>
+        public int GetColor(int id) => id == Android.Resource.Color.HoloBlueBright ? unchecked((int)0xff00ddff) : throw new Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
     }
 }
 
