@@ -66,7 +66,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Receivers
                     // The Internet capability means a network claims internet access; it does not
                     // mean the access has been validated. The loop doesn't stop at the first
                     // match.
-                    if (netCapabilities.HasCapability(NetCapability.Internet))
+                    if (netCapabilities != null && netCapabilities.HasCapability(NetCapability.Internet))
                     {
                         hasInternetCapability = true;
                     }
