@@ -27,11 +27,12 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
         {
             Task.Run(async () =>
             {
+                bool reschedule = false;
                 try
                 {
                     if (!IsConnected)
                     {
-                        JobFinished(args, true);
+                        reschedule = true;
                     }
                     else
                     {
@@ -55,7 +56,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                 }
                 finally
                 {
-                    JobFinished(args, false);
+                    JobFinished(args, reschedule);
                 }
             });
             return true;
