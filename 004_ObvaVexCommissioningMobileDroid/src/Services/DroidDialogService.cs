@@ -92,6 +92,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                         int sizeIndex = returnCursor.GetColumnIndex(OpenableColumns.Size);
                         returnCursor.MoveToFirst();
                         fileName = returnCursor.GetString(nameIndex);
+                        returnCursor.Close();
                     }
 
                     string destinationPath = Platform.CurrentActivity.GetExternalFilesDir(null).ToString();
@@ -105,7 +106,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                             return null;
                         }
 
-                        if (!string.IsNullOrEmpty(settings.DefaultExtension) && Path.GetExtension(normalizedFilename) != Path.GetExtension(settings.DefaultExtension))
+                        if (!string.IsNullOrEmpty(settings.DefaultExtension) && Path.GetExtension(normalizedFilename).TrimStart('.') != settings.DefaultExtension.TrimStart('.'))
                         {
                             return null;
                         }
@@ -183,6 +184,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                         int sizeIndex = returnCursor.GetColumnIndex(OpenableColumns.Size);
                         returnCursor.MoveToFirst();
                         fileName = returnCursor.GetString(nameIndex);
+                        returnCursor.Close();
                     }
 
                     string destinationPath = Platform.CurrentActivity.GetExternalFilesDir(null).ToString();
@@ -250,6 +252,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
             }
             catch
             {
+                dest.Delete();
             }
         }
 
@@ -276,7 +279,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
 
                     if ("primary".Equals(type, StringComparison.OrdinalIgnoreCase))
                     {
-                        return context.GetExternalFilesDir(null).AbsolutePath + "/" + split[1];
+                        return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/" + split[1];
                     }
                 }
                 // DownloadsProvider
@@ -286,8 +289,16 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                     Android.Net.Uri contentUri = uri;
                     if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
                     {
-                        contentUri = ContentUris.WithAppendedId(
-                          Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                        if (id.StartsWith("raw:", StringComparison.Ordinal))
+                        {
+                            return id.Substring(4);
+                        }
+
+                        if (long.TryParse(id, out long numericId))
+                        {
+                            contentUri = ContentUris.WithAppendedId(
+                              Android.Net.Uri.Parse("content://downloads/public_downloads"), numericId);
+                        }
                     }
                     
                     return GetDataColumn(context, contentUri, null, null);

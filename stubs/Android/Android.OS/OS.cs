@@ -69,6 +69,9 @@ namespace Android.OS
     public static class Environment
     {
         public static string DirectoryDownloads => "Download";
+
+        /// <summary>Gets the root of the external storage: the folder holding the app's external files folder.</summary>
+        public static Java.IO.File ExternalStorageDirectory => new Java.IO.File(System.IO.Path.GetDirectoryName(AndroidHost.Phone.ExternalFilesDir));
     }
 
     /// <summary>Cancels an operation.</summary>

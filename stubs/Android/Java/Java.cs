@@ -61,6 +61,15 @@ namespace Java.IO
             return true;
         }
 
+        /// <summary>Deletes the file (false: there was none).</summary>
+        public bool Delete()
+        {
+            if (!System.IO.File.Exists(AbsolutePath))
+                return false;
+            System.IO.File.Delete(AbsolutePath);
+            return true;
+        }
+
         public override string ToString() => AbsolutePath;
     }
 
