@@ -114,9 +114,18 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                 tasks.Add(task);
             }
 
-            // wait for all tasks
+            // wait until a site responds or all tasks finish
             Task[] taskArray = tasks.ToArray();
-            Task.WaitAny(taskArray, timeout);
+            List<Task> pending = new List<Task>(taskArray);
+            DateTime start = DateTime.UtcNow;
+            while (pending.Count > 0)
+            {
+                int remaining = timeout < 0 ? timeout : Math.Max(0, timeout - (int)(DateTime.UtcNow - start).TotalMilliseconds);
+                int index = Task.WaitAny(pending.ToArray(), remaining);
+                if (index < 0 || (pending[index] is Task<bool> done && done.Status == TaskStatus.RanToCompletion && done.Result))
+                    break;
+                pending.RemoveAt(index);
+            }
 
             // make sure all tasks are completed
             bool hasResult = false;
