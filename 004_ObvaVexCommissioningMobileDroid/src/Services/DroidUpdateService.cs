@@ -60,6 +60,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
                         // The release sits in a finally block, so a throwing onFinish still
                         // releases the lock.
                         wlock.Release();
+                        activity.UnbindService(updateServiceConnection);
                     }
 
                 }, file, operation);

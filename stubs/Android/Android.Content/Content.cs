@@ -57,6 +57,9 @@ namespace Android.Content
         /// <summary>Binds a service of the app; the service is created when <see cref="Bind.AutoCreate"/> is given.</summary>
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => AndroidHost.Phone.BindService(this, service, conn, flags);
 
+        /// <summary>Unbinds a service connection (the phone stand-in keeps no binding, so nothing is held).</summary>
+        public virtual void UnbindService(IServiceConnection conn) { }
+
         /// <summary>Registers a receiver of the broadcasts whose action the filter names (no sticky broadcast: null).</summary>
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
