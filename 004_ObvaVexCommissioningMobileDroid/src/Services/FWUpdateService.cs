@@ -79,7 +79,7 @@ namespace ObvaVex.Commissioning.Mobile.Droid.Services
 
                 Notification notification = Builder
                     .SetContentTitle(ApplicationConstants.AppName)
-                    .SetLargeIcon(Android.Graphics.Drawables.Icon.CreateWithResource(this.ApplicationContext, Resource.Attribute.appIcon))
+                    .SetLargeIcon(Android.Graphics.Drawables.Icon.CreateWithResource(this.ApplicationContext, this.ApplicationContext.ApplicationInfo.Icon))
                     .SetContentText(ApplicaStrings.UpdateFirmware)
                     .Build();
                 // The service stays in the foreground with this notification until the finally

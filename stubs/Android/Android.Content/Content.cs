@@ -60,6 +60,8 @@ namespace Android.Content
         /// <summary>Unbinds a service connection (the phone stand-in keeps no binding, so nothing is held).</summary>
         public virtual void UnbindService(IServiceConnection conn) { }
 
+        public virtual ApplicationInfo ApplicationInfo { get; } = new ApplicationInfo();
+
         /// <summary>Registers a receiver of the broadcasts whose action the filter names (no sticky broadcast: null).</summary>
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
@@ -313,6 +315,12 @@ namespace Android.Content.PM
                 VersionCode = version.Major * 10000 + version.Minor * 100 + System.Math.Max(version.Build, 0),
             };
         }
+    }
+
+    /// <summary>The app's manifest entry (the phone stand-in's app has no icon: 0).</summary>
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        public int Icon { get; set; }
     }
 
     /// <summary>Version information of a package.</summary>
