@@ -115,11 +115,12 @@ namespace ObvaVex.Commissioning.Mobile.Http
         public void DoMonitoring()
         {
             var sectionIndex = 0;
+            var token = monitoringToken;
             int count;
 
             var parametersRefreshCount = 0;
 
-            while (!IsDisposed && !monitoringToken.IsCancellationRequested)
+            while (!IsDisposed && !token.IsCancellationRequested)
             {
                 var monitoringStartTime = DateTime.UtcNow;
 
@@ -129,23 +130,28 @@ namespace ObvaVex.Commissioning.Mobile.Http
                     for (int i = 0; i < WriteSections.Count;)
                     {
                         var completed = new ManualResetEvent(false);
-                        var waitCount = 0;
+                        var waitCount = 1;
 
                         count = 0;
                         for (; (i + count) < WriteSections.Count && count < MaxWriteCount; count++)
                         {
-                            waitCount++;
+                            Interlocked.Increment(ref waitCount);
                             WriteSection(WriteSections[i + count]).ContinueWith(t =>
                             {
-                                waitCount--;
-                                if (waitCount == 0)
+                                if (Interlocked.Decrement(ref waitCount) == 0)
                                 {
                                     completed.Set();
                                 }
                             });
                         }
 
+                        if (Interlocked.Decrement(ref waitCount) == 0)
+                        {
+                            completed.Set();
+                        }
+
                         completed.WaitOne();
+                        completed.Dispose();
                         i += count;
                     }
 
@@ -160,7 +166,7 @@ namespace ObvaVex.Commissioning.Mobile.Http
                 count = 0;
                 while (sectionIndex < MemorySections.Count && MonitoringEnabled)
                 {
-                    if (WriteSections.Count > 0 || monitoringToken.IsCancellationRequested)
+                    if (WriteSections.Count > 0 || token.IsCancellationRequested)
                     {
                         break;
                     }
@@ -168,9 +174,12 @@ namespace ObvaVex.Commissioning.Mobile.Http
                     var sections = new List<HttpSection>();
 
                     count = 0;
-                    for (; (sectionIndex + count) < MemorySections.Count && count < MaxReadCount; count++)
+                    lock (MemorySections)
                     {
-                        sections.Add(MemorySections[sectionIndex + count]);
+                        for (; (sectionIndex + count) < MemorySections.Count && count < MaxReadCount; count++)
+                        {
+                            sections.Add(MemorySections[sectionIndex + count]);
+                        }
                     }
 
                     var result = ReadSections(sections.ToArray()).GetAwaiter().GetResult();
