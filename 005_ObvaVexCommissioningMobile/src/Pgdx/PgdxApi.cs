@@ -39,7 +39,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             {
                 return await GetToken(ip);
             }
-            HttpClient httpClient = new HttpClient()
+            using HttpClient httpClient = new HttpClient()
             {
                 Timeout = TimeSpan.FromMilliseconds(3000)
             };
@@ -63,7 +63,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         /// <param name="ip">Ip.</param>
         public static async Task<HttpResponseMessage> GetToken(string ip)
         {
-            HttpClient httpClient = new HttpClient()
+            using HttpClient httpClient = new HttpClient()
             {
                 Timeout = TimeSpan.FromMilliseconds(3000)
             };
@@ -87,7 +87,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         /// <param name="ip">Ip.</param>
         public static async Task<HttpResponseMessage> Logout(string ip)
         {
-            HttpClient httpClient = new HttpClient()
+            using HttpClient httpClient = new HttpClient()
             {
                 Timeout = TimeSpan.FromMilliseconds(1000)
             };
@@ -111,7 +111,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         public static async Task<HttpResponseMessage> ActivateGroup(string ip, string token, string groupName = DEFAULT_GROUP_NAME)
         {
             var cookieContainer = new CookieContainer();
-            HttpClient httpClient = new HttpClient(new HttpClientHandler
+            using HttpClient httpClient = new HttpClient(new HttpClientHandler
             {
                 CookieContainer = cookieContainer
             })
@@ -139,7 +139,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         public static async Task<HttpResponseMessage> DeactivateGroup(string ip, string token, string groupName = DEFAULT_GROUP_NAME)
         {
             var cookieContainer = new CookieContainer();
-            HttpClient httpClient = new HttpClient(new HttpClientHandler
+            using HttpClient httpClient = new HttpClient(new HttpClientHandler
             {
                 CookieContainer = cookieContainer
             })
@@ -171,7 +171,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         public static async Task<HttpResponseMessage> GetParametersMetadata(string ip, string token, string groupName = DEFAULT_GROUP_NAME)
         {
             var cookieContainer = new CookieContainer();
-            HttpClient httpClient = new HttpClient(new HttpClientHandler
+            using HttpClient httpClient = new HttpClient(new HttpClientHandler
             {
                 CookieContainer = cookieContainer
             })
@@ -221,6 +221,10 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             {
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                httpClient.Dispose();
+            }
         }
 
         public static async Task<HttpResponseMessage> SetParameterValue(string ip, string token, string name, object value)
@@ -235,7 +239,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             };
 
             HttpMethod httpMethod = new HttpMethod(HTTP_METHOD_GET);
-            Uri uri = new Uri($"http://{ip}/cgi/writeTags?returnValue=BOOL&n=1&t1={Uri.EscapeUriString(name)}&v1={Uri.EscapeUriString(value.ToString())}");
+            Uri uri = new Uri($"http://{ip}/cgi/writeTags?returnValue=BOOL&n=1&t1={Uri.EscapeDataString(name)}&v1={Uri.EscapeDataString(value.ToString())}");
             HttpRequestMessage httpRequestMessage = new HttpRequestMessage(httpMethod, uri);
             if (token != null)
             {
@@ -249,6 +253,10 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             {
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
+            finally
+            {
+                httpClient.Dispose();
+            }
         }
         #endregion
 
@@ -256,7 +264,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
 
         public static async Task<HttpResponseMessage> GetProjectName(string ip)
         {
-            HttpClient httpClient = new HttpClient()
+            using HttpClient httpClient = new HttpClient()
             {
                 Timeout = TimeSpan.FromMilliseconds(3000)
             };
