@@ -71,6 +71,10 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
                     case DataKind.STRING:
                         value.STRING = (string)val;
                         break;
+                    default:
+                        if (!ValueUnion.TryParse(Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture), DataKind, out value))
+                            return false;
+                        break;
                 }
             }
             catch (Exception)

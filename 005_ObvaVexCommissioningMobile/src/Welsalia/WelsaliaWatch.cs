@@ -42,6 +42,11 @@ namespace ObvaVex.Commissioning.Mobile.Welsalia
                     case Targeting.DataKind.STRING:
                         value.STRING = (string)val;
                         break;
+
+                    default:
+                        if (!Targeting.ValueUnion.TryParse(Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture), DataKind, out value))
+                            return false;
+                        break;
                 }
             }
             catch (Exception)
