@@ -80,9 +80,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
             try
             {
-                Task.Delay(250);
+                TaskUtils.Delay(250);
                 LoadingService.Suspend();
-                Task.Delay(250);
+                TaskUtils.Delay(250);
 
                 while (IsSleeping)
                     TaskUtils.Delay(100);
@@ -91,7 +91,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }
             finally
             {
-                Task.Delay(250);
+                TaskUtils.Delay(250);
                 LoadingService.Resume();
             }
 
@@ -102,9 +102,9 @@ namespace ObvaVex.Commissioning.Mobile.Services
         {
             try
             {
-                Task.Delay(250);
+                TaskUtils.Delay(250);
                 LoadingService.Suspend();
-                Task.Delay(250);
+                TaskUtils.Delay(250);
 
                 while (IsSleeping)
                     TaskUtils.Delay(100);
@@ -113,7 +113,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }
             finally
             {
-                Task.Delay(250);
+                TaskUtils.Delay(250);
                 LoadingService.Resume();
             }
         }
