@@ -29,14 +29,21 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 Task<Location> task5 = Geolocation.GetLocationAsync(request, token ?? CancellationToken.None);
 
                 // Wait for all the tasks
-                await Task.WhenAll(task1, task2, task3, task4, task5);
+                try
+                {
+                    await Task.WhenAll(task1, task2, task3, task4, task5);
+                }
+                catch
+                {
+                    // Individual task outcomes are checked below
+                }
 
                 // Extract the location
-                Location location1 = task1.IsCompleted ? task1.Result : null;
-                Location location2 = task2.IsCompleted ? task2.Result : null;
-                Location location3 = task3.IsCompleted ? task3.Result : null;
-                Location location4 = task4.IsCompleted ? task4.Result : null;
-                Location location5 = task5.IsCompleted ? task5.Result : null;
+                Location location1 = task1.Status == TaskStatus.RanToCompletion ? task1.Result : null;
+                Location location2 = task2.Status == TaskStatus.RanToCompletion ? task2.Result : null;
+                Location location3 = task3.Status == TaskStatus.RanToCompletion ? task3.Result : null;
+                Location location4 = task4.Status == TaskStatus.RanToCompletion ? task4.Result : null;
+                Location location5 = task5.Status == TaskStatus.RanToCompletion ? task5.Result : null;
 
                 if (location1 == null)
                     location1 = location2 ?? location3 ?? location4 ?? location5;
