@@ -241,7 +241,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                         PlatformService.DisableMainView(true);
 
                     if (operation.Delay > 0)
-                        await AppearIfNotCompletedDelayed(operation);
+                        _ = AppearIfNotCompletedDelayed(operation);
                     else
                         await AppearIfNotCompleted(operation);
                 }
@@ -267,15 +267,21 @@ namespace ObvaVex.Commissioning.Mobile.Services
             if (delay < 0)
                 delay = 0;
 
-            await Task.Delay(delay);
-
-            await Task.Run(async () =>
+            try
             {
-                await DispatcherService.ExecuteOnUiThreadAsync(async () =>
+                await Task.Delay(delay);
+
+                await Task.Run(async () =>
                 {
-                    await AppearIfNotCompleted(operation);
-                });
-            }, operation.CancellationToken);
+                    await DispatcherService.ExecuteOnUiThreadAsync(async () =>
+                    {
+                        await AppearIfNotCompleted(operation);
+                    });
+                }, operation.CancellationToken);
+            }
+            catch (OperationCanceledException)
+            {
+            }
         }
 
         private async Task AppearIfNotCompleted(LoadingOperation operation)
@@ -413,7 +419,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
                     }
 
                     operations.Last().PropertyChanged += Operation_PropertyChanged;
-                    await PopupService.ShowProgress(operations.LastOrDefault());
+                    if (operations.Last().Delay > 0)
+                        _ = AppearIfNotCompletedDelayed(operations.Last());
+                    else
+                        await AppearIfNotCompleted(operations.Last());
                 }
                 finally
                 {
