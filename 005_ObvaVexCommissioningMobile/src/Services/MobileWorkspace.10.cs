@@ -228,9 +228,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
                             UnitOfMeasure unitFrom = TargetingEnumsTranslations.GetUnitTranslation(UnitOfMeasure.Parse(p.UoM), ((DeviceInfo)this.DeviceInfo).Category);
                             UnitOfMeasure unitTo = UnitScale.GetBaseUnitType(unitFrom, (((DeviceInfo)this.DeviceInfo).UnitScale));
 
-                            UnitOfMeasure? unitType = DefaultConversions.TryConvert(
-                                unitFrom, float.Parse(dataContext.Unit), unitTo, out float valInTargetUnit);
-                            result.DataValue.GetValue().FLOAT = valInTargetUnit;
+                            if (float.TryParse(dataContext.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float savedValue))
+                            {
+                                DefaultConversions.TryConvert(unitFrom, savedValue, unitTo, out float valInTargetUnit);
+                                result.DataValue.GetValue().FLOAT = valInTargetUnit;
+                            }
                         }
                     }
                 }
