@@ -38,7 +38,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			{
 				// The colons in the local date text are replaced with dots, so a time part such as
 				// 14:05:09 becomes 14.05.09 in the file name.
-				string fileName = $"{deviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}_{group.Key}_log_{date.Replace(":", ".")}.xlsx";
+				string fileName = $"{deviceName}_{TargetOemInfo.OV_MachineCode}_{Workspace.Info.Version}_{group.Key}_log_{date.Replace(":", ".").Replace("/", "-")}.xlsx";
 
 				string filePath = Path.Combine(PersonalPaths.ReportsFolder, fileName);
 				// This runs once per log group; CreateDirectory does nothing when the folder
@@ -98,7 +98,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 						ReadOnly = point.w == ISAI_PointWriteT.ISAI_PointWrite_RO,
 						Attributes = 512u,
 						Name = tmpResult.isai_ext?.e?.FirstOrDefault(e => e.varId == point.varId)?.n,
-						ISAI_UoM = ISAIConversionService.Zones.TryGetValue((ISAI_UoMZoneIndexT)(applicaOptionalSection == null ? 0 : applicaOptionalSection.UnityOfMeasurement), out var tmpConv) && tmpConv.TryGetValue(mainItem?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim, out var ItemItemFinal) ? (long)ItemItemFinal.To : (long)mainItem?.uom,
+						ISAI_UoM = ISAIConversionService.Zones.TryGetValue((ISAI_UoMZoneIndexT)(applicaOptionalSection == null ? 0 : applicaOptionalSection.UnityOfMeasurement), out var tmpConv) && tmpConv.TryGetValue(mainItem?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim, out var ItemItemFinal) ? (long)ItemItemFinal.To : (long)(mainItem?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim),
 					};
 
 					// The 16384 flag is added on top of the base 512 only when some alarm's actId
@@ -210,7 +210,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				{
 					DataKind = (tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.type ?? ISAI_VarTypeT.ISAI_VarType_Bool).GetVarType(),
 					Name = tmpResult.isai_ext?.e?.FirstOrDefault(e => e.varId == var.varId)?.n,
-					ISAI_UoM = ISAIConversionService.Zones.TryGetValue((ISAI_UoMZoneIndexT)(applicaOptionalSection == null ? 0 : applicaOptionalSection.UnityOfMeasurement), out var tmpConv) ? (tmpConv.TryGetValue(tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim, out var ItemItemFinal) ? (long)ItemItemFinal.To : (long)tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom) : (long)tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom,
+					ISAI_UoM = ISAIConversionService.Zones.TryGetValue((ISAI_UoMZoneIndexT)(applicaOptionalSection == null ? 0 : applicaOptionalSection.UnityOfMeasurement), out var tmpConv) ? (tmpConv.TryGetValue(tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim, out var ItemItemFinal) ? (long)ItemItemFinal.To : (long)(tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim)) : (long)(tmpResult.isai_main?.Items?.FirstOrDefault(item => item.id == var.varId)?.uom ?? ISAI_VarUoMT.ISAI_VarUoM_adim),
 				};
 			}
 		}
