@@ -143,7 +143,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 				return layout;
 			}
 
-			var line = tmpResult.isai_mbs?.lines?.H.FirstOrDefault(item => item.id == applicaOptionalSection.LayoutID.ToString()) as ISAI_ModbusSlaveLineFileItemT;
+			var line = tmpResult.isai_mbs?.lines?.H.FirstOrDefault(item => item.id == applicaOptionalSection?.LayoutID.ToString()) as ISAI_ModbusSlaveLineFileItemT;
 
 			var parameters = mainFileItems
 				.Select(item => GetParameterInfo(item))
@@ -168,11 +168,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			if (logs != null)
 				layouts.AddRange(logs);
 			
-			var alarms = tmpResult.isai_alm?.Items?.Select(item => 
+			var alarms = OrEmpty(tmpResult.isai_alm?.Items?.Select(item => 
 			(
 				item.id,
 				Name: tmpResult.isai_ext?.e?.FirstOrDefault(i => i.varId == item.actId)?.n
-			));
+			)));
 
 			CommissioningLayout layout = new CommissioningLayout
 			{
@@ -192,6 +192,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 #endif
 				throw;
 			}
+		}
+
+		private static IEnumerable<T> OrEmpty<T>(IEnumerable<T> source)
+		{
+			return source ?? Enumerable.Empty<T>();
 		}
 	}
 }

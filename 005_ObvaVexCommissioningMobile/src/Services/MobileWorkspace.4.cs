@@ -97,7 +97,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 				commissioningInfo.Parameters = commissioningInfo.Parameters.GroupBy(p => p.Name).Select(g => g.First()).ToArray();
 
-				LegacyAlarmsName = tmpResult.isai_alm.Items?.Select(AlarmInfo.ToASwitchLayoutInfo).ToDictionary(item => item.ID, item => item.Name);
+				LegacyAlarmsName = tmpResult.isai_alm?.Items?.Select(AlarmInfo.ToASwitchLayoutInfo).ToDictionary(item => item.ID, item => item.Name);
 
 				return commissioningInfo;
 			}
