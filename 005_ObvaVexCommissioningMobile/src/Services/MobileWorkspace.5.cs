@@ -587,7 +587,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 case SVVarType.UInteger16:
                     if (variable.Signed)
                     {
-                        info.DataKind = ObvaVex.Targeting.DataKind.SInt08_TYPE;
+                        info.DataKind = ObvaVex.Targeting.DataKind.SInt16_TYPE;
                     }
                     else
                     {
