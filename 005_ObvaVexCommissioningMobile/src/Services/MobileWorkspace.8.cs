@@ -26,6 +26,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
     {
 		public async Task Load(CancellationTokenSource cts, LoadingOperation operation, bool useCustomModbus, bool useDefaultProfile, ModbusReportSlaveResponse slaveIDResponse, bool useDelay)
 		{
+            bool writeHandlerSubscribed = false;
             try
             {
                 if (LegacyManager.IsInBootMode)
@@ -36,6 +37,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
                 IsKeepAliveActive = true;
                 ((ModbusDevice)LegacyManager.ModbusMaster).Transport.WriteExecuted += Transport_WriteExecuted;
+                writeHandlerSubscribed = true;
                 CurrentSerialNumber = 0;
                 DeviceInfo = new DataModels.DeviceInfoData() { FirmwareVersion = string.Empty, BootloaderVersion = string.Empty };
                 ProjectVersion = string.Format("{0}.{1}.{2}", slaveIDResponse.Data.HWCode, slaveIDResponse.Data.MachineType, slaveIDResponse.Data.FWRelease);
@@ -422,6 +424,10 @@ namespace ObvaVex.Commissioning.Mobile.Services
             }
             finally
             {
+                if (writeHandlerSubscribed)
+                {
+                    ((ModbusDevice)LegacyManager.ModbusMaster).Transport.WriteExecuted -= Transport_WriteExecuted;
+                }
                 if (Channel != null)
                 {
                     Channel.ConnectionStatusChanged -= Channel_ConnectionStatusChanged;
