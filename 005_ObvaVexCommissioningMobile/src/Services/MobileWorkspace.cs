@@ -216,9 +216,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			}
 
 			Messenger.Instance.Send(new TargetMessage(TargetOperation.BeforeFlash, target));
+			var result = target.FullDownloadSmart(file, operation);
+
 			Messenger.Instance.Send(new TargetMessage(TargetOperation.AfterFlash, target));
 
-			return target.FullDownloadSmart(file, operation);
+			return result;
 		}
 
 		/// <inheritdoc />
@@ -277,7 +279,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			if (UnsupportedDataTypes.Count > 0)
 			{
-				string unsupportedDataTypes = string.Join("/n", UnsupportedDataTypes);
+				string unsupportedDataTypes = string.Join("\n", UnsupportedDataTypes);
 				DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ApplicaStrings.UnsupportedDataTypesFound}:{unsupportedDataTypes}");
 				TaskUtils.DoAction(() => DialogService.ShowMessage(new DialogMessageSettings(unsupportedDataTypes, ApplicaStrings.UnsupportedDataTypesFound, DialogMessageType.Info, DialogButton.OK)), nameof(OnLoadCompleted));
 			}
