@@ -143,7 +143,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
         public async Task<string> ExportConfigurationParametersCompare(Configuration configuration)
         {
             var resources = IoC.Instance.Resolve<IResourcesDictionaryService>();
-            var fileName = PathUtils.Combine(PersonalPaths.ReportsFolder, (!string.IsNullOrEmpty(BleDeviceName) ? BleDeviceName : "no_name") + "_" + TargetOemInfo.OV_MachineCode + "_" + Workspace.Info.Version + "_" + configuration.Name + "_" + ApplicaStrings.ParameterCompareTitle + "_" + ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)) + ".pdf");
+            var fileName = PathUtils.Combine(PersonalPaths.ReportsFolder, (!string.IsNullOrEmpty(BleDeviceName) ? BleDeviceName : "no_name") + "_" + TargetOemInfo.OV_MachineCode + "_" + Workspace.Info.Version + "_" + ApplicationUtils.RemoveInvalidCharacters(configuration.Name ?? string.Empty) + "_" + ApplicaStrings.ParameterCompareTitle + "_" + ApplicationUtils.RemoveInvalidCharacters(DateTime.Now.ToString(DateUtils.DateTimeFormat)) + ".pdf");
             var model = new ParametersCompareViewModel { ShowInChildPage = true, CurrentConfiguration = configuration };
             model.UpdateChanges(true);
 
