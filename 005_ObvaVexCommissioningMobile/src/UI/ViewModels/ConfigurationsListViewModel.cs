@@ -340,7 +340,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
 
             try {
                 MobileWorkspace.GetAllConfigurations()
-                    .Where(confPath => confPath.ToLower().Contains(CONFIGURATIONS_FOLDER_NAME))
+                    .Where(confPath => confPath.Contains(CONFIGURATIONS_FOLDER_NAME + "/"))
                         .ForEach(confPath => {
                             var conf = MobileWorkspace.LoadConfiguration(confPath);
                             if (conf != default) {
@@ -490,7 +490,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels {
 
                 if (s != null) {
                     var path = Utils.PathUtils.Combine(MobileWorkspace.PersonalPaths.ConfigurationsFolder, drop);
-                    if (CopyFileStream(path, s))
+                    bool copied;
+                    using (s)
+                        copied = CopyFileStream(path, s);
+                    if (copied)
                         DialogService.ShowMessageAsync(new Components.Services.DialogMessageSettings(string.Format(ApplicaStrings.ConfClone0_ImportSucceded, IsCloneSelected ? ApplicaStrings.Clone : ApplicaStrings.Configurations), null, Components.Services.DialogMessageType.Warning, Components.Services.DialogButton.Ok), 2000);
                     else
                         DialogService.ShowMessageAsync(new Components.Services.DialogMessageSettings(ApplicaStrings.ImportFailed, null, Components.Services.DialogMessageType.Warning, Components.Services.DialogButton.Ok), 2000);
