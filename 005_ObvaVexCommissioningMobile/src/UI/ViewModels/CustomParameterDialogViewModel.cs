@@ -279,10 +279,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 if (IsDateTime)
                 {
                     if (DateTime.TryParseExact(
-                        Value, DateUtils.DateTimeFormat,
+                        Value, new[] { DateUtils.DateTimeFormat, "yyyy-MM-dd-HH:mm:ss" },
                         CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result))
                     {
-                        ValueDate = result;
+                        ValueDate = result.Date;
                         ValueTime = result.TimeOfDay;
                     }
                 }
@@ -298,7 +298,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (IsDate)
                     {
                         if (DateTime.TryParseExact(
-                        Value, DateUtils.DateTimeFormat,
+                        Value, new[] { DateUtils.DateTimeFormat, "yyyy-MM-dd" },
                         CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result))
                         {
                             ValueDate = result;
@@ -345,15 +345,26 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             if (IsSelect)
             {
-                newValue = MultistateService.GetValueFromEnum(Parameter.Name, ValueList.FirstOrDefault(i => i.IsSelected).Text);
+                var selectedItem = ValueList.FirstOrDefault(i => i.IsSelected);
+                if (selectedItem == null)
+                {
+                    return;
+                }
+                newValue = MultistateService.GetValueFromEnum(Parameter.Name, selectedItem.Text);
             }
             if (IsDuration
                 && Day != null && Hour != null && Minute != null
                 && Second != null && Millisecond != null)
             {
+                if (!short.TryParse(Day, out short days) || !short.TryParse(Hour, out short hours)
+                    || !short.TryParse(Minute, out short minutes) || !short.TryParse(Second, out short seconds)
+                    || !short.TryParse(Millisecond, out short milliseconds))
+                {
+                    return;
+                }
                 var newDuration = new TimeSpan(
-                    Convert.ToInt16(Day), Convert.ToInt16(Hour), Convert.ToInt16(Minute),
-                    Convert.ToInt16(Second), Convert.ToInt16(Millisecond));
+                    days, hours, minutes,
+                    seconds, milliseconds);
                 newValue = $"{newDuration.Days}d{newDuration.Hours}h{newDuration.Minutes}m{newDuration.Seconds}s{newDuration.Milliseconds}ms";
             }
 
