@@ -73,6 +73,9 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         break;
                 }
 
+                if (name == null)
+                    continue;
+
                 Elements.Add(new ExportTypeViewModel()
                 {
                     Title = name,
