@@ -170,6 +170,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         {
             _ = Task.Run(async () =>
                 {
+                    try
+                    {
                     string fullfilePath = null;
                     await LoadingService.ExecuteOperationAsync(new LoadingOperation(Resources.ApplicaStrings.PleaseWait, Resources.ApplicaStrings.Loading), async () =>
                     {
@@ -210,6 +212,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         case ExportType.ExportDisk:
                         default:
                         break;
+                    }
+                    }
+                    catch (Exception)
+                    {
+                        await ObvaVex.IoC.Instance.Resolve<Services.Contracts.IPopupService>().ShowMessage(new DialogMessageSettings(Resources.ApplicaStrings.UnknownError, Resources.ApplicaStrings.Error, DialogMessageType.Error, DialogButton.OK));
                     }
                 });
         }
