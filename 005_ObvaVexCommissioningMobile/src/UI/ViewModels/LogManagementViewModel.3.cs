@@ -95,6 +95,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             foreach (var index in areaRefs)
             {
                 var ap = result.FirstOrDefault(r => r.Name == area_refs[index.Item2])?.Source;
+                if ((ap?.Count ?? 0) == 0 || (result[index.Item1].Source?.Count ?? 0) == 0)
+                    continue;
 
                 // Add max and min values for area proccessing.
                 result[index.Item1].Source.Add(new LogItem(ap.Last().Date, result[index.Item1].Source.Last().Value, result[index.Item1].Source.Last().DataKind, result[index.Item1].Source.Last().UoM, result[index.Item1].Source.Last().ISAI_UoM)
@@ -102,6 +104,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
 
             // Get only logs saved.
+            List<string> keys = vars.Keys.Where((key, k) => k < result.Count && (result[k].Source?.Count ?? 0) > 0).ToList();
             result = result.Where(item => (item.Source?.Count ?? 0) > 0).ToList();
 
             // Get the number of logs with boolean values.
@@ -122,14 +125,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     var param = MobileWorkspace?.Workspace?.Parameters?.FirstOrDefault(p => p?.Name?.Equals(result[i].Name) == true);
                     double? value1;
-                    if ((maxs?.Count ?? 0) > i && string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(maxs.TryGetValue(vars?.ElementAt(i).Key, out string svalue1) ? svalue1 : null, param?.DataKind ?? DataKind.Number, out ValueUnion uvalue1)))
+                    if ((maxs?.Count ?? 0) > i && string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(maxs.TryGetValue(keys[i], out string svalue1) ? svalue1 : null, param?.DataKind ?? DataKind.Number, out ValueUnion uvalue1)))
                     {
                         value1 = BaseDataPresentationItem.GetConvertedDoubleValue(uvalue1, param?.DataKind ?? DataKind.Number, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM);
                     }
                     else
                         value1 = (result[i].Source?.Max(item => item.ConvertedDoubleValue)) + 1;
                     double? value2;
-                    if ((mins?.Count ?? 0) > i && string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(mins.TryGetValue(vars?.ElementAt(i).Key, out string svalue2) ? svalue2 : null, param?.DataKind ?? DataKind.Number, out ValueUnion uvalue2)))
+                    if ((mins?.Count ?? 0) > i && string.IsNullOrWhiteSpace(DataTypeConverter.TryParseValue(mins.TryGetValue(keys[i], out string svalue2) ? svalue2 : null, param?.DataKind ?? DataKind.Number, out ValueUnion uvalue2)))
                     {
                         value2 = BaseDataPresentationItem.GetConvertedDoubleValue(uvalue2, param?.DataKind ?? DataKind.Number, UnitOfMeasure.Parse(param?.UoMSymbol), (ISAI_VarUoMT?)param?.ISAI_UoM);
                     }
