@@ -59,7 +59,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                         }
                     }
-                    res.Insert(0, new LogItem(res[0].Date.AddSeconds(-1), null, res[0].DataKind, res[0].UoM, res[0].ISAI_UoM));
+                    if (res.Count > 0)
+                        res.Insert(0, new LogItem(res[0].Date.AddSeconds(-1), null, res[0].DataKind, res[0].UoM, res[0].ISAI_UoM));
                 }
                 else
                 {
