@@ -35,7 +35,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             List<string> GetListField(string k)
             {
                 List<string> list = null;
-                if (this.dataIniFile[section]?.Any(elem => elem.Item1.ToLower().EndsWith("." + k) || elem.Item1.ToLower().Equals(k)) ?? false)
+                if (this.dataIniFile[section]?.Any(elem => elem.Item1.ToLower().Equals($"{key}.{k}") || elem.Item1.ToLower().Equals(k)) ?? false)
                     list = string.Join(",", this.dataIniFile[section]
                         .Where(elem => elem.Item1.ToLower().Equals($"{key}.{k}") || elem.Item1.ToLower().Equals(k))
                         .Select(elem => elem.Item2)
