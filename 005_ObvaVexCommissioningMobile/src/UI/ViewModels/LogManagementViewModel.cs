@@ -404,7 +404,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     }
                     await System.Threading.Tasks.Task.Delay(1000);
                 }
-                catch (Exception) { }
+                catch (Exception ex)
+                {
+                    System.Diagnostics.Debug.WriteLine(ex);
+                    await System.Threading.Tasks.Task.Delay(1000);
+                }
             }
         }
 
