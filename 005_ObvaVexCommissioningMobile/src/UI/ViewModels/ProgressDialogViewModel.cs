@@ -50,16 +50,20 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         }
 
         private bool canUpdate = true;
+        private readonly object updateLock = new object();
         public void Update(LoadingOperation operation)
         {
-            if (!canUpdate)
+            lock (updateLock)
             {
-                lastOperation = operation;
-                needRefresh = true;
-                return;
+                if (!canUpdate)
+                {
+                    lastOperation = operation;
+                    needRefresh = true;
+                    return;
+                }
+                else
+                    canUpdate = false;
             }
-            else
-                canUpdate = false;
 
             Task.Run(() =>
             {
@@ -80,11 +84,14 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 }
                 finally
                 {
-                    canUpdate = true;
-                    if (needRefresh)
+                    lock (updateLock)
                     {
-                        needRefresh = false;
-                        Update(lastOperation);
+                        canUpdate = true;
+                        if (needRefresh)
+                        {
+                            needRefresh = false;
+                            Update(lastOperation);
+                        }
                     }
                 }
             });
