@@ -258,6 +258,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                              adapter.Value = result[0];
                              SelectedPlant = Devices.Keys.First(plant => plant.ID == result[0]);
                              SelectedRemoteDevice = Devices[SelectedPlant]?.FirstOrDefault();
+                             SelectedModel = null;
+                             SelectedMetrics = null;
                              deviceAdapter.Value = SelectedRemoteDevice?.ID ?? " ";
                          }
 
@@ -375,6 +377,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     return;
                 }
 
+                if (SelectedModel == null || SelectedMetrics == null)
+                {
+                    string result = UpdateModels(SelectedPlant, SelectedRemoteDevice).GetAwaiter().GetResult() ?? UpdateMetrics(SelectedPlant, SelectedRemoteDevice).GetAwaiter().GetResult();
+                    if (!string.IsNullOrWhiteSpace(result))
+                    {
+                        DebugLogsUtils.WriteLine(string.Format("[{0}] {1}:{2}", DateTime.UtcNow, ApplicaStrings.Error, result));
+                        DialogService.ShowMessage(new DialogMessageSettings(result, ApplicaStrings.Error, DialogMessageType.Error));
+                        return;
+                    }
+                }
+
                 MobileWorkspace.Close().GetAwaiter().GetResult();
 
                 PlantName = SelectedPlant.ID;
@@ -446,14 +459,20 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                     if (Devices[SelectedPlant] == null)
                         result = await UpdateDevices(SelectedPlant);
 
+                    if (!string.IsNullOrWhiteSpace(result))
+                    {
+                        DebugLogsUtils.WriteLine(string.Format("[{0}] {1}:{2}", DateTime.UtcNow, ApplicaStrings.Error, result));
+                        DialogService.ShowMessage(new DialogMessageSettings(result, ApplicaStrings.Error, DialogMessageType.Error));
+                    }
+
                     if (Devices[SelectedPlant] == null || Devices[SelectedPlant].Count != 1)
                     {
                         if (!string.IsNullOrWhiteSpace(RemoteDeviceName))
                         {
-                            SelectedRemoteDevice = Devices.FirstOrDefault().Value.FirstOrDefault(d => d.ID == RemoteDeviceName);
+                            SelectedRemoteDevice = Devices.FirstOrDefault().Value?.FirstOrDefault(d => d.ID == RemoteDeviceName);
                             DispatcherService.ExecuteOnUiThread(() =>
                             {
-                                Options.Add(new OptionAdapter(DEVICE_KEY, ApplicaStrings.Devices, SelectedRemoteDevice.ID, ExecuteSelectDeviceOption, false));
+                                Options.Add(new OptionAdapter(DEVICE_KEY, ApplicaStrings.Devices, SelectedRemoteDevice?.ID ?? " ", ExecuteSelectDeviceOption, false));
                             });
                             return;
                         }
@@ -523,8 +542,17 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 SelectedPlant = Devices.Keys.FirstOrDefault(p => p.ID == PlantName);
                 DispatcherService.ExecuteOnUiThread(() =>
                 {
-                    Options.Add(new OptionAdapter(PLANT_KEY, ApplicaStrings.Plants, SelectedPlant.ID, ExecuteSelectPlantOption, false));
+                    Options.Add(new OptionAdapter(PLANT_KEY, ApplicaStrings.Plants, SelectedPlant?.ID ?? " ", ExecuteSelectPlantOption, false));
                 });
+
+                if (SelectedPlant == null)
+                {
+                    DispatcherService.ExecuteOnUiThread(() =>
+                    {
+                        Options.Add(new OptionAdapter(DEVICE_KEY, ApplicaStrings.Devices, " ", ExecuteSelectDeviceOption, false));
+                    });
+                    return;
+                }
 
                 if (!string.IsNullOrWhiteSpace(RemoteDeviceName))
                 {
@@ -539,7 +567,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                     DispatcherService.ExecuteOnUiThread(() =>
                     {
-                        Options.Add(new OptionAdapter(DEVICE_KEY, ApplicaStrings.Devices, SelectedRemoteDevice.ID, ExecuteSelectDeviceOption, false));
+                        Options.Add(new OptionAdapter(DEVICE_KEY, ApplicaStrings.Devices, SelectedRemoteDevice?.ID ?? " ", ExecuteSelectDeviceOption, false));
                     });
                 }
             }
@@ -554,7 +582,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             {
                 if (isChanging)
                 {
-                    if (SelectedPlant.ID == PlantName && SelectedRemoteDevice.ID == RemoteDeviceName)
+                    if (SelectedPlant != null && SelectedRemoteDevice != null && SelectedPlant.ID == PlantName && SelectedRemoteDevice.ID == RemoteDeviceName)
                     {
                         ButtonText = ApplicaStrings.Logout;
                         isLogout = true;
