@@ -31,7 +31,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         public string Result { get; set; }
 
         // New to change keyboard or add password masks
-        public bool IsPassword => DialogSettings.Type == DialogInputType.Password || DialogSettings.Type == DialogInputType.IPAddress;
+        public bool IsPassword => DialogSettings.Type == DialogInputType.Password;
         public DialogInputType KeyboardType => DialogSettings.Type;
 
         public bool IsPositiveButtonVisible => !string.IsNullOrWhiteSpace(PositiveButtonText);
