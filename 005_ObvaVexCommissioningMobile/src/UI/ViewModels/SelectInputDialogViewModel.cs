@@ -12,7 +12,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         private DialogInputSettings DialogSettings { get; }
         public ManualResetEvent ManualResetEvent { get; set; }
 
-        public string Title => DialogSettings?.Title ?? DialogSettings?.Message ?? string.Empty;
+        public string Title => !string.IsNullOrWhiteSpace(DialogSettings?.Title) ? DialogSettings.Title : DialogSettings?.Message ?? string.Empty;
         public bool IsTitleVisible => !string.IsNullOrWhiteSpace(Title);
 
         public string Message => !string.IsNullOrWhiteSpace(DialogSettings?.Title) ? DialogSettings?.Message ?? string.Empty : string.Empty;
