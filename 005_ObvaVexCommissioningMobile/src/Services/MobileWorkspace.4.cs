@@ -37,7 +37,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
 
 			RegistryService.TryGetValue("ISAIUoM", out long tmpUoM);
 
-			var index = Math.Max(ISAIConversionService.AvailableZones.IndexOf((ISAI_UoMZoneIndexT?)((int)tmpUoM)), 0);
+			var index = tmpUoM >= 0 && tmpUoM < ISAIConversionService.AvailableZones.Count() ? (int)tmpUoM : 0;
 
 			ISAIConversionService.ConversionZone = ISAIConversionService.AvailableZones.ElementAt(index);
 

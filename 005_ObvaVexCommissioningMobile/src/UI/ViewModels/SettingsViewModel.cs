@@ -263,7 +263,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                 {
                     // ISAI conversions
                     RegistryService.TryGetValue<long>("ISAIUoM", out long savedZone, 0);
-                    int selIdx = Math.Max(ISAIConversionService.AvailableZones.IndexOf((ISAI_UoMZoneIndexT?)savedZone), 0);
+                    int selIdx = savedZone >= 0 && savedZone < ISAIConversionService.AvailableZones.Count() ? (int)savedZone : 0;
 
                     DeviceSettings.Add(new SettingAdapter(() => ApplicaStrings.UoM, ISAIConversionService.GetLocalizedString(ISAIConversionService.AvailableZones.ElementAt(selIdx)), ExecuteSelectISAIUoM));
                 }
