@@ -82,7 +82,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             List<WorkspacePathsProvider> paths = GetDevicePaths();
             foreach (WorkspacePathsProvider workspacePathsProvider in paths)
             {
-                string deviceName = Path.GetFileName(workspacePathsProvider.VersionFolder);
+                string deviceName = Path.GetFileName(Path.GetDirectoryName(workspacePathsProvider.VersionFolder));
                 configurationsList.AddRange(GetConfigurations(workspacePathsProvider.ConfigurationsFolder, deviceName));
             }
 
