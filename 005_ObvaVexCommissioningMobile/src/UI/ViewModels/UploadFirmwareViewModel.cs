@@ -92,7 +92,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             if (file == null)
             {
-                file = (DialogService as IMobileDialogService)?.BrowseFile(TargetingStrings.Firmware, null, "*.pack", out _)?.ReadAllBytes();
+                using (var stream = (DialogService as IMobileDialogService)?.BrowseFile(TargetingStrings.Firmware, null, "*.pack", out _))
+                    file = stream?.ReadAllBytes();
             }
 
             if (file == null)
@@ -145,8 +146,6 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             }
             catch (Exception e)
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UpdateFileCorruptedOrNotValid, DialogMessageType.Error));
-
                 DebugLogsUtils.WriteLine($"[{DateTime.UtcNow}] {ApplicaStrings.UpdateFileCorruptedOrNotValid}:{e.Message}{Environment.NewLine}{e.StackTrace}");
 
                 if (MobileWorkspace.IsVerboseEnabled)
@@ -193,7 +192,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
             if (string.IsNullOrWhiteSpace(error))
             {
-                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UpdateSuccessfull, DialogMessageType.Error, DialogButton.OK));
+                DialogService.ShowMessage(new DialogMessageSettings(ApplicaStrings.UpdateSuccessfull, DialogMessageType.Info, DialogButton.OK));
             }
 
             alreadyUpdating = false;
