@@ -76,7 +76,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             set
             {
                 currentConfiguration = value;
-                OnPropertyChanged(nameof(FilteredParameters));
+                FilteredParameters = MobileWorkspace.VisibleParameters.ToList();
             }
         }
 
