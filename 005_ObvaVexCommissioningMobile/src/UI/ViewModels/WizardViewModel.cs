@@ -96,7 +96,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                         {
                             if (visibility.Contains(parameter.Name, StringComparison.InvariantCultureIgnoreCase))
                             {
-                                visibility = visibility.Replace(parameter.Name, $"{{{index++}}}");
+                                visibility = visibility.Replace(parameter.Name, $"{{{index++}}}", StringComparison.InvariantCultureIgnoreCase);
 
                                 var value = default(Targeting.ValueUnion);
 
