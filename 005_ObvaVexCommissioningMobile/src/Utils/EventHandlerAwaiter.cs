@@ -34,8 +34,15 @@ namespace ObvaVex.Commissioning.Mobile.Utils
             // ReSharper disable once JoinDeclarationAndInitializer
             EventHandler<TEventArgs> eventHandler = null;
 
+            var fired = 0;
+
             eventHandler = async (sender, headerEventArgs) =>
             {
+                if (Interlocked.Exchange(ref fired, 1) != 0)
+                {
+                    return;
+                }
+
                 // The action is awaited before the handler detaches and signals. Waiters therefore
                 // resume only after the async action has completed.
                 await actionToExecute(headerEventArgs);
