@@ -12,12 +12,14 @@ namespace ObvaVex.Commissioning.Mobile.Utils
 
     public static class UtilityApi
     {
+        private static readonly HttpClient SharedHttpClient = new HttpClient();
+
         public static async Task<HttpResponseMessage> DownloadFile(string path)
         {
-            HttpClient httpClient = new HttpClient();
+            HttpClient httpClient = SharedHttpClient;
             HttpMethod httpMethod = HttpMethod.Get;
             Uri requestUri = new Uri(path);
-            HttpRequestMessage request = new HttpRequestMessage(httpMethod, requestUri);
+            using (HttpRequestMessage request = new HttpRequestMessage(httpMethod, requestUri))
 
             try
             {
