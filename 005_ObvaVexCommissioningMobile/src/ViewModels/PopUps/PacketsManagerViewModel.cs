@@ -117,6 +117,7 @@ namespace ObvaVex.Commissioning.Mobile.ViewModels.PopUps
             catch (Exception ex)
             {
                 var st = ex.StackTrace;
+                DialogService.ShowMessageAsync(new DialogMessageSettings(ex.Message, DialogMessageType.Warning));
             }
             PackageList = new ObservableCollection<ManifestPackageAdapter>(list);
         }
