@@ -186,25 +186,33 @@ namespace ObvaVex.Commissioning.DataModels
 			if (lzmaFile != null)
 			{
 				string tmpFile = FileUtils.GetTempFile(false);
-				var tarFile = new FileStream(tmpFile, FileMode.Create, FileAccess.ReadWrite);
 				try
 				{
+					using (var tarFile = new FileStream(tmpFile, FileMode.Create, FileAccess.ReadWrite))
+					{
+						try
+						{
 #pragma warning disable CA1416 // Validar a compatibilidade da plataforma
-					LZMAUtils.Decompress(lzmaFile, tarFile);
+							LZMAUtils.Decompress(lzmaFile, tarFile);
 #pragma warning restore CA1416 // Validar a compatibilidade da plataforma
-				}
-				catch (Exception)
-				{
-				}
-				if (tarFile == null || tarFile.Length == 0)
-				{
-					return "invalid *.lzma file";
-				}
+						}
+						catch (Exception)
+						{
+						}
+						if (tarFile == null || tarFile.Length == 0)
+						{
+							return "invalid *.lzma file";
+						}
 
-				tarFile.Position = 0;
-				var message = UntarFile(pathsProvider, tarFile);
-				FileUtils.DeleteSafe(tmpFile);
-				return message;
+						tarFile.Position = 0;
+						var message = UntarFile(pathsProvider, tarFile);
+						return message;
+					}
+				}
+				finally
+				{
+					FileUtils.DeleteSafe(tmpFile);
+				}
 			}
 			return null;
 		}
@@ -521,13 +529,16 @@ namespace ObvaVex.Commissioning.DataModels
 					switch (Path.GetExtension(fileLatest))
 					{
 						case LZMA_FILE_EXTENSION:
-							UntarLZMAFile(pathsProvider, new FileStream(fileLatest, FileMode.Open, FileAccess.Read));
+							using (var packageStream = new FileStream(fileLatest, FileMode.Open, FileAccess.Read))
+								UntarLZMAFile(pathsProvider, packageStream);
 							break;
 						case TAR_FILE_EXTENSION:
-							UntarFile(pathsProvider, new FileStream(fileLatest, FileMode.Open, FileAccess.Read));
+							using (var packageStream = new FileStream(fileLatest, FileMode.Open, FileAccess.Read))
+								UntarFile(pathsProvider, packageStream);
 							break;
 						case ZIP_FILE_EXTENSION:
-							UnzipFile(pathsProvider, new FileStream(fileLatest, FileMode.Open, FileAccess.Read));
+							using (var packageStream = new FileStream(fileLatest, FileMode.Open, FileAccess.Read))
+								UnzipFile(pathsProvider, packageStream);
 							break;
 					}
 
