@@ -303,6 +303,12 @@ namespace ObvaVex.Commissioning.ViewModels
                         this.StatusBoot = bootInfo != null ? ConfigurationManager.MatchBootVer(this.Config.Info, BinaryFileInfo.FormatVersion(bootInfo.Version)) : false;
                     }
                 }
+                else
+                {
+                    this.StatusApp = !this.appNeeded;
+                    this.StatusFw = !this.fwNeeded;
+                    this.StatusBoot = !this.bootNeeded;
+                }
             }
 
             // Apply is allowed only when all three statuses hold. For example, app true, firmware
