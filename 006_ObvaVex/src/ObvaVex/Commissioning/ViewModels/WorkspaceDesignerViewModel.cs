@@ -740,7 +740,7 @@ namespace ObvaVex.Commissioning.ViewModels
             }
 
             // add personal configurations
-            if (Directory.Exists(this.Paths.ConfigurationsFolder) && Directory.Exists(this.PersonalPaths.ConfigurationsFolder))
+            if (Directory.Exists(this.PersonalPaths.ConfigurationsFolder))
             {
                 var files = Directory.GetFiles(this.PersonalPaths.ConfigurationsFolder, "*.stconfiguration").Union(Directory.GetFiles(this.PersonalPaths.ConfigurationsFolder, "*.stclone"));
                 foreach (var path in files)
@@ -1388,7 +1388,7 @@ namespace ObvaVex.Commissioning.ViewModels
                                             .Select(g =>
                                             {
                                                 // only the first alarm on date x and with index y is active
-                                                if (g.FirstOrDefault().Status.ValueUnion.Value.INT == 0)
+                                                if (g.FirstOrDefault().Status?.ValueUnion?.INT == 0)
                                                 {
                                                     return g.FirstOrDefault();
                                                 }
