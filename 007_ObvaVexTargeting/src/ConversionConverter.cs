@@ -205,7 +205,19 @@ namespace ObvaVex.Targeting
         /// </summary>
         public ConversionConverter Reverse()
         {
-            return new ConversionConverter(ToUnit, FromUnit);
+            var reversed = new ConversionConverter(ToUnit, FromUnit);
+
+            if (FactorSpecified)
+            {
+                reversed.Factor = 1 / Factor;
+                reversed.Offset = -Offset / Factor;
+            }
+            else
+            {
+                reversed.Offset = -Offset;
+            }
+
+            return reversed;
         }
 
         #endregion
