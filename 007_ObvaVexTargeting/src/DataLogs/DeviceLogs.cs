@@ -80,7 +80,7 @@ namespace ObvaVex.Targeting.DataLogs
                 TimeAdjustment = retrivieTimestamp - deviceTimestamp;
             if (commissioningInfo.DeviceInfo.LocalTimeOnly)
             {
-                var offset = (DateTime.UtcNow - DateTime.Now);
+                var offset = (now - now.ToLocalTime());
                 TimeStampOffset = (long)offset.TotalSeconds;
             }
 
