@@ -32,7 +32,7 @@ namespace ObvaVex.Targeting.DataLogs
                         if (!string.IsNullOrEmpty(error))
                             return (error, null);
 
-                        if (Header.LastSampleIndex > Header.SamplesCount)
+                        if (Header.LastSampleIndex >= Header.SamplesCount)
                         {
                             error = Resources.TargetingStrings.Error;
                             return (error, null);
