@@ -517,8 +517,8 @@ namespace ObvaVex.Commissioning.Mobile.NFC {
 			NFCChangePasswordMessage changePasswordPendingRequest = (NFCChangePasswordMessage)pendingRequest;
 			byte[] password = Encoding.UTF8.GetBytes(changePasswordPendingRequest.Password);
 			byte[] newPassword = Encoding.UTF8.GetBytes(changePasswordPendingRequest.NewPassword);
-			bool changePassword = NFCSource.ChangePassword(password, newPassword, out bool wrongPassword);
-			if (!wrongPassword) {
+			bool changePassword = NFCSource.ChangePassword(password, newPassword, out bool passwordAccepted);
+			if (!passwordAccepted) {
 				ShowError(Resources.ApplicaStrings.InvalidPassword);
 				return false;
 			}
@@ -533,8 +533,8 @@ namespace ObvaVex.Commissioning.Mobile.NFC {
 		private bool RemovePassword() {
 			NFCRemovePasswordMessage removePasswordPendingRequest = (NFCRemovePasswordMessage)pendingRequest;
 			byte[] password = Encoding.UTF8.GetBytes(removePasswordPendingRequest.Password);
-			bool removePassword = NFCSource.RemovePassword(password, out bool wrongPassword);
-			if (!wrongPassword) {
+			bool removePassword = NFCSource.RemovePassword(password, out bool passwordAccepted);
+			if (!passwordAccepted) {
 				ShowError(Resources.ApplicaStrings.InvalidPassword);
 				return false;
 			}
