@@ -13,7 +13,7 @@ namespace ObvaVex.Tests.Mobile
 {
     /// <summary>
     /// The device logs cached in the sqlite database of the app, and the values of the logs shown in the unit
-    /// system chosen by the user (J77: switch to Imperial, °C values shown as °F).
+    /// system chosen by the user (switch to Imperial, °C values shown as °F).
     /// </summary>
     [Collection("Workspace")]
     public class LogsDatabaseTests
