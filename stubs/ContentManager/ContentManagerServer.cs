@@ -1,5 +1,5 @@
 // Stands in for the content manager cloud, its sign-in (Welsalia identity) service and the Tera portal of the remote plants, on 127.0.0.1.
-// Answers only the calls of ContentManagerApi (006) and WelsaliaAPI (005; the Tera portal sign-in too):
+// Answers only the calls of ContentManagerApi (ObvaVex) and WelsaliaAPI (ObvaVex.Commissioning.Mobile; the Tera portal sign-in too):
 //   POST token {tenant, username, password}   -> {"token": JWT} for a user of the data file, 401 for anyone else
 //   GET  users/{user}                         -> {"profiles": {...}} of the signed-in user
 //   GET  packets?oem&proj&version&machine&env -> the packets of the data file for that product (JSON array)

@@ -1,5 +1,5 @@
 // Stands in for the web API of a c.pCO controller (mDNS InterfaceType=11), on 127.0.0.1.
-// Answers only the calls of CpcoWebApi (005), from the parameters and languages of its data file:
+// Answers only the calls of CpcoWebApi (ObvaVex.Commissioning.Mobile), from the parameters and languages of its data file:
 //   GET api/parameters        -> {name: fields} of the parameters, without their values
 //   GET api/languages         -> {language: {name: text}}
 //   GET api/values?names=a,b  -> {name: value} of the names it knows

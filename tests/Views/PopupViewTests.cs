@@ -20,7 +20,7 @@ using Xunit;
 
 namespace ObvaVex.Tests.Views
 {
-    /// <summary>Popups of part 001 shown on the app's modal stack, with Forms set up by the Android stand-in's Forms.Init.</summary>
+    /// <summary>Popups of ObvaVex.Commissioning.Mobile.UI.View shown on the app's modal stack, with Forms set up by the Android stand-in's Forms.Init.</summary>
     [Collection("Workspace")]
     public class PopupViewTests
     {
