@@ -32,6 +32,8 @@ namespace ObvaVex.Tests.Http
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         private readonly Dictionary<string, object> metrics = new Dictionary<string, object> { ["@SetPoint"] = 21.5, ["@Fan"] = 3L };
         private readonly List<string> patched = new List<string>();
+        /// <summary>The polls of the metrics (GET .../metrics?codes=) served.</summary>
+        private int reads;
         private HttpListener listener;
 
         public void Dispose()
@@ -62,6 +64,7 @@ namespace ObvaVex.Tests.Http
                     {
                         if (path == "/plants/P1/devices/D1/metrics" && ctx.Request.HttpMethod == "GET")
                         {
+                            reads++;
                             var codes = ctx.Request.QueryString["codes"].Split(',');
                             answer = new { metrics = codes.Where(metrics.ContainsKey).Select(c => new { code = c, value = metrics[c] }) };
                         }
@@ -131,6 +134,50 @@ namespace ObvaVex.Tests.Http
                 manager.StopMonitoring();
                 BaseHttpManager.MonitoringEnabled = false;
             }
+        }
+
+        [Fact]
+        public void WelsaliaManager_MonitoringStartedAgain_PollsWithOneLoopOnly()
+        {
+            StartPortal();
+            var manager = new WelsaliaManager("token", "tenant", "P1", "D1");
+            // the watch adds its metric to the polls
+            _ = new WelsaliaWatch(manager, new ParameterInfo { Name = "SetPoint", DataKind = DataKind.LREAL });
+
+            var first = new ManualResetEventSlim();
+            manager.FirstMonitoringCompleted += (s, e) => first.Set();
+            BaseHttpManager.MonitoringEnabled = true;
+            manager.StartMonitoring();
+            try
+            {
+                Assert.True(first.Wait(10000));
+                manager.StartMonitoring();
+                lock (metrics)
+                    reads = 0;
+                Thread.Sleep(3000);
+
+                // one loop polls at most every 500 ms (7 polls in 3 s), the stopped one at most once more
+                lock (metrics)
+                    Assert.InRange(reads, 1, 8);
+            }
+            finally
+            {
+                manager.StopMonitoring();
+                BaseHttpManager.MonitoringEnabled = false;
+            }
+        }
+
+        [Fact]
+        public void Watches_ParseTheKindsTheConnectionPagesGiveTheirParameters()
+        {
+            // the remote plants page makes INT and REAL metrics, the c.pCO page BOOLEAN tags
+            var metric = new WelsaliaWatch(new WelsaliaManager("token", "tenant", "P1", "D1"), new ParameterInfo { Name = "SetPoint", DataKind = DataKind.REAL });
+            Assert.True(metric.TryParse(21.5, out ValueUnion? real));
+            Assert.Equal(21.5f, real.Value.REAL);
+
+            var tag = new ObvaVex.Commissioning.Mobile.Pgdx.PgdxWatch(new ObvaVex.Commissioning.Mobile.Pgdx.PgdxManager("token", "localhost"), new ParameterInfo { Name = "Alarm", DataKind = DataKind.BOOLEAN });
+            Assert.True(tag.TryParse(true, out ValueUnion? on));
+            Assert.True(on.Value.BOOL);
         }
 
         [Fact]

@@ -5,12 +5,19 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Threading;
+using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.DataModels;
 using ObvaVex.Commissioning.Mobile.Legacy;
+using ObvaVex.Commissioning.Mobile.Services;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
+using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Communication;
 using ObvaVex.Components.Services;
 using ObvaVex.DeviceStandIn;
 using ObvaVex.Targeting;
+using ObvaVex.Tests.Workspace;
+using ObvaVex.Utils;
 using Xunit;
 
 namespace ObvaVex.Tests.Legacy
@@ -30,10 +37,13 @@ namespace ObvaVex.Tests.Legacy
             public new string ApplicationDataDirectory => folder;
         }
 
+        public LegacyManagerTests() => Directory.CreateDirectory(folder);
+
         public void Dispose()
         {
             device?.Dispose();
             Directory.Delete(folder, true);
+            MobileWorkspace.LandingViewModelFactory = MasterPageViewModel.ConnectPageViewModelFactory;
         }
 
         /// <summary>A data block of the device file: the 20 byte header, then the data.</summary>
@@ -78,6 +88,39 @@ namespace ObvaVex.Tests.Legacy
             Assert.Null(manager.GetCommissioningInfo(out CommissioningInfo commissioningInfo, 1));
             Assert.Equal("pCO", commissioningInfo.Info.Name);
             manager.Disconnect();
+        }
+
+        [Fact]
+        public void Pco2cfLayout_SignedWord_TakesAValueOfSixteenBits()
+        {
+            // a pCO device: its report names the application (an Applica section with layout 7 of Crc 00000C1D) and a pCO section;
+            // no commissioning info in file 11, so the .2cf of the package gives the parameters: Offset, a signed word within -1000..1000
+            const string oem = "6f1c2a9e-3b7d-4c1e-9a55-0d2e4b8f7a10", project = "5b1e3c2a-0d4f-4a8e-9c1b-2f6d7e8a9b10";
+            JsonNode data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "device.json")));
+            byte[] applica = [94, 1, 1, .. Guid.Parse(project).ToByteArray(true), 1, 0, 0, 0, .. Guid.Parse(oem).ToByteArray(true),
+                .. Encoding.UTF8.GetBytes("MC-0001".PadRight(16, '\0')), .. new byte[32], 0, 7, 0, 0, 0x0C, 0x1D, 0];
+            data["reportSlaveId"]["sections"] = new JsonArray(Convert.ToBase64String(applica), Convert.ToBase64String([31, 4, 1, .. new byte[28]]));
+            MobileWorkspace workspace = MobileWorkspaceTests.Open(folder, new JsonObject(), data, null, out device);
+            var paths = new WorkspacePathsProvider { AppFolder = CommissioningConstants.CloudCacheDir };
+            paths.SetProductPath(oem, project, "1.0.0", "MC-0001");
+            using (ZipArchive zip = ZipFile.Open(paths.VersionFolder + ".zip", ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("Pco/memory-layout/Device.2cf").Open()))
+            {
+                writer.Write("<File2CF><Device HWType=\"pCO5+\" FWVer=\"3.2\" /><Port Id=\"7\" Crc=\"00000C1D\">" +
+                    "<Variable Name=\"Offset\" Index=\"5\" Type=\"UInteger16\" Dimension=\"16\" RW=\"ReadWrite\" Signed=\"true\" Min=\"-1000\" Max=\"1000\" /></Port></File2CF>");
+            }
+            File.Copy(Path.Combine("Data", "package.xml"), paths.PackageInfoFilePath);
+
+            var loaded = new ManualResetEventSlim();
+            workspace.LoadCompleted += (sender, e) => loaded.Set();
+            var channel = new CommChannelTcp { TcpConfig = new TcpCfg { HostName = "127.0.0.1", HostPort = device.TcpPort } };
+            Assert.Equal(Err.OK, workspace.LegacyManager.Connect(channel));
+            workspace.LoadWorkspaceModbus(channel, true, false, false, workspace.GetReportSlaveID(channel, 1));
+            Assert.True(loaded.Wait(10000), string.Join("|", MobileWorkspaceTests.Dialogs.Shown));
+
+            // as the value dialog checks a value typed
+            Assert.True(ParametersHelpers.IsValidValueForVariable(workspace.ActiveProfile.GetParameter("Offset"), "-300", true, out string error), error);
+            workspace.LegacyManager.Disconnect();
         }
     }
 }

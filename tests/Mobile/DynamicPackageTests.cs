@@ -171,6 +171,22 @@ namespace ObvaVex.Tests.Mobile
             Assert.Equal("7", Assert.Single(page.Alarms).AlarmCode);
         }
 
+        [Fact]
+        public void AlarmPage_ShownAgainAfterTheHistoryTab_OffersOnlyTheReportAndTheResetOfTheAlarms()
+        {
+            var page = IoC.Instance.Resolve<AlarmListViewModel>();
+            var view = new AlarmListView { BindingContext = page };
+            // shown on the history tab, left, and shown again (on the alarms tab)
+            view.SendAppearing();
+            page.SelectTab.Execute("1");
+            view.SendDisappearing();
+            page.SelectTab.Execute("0");
+
+            view.SendAppearing();
+
+            Assert.Equal(new[] { ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.SendReport, page.ClearResetToolbarItemText }, view.ToolbarItems.Select(item => item.Text));
+        }
+
         /// <summary>The popups: records the messages and sends the exports by mail.</summary>
         public class ReportScreen : Screen, IPopupService
         {

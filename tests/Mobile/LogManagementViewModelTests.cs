@@ -119,6 +119,35 @@ namespace ObvaVex.Tests.Mobile
         }
 
         [Fact]
+        public void GraphPreset_WithAVariableNotLoggedThisMonth_GivesTheNextOneItsOwnLimits()
+        {
+            // a preset with the limits of each variable; Enable was last logged in Trend 40 days ago: its series of the month is empty and left out
+            File.AppendAllText(Path.Combine(workspace.Paths.DataPresentationFolder, "data.ini"), "\n[Limits]\ntype=graph\na.log=Trend\na.vars=Enable,Setpoint\na.maxs=5,100\na.mins=0,-100\n");
+            IoC.Instance.Resolve<ILogsDbService>().SaveItemAsync(new LogItem(DateTime.UtcNow.AddDays(-40), new ValueUnion(true), DataKind.BOOL, null, null) { DeviceUUID = workspace.DeviceInfo.SerialNumber, LogName = "Trend", VarName = "Enable" }).Wait();
+            var opened = new LogManagementViewModel();
+            opened.InitializeData();
+            opened.CmdPeriodicalPage.Execute(null);
+            opened.SelectedFilterName = "Limits";
+            opened.CmdRefreshData.Execute(null);
+
+            SerieViewModel serie = Assert.Single(opened.LogSeriesList);
+            Assert.Equal(("Setpoint", (double?)100, (double?)-100), (serie.Name, serie.Max, serie.Min));
+        }
+
+        [Fact]
+        public void PresetOfTwoLogs_WithVarsOfTheFirstOnly_ShowsTheVariablesOfTheSecondLog()
+        {
+            // the vars of the Events log are not given: they are the variables of its layout
+            File.AppendAllText(Path.Combine(workspace.Paths.DataPresentationFolder, "data.ini"), "\n[Both]\ntype=graph\na.log=Trend\na.vars=Setpoint\nb.log=Events\n");
+            var opened = new LogManagementViewModel();
+            opened.InitializeData();
+            opened.CmdPeriodicalPage.Execute(null);
+            opened.SelectedFilterName = "Both";
+
+            Assert.Equal(new[] { "Setpoint", "Enable" }, opened.SelectedDataFilter.DataAssociation.Single(a => a.LogName == "Events").Vars.Values);
+        }
+
+        [Fact]
         public void DateQuery_ListsTheSamplesOfThatTimeFirst_AndAFutureDateIsRefused()
         {
             page.CmdEventsPage.Execute(null);

@@ -4,7 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ObvaVex.Commissioning.Mobile.NFC.DataModels;
+using ObvaVex.Commissioning.Mobile.NFC.Events;
 using ObvaVex.Commissioning.Mobile.NFC.Messages;
+using ObvaVex.Commissioning.Mobile.Utils;
 using ObvaVex.Components.Services;
 using ObvaVex.Mobile.NFC.File2CF;
 using ObvaVex.Targeting;
@@ -77,6 +79,23 @@ namespace ObvaVex.Tests.Nfc
 
             Assert.True(changed);
             Assert.Null(p1.Memory);
+        }
+
+        [Fact]
+        public async Task HeaderAwaiter_ReadAgainWhileItsActionRuns_RunsTheActionOnce()
+        {
+            // as the connection page awaits the header read to load the workspace of the tag
+            manager.SetNfcSource(new FileNFCSource(TagImage.WriteFile(TagImage.Build())));
+            var loading = new TaskCompletionSource();
+            int loads = 0;
+            var awaiter = new EventHandlerAwaiter<NFCHeaderEventArg>(h => manager.NfcReadHeaderCompleted += h, h => manager.NfcReadHeaderCompleted -= h, async e => { loads++; await loading.Task; });
+
+            await manager.ReadHeaderAndCacheDataRequest();
+            await manager.ReadHeaderAndCacheDataRequest();
+            Assert.Equal(1, loads);
+
+            loading.SetResult();
+            await awaiter.WaitAsync().WaitAsync(TimeSpan.FromSeconds(5));
         }
 
         [Fact]

@@ -47,6 +47,20 @@ namespace ObvaVex.Tests.Views
             Assert.Empty(mainPage.Navigation.ModalStack);
         }
 
+        [Fact]
+        public async Task ExportPopup_OffersOnlyTheTitledExportTypes()
+        {
+            Xamarin.Forms.Platform.Android.Forms.Init();
+            Application.Current = new Application { MainPage = new ContentPage(), Resources = new AppResources() };
+            IoC.Instance.Register<IDispatcherService, CallerThreadDispatcher>(true);
+
+            var shown = new PopupService().ShowExport(new ExportRequest { DefaultFileName = "log" });
+
+            var options = PopupNavigation.Instance.PopupStack.Last().Descendants().OfType<RadioButton>().Select(r => r.Content);
+            Assert.Equal(new object[] { ApplicaStrings.LogExportFeatureSendEmail, ApplicaStrings.LogExportFeatureShareWith }, options);
+            Assert.Equal(ExportType.SendEmail, (await Answer(shown, ApplicaStrings.Ok))?.Item2);
+        }
+
         private static async Task<T> Answer<T>(Task<T> shown, string button, Action<Page> fill = null)
         {
             await Answer((Task)shown, button, fill);

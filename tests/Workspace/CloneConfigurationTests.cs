@@ -57,5 +57,19 @@ namespace ObvaVex.Tests.Workspace
             Assert.Equal(DialogResult.Ok, vm.Result);
             Assert.True(packetDropped || vm.Packet.ContainsFirmware && !vm.Packet.ContainsBoot);
         }
+
+        [Fact]
+        public void ApplyClone_OfAPacketWithNoBinaries_FailsTheNeededFirmware()
+        {
+            IoC.Instance.Register<IDialogService, ScriptedDialogs>(true);
+            ScriptedDialogs.File = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + CommissioningConstants.PackFileExtension);
+            ZipFile.Open(ScriptedDialogs.File, ZipArchiveMode.Create).Dispose();
+
+            var vm = new ApplyCloneConfigurationViewModel();
+            vm.Init(new Configuration(new ConfigurationData { Name = "Clone", Type = ConfigurationType.Cloned, Info = Clone }, new ObvaVex.Commissioning.BusinessModels.Workspace()), new DevVer { FirmwareVersion = "1.2.0" }, new ApplicationInfo { Guid = App, Version = "1.0" });
+            vm.CmdChoosePath.Execute(null);
+
+            Assert.Equal((true, false, true, false), (vm.StatusApp, vm.StatusFw, vm.StatusBoot, vm.CanApply));
+        }
     }
 }

@@ -298,6 +298,75 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void SettingsPage_AfterATapOnAHeaderRow_StillOpensTheRowTappedNext()
+        {
+            StartForms();
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, NavigationTests.RecordingNavigator>(true);
+            var navigator = (NavigationTests.RecordingNavigator)IoC.Instance.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>();
+            var settings = new SettingsViewModel();
+            settings.Initialize();
+            var page = new ObvaVex.Commissioning.Mobile.UI.Views.SettingsView { BindingContext = settings };
+            var row = (Xamarin.Forms.View)((Xamarin.Forms.DataTemplate)page.Resources["settingTemplate"]).CreateContent();
+            void Tap(SettingsViewModel.SettingAdapter setting)
+            {
+                row.BindingContext = setting;
+                ((Xamarin.Forms.TapGestureRecognizer)row.GestureRecognizers.Single()).SendTapped(row);
+            }
+
+            // the content manager header (no action), then its sign-in row, tapped until the tap on the header is over
+            Tap(settings.ApplicaSettings.First(s => s.IsHeader));
+            var signIn = settings.ApplicaSettings.Single(s => s.Name == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.WelsaliaAuth);
+            Assert.True(SpinWait.SpinUntil(() => { Tap(signIn); return SpinWait.SpinUntil(() => navigator.Pushed.Count > 0, 100); }, 5000));
+            Assert.IsType<ObvaVex.Commissioning.Mobile.UI.Views.WelsaliaView>(navigator.Pushed[0].View);
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task FirmwareUpdate_FromACorruptFile_IsRefusedWithOneMessage()
+        {
+            Connect();
+            Directory.CreateDirectory(workspace.Paths.FirmwareFolder);
+            File.WriteAllText(Path.Combine(workspace.Paths.FirmwareFolder, "broken.pack"), "not a packet");
+            Dialogs.Pick = "broken.pack";
+
+            await new UploadFirmwareViewModel().FullDownload();
+
+            Assert.Single(Dialogs.Shown, message => message == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UpdateFileCorruptedOrNotValid);
+        }
+
+        [Fact]
+        public void UnsupportedDataTypes_FoundBeforeTheLoad_AreToldOneALine()
+        {
+            // as the connection page gathers them from the device's tags
+            workspace.UnsupportedDataTypes.AddRange(new[] { "Struct", "Int128 - Array" });
+
+            Connect();
+
+            Assert.True(SpinWait.SpinUntil(() => Dialogs.Shown.Contains("Struct\nInt128 - Array"), 5000), string.Join("|", Dialogs.Shown));
+        }
+
+        [Fact]
+        public void IsaiUnits_TheLastZoneChosen_IsShownAgainByTheSettings()
+        {
+            Connect();
+            ObvaVex.Commissioning.Services.ISAIConversionService.Load(new Pribero.Compiler.DataModel.ISAI_section_list { isai_uom = [new() { idx = 5, n = "Metric" }, new() { idx = 7, n = "Imperial" }] });
+            try
+            {
+                var settings = new SettingsViewModel();
+                settings.Initialize();
+                var units = settings.DeviceSettings.Last(row => row.Name == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UoM);
+                Dialogs.Pick = "Imperial";
+                units.OnClick(units);
+
+                settings.Initialize();
+                Assert.Equal("Imperial", settings.DeviceSettings.Last(row => row.Name == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.UoM).Value);
+            }
+            finally
+            {
+                ObvaVex.Commissioning.Services.ISAIConversionService.Unload();
+            }
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task InfoPage_OpensBeforeAConnect_ShowsTheDeviceAfterOne_AndNotAfterADisconnect_AndExportsItWithThePosition()
         {
             InfoViewModel Info() => (InfoViewModel)new MasterPageViewModel().MasterPageItems.Single(item => item.Title == ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.Info).ProduceTargetViewModel();

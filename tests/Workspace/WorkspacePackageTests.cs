@@ -58,6 +58,25 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void PackageWithoutConfigurations_OpensWithThePersonalOnes()
+        {
+            // the dynamic package has no configurations folder; one configuration saved on the phone
+            Directory.CreateDirectory(this.paths.ProductPath);
+            ZipFile.CreateFromDirectory(Path.Combine("Data", "DynamicPackage"), this.paths.VersionFolder + ".zip", CompressionLevel.Fastest, true);
+            File.Copy(Path.Combine("Data", "package.xml"), this.paths.PackageInfoFilePath);
+            Assert.Null(this.Ensure());
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
+            var workspace = new SampleWorkspace(Oem, Product);
+            workspace.PersonalPaths.SetProductPath(Oem, Product, "1.0", null);
+            new ConfigurationData("Mine") { Type = ConfigurationType.Personal }.Save(Path.Combine(Directory.CreateDirectory(workspace.PersonalPaths.ConfigurationsFolder).FullName, "Mine.stconfiguration"), true);
+
+            Assert.True(workspace.Open(workspace.TryGetWorkspaceData(CommissioningInfo.Load(Path.Combine("Data", "Dynamic.stc")))));
+
+            Assert.False(Directory.Exists(this.paths.ConfigurationsFolder));
+            Assert.Equal(new[] { "Mine" }, workspace.Workspace.Configurations.Select(c => c.Name));
+        }
+
+        [Fact]
         public void MissingPackage_OfflineGivesDownloadError()
         {
             Assert.StartsWith(CommissioningStrings.UnableToDownloadContent, this.Ensure());
