@@ -198,7 +198,7 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
         public static async Task<HttpResponseMessage> GetParametersValue(string ip, string token, string groupName = DEFAULT_GROUP_NAME)
         {
             var cookieContainer = new CookieContainer();
-            HttpClient httpClient = new HttpClient(new HttpClientHandler
+            using HttpClient httpClient = new HttpClient(new HttpClientHandler
             {
                 CookieContainer = cookieContainer
             })
@@ -221,16 +221,12 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             {
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
             }
-            finally
-            {
-                httpClient.Dispose();
-            }
         }
 
         public static async Task<HttpResponseMessage> SetParameterValue(string ip, string token, string name, object value)
         {
             var cookieContainer = new CookieContainer();
-            HttpClient httpClient = new HttpClient(new HttpClientHandler
+            using HttpClient httpClient = new HttpClient(new HttpClientHandler
             {
                 CookieContainer = cookieContainer
             })
@@ -252,10 +248,6 @@ namespace ObvaVex.Commissioning.Mobile.Pgdx
             catch
             {
                 return new HttpResponseMessage(HttpStatusCode.Conflict);
-            }
-            finally
-            {
-                httpClient.Dispose();
             }
         }
         #endregion
