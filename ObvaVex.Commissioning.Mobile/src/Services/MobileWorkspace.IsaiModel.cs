@@ -168,11 +168,11 @@ namespace ObvaVex.Commissioning.Mobile.Services
 			if (logs != null)
 				layouts.AddRange(logs);
 			
-			var alarms = OrEmpty(tmpResult.isai_alm?.Items?.Select(item => 
+			var alarms = tmpResult.isai_alm?.Items?.Select(item => 
 			(
 				item.id,
 				Name: tmpResult.isai_ext?.e?.FirstOrDefault(i => i.varId == item.actId)?.n
-			)));
+			)) ?? Enumerable.Empty<(string id, string Name)>();
 
 			CommissioningLayout layout = new CommissioningLayout
 			{
@@ -192,11 +192,6 @@ namespace ObvaVex.Commissioning.Mobile.Services
 #endif
 				throw;
 			}
-		}
-
-		private static IEnumerable<T> OrEmpty<T>(IEnumerable<T> source)
-		{
-			return source ?? Enumerable.Empty<T>();
 		}
 	}
 }
