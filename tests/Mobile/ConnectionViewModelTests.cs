@@ -63,6 +63,17 @@ namespace ObvaVex.Tests.Mobile
             Assert.False(bleAuth(device, DeviceAccepting("other")));
             Assert.Equal(new[] { "secret", "12345678" }, tried);
         }
+
+        [Fact]
+        public void AppVersion_ComparedWithTheMinimum_WeighsTheBuildBeforeTheRevision()
+        {
+            var compareVersion = typeof(ConnectionViewModel).GetMethod("CompareVersion", BindingFlags.NonPublic | BindingFlags.Instance)
+                .CreateDelegate<Func<string, string, int>>(new ConnectionViewModel());
+
+            Assert.True(compareVersion("1.2.3.0", "1.2.2.9") > 0);
+            Assert.True(compareVersion("1.2.2.9", "1.2.3.0") < 0);
+            Assert.True(compareVersion("1.2.3.1", "1.2.3.0") > 0);
+        }
     }
 
     /// <summary>

@@ -419,10 +419,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             result = v1.Minor.CompareTo(v2.Minor);
             if (result != 0) return result;
 
-            result = v1.Revision.CompareTo(v2.Revision);
+            result = v1.Build.CompareTo(v2.Build);
             if (result != 0) return result;
 
-            return v1.Build.CompareTo(v2.Build);
+            return v1.Revision.CompareTo(v2.Revision);
         }
 
         private bool ShowDialogEnableConnectivity(string messageTitle, DialogMessageType messageType, DialogButton button)
