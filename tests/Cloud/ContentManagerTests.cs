@@ -3,14 +3,19 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using ObvaVex.CloudServices;
 using ObvaVex.Commissioning;
 using ObvaVex.Commissioning.DataModels;
+using ObvaVex.Commissioning.Mobile.UI.ViewModels;
 using ObvaVex.Commissioning.Mobile.Welsalia;
 using ObvaVex.Components;
 using ObvaVex.Components.Services;
+using ObvaVex.Mobile.Contracts;
+using ObvaVex.Tests.Nfc;
+using ObvaVex.Tests.Workspace;
 using ObvaVex.ContentManagerStandIn;
 using ObvaVex.Utils;
 using ObvaVex.ViewModels;
@@ -142,6 +147,39 @@ namespace ObvaVex.Tests.Cloud
             StartServer();
             using (var response = await ContentManagerApi.ExtraDownload("feed/Applica-Android.txt", Tenant))
                 Assert.Equal("2.5.0.0", await response.Content.ReadAsStringAsync());
+        }
+
+        /// <summary>Dialogs whose stream picker gives <see cref="ScriptedDialogs.File"/>.</summary>
+        public class PickedZip : ObvaVex.Tests.Workspace.MobileWorkspaceTests.Dialogs, IMobileDialogService
+        {
+            public Stream BrowseFile(string title, string defaultFileName, string defaultExtension, out string fileName) => System.IO.File.OpenRead(fileName = File);
+            public Task<bool> SaveFile(params string[] path) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void CloudCacheImport_OfADamagedZip_FromTheCloudOrTheUserStorage_KeepsTheCacheAndFails()
+        {
+            StartServer();
+            IoC.Instance.Register<ILoadingService, ImmediateLoading>(true);
+            IoC.Instance.Register<IDialogService, PickedZip>(true);
+            IoC.Instance.Resolve<IRegistryService>().TrySetValue("ContentTenant", Tenant);
+            IoC.Instance.Resolve<IRegistryService>().TrySetValue("ContentUser", "developer");
+            string package = Path.Combine(CommissioningConstants.CloudCacheDir, "package.zip");
+            File.WriteAllText(package, "a package");
+            PickedZip.File = Path.Combine(dir, "uploads", "personal", Tenant + "-developer", "CloudCache.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(PickedZip.File));
+            File.WriteAllText(PickedZip.File, "not a zip");
+            PickedZip.Shown.Clear();
+            var page = new SyncPacketsViewModel();
+
+            // Import › Cloud, then Import › User storage
+            page.Settings[4].OnClick(page.Settings[4]);
+            Assert.True(SpinWait.SpinUntil(() => PickedZip.Shown.Count == 1, 10000));
+            Assert.True(File.Exists(package));
+            page.Settings[5].OnClick(page.Settings[5]);
+            Assert.True(SpinWait.SpinUntil(() => PickedZip.Shown.Count == 2, 10000));
+            Assert.True(File.Exists(package));
+            Assert.DoesNotContain(ObvaVex.Commissioning.Mobile.Resources.ApplicaStrings.DownloadFileSucceded, PickedZip.Shown);
         }
 
         [Fact]

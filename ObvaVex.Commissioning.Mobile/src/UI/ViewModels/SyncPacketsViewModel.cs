@@ -25,6 +25,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
         protected IRegistryService RegistryService => registryService ?? (registryService = IoC.Instance.Resolve<IRegistryService>());
         
         private string zipFilePath = PathUtils.Combine(CommissioningConstants.ApplicationDataDir, "CloudCache.zip");
+        private string oldCloudCacheDir = PathUtils.Combine(CommissioningConstants.ApplicationDataDir, "CloudCache.old");
 
         public IList<SettingsViewModel.SettingAdapter> Settings { get; } = new ObservableCollection<SettingsViewModel.SettingAdapter>();
 
@@ -136,11 +137,16 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
                             {
                                 operation.Message = Resources.ApplicaStrings.DeletingOldFolder;
 
-                                Directory.Delete(CommissioningConstants.CloudCacheDir, true);
+                                Directory.Move(CommissioningConstants.CloudCacheDir, oldCloudCacheDir);
 
                                 operation.Message = Resources.ApplicaStrings.ExtractingFile;
 
-                                ZipUtils.ExtractZipFile(zipFilePath, CommissioningConstants.ApplicationDataDir);
+                                var extracted = KeepCloudCacheIfFailed(ZipUtils.ExtractZipFile(zipFilePath, CommissioningConstants.ApplicationDataDir));
+                                if (!extracted.Success)
+                                {
+                                    return (extracted.Error ?? Resources.ApplicaStrings.InvalidZipFile, Resources.ApplicaStrings.Error, DialogMessageType.Error);
+                                }
+
                                 return (Resources.ApplicaStrings.DownloadFileSucceded, Resources.ApplicaStrings.Info, DialogMessageType.Info);
                             }
                             else
@@ -246,11 +252,11 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 
                         operation.Message = Resources.ApplicaStrings.DeletingOldFolder;
 
-                        Directory.Delete(CommissioningConstants.CloudCacheDir, true);
+                        Directory.Move(CommissioningConstants.CloudCacheDir, oldCloudCacheDir);
 
                         operation.Message = Resources.ApplicaStrings.ExtractingFile;
 
-                        var extBigMap = ZipUtils.ExtractZipFile(stream, CommissioningConstants.ApplicationDataDir, "CloudCache");
+                        var extBigMap = KeepCloudCacheIfFailed(ZipUtils.ExtractZipFile(stream, CommissioningConstants.ApplicationDataDir, "CloudCache"));
 
                         if (extBigMap != null && string.IsNullOrWhiteSpace(extBigMap.Error) && extBigMap.Success)
                         {
@@ -267,6 +273,25 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             });
 
             DialogService.ShowMessage(new DialogMessageSettings(operationResult.Item1, operationResult.Item2, operationResult.Item3));
+        }
+
+        /// <summary>
+        /// Deletes the old cloud cache, moved aside before the extraction, once the extraction succeeded; else puts it back in
+        /// place of what was extracted
+        /// </summary>
+        private ZipUtils.ExtractResult KeepCloudCacheIfFailed(ZipUtils.ExtractResult extracted)
+        {
+            if (extracted?.Success != true)
+            {
+                Directory.Delete(CommissioningConstants.CloudCacheDir, true);
+                Directory.Move(oldCloudCacheDir, PathUtils.Combine(CommissioningConstants.ApplicationDataDir, "CloudCache"));
+            }
+            else
+            {
+                Directory.Delete(oldCloudCacheDir, true);
+            }
+
+            return extracted;
         }
     }
 }
