@@ -694,6 +694,35 @@ namespace ObvaVex.Tests.Workspace
         }
 
         [Fact]
+        public void ParameterList_LeftAndShownAgain_IsLetGoMeanwhile_AndListsTheChangesOnReturn()
+        {
+            Connect();
+            StartForms();
+            IoC.Instance.Register<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator, NavigationTests.RecordingNavigator>(true);
+            var navigator = (NavigationTests.RecordingNavigator)IoC.Instance.Resolve<ObvaVex.Commissioning.Mobile.UI.IMobileNavigator>();
+            WeakReference ShownAndLeft()
+            {
+                var page = new VariableListViewModel();
+                page.Appear();
+                page.Disappear();
+                return new WeakReference(page);
+            }
+
+            WeakReference left = ShownAndLeft();
+            navigator.Pushed.Clear();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(left.IsAlive);
+
+            var list = new VariableListViewModel();
+            list.Appear();
+            list.Disappear();
+            workspace.SearchText = "control";
+            list.Appear();
+            Assert.Equal(new[] { "Setpoint" }, list.FilteredParameters.Select(p => p.Name));
+        }
+
+        [Fact]
         public void FilterButton_ShowsItsText()
         {
             Connect();

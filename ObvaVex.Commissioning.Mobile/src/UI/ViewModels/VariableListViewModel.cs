@@ -132,6 +132,20 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
             MobileWorkspace.VisibleParameters.ListChanged -= VisibleParameters_ListChanged;
         }
 
+        public override void Initialize()
+        {
+            base.Initialize();
+            MobileWorkspace.VisibleParameters.ListChanged -= VisibleParameters_ListChanged;
+            MobileWorkspace.VisibleParameters.ListChanged += VisibleParameters_ListChanged;
+            FilteredParameters = MobileWorkspace.VisibleParameters.ToList();
+        }
+
+        public override void Release()
+        {
+            MobileWorkspace.VisibleParameters.ListChanged -= VisibleParameters_ListChanged;
+            base.Release();
+        }
+
         private void ExecuteOpenFiletersPage()
         {
             IoC.Instance.Resolve<FilterViewModel>().Appear();
