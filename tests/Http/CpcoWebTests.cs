@@ -72,6 +72,19 @@ namespace ObvaVex.Tests.Http
         }
 
         [Fact]
+        public void Workspace_OfAControllerAnnouncingNoOvOemId_LoadsItsParameters()
+        {
+            server.Start(0);
+            var workspace = ObvaVex.Tests.Workspace.MobileWorkspaceTests.StartApp<ObvaVex.Commissioning.Mobile.Services.MobileSettingsService>(Directory.CreateTempSubdirectory().FullName);
+
+            workspace.LoadWorkspaceCpcoWeb("3f2b6c1e-8a4d-4f0e-9b7a-2d5c8e1f4a60", "7c9e2a41-5b3f-4d8e-a6c2-0f1b9d3e5a72", "1.0.0", "CPCO1", new[] { "SetPoint" }, server.Address,
+                new[] { "OemId=3f2b6c1e-8a4d-4f0e-9b7a-2d5c8e1f4a60", "MachineCode=CPCO1", "HWCode=CPCO" });
+
+            Assert.True(SpinWait.SpinUntil(() => workspace.Workspace?.GetParameter("SetPoint") != null, 10000));
+            workspace.Close(false).Wait();
+        }
+
+        [Fact]
         public async Task CpcoWebManager_ControllerNotAnswering_FailsWithEmptyResults()
         {
             server.Start(0);

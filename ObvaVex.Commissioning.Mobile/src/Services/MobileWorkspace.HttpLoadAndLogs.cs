@@ -64,7 +64,7 @@ namespace ObvaVex.Commissioning.Mobile.Services
                 MachineCode = machineCode,
                 OemId = new Guid(oemID),
                 OV_MachineCode = serviceTxt.FirstOrDefault(s => s.StartsWith("OV_MachineCode"))?.Split('=')[1] ?? string.Empty,
-                OV_OemID = new Guid(serviceTxt.FirstOrDefault(s => s.StartsWith("OV_OemId"))?.Split('=')[1] ?? string.Empty)
+                OV_OemID = Guid.TryParse(serviceTxt.FirstOrDefault(s => s.StartsWith("OV_OemId"))?.Split('=')[1], out Guid ovOemId) ? ovOemId : Guid.Empty
             };
 
             LoadWorkspaceHttp(oemID, projectGUID, version, machineCode, null, null, (ParameterInfo parameterInfo) => new CpcoWebWatch(HttpManager, parameterInfo), parametersNames);
