@@ -31,7 +31,7 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 		{
 			string lang_filePath = null;
 			string dataIniFilePath = Path.Combine(Path.GetDirectoryName(GetType().GetTypeInfo().Assembly.Location), "Resources", "AvailableFilters.Custom.ini");
-			string langDescIniFilePath = Path.Combine(Path.GetDirectoryName(GetType().GetTypeInfo().Assembly.Location), "Resources") + "Resources.LocalFIlters/";
+			string langDescIniFilePath = Path.Combine(Path.GetDirectoryName(GetType().GetTypeInfo().Assembly.Location), "Resources", "Resources.LocalFilters");
 
 			Directory.GetFiles(langDescIniFilePath, "*.ini").ForEach(
 			file =>
@@ -102,6 +102,8 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 				// Add custom filter to list
 				newFilters.Add(newFilter);
 			}
+
+			IniFilters = newFilters;
 		}
 
 
