@@ -135,9 +135,10 @@ namespace ObvaVex.Commissioning.Mobile.UI.ViewModels
 				return;
 			}
 			//Prepare the date and time variables.
-			DateTime selectedDate = SelectedTimestampLiveDate.Date;
+			DateTime selectedTime = (SelectedTimestampLiveDate.Date + SelectedTimestampLiveTime.TimeOfDay).ToUniversalTime();
+			DateTime selectedDate = selectedTime.Date;
 			DateTimeOffset selectedDateOffSet = new DateTimeOffset(selectedDate, TimeSpan.Zero);
-			uint totalTime = (uint)(Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Hour * 3600 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Minute * 60 + Convert.ToDateTime(SelectedTimestampLiveTime).ToUniversalTime().Second);
+			uint totalTime = (uint)(selectedTime.Hour * 3600 + selectedTime.Minute * 60 + selectedTime.Second);
 			ulong totalSeconds = DateAndTime.UInt40ToUInt64(Convert.ToUInt64(selectedDateOffSet.ToUnixTimeSeconds())) + totalTime;
 			QueryLogsBySelectedDateAndTimeRequestSent?.Invoke(this, totalSeconds);
 		}
